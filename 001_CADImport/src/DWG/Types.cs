@@ -1,0 +1,44 @@
+using System.Runtime.InteropServices;
+namespace CADImport.DWG;
+
+internal struct DWG2010SysPage
+{
+	internal uint PageType;
+
+	internal uint DecompSize;
+
+	internal uint CompSize;
+
+	internal uint CompType;
+
+	internal uint CRC;
+}
+
+internal struct DWGHeaderHandles
+{
+	public ulong CLAYER;
+
+	public ulong TEXTSTYLE;
+
+	public ulong CELTYPE;
+
+	public ulong DIMSTYLE;
+
+	public ulong CMLSTYLE;
+}
+
+/// <summary>
+/// Low and Hi overlay Word. On little-endian hardware, Word 0x1234 gives Low 0x34 and Hi 0x12.
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 2)]
+internal struct WordRec
+{
+	[FieldOffset(0)]
+	public byte Low;
+
+	[FieldOffset(1)]
+	public byte Hi;
+
+	[FieldOffset(0)]
+	public ushort Word;
+}

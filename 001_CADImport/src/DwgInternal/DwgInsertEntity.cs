@@ -1,0 +1,13 @@
+using System;
+
+namespace CADImport.DwgInternal
+{
+	/// <summary>
+	/// графический объект
+	/// </summary>
+	[Serializable()]
+	internal class DwgInsertEntity : DwgEntity
+	{
+
+	}
+}

@@ -1,0 +1,118 @@
+using System;
+namespace CADImport.Extensions.WinApiModule;
+
+/// <summary>
+/// GetDeviceCaps indexes. HORZSIZE and VERTSIZE return millimetres, HORZRES and VERTRES return
+/// pixels, and LOGPIXELSX (88) returns pixels per logical inch.
+/// </summary>
+public enum DeviceCap
+{
+	DRIVERVERSION = 0,
+	TECHNOLOGY = 2,
+	HORZSIZE = 4,
+	VERTSIZE = 6,
+	HORZRES = 8,
+	VERTRES = 10,
+	BITSPIXEL = 12,
+	PLANES = 14,
+	NUMBRUSHES = 16,
+	NUMPENS = 18,
+	NUMMARKERS = 20,
+	NUMFONTS = 22,
+	NUMCOLORS = 24,
+	PDEVICESIZE = 26,
+	CURVECAPS = 28,
+	LINECAPS = 30,
+	POLYGONALCAPS = 32,
+	TEXTCAPS = 34,
+	CLIPCAPS = 36,
+	RASTERCAPS = 38,
+	ASPECTX = 40,
+	ASPECTY = 42,
+	ASPECTXY = 44,
+	LOGPIXELSX = 88,
+	LOGPIXELSY = 90,
+	SIZEPALETTE = 104,
+	NUMRESERVED = 106,
+	COLORRES = 108,
+	PHYSICALWIDTH = 110,
+	PHYSICALHEIGHT = 111,
+	PHYSICALOFFSETX = 112,
+	PHYSICALOFFSETY = 113,
+	SCALINGFACTORX = 114,
+	SCALINGFACTORY = 115
+}
+
+[Flags]
+internal enum ETOOptions : uint
+{
+	ETO_CLIPPED = 4u,
+	ETO_GLYPH_INDEX = 16u,
+	ETO_IGNORELANGUAGE = 4096u,
+	ETO_NUMERICSLATIN = 2048u,
+	ETO_NUMERICSLOCAL = 1024u,
+	ETO_OPAQUE = 2u,
+	ETO_PDY = 8192u,
+	ETO_RTLREADING = 2048u
+}
+
+/// <summary>
+/// Numbered as the shell CSIDL folder codes; numbers with no member here, such as 15, are not
+/// handled.
+/// </summary>
+public enum SpecialFolder
+{
+	Desktop = 0,
+	Internet = 1,
+	Programs = 2,
+	Controls = 3,
+	Printers = 4,
+	Personal = 5,
+	Favorites = 6,
+	Startup = 7,
+	Recent = 8,
+	SendTo = 9,
+	BitBucket = 10,
+	StartMenu = 11,
+	MyDocuments = 12,
+	MyMusic = 13,
+	MyVideo = 14,
+	DesktopDirectory = 16,
+	Drivers = 17,
+	Network = 18,
+	Nethood = 19,
+	Fonts = 20,
+	Templates = 21,
+	CommonStartMenu = 22,
+	CommonPrograms = 23,
+	CommonStartUp = 24,
+	CommonDesktopDirectory = 25,
+	AppData = 26,
+	PrintHood = 27,
+	LocalAppData = 28,
+	AltStartup = 29,
+	CommonAltStartup = 30,
+	CommonFavorites = 31,
+	InternetCache = 32,
+	Cookies = 33,
+	History = 34,
+	CommonAppData = 35,
+	Windows = 36,
+	System = 37,
+	ProgramFiles = 38,
+	MyPictures = 39,
+	Profile = 40,
+	SystemX86 = 41,
+	ProgramFilesX86 = 42,
+	ProgramFilesCommon = 43,
+	ProgramFilesCommonX86 = 44,
+	CommonTemplates = 45,
+	CommonDocuments = 46,
+	CommonAdminTolls = 47,
+	AdminTools = 48,
+	Connections = 49,
+	CommonMusic = 53,
+	CommonPictures = 54,
+	CommonVideo = 55,
+	CDBurnData = 59
+}

@@ -1,0 +1,18 @@
+using CADImport;
+
+
+
+namespace App.Dxf
+{
+    /// <summary>
+    /// Adds nothing of its own and keeps every EntityState default.
+    /// </summary>
+    internal class DimensionState : EntityState
+    {
+
+        // Constructors
+        public DimensionState()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+public enum CADDrawMode 
+	{
+		Normal, 
+Black, 
+Gray
+	}
+}

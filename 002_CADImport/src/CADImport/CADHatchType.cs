@@ -1,0 +1,15 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+	public enum CADHatchType 
+	{
+		None, 
+		Polyline, 
+		Circle, 
+		Ellipse, 
+		Spline, 
+		Stop
+	}
+}

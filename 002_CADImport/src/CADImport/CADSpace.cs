@@ -1,0 +1,11 @@
+using System;
+namespace CADImport
+{
+	[Serializable()]
+	public enum CADSpace 
+	{
+		S2D, 
+		S3D, 
+		Undefined
+	}
+}

@@ -1,0 +1,12 @@
+namespace CADImport
+{
+	internal enum CADTypePoints 
+	{
+		Solid, 
+		
+		Dotted, 
+		
+		Lines
+
+	}
+}

@@ -1,0 +1,56 @@
+using CADImport.DWG;
+
+namespace CadImport.Core
+{
+    internal class DwgTableSet
+    {
+        private int entitiesStart;
+        private int entitiesEnd;
+        private int blocksStart;
+        private int blocksSize;
+        private int extrasStart;
+        private int extrasSize;
+        internal DWG12Table BlockTable;
+        internal DWG12Table LayerTable;
+        internal DWG12Table StyleTable;
+        internal DWG12Table LineTypeTable;
+
+        /// <summary>
+        /// Each table starts as default, with size, count and start all zero.
+        /// </summary>
+        public DwgTableSet()
+        {
+            BlockTable = default(DWG12Table);
+            LayerTable = default(DWG12Table);
+            StyleTable = default(DWG12Table);
+            LineTypeTable = default(DWG12Table);
+        }
+    }
+
+    internal class SummaryInfo
+    {
+        private byte flags;
+        private string name;
+        internal byte[] Bytes;
+        private byte kind;
+        internal double[] Values;
+
+        /// <summary>
+        /// The array sizes are fixed: 51 bytes and 13 doubles.
+        /// </summary>
+        public SummaryInfo()
+        {
+            Bytes = new byte[51];
+            Values = new double[13];
+        }
+    }
+
+    internal class BoundsRecord
+    {
+        private byte flags;
+        private string name;
+        private ushort number;
+        private short lowerBound;
+        private short upperBound;
+    }
+}

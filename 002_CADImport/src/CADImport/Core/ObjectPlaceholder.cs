@@ -1,0 +1,10 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ObjectPlaceholder : DwgObjectBase
+    {
+        internal ObjectPlaceholder() { }
+    }
+}

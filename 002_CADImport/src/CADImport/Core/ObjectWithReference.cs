@@ -1,0 +1,11 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ObjectWithReference : DwgObjectBase
+    {
+        int classId;
+        UInt64 referenceHandle;
+    }
+}

@@ -1,0 +1,8 @@
+using CADImport;
+
+namespace CadImport.Core
+{
+    internal class PenTableItemStub : CADPenTableItem
+    {
+    }
+}

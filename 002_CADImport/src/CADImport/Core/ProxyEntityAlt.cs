@@ -1,0 +1,11 @@
+using System;
+
+using CADImport;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityAlt : ProxyEntityBase
+    {
+    }
+}

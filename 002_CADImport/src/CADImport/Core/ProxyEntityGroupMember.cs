@@ -1,0 +1,10 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityGroupMember : ProxyEntityBase
+    {
+        internal ProxyEntityGroupMember() { }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityQueued : ProxyEntityBase
+    {
+        protected UInt64 CacheHandle;
+    }
+}

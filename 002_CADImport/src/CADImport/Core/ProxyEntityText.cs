@@ -1,0 +1,9 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityText : ProxyEntityBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityWithHandle : ProxyEntityBase
+    {
+        protected UInt64 LinkedObjectHandle;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace CadImport.Core
+{
+    [Serializable]
+    internal class ProxyEntityLayer : ProxyEntityBase
+    {
+        internal ProxyEntityLayer() { }
+    }
+
+    [Serializable]
+    internal class ObjectWithOwnerRef : ProxyEntityWithOwner
+    {
+        internal ObjectWithOwnerRef() { }
+    }
+}

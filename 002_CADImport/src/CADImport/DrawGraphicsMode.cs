@@ -1,0 +1,12 @@
+namespace CADImport
+{
+	public enum DrawGraphicsMode : byte 
+	{
+		None, 
+		GDIPlus, 
+		Export, 
+		OpenGL, 
+		WPF
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace CADImport
+{
+	/// <summary>
+	/// Signals that a thread has finished.
+	/// </summary>
+	public delegate void EndThread();
+}

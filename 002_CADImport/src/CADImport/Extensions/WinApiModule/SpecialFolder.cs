@@ -1,0 +1,63 @@
+namespace CADImport.Extensions.WinApiModule
+{
+    /// <summary>
+    /// Members count up from the last explicit value, so inserting one shifts all later values.
+    /// Fonts is 0x14 and Connections 0x31; 0x0F, 0x32-0x34 and 0x38-0x3A are unused.
+    /// </summary>
+    public enum SpecialFolder
+    {
+        Desktop,
+        Internet,
+        Programs,
+        Controls,
+        Printers,
+        Personal,
+        Favorites,
+        Startup,
+        Recent,
+        SendTo,
+        BitBucket,
+        StartMenu,
+        MyDocuments,
+        MyMusic,
+        MyVideo,
+        DesktopDirectory = 0x10,
+        Drivers,
+        Network,
+        Nethood,
+        Fonts,
+        Templates,
+        CommonStartMenu,
+        CommonPrograms,
+        CommonStartUp,
+        CommonDesktopDirectory,
+        AppData,
+        PrintHood,
+        LocalAppData,
+        AltStartup,
+        CommonAltStartup,
+        CommonFavorites,
+        InternetCache,
+        Cookies,
+        History,
+        CommonAppData,
+        Windows,
+        System,
+        ProgramFiles,
+        MyPictures,
+        Profile,
+        SystemX86,
+        ProgramFilesX86,
+        ProgramFilesCommon,
+        ProgramFilesCommonX86,
+        CommonTemplates,
+        CommonDocuments,
+        CommonAdminTolls,
+        AdminTools,
+        Connections,
+        CommonMusic = 0x35,
+        CommonPictures,
+        CommonVideo,
+        CDBurnData = 0x3b
+    }
+}

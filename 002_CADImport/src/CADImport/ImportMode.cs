@@ -1,0 +1,11 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+	internal enum ImportMode 
+	{
+		View, 
+		Import
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+	internal enum IntersectionMode 
+	{
+		None, 
+			
+		Point, 
+			
+		Line, 
+			
+		Plane	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+	internal enum ProductType 
+	{
+		Viewer, 
+			
+			Editor
+	}
+}

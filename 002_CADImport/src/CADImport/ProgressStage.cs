@@ -1,0 +1,14 @@
+using System;
+
+namespace CADImport
+{
+	[Serializable()]
+	public enum ProgressStage 
+	{
+		Starting, 
+			
+			Running, 
+			
+			Ending
+	}
+}

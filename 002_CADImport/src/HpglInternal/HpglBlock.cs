@@ -1,0 +1,22 @@
+using CADImport;
+using CADImport.Geometry;
+using CADImport.KernelObject;
+
+namespace HpglInternal
+{
+											 /*    SPECIAL     */
+
+
+	/// <summary>
+	/// Summary description for HPGLConverter_CBLOCK.
+	/// </summary>
+	internal class HpglBlock : CADImport.CADBlock
+	{
+		
+		public HpglBlock()
+		{
+		}
+	}
+
+
+}

@@ -1,0 +1,30 @@
+namespace ICSharpCode.SharpZipLib.Core
+{
+    public delegate void CompletedFileHandler(object sender, ScanEventArgs e);
+
+    public delegate void DirectoryFailureHandler(object sender, ScanFailureEventArgs e);
+
+    public delegate void FileFailureHandler(object sender, ScanFailureEventArgs e);
+
+    public delegate void ProcessDirectoryHandler(object sender, DirectoryEventArgs e);
+
+    public delegate void ProcessFileHandler(object sender, ScanEventArgs e);
+
+    public delegate void ProgressHandler(object sender, ProgressEventArgs e);
+
+    /// <summary>
+    /// Implementations map a file or directory name to a replacement name. The two kinds go through
+    /// separate methods.
+    /// </summary>
+    public interface INameTransform
+    {
+        string TransformFile(string name);
+
+        string TransformDirectory(string name);
+    }
+
+    public interface IScanFilter
+    {
+        bool IsMatch(string name);
+    }
+}
