@@ -125,29 +125,6 @@ internal struct OutlineTextmetric
 	public int otmpFullName;
 }
 
-internal struct PANOSE
-{
-	public byte bFamilyType;
-
-	public byte bSerifStyle;
-
-	public byte bWeight;
-
-	public byte bProportion;
-
-	public byte bContrast;
-
-	public byte bStrokeVariation;
-
-	public byte bArmStyle;
-
-	public byte bLetterform;
-
-	public byte bMidline;
-
-	public byte bXHeight;
-}
-
 /// <summary>
 /// A point in fixed-point form, as used in glyph outline buffers.
 /// </summary>
@@ -158,50 +135,6 @@ internal struct PointFX
 
 	[MarshalAs(UnmanagedType.Struct)]
 	public Fixed y;
-}
-
-[Serializable]
-internal struct TEXTMETRIC
-{
-	public int tmHeight;
-
-	public int tmAscent;
-
-	public int tmDescent;
-
-	public int tmInternalLeading;
-
-	public int tmExternalLeading;
-
-	public int tmAveCharWidth;
-
-	public int tmMaxCharWidth;
-
-	public int tmWeight;
-
-	public int tmOverhang;
-
-	public int tmDigitizedAspectX;
-
-	public int tmDigitizedAspectY;
-
-	public char tmFirstChar;
-
-	public char tmLastChar;
-
-	public char tmDefaultChar;
-
-	public char tmBreakChar;
-
-	public byte tmItalic;
-
-	public byte tmUnderlined;
-
-	public byte tmStruckOut;
-
-	public byte tmPitchAndFamily;
-
-	public byte tmCharSet;
 }
 
 /// <summary>

@@ -10,25 +10,3 @@ internal enum HowTo
 	MAPI_CC = 2,
 	MAPI_BCC = 3
 }
-
-/// <summary>
-/// dwLength must hold the structure size, 32 bytes, before the call.
-/// </summary>
-internal struct MemoryStatus
-{
-	internal uint dwLength;
-
-	internal uint dwMemoryLoad;
-
-	internal uint dwTotalPhys;
-
-	internal uint dwAvailPhys;
-
-	internal uint dwTotalPageFile;
-
-	internal uint dwAvailPageFile;
-
-	internal uint dwTotalVirtual;
-
-	internal uint dwAvailVirtual;
-}

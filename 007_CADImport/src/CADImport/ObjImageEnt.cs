@@ -1,0 +1,46 @@
+using System;
+
+namespace CADImport
+{
+    /// <summary>
+    /// Representation of the image Entity in the application.
+    /// </summary>
+    public class ObjImageEnt : ObjEntity
+    {
+        /// <summary>
+        /// Gets a width of the CADImageEnt.
+        /// </summary>
+        [System.ComponentModel.Description("Gets a width of the CADImageEnt.")]
+        public double Width
+        {
+            // Reads 0 when the wrapped object is not a CADImageEnt.
+            get { if (this._AbsObject is CADImageEnt) return (this._AbsObject as CADImageEnt).Width; return 0; }
+            set
+            {
+                // Only positive widths are applied; zero or negative values are dropped.
+                if (this._AbsObject is CADImageEnt && value > 0)
+                    (this._AbsObject as CADImageEnt).Width = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets a height of the CADImageEnt.
+        /// </summary>
+        [System.ComponentModel.Description("Gets a height of the CADImageEnt.")]
+        public double Height
+        {
+            get { if (this._AbsObject is CADImageEnt) return (this._AbsObject as CADImageEnt).Height; return 0; }
+            set
+            {
+                // Only positive heights are applied; zero or negative values are dropped.
+                if (this._AbsObject is CADImageEnt && value > 0)
+                    (this._AbsObject as CADImageEnt).Height = value;
+            }
+        }
+
+        internal ObjImageEnt(CADImageEnt entitie)
+        {
+            _AbsObject = entitie;
+        }
+    }
+}
