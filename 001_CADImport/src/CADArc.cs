@@ -108,7 +108,7 @@ namespace CADImport
         /// </summary>
         /// <param name="pts"></param>
         /// <param name="conv"></param>
-        public override bool ChangeEntity(DPoint[] pts, CADConverter conv)
+        internal override bool LoadFromPoints(DPoint[] pts, CADConverter conv)
         {
             // pts[0] is the center, pts[1] a radius point, pts[2] and pts[3] fix the start and end
             // directions.
@@ -134,7 +134,7 @@ namespace CADImport
         /// Make entity markers as points to change it by user.
         /// </summary>
         /// <param name="collectMarker"></param>
-        public override void MakeMarkers(CADCollection<Marker> collectMarker)
+        internal override void AddMarkers(CADCollection<Marker> collectMarker)
         {
             // No markers are made when CADImage.fsp() returns true.
             if (CADImage.fsp())
@@ -190,19 +190,19 @@ namespace CADImport
             return point;
         }
 
-        internal override void RecalculateBounds()
+        internal override void RefreshGeometry()
         {
-            base.RecalculateBounds();
+            base.RefreshGeometry();
             // Both angles are brought into the range -180 to 180 degrees. The end is then raised
             // by 360 whenever it is not past the start, so the sweep is always positive. For
             // example, start 350 and end 10 become -10 and 10.
-            this.aun = this.StartAngleRaw - Math.Round(this.StartAngleRaw / 360.0) * 360.0;
-            this.auo = this.EndAngleRaw - Math.Round(this.EndAngleRaw / 360.0) * 360.0;
+            this.arl = this.StartAngleRaw - Math.Round(this.StartAngleRaw / 360.0) * 360.0;
+            this.arm = this.EndAngleRaw - Math.Round(this.EndAngleRaw / 360.0) * 360.0;
             // Equal angles also take the +360, so they count as a full circle rather than an empty
             // sweep.
-            if (this.auo <= this.aun)
+            if (this.arm <= this.arl)
             {
-                this.auo += 360.0;
+                this.arm += 360.0;
             }
         }
     }

@@ -21,6 +21,10 @@ namespace CADImport
         internal String lookupName;
         private bool FSpecPaperSpace;
         internal CADXRef xRef;
+        // Names the 002 callers (CADInsert, CADConverter, CADMText) and the 001 painter use.
+        internal CADXRef xref { get { return xRef; } set { xRef = value; } }
+        internal CADXRef bam { get { return xRef; } }
+        internal Int32 blockInsertIndex { get { return firstUnloadedIndex; } set { firstUnloadedIndex = value; } }
         private String FXrefPath;
 
         public CADBlock()
@@ -63,7 +67,7 @@ namespace CADImport
                     FDataBound.Union(FEntityCollection[i].Box);
                     if (FEntityCollection[i] is CADInsert)
                     {
-                        if (((CADInsert)FEntityCollection[i]).converter != null)
+                        if (((CADInsert)FEntityCollection[i]).PendingConverter != null)
                         {
                             FDataBound = DRect.BadRect;
                             firstUnloadedIndex = i;
@@ -118,8 +122,8 @@ namespace CADImport
             if (E is CADViewPort)
             {
                 FVPMax++;
-                ((CADViewPort)E).ordinalIndex = FVPMax;
-                ((CADViewPort)E).ownerBlock = this;
+                ((CADViewPort)E).orderIndex = FVPMax;
+                ((CADViewPort)E).blockRef = this;
                 // Viewports are numbered in arrival order, and the one with the lowest handle is
                 // swapped into the top ordinal.
                 if (FVPMax == 0)
@@ -128,7 +132,7 @@ namespace CADImport
                 }
                 if (E.Handle < FVPMaxPort.Handle)
                 {
-                    CADConst.SwapInteger(ref FVPMaxPort.ordinalIndex, ref ((CADViewPort)E).ordinalIndex);
+                    CADConst.SwapInteger(ref FVPMaxPort.orderIndex, ref ((CADViewPort)E).orderIndex);
                     FVPMaxPort = (CADViewPort)E;
                 }
             }

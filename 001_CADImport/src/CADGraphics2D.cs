@@ -92,7 +92,7 @@ namespace CADImport
 			if (imgCADImgEntity != null)
 			{
 				if (imgCADImgEntity.Picture == null) return;
-				Byte Rotate = imgCADImgEntity.Rotate;
+				double Rotate = imgCADImgEntity.Rotate;
 				if (IsDrawOnBitMap)
 				{
 					SetCursorTarget(sender);

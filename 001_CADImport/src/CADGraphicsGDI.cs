@@ -56,6 +56,20 @@ namespace CADImport
 
         #endregion // end of private class fields
 
+        #region constructor
+
+        /// <summary>
+        ///     Creates a GDI+ painter; the point brush starts in the current drawing color and
+        ///     CurrentDrawingColor keeps it in step from then on.
+        /// </summary>
+        public CADGraphicsGDI()
+        {
+            fillCurrentColor = CurrentDrawingColor;
+            pointBrush = new SolidBrush(fillCurrentColor);
+        }
+
+        #endregion // end of constructor
+
         #region public properties
 
         /// <summary>
@@ -359,6 +373,45 @@ namespace CADImport
 
 
         /// <summary>
+        ///     Records the drawing into the buffer metafile, sized to the current view, which this
+        ///     frame and the following repaints replay.
+        /// </summary>
+        internal override void FlushBuffer()
+        {
+            DRect view = viewBounds;
+            if (drawGraphics == null || currentImage == null || view.Width < 1 || view.Height < 1)
+            {
+                return;
+            }
+            Rectangle r = new Rectangle(0, 0, (int)Math.Ceiling(view.Width), (int)Math.Ceiling(view.Height));
+            Metafile buffer = null;
+            try
+            {
+                IntPtr ipHdc = drawGraphics.GetHdc();
+                try
+                {
+                    buffer = new Metafile(new MemoryStream(), ipHdc, r, MetafileFrameUnit.Pixel, EmfType.EmfPlusDual);
+                }
+                finally
+                {
+                    drawGraphics.ReleaseHdc(ipHdc);
+                }
+                // The buffer becomes current only once recorded, so the drawing into it neither
+                // replays nor clears it.
+                Export((Image)buffer, view, Rectangle.Empty);
+            }
+            catch (Exception)
+            {
+                // Where no metafile can be recorded, the entities are drawn straight to the
+                // target, as without buffering.
+                CADConst.DisposeObject(buffer);
+                DrawEnt(null);
+                return;
+            }
+            bufMetafile = buffer;
+        }
+
+        /// <summary>
         ///     Ready metafile for quick repainting?
         /// </summary>
         protected override bool IsReadyMetafile()
@@ -608,6 +661,56 @@ namespace CADImport
         }
 
         /// <summary>
+        ///     Fills a gradient polygon from its own color to GradientColor along its gradient
+        ///     angle (degrees counterclockwise in the drawing, so clockwise on the Y-down screen);
+        ///     reversed gradients swap the two colors. Without a second color the fill is solid.
+        /// </summary>
+        protected override void DrawGradient(CADGradientPolygon cADGradientPolygon, object[] objs)
+        {
+            if (objs == null || objs.Length < 3 || drawGraphics == null)
+            {
+                return;
+            }
+            Point[] intPoints = objs[1] as Point[];
+            int[] counts = objs[2] as int[];
+            byte[] types = objs[0] as byte[];
+            if (intPoints == null || counts == null || types == null || intPoints.Length == 0)
+            {
+                return;
+            }
+            GraphicsPath gpath = null;
+            Brush brush = null;
+            try
+            {
+                gpath = new GraphicsPath(intPoints, types, FillMode.Alternate);
+                RectangleF bounds = gpath.GetBounds();
+                Color first = CurrentDrawingColor;
+                Color second = cADGradientPolygon.GradientColor;
+                if (second.IsEmpty || bounds.Width < 1 || bounds.Height < 1)
+                {
+                    Export(pointBrush, gpath);
+                    return;
+                }
+                if (cADGradientPolygon.gradientReversed)
+                {
+                    Color c = first;
+                    first = second;
+                    second = c;
+                }
+                brush = new LinearGradientBrush(bounds, first, second, -(float)cADGradientPolygon.gradientAngle, true);
+                Export(brush, gpath);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                CADConst.DisposeObject(brush);
+                CADConst.DisposeObject(gpath);
+            }
+        }
+
+        /// <summary>
         ///     Begin of clipping
         /// </summary>
         protected override object BeginClip(DynamicArray<Point> points)
@@ -838,6 +941,54 @@ namespace CADImport
         }
 
         /// <summary>
+        ///     Draws the drawing on an image (a bitmap or a metafile being recorded).
+        /// </summary>
+        /// <param name="image">Target image.</param>
+        /// <param name="curRect">Drawing rectangle.</param>
+        /// <param name="clipRect">Clip rectangle; when not empty the image shows the part of the
+        /// drawing under it, otherwise the drawing starts at the image origin.</param>
+        private void Export(Image image, DRect curRect, Rectangle clipRect)
+        {
+            RectangleF r = new RectangleF(0, 0, (float)curRect.Width, (float)curRect.Height);
+            if (clipRect != Rectangle.Empty)
+            {
+                r.X = (float)curRect.left - clipRect.Left;
+                r.Y = (float)curRect.top - clipRect.Top;
+            }
+            bool buffered = useDoubleBuff;
+            // The frame and scale of the view are kept, so drawing on an image in the middle of a
+            // frame leaves the frame's own state as it was.
+            DRect savedBounds = viewBounds;
+            CADMatrix savedMatrix = iterationState != null ? iterationState.matrix : null;
+            PushDrawTarget();
+            Graphics g = Graphics.FromImage(image);
+            try
+            {
+                // The entities themselves are drawn on the image: the buffer is neither replayed
+                // into it nor flushed while the image is the target.
+                useDoubleBuff = false;
+                // A raster has no background of its own, so it gets the drawing's background
+                // colour; a metafile gets only what BeforeDraw records.
+                if (!(image is Metafile))
+                {
+                    g.Clear(Color.FromArgb(Settings.BackgroundColor));
+                }
+                Draw(g, r);
+            }
+            finally
+            {
+                useDoubleBuff = buffered;
+                g.Dispose();
+                PopDrawTarget();
+                viewBounds = savedBounds;
+                if (iterationState != null)
+                {
+                    iterationState.matrix = savedMatrix;
+                }
+            }
+        }
+
+        /// <summary>
         ///     Create an empty bitmap; indexed formats are created as 32 bpp.
         /// </summary>
         /// <param name="aCurRect">Current drawing rectangle.</param>
@@ -1005,7 +1156,7 @@ namespace CADImport
                 case PixelFormat.Format8bppIndexed:         
                     // Indexed formats go through the palette converter; every other format is
                     // returned as a clone, so the input can be disposed.
-                    return Palettes.ColorTable.ConvertBitmap(bmp, pixelFormat);
+                    return am.BitmapConverter.Convert(bmp, pixelFormat);
                 default:
                     return bmp.Clone() as Bitmap;
             }
@@ -1091,6 +1242,28 @@ namespace CADImport
 
             }
             return types;
+        }
+
+        /// <summary>
+        ///     Fill a path on the current target.
+        /// </summary>
+        private void Export(Brush aBrush, GraphicsPath gpath)
+        {
+            if (drawGraphics != null)
+            {
+                drawGraphics.FillPath(aBrush, gpath);
+            }
+        }
+
+        /// <summary>
+        ///     Outline a path on the current target.
+        /// </summary>
+        private void Export(Pen aPen, GraphicsPath gpath)
+        {
+            if (drawGraphics != null)
+            {
+                drawGraphics.DrawPath(aPen, gpath);
+            }
         }
 
         /// <summary>
@@ -1218,6 +1391,85 @@ namespace CADImport
             finally
             {
                 CADConst.DisposeObject(gpath);
+            }
+        }
+
+        /// <summary>
+        ///     Drawing a polyline; closed ones are drawn as polygons.
+        /// </summary>
+        public override void DrawPolyline(Point[] points, bool closed)
+        {
+            if (points == null || points.Length == 0 || drawGraphics == null)
+            {
+                return;
+            }
+            // A single point has no segment to draw, so it is drawn as a pixel.
+            if (points.Length == 1)
+            {
+                DrawPixel(points[0]);
+                return;
+            }
+            try
+            {
+                if (closed && points.Length > 2)
+                {
+                    drawGraphics.DrawPolygon(drawPen, points);
+                }
+                else
+                {
+                    drawGraphics.DrawLines(drawPen, points);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        ///     Drawing a filled polygon in the current color.
+        /// </summary>
+        public override void FillPolyline(Point[] points)
+        {
+            if (points == null || points.Length == 0 || drawGraphics == null)
+            {
+                return;
+            }
+            DynamicArray<Point> intPoints = new DynamicArray<Point>(points.Length);
+            intPoints.AddRange(points);
+            FillPolygon(drawPen, pointBrush, intPoints, new int[] { points.Length }, true);
+        }
+
+        /// <summary>
+        ///     Drawing an image into the parallelogram given by its upper-left, upper-right and
+        ///     lower-left corners; with transparent set, transparentColor is not drawn.
+        /// </summary>
+        public override void DrawImage(Image image, Point[] points, bool transparent, Color transparentColor)
+        {
+            if (image == null || points == null || points.Length < 3 || drawGraphics == null)
+            {
+                return;
+            }
+            ImageAttributes attributes = null;
+            try
+            {
+                if (transparent)
+                {
+                    attributes = new ImageAttributes();
+                    attributes.SetColorKey(transparentColor, transparentColor);
+                    drawGraphics.DrawImage(image, new Point[] { points[0], points[1], points[2] },
+                        new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel, attributes);
+                }
+                else
+                {
+                    drawGraphics.DrawImage(image, new Point[] { points[0], points[1], points[2] });
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                CADConst.DisposeObject(attributes);
             }
         }
 

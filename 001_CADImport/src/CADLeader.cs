@@ -74,7 +74,7 @@ namespace CADImport
             }
         }
 
-        public override void MakeMarkers(CADCollection<Marker> collectMarker)
+        internal override void AddMarkers(CADCollection<Marker> collectMarker)
         {
             if (CADImage.fsp())
                 return;
@@ -107,7 +107,7 @@ namespace CADImport
             }
             else
             {
-                base.MakeMarkers(collectMarker);
+                base.AddMarkers(collectMarker);
             }
         }
 
@@ -142,11 +142,11 @@ namespace CADImport
         {
             get
             {
-                return FVisibility;
+                return visibility;
             }
             set
             {
-                FVisibility = value;
+                visibility = value;
                 if (FInsert != null)
                 {
                     FInsert.Visibility = (value);
@@ -204,7 +204,7 @@ namespace CADImport
             }
             set
             {
-                FColor = value;
+                color = value;
                 // The arrow insert takes the same color as the leader.
                 FInsert.Color = value;
             }
@@ -222,12 +222,12 @@ namespace CADImport
 
             if (FArrowSize == 0)
             {
-                FArrowSize = (float)aCADConverter.headVars.DimProps.Asz;
+                FArrowSize = (float)aCADConverter.headVars.dimStyle.Asz;
             }
 
             if (FArrowScale == 0)
             {
-                FArrowScale = (float)aCADConverter.headVars.DimProps.Scale;
+                FArrowScale = (float)aCADConverter.headVars.dimStyle.Scale;
             }
 
             // The arrow is hidden when it would cover more than half of the first segment; e.g.
@@ -250,9 +250,11 @@ namespace CADImport
                             // the insert color.
                             CADSolid SolidTmp = new CADSolid();
                             aCADConverter.OnCreate(SolidTmp);
-                            SolidTmp.FPoint1 = new DPoint(-1, +1.0 / 6, 0.0);
-                            SolidTmp.FExtrusion = new DPoint(0, 0, 0);
-                            SolidTmp.Point2 = SolidTmp.FPoint1;
+                            SolidTmp.Point1 = new DPoint(-1, +1.0 / 6, 0.0);
+                            // Unextruded: (0,0,1) is the normal Loaded leaves alone; a zero vector would be
+                            // unitized to NaN.
+                            SolidTmp.Extrusion = new DPoint(0, 0, 1);
+                            SolidTmp.Point2 = SolidTmp.Point1;
                             SolidTmp.Point3 = new DPoint(-1, -1.0 / 6, 0);
                             SolidTmp.Color = CADConst.clByBlock;
                             SolidTmp.LineWeight = -2;
@@ -287,12 +289,12 @@ namespace CADImport
             FInsert.Color = Color;
             FInsert.Point = FBegin;
             aCADConverter.Loads(FInsert);
-            FDataBound.Union(FInsert.bounds);
+            ard.Union(FInsert.bounds);
         }
 
-        internal override void ProcessEntities2(CADConverter acConverter, CADEntityProc str, CADEntityProc end)
+        internal override void Traverse(CADConverter acConverter, CADEntityProc str, CADEntityProc end)
         {
-            base.ProcessEntities(acConverter, str, end);
+            base.Traverse(acConverter, str, end);
             if (Visibility && FInsert.Visibility)
             {
                 // AutoInsert is set for the arrow only and restored afterwards.

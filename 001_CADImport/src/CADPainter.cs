@@ -583,9 +583,9 @@ namespace CADImport
 					// The first point of a run is added without merging, so every run starts with
 					// its own start point even if it matches the previous run's end.
 					if (pointsInArray == 0)
-						if (AddPointAt(altPoint.x * coefH, altPoint.y * coefH, M, false))
+						if (AddPointAt(altPoint.X * coefH, altPoint.Y * coefH, M, false))
 							pointsInArray++;
-					if (AddPointAt(ACADPoint.x * coefH, ACADPoint.y * coefH, M, true))
+					if (AddPointAt(ACADPoint.X * coefH, ACADPoint.Y * coefH, M, true))
 						pointsInArray++;
 					altPoint = ACADPoint;
 				}
@@ -652,10 +652,10 @@ namespace CADImport
 			// centre is the midpoint. The caller only gets here when bulge is not 0, so 1 / bulge
 			// does not divide by zero.
 			bt = (1 / a.bulge - a.bulge) / 2;
-			n = (a.x + e.x - bt * (a.y - e.y)) / 2;
-			p = (a.y + e.y + bt * (a.x - e.x)) / 2;
-			r = e.x;
-			t = e.y;
+			n = (a.X + e.X - bt * (a.Y - e.Y)) / 2;
+			p = (a.Y + e.Y + bt * (a.X - e.X)) / 2;
+			r = e.X;
+			t = e.Y;
 
 			// Each step rotates the previous point (r, t) about the centre, starting from the last
 			// vertex e. After 47 steps x and y lie on the arc end.
@@ -675,8 +675,8 @@ namespace CADImport
 				t = y;
 			}
 			// The end of the arc becomes the start of the next stroke segment.
-			i.x = x;
-			i.y = y;
+			i.X = x;
+			i.Y = y;
 
 			return dt;
 		}
@@ -831,7 +831,7 @@ namespace CADImport
 		{
 			// Licensed runs draw no overlay. Rects whose width plus height is under 60 are
 			// skipped.
-			if (Protection.licenseState > 0) return;
+			if (Protection.RegistrationState > 0) return;
 			if ((a.Width) + (a.Height) < 60) return;
 
 			RectangleF regFillRect = (RectangleF)a;
@@ -849,7 +849,7 @@ namespace CADImport
 
 		protected void DrawTrialText(RectangleF a, Single e)
 		{
-			if (Protection.licenseState > 0) return;
+			if (Protection.RegistrationState > 0) return;
 
 			double EMW = 100;
 			double EMF = a.Width;
@@ -1309,12 +1309,12 @@ namespace CADImport
 		/// Overloaded method for operations optimization.
 		/// </summary>
 
-		protected void DrawPointList(List<DPoint> a, CADTypePoints e)
+		internal void DrawPointList(List<DPoint> a, CADTypePoints e)
 		{
 			AddPointsByType<DPoint>(a, delegate(DPoint p,ref DPoint value) { value = p; }, e, true);
 		}
 
-		protected void DrawPointList(List<CAD2DPoint> a, CADTypePoints e)
+		internal void DrawPointList(List<CAD2DPoint> a, CADTypePoints e)
 		{
 			AddPointsByType<CAD2DPoint>(a, delegate(CAD2DPoint p,ref DPoint value) { value.X = p.X; value.Y = p.Y; }, e, true);
 		}
@@ -1563,7 +1563,7 @@ namespace CADImport
 					DrawImage(curImage);
 					return;
 				}
-				this.DrawPointList(curImage.atu, CADTypePoints.Dotted);
+				this.DrawPointList(curImage.PolyPoints, CADTypePoints.Dotted);
 				Object restore = BeginClip(this.VertexArray);
 				DrawImage(curImage);
 				EndClip(restore);
@@ -1777,7 +1777,7 @@ namespace CADImport
 						}
 
 
-						if ((ACADPolyPolygon as CADCurvePolygon).FlagValue)
+						if ((ACADPolyPolygon as CADCurvePolygon).isClosed)
 						{
 							this.DrawPolyPolyLine(Extract[1] as T[], Extract[2] as int[], true);
 						}
@@ -1787,8 +1787,10 @@ namespace CADImport
 				{
 					this.DrawSolidPoints(ACADHatch.ParsedLines);
 
-					if (ACADHatch.FlagValue)
+					if (ACADHatch.isClosed)
 					{
+						// The hatch branch has no prepared data yet, so the outline is built from the boundaries here.
+						Extract = PrepareHatchData(ACADPolyPolygon.Boundaries);
 						this.DrawPolyPolyLine(Extract[1] as T[], Extract[2] as int[], true);
 					}
 				}
@@ -1951,7 +1953,7 @@ namespace CADImport
 				}
 				else
 				{
-					this.DrawPointSet(polyBase.atu, polyBase.DottedSingPoints,
+					this.DrawPointSet(polyBase.PolyPoints, polyBase.DottedSingPoints,
 						polyBase.Closed, polyBase.Lines, polyBase.LineTypeScale);
 
 

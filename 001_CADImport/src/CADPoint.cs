@@ -178,8 +178,8 @@ namespace CADImport {
 		/// </summary>
 		public override void Loaded(CADConverter AConverter) {
 			base.Loaded(AConverter);
-			if (asz == null) {
-				asz = AConverter.LayerByName("0");
+			if (Layer == null) {
+				Layer = AConverter.LayerByName("0");
 			}
 			byte mode = 0;
 			double size = 0;
@@ -233,12 +233,12 @@ namespace CADImport {
 		/// Only the insertion point is reported, whatever shape is drawn.
 		/// </summary>
 		public override bool GetBoxPoints(FPointProc Proc, bool Full) {
-			Proc.Invoke(aus);
+			Proc.Invoke(VertexPoint);
 			return true;
 		}
 
-		public override bool ChangeEntity(DPoint[] pts, CADConverter conv) {
-			aus = pts[0];
+		internal override bool LoadFromPoints(DPoint[] pts, CADConverter conv) {
+			VertexPoint = pts[0];
 			conv.Loads(this);
 			return true;
 		}
@@ -258,7 +258,7 @@ namespace CADImport {
 		/// <summary>
 		/// Nothing is drawn while loading.
 		/// </summary>
-		internal override void ProcessEntityWithPointMode(CADConverter converter, CADEntityProc convProc, CADEntityProc proc) {
+		internal override void Traverse(CADConverter converter, CADEntityProc convProc, CADEntityProc proc) {
 			int pointDisplayMode;
 			if (converter.isLoading) {
 				return;
@@ -274,10 +274,10 @@ namespace CADImport {
 					converter.headVars.PointDisplayMode = pointDisplayMode;
 				}
 			}
-			base.asw(converter, convProc, proc);
+			base.Traverse(converter, convProc, proc);
 		}
 
-		public override void MakeMarkers(CADCollection<Marker> collectMarker) {
+		internal override void AddMarkers(CADCollection<Marker> collectMarker) {
 			if (CADImage.fsp())
 				return;
 

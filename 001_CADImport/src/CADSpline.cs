@@ -164,7 +164,7 @@ namespace CADImport
         /// pts must hold at least as many entries as the active point set, indexed by marker
         /// number; extra entries are ignored.
         /// </summary>
-        public override bool ChangeEntity(DPoint[] pts, CADConverter conv)
+        internal override bool LoadFromPoints(DPoint[] pts, CADConverter conv)
         {
             int NumberOfPoint;
             if (IsByAngles)
@@ -193,7 +193,7 @@ namespace CADImport
         /// Markers use index i into the active set, matching the index ChangeEntity(pts) writes
         /// back to.
         /// </summary>
-        public override void MakeMarkers(CADCollection<Professional.Marker> collectMarker)
+        internal override void AddMarkers(CADCollection<Professional.Marker> collectMarker)
         {
             if (CADImage.fsp()) return;
 
@@ -357,7 +357,7 @@ namespace CADImport
             // Old polyline points are cleared first, because both builders append to the
             // collection.
             CADConst.DeletePolyPoints(PolyPoints);
-            PointExtrusion = new DPoint(0, 0, 1);
+            Extrusion = new DPoint(0, 0, 1);
             if (IsByAngles)
             {
                 BuildFitCurve(AConverter.NumberOfPartsInSpline);
@@ -408,7 +408,7 @@ namespace CADImport
         /// </summary>
         private bool IsRational
         {
-            get { return (FFlags & 0x04) != 0; }
+            get { return (Flags & 0x04) != 0; }
         }
 
         /// <summary>
@@ -678,19 +678,19 @@ namespace CADImport
                 {
                     int u = l;
                     double S = Derivative(j, u, ByZ) / DeltaTimeByFit(j, h);
-                    DPoint m = Points[(j * ByZ + l)];
+                    DPoint m = PolyPoints[(j * ByZ + l)];
                     m[i] = DeltaParameter(j, i) * Math.Pow(1 - S, 2) * (1 + 2 * S) +
                      DeltaParameter(j + 1, i) * Math.Pow(S, 2) * (3 - 2 * S) +
                      alpha[j] * DeltaTimeByFit(j, h) * S * Math.Pow(1 - S, 2) -
                      alpha[j + 1] * DeltaTimeByFit(j, h) * Math.Pow(S, 2) * (1 - S);
-                    Points[(j * ByZ + l)] = m;
+                    PolyPoints[(j * ByZ + l)] = m;
                 }
             }
             // The last output point is set exactly to the last fit point so rounding cannot leave
             // a gap.
-            DPoint mm = Points[outi - 1];
+            DPoint mm = PolyPoints[outi - 1];
             mm[i] = DeltaParameter(n - 1, i);
-            Points[outi - 1] = mm;
+            PolyPoints[outi - 1] = mm;
             alpha = new double[n + 1];
             bet = new double[n + 1];
             g = new double[n + 1];
@@ -738,7 +738,7 @@ namespace CADImport
             while (ByZ <= n)
             {
                 V = DPoint.Empty;
-                Points.Add(V); ByZ++;
+                PolyPoints.Add(V); ByZ++;
             }
 
             // Each pass fills one coordinate: X, Y, then Z.
@@ -787,7 +787,7 @@ namespace CADImport
                 {
                     CADConst.DeletePolyPoints(DottedSingPoints);
                 }
-                Lines.Curve(Points, DottedSingPoints, Closed);
+                Lines.Curve(PolyPoints, DottedSingPoints, Closed);
             }
         }
         private DPoint GetControls(int Pos)
@@ -892,18 +892,18 @@ namespace CADImport
 
                     // The first and last control points are added exactly so the curve is clamped
                     // to its ends.
-                    Points.Add(Controls[0]);
+                    PolyPoints.Add(Controls[0]);
                     for (int j = 3; j < NumberOfControls; j++)
                     {
                         k = (float)Knots[j];
                         t = i * Math.Abs(Knots[j + 1] - Knots[j]);
                         while (k < Knots[j + 1])
                         {
-                            Points.Add(EvaluateCurvePoint(j, k));
+                            PolyPoints.Add(EvaluateCurvePoint(j, k));
                             k = k + t;
                         }
                     }
-                    Points.Add(Controls[NumberOfControls - 1]);
+                    PolyPoints.Add(Controls[NumberOfControls - 1]);
                     return;
                 }
                 SampleKnotCurve(NumberOfPartInSpline);
@@ -913,15 +913,15 @@ namespace CADImport
                 // Without knots the control polygon itself is used as the polyline.
                 for (int j = 0; j < FControls.Count; j++)
                 {
-                    Points.Add(FControls[j]);
+                    PolyPoints.Add(FControls[j]);
                 }
                 RebuildPolyline();
             }
         }
 
-        internal override void ProcessEntities(CADConverter AConverter, CADEntityProc e, CADEntityProc d)
+        internal override void Traverse(CADConverter AConverter, CADEntityProc e, CADEntityProc d)
         {
-            base.ProcessEntity2(AConverter, e, d);
+            base.Traverse(AConverter, e, d);
         }
         #endregion
     }

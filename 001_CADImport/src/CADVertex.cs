@@ -23,6 +23,8 @@ namespace CADImport
         private int FPolyFaceVertexIndex3;
         private int FPolyFaceVertexIndex4;
         internal DPoint vertexPoint;
+        // The name the 002 readers and editors use for vertexPoint.
+        internal ref DPoint point { get { return ref vertexPoint; } }
 
 
 

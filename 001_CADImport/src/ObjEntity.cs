@@ -16,7 +16,7 @@ namespace CADImport
         /// <summary>
         /// Developed CAD entity.
         /// </summary>
-        internal CADEntity dev;
+        internal CADEntity dvm;
 
         /// <summary>
         /// Creates a view over a new, detached entity; the other constructor wraps an entity
@@ -24,12 +24,12 @@ namespace CADImport
         /// </summary>
         public ObjEntity()
         {
-            dev = new CADEntity();
+            dvm = new CADEntity();
         }
 
         internal ObjEntity(CADEntity entity)
         {
-            dev = entity;
+            dvm = entity;
         }
         #region Common
         /// <summary>
@@ -52,7 +52,7 @@ namespace CADImport
         [CategoryAttribute("ReadOnly property")]
         public virtual string Name
         {
-            get { return CADImportFace.SetName(dev); }
+            get { return CADImportFace.SetName(dvm); }
             set { }
         }
         [DescriptionAttribute("Gets or sets a color of the entity.")]
@@ -63,19 +63,19 @@ namespace CADImport
             // and no colour becomes the painter's default, so the grid never shows a marker value.
             get
             {
-                Color col = dev.Color;
+                Color col = dvm.Color;
                 if (col == CADConst.clByLayer)
-                    col = dev.Layer.Color;
+                    col = dvm.Layer.Color;
                 if (col == CADConst.clNone)
                     col = Color.FromArgb(cadImage.Painter.Settings.DefaultColor);
                 return col;
             }
             set
             {
-                dev.Color = value;
+                dvm.Color = value;
                 // Every write to the entity is followed by Loads so the drawing recomputes and
                 // redraws it; skipping it leaves the old picture on screen.
-                cadImage.adu.Loads(dev);
+                cadImage.adu.Loads(dvm);
             }
         }
         [CategoryAttribute("Property")]
@@ -86,7 +86,7 @@ namespace CADImport
             // "ByValue".
             get
             {
-                Color col = dev.Color;
+                Color col = dvm.Color;
                 if (col == CADConst.clByLayer)
                     return ColorTypeNames[1];
                 if (col == CADConst.clByBlock)
@@ -98,16 +98,16 @@ namespace CADImport
             set
             {
                 if (value == ColorTypeNames[1])
-                    dev.Color = CADConst.clByLayer;
+                    dvm.Color = CADConst.clByLayer;
                 if (value == ColorTypeNames[2])
-                    dev.Color = CADConst.clByBlock;
+                    dvm.Color = CADConst.clByBlock;
                 if (value == ColorTypeNames[3])
-                    dev.Color = CADConst.clNone;
+                    dvm.Color = CADConst.clNone;
                 // Switching to "ByValue" stores the resolved colour from the Color getter, so an
                 // entity that was by layer keeps the layer's current colour as a fixed value.
                 if (value == ColorTypeNames[0])
-                    dev.Color = Color;
-                cadImage.adu.Loads(dev);
+                    dvm.Color = Color;
+                cadImage.adu.Loads(dvm);
                 // Refreshes the grid because changing the type also changes what Color displays.
                 if (propGrid != null)
                     propGrid.Refresh();
@@ -117,28 +117,28 @@ namespace CADImport
         [CategoryAttribute("Property")]
         public virtual double Left
         {
-            get { return dev.Box.TopLeft.X; }
+            get { return dvm.Box.TopLeft.X; }
             set { }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's highest point.")]
         [CategoryAttribute("Property")]
         public virtual double Top
         {
-            get { return dev.Box.TopLeft.Y; }
+            get { return dvm.Box.TopLeft.Y; }
             set { }
         }
         [DescriptionAttribute("Gets the X coordinate of the entity's right-most point.")]
         [CategoryAttribute("Property")]
         public virtual double Right
         {
-            get { return dev.Box.BottomRight.X; }
+            get { return dvm.Box.BottomRight.X; }
             set { }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's lowest point.")]
         [CategoryAttribute("Property")]
         public virtual double Bottom
         {
-            get { return dev.Box.BottomRight.Y; }
+            get { return dvm.Box.BottomRight.Y; }
             set { }
         }
         [BrowsableAttribute(false)]
@@ -157,7 +157,7 @@ namespace CADImport
         [CategoryAttribute("ReadOnly property")]
         public System.UInt64 Handle
         {
-            get { return dev.Handle; }
+            get { return dvm.Handle; }
             set { }
         }
 
@@ -174,7 +174,7 @@ namespace CADImport
         {
             get
             {
-                string s = dev.Layer.Name;
+                string s = dvm.Layer.Name;
                 // A layer name not in the list is shown as the first entry rather than the real
                 // name.
                 if (Array.BinarySearch(LayerNames, s) >= 0)
@@ -187,8 +187,8 @@ namespace CADImport
                 // Unknown layer names are ignored and the entity is left unchanged.
                 if (lay == null)
                     return;
-                dev.Layer = lay;
-                cadImage.adu.Loads(dev);
+                dvm.Layer = lay;
+                cadImage.adu.Loads(dvm);
                 if (propGrid != null)
                     propGrid.Refresh();
             }
@@ -235,7 +235,7 @@ namespace CADImport
         {
             get
             {
-                double t = dev.LineWeight;
+                double t = dvm.LineWeight;
 
                 // Negative weights are codes, not sizes: -1 by layer, -2 by block, -3 default.
                 if (t == -1)
@@ -268,8 +268,8 @@ namespace CADImport
                 catch
                 {
                 }
-                dev.LineWeight = t;
-                cadImage.adu.Loads(dev);
+                dvm.LineWeight = t;
+                cadImage.adu.Loads(dvm);
             }
         }
         #endregion

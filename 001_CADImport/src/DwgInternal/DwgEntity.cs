@@ -1,6 +1,7 @@
 using System;
 
 using CADImport;
+using CadImport.Core;
 
 namespace CADImport.DwgInternal
 {
@@ -13,7 +14,7 @@ namespace CADImport.DwgInternal
 		/// <summary>
 		/// цвет
 		/// </summary>
-        protected CADColor color = CADColor.ByLayer();
+        protected CADColor color = CADColor.GetByLayer();
 		private byte grpflag;
 		private ulong num_presistent;
 		internal ulong LinetypeHandle;

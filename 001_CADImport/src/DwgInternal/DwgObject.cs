@@ -16,6 +16,15 @@ namespace CADImport.DwgInternal
 		private CADEntity ent;
 
 		/// <summary>
+		/// The cadimport object this dwg object is read into.
+		/// </summary>
+		internal CADEntity Entity
+		{
+			get { return ent; }
+			set { ent = value; }
+		}
+
+		/// <summary>
 		/// Handle and position data for one object read from the drawing file.
 		/// </summary>
 		internal ulong Handle;

@@ -1,5 +1,6 @@
 using System;
 using CADImport;
+using CadImport.Core;
 using CADImport.Sorting;
 
 namespace CADImport.DwgInternal

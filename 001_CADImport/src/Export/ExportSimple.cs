@@ -22,7 +22,7 @@ public abstract class ExportSimple<U> : CADExport where U : ExportSettings
 
 	/// <summary>
 	/// A presenter exists only when there is an image. The watermark block is built only while
-	/// licenseState is zero or below.
+	/// Protection.RegistrationState is zero or below.
 	/// </summary>
 	public ExportSimple(CADImage img)
 		: base(img)
@@ -30,7 +30,7 @@ public abstract class ExportSimple<U> : CADExport where U : ExportSettings
 		if (cadImage != null)
 		{
 			CreatePresenter();
-			if (Protection.licenseState <= 0)
+			if (Protection.RegistrationState <= 0)
 			{
 				TrialBlock = new CADBlock();
 				TrialBlock.Name = "defender";
@@ -186,7 +186,7 @@ public abstract class ExportSimple<U> : CADExport where U : ExportSettings
 		// is not in the list.
 		if (index < 0)
 		{
-			index = cadImage.Layouts.IndexOf(layout);
+			index = cadImage.Layouts.Entities.IndexOf(layout);
 		}
 		cadImage.CurrentLayout = layout;
 		Presenter.BeforeLayoutExport(index);

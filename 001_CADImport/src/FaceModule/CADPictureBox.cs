@@ -48,6 +48,16 @@ namespace CADImport.FaceModule
     }
 
     /// <summary>
+    /// Editing in this box keeps moves horizontal or vertical while set.
+    /// </summary>
+    public bool Ortho { get; set; }
+
+    /// <summary>
+    /// The drawing grid that CADImage.Draw shows and snaps to while it is active.
+    /// </summary>
+    public Grid Grid { get; } = new Grid();
+
+    /// <summary>
     /// The reported border is a fixed 2 by 2 whenever any border style is set. The setter ignores
     /// the value.
     /// </summary>

@@ -70,6 +70,29 @@ namespace Metafiles
 			}				
 		}
 
+		/// <summary>
+		/// Paint handler of the file constructor: shows the picture recorded so far at the form
+		/// origin, unscaled.
+		/// </summary>
+		private void ImportToFile(object sender, System.Windows.Forms.PaintEventArgs e)
+		{
+			DrawRecorded(e.Graphics);
+		}
+
+		/// <summary>
+		/// Paint handler of the memory-stream constructor, drawing like ImportToFile.
+		/// </summary>
+		private void ImportToMemory(object sender, System.Windows.Forms.PaintEventArgs e)
+		{
+			DrawRecorded(e.Graphics);
+		}
+
+		private void DrawRecorded(Graphics target)
+		{
+			if (metafile != null)
+				target.DrawImage(metafile, 0, 0);
+		}
+
 		private static Metafile MapMetafile = null;
 		private static float MapDpi = 0;
 		private static int MapSize = 0;

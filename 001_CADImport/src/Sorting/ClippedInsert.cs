@@ -6,6 +6,8 @@ namespace CADImport.Sorting {
 	/// </summary>
 	internal class ClippedInsert : CADInsert {
 		internal DRect clipRect;
+		// The name the painter (DrawInsertOrDimension) reads the clip rectangle by.
+		internal DRect ClipBox { get { return this.clipRect; } }
 
 		public ClippedInsert() {
 			this.clipRect = DRect.BadRect;

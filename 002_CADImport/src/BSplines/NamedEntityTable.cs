@@ -20,6 +20,37 @@ namespace BSplines
         {
         }
 
+        /// <summary>
+        /// Indexes the entity under its upper-cased name, the key the lookups by name use; an
+        /// entry of the same name is replaced, and an entity without a name is not indexed.
+        /// </summary>
+        public void AddEntity(CADEntity entity)
+        {
+            if (entity.EntName != null)
+            {
+                this[entity.EntName.ToUpper()] = entity;
+            }
+        }
+
+        /// <summary>
+        /// The entity of that name, or null where the table has none.
+        /// </summary>
+        public new CADEntity this[string name]
+        {
+            get
+            {
+                CADEntity entity;
+                this.TryGetValue(name, out entity);
+                return entity;
+            }
+            set { base[name] = value; }
+        }
+
+        internal void cdu(CADEntity entity)
+        {
+            this.AddEntity(entity);
+        }
+
         #region IDisposable Members
 
         public void Dispose()

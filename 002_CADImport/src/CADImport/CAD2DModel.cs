@@ -212,7 +212,7 @@ namespace CADImport
                 // processing.
                 try
                 {
-                    DrawEvent(Sender, EventArgs.Empty);
+                    DrawEvent(Sender);
                 }
                 catch
                 {
@@ -736,7 +736,7 @@ namespace CADImport
                 SGLines dstLines = null;
                 if (LineType != null)
                 {
-                    dstLines = LineType.SGLines;
+                    dstLines = LineType.Lines;
                 }
                 else if (layer != null)
                 {

@@ -82,7 +82,7 @@ namespace CADImport
 			return 0.0;
 		}
 		/// <summary> Gets the calculated point with the given index </summary>
-		internal override CAD2DPoint GetVertex(int index)
+		internal override CAD2DPoint GetPoint(int index)
 		{
 			// Returns the default point only when no points exist; an index out of range on a
 			// non-empty list still throws.

@@ -383,7 +383,7 @@ namespace CADImport
          if (DPoint.Extruded(ellipse.Extrusion))
             {
             CADExtrusion.DoPreExtrusion(ref ellipse.radiusPoint, ellipse.Extrusion);
-            CADExtrusion.DoPreExtrusion(ref ellipse.StartPoint, ellipse.Extrusion);
+            CADExtrusion.DoPreExtrusion(ref ((CADPenLine)ellipse).StartPoint, ellipse.Extrusion);
             CADExtrusion.DoPreExtrusion(ref arcStart, ellipse.Extrusion);
             CADExtrusion.DoPreExtrusion(ref arcEnd, ellipse.Extrusion);
             }
@@ -865,7 +865,7 @@ namespace CADImport
          base.Loaded(AConverter);
          }
 
-      internal override void IterateChildren(CADConverter cadConverter, CADEntityProc proc1, CADEntityProc proc2)
+      public override void Iterate(CADConverter cadConverter, CADEntityProc proc1, CADEntityProc proc2)
          {
          if (cadConverter.isBusy)
             return;

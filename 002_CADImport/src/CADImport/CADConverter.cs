@@ -116,6 +116,17 @@ namespace CADImport
 
 		internal HeadVarStruct headerVars;
 
+		// Names the 001 callers (CADLeader, CADPoint, CADXRef, the painters) and GBRImage use for
+		// the members here.
+		internal HeadVarStruct headVars { get { return headerVars; } }
+		internal HeadVarStruct bbi { get { return headerVars; } }
+		internal CADSection blocksSection { get { return blockSection; } }
+		internal bool isLoading { get { return isBusy; } set { isBusy = value; } }
+		internal bool bbf { get { return isBusy; } }
+		internal bool IsModelSpace { get { return !PaperSpace; } }
+		internal CADConverter CADSettings { get { return this; } }
+		internal static int DefaultCodePage { get { return currentCodePage; } }
+
 		private CADVPort m_vPortActive;
 
 		private CADTable m_vPort;

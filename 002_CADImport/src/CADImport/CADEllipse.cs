@@ -33,7 +33,7 @@ namespace CADImport
         /// Rebuilds the ellipse from three picked points: p[0] is the center, and p[1] and p[2] are
         /// ends of the two axes. The longer of the two becomes the major axis.
         /// </summary>
-        internal override bool UpdateFromPoints( DPoint[] p, CADConverter converter )
+        internal override bool LoadFromPoints( DPoint[] p, CADConverter converter )
         {
             this.Point = p[0];
             double distance = DPoint.Distance( p[1], p[0] );
@@ -64,9 +64,9 @@ namespace CADImport
                 // the p[1] case. The angles are shifted by 270 and then wrapped into roughly
                 // [-180, 180] by subtracting the nearest multiple of 360.
                 this.StartAngle = this.StartAngle + 270;
-                this.arq = this.arq + 270;
-                this.StartAngle = this.ars - System.Math.Round( this.ars / 360 ) * 360;
-                this.arq = this.arq - System.Math.Round( this.arq / 360 ) * 360;
+                this.EndAngleRaw = this.EndAngleRaw + 270;
+                this.StartAngle = this.StartAngleRaw - System.Math.Round( this.StartAngleRaw / 360 ) * 360;
+                this.EndAngleRaw = this.EndAngleRaw - System.Math.Round( this.EndAngleRaw / 360 ) * 360;
                 dPoint = p[2];
             }
             this.RadPt = dPoint - p[0];
@@ -92,7 +92,7 @@ namespace CADImport
         /// direction plus 90 degrees, length Radius * Ratio), and one more point for each axis
         /// derived through DPoint.Minor. Each marker gets its own index from 0 to 4.
         /// </summary>
-        internal override void CollectMarkers( CADCollection<CADImport.Professional.Marker> markers )
+        internal override void AddMarkers( CADCollection<CADImport.Professional.Marker> markers )
         {
             if ( CADImage.hft() )
             {
@@ -120,10 +120,10 @@ namespace CADImport
                 CADConst.ccv( ref dPoint3, this.Extrusion );
             }
             markers.Add( new CADImport.Professional.Marker( this, 1, 0, point ) );
-            markers.Add( new CADImport.Professional.Marker( this, '\u0029', 1, dPoint ) );
-            markers.Add( new CADImport.Professional.Marker( this, '*', 2, dPoint1 ) );
-            markers.Add( new CADImport.Professional.Marker( this, '+', 3, dPoint2 ) );
-            markers.Add( new CADImport.Professional.Marker( this, ',', 4, dPoint3 ) );
+            markers.Add( new CADImport.Professional.Marker( this, 41, 1, dPoint ) );
+            markers.Add( new CADImport.Professional.Marker( this, 42, 2, dPoint1 ) );
+            markers.Add( new CADImport.Professional.Marker( this, 43, 3, dPoint2 ) );
+            markers.Add( new CADImport.Professional.Marker( this, 44, 4, dPoint3 ) );
         }
 
         #endregion
@@ -205,7 +205,7 @@ namespace CADImport
             if ( this.extrusionPending && DPoint.Extruded( this.Extrusion ) )
             {
                 this.extrusionPending = false;
-                CADExtrusion.DoPreExtrusion( ref this.StartPoint, this.Extrusion );
+                CADExtrusion.DoPreExtrusion( ref ( ( CADPenLine )this ).StartPoint, this.Extrusion );
                 CADExtrusion.DoPreExtrusion( ref this.radiusPoint, this.Extrusion );
             }
             // Radius is the in-plane length of the major axis and angle is its direction in
@@ -224,10 +224,10 @@ namespace CADImport
             base.RefreshGeometry();
             // For a sweep that runs past 360, the parameter range is rebuilt from the angles and
             // capped at one full turn.
-            if ( this.arq > this.ars && this.arq >= 360 )
+            if ( this.EndAngleRaw > this.StartAngleRaw && this.EndAngleRaw >= 360 )
             {
-                this.arl = this.ars;
-                this.arm = this.arq;
+                this.arl = this.StartAngleRaw;
+                this.arm = this.EndAngleRaw;
                 if ( this.arm > this.arl + 360 )
                 {
                     this.arm = this.arl + 360;

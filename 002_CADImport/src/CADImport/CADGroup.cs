@@ -22,6 +22,16 @@ namespace CADImport
 
 		internal CADViewPort MainViewPort;
 
+		// The names the 001 CADBlock and CADLeader use for the four fields above; each refers to the
+		// same field.
+		internal ref CADEntityCollection FEntityCollection => ref this.EntityList;
+
+		internal ref DRect FDataBound => ref this.BoundingBox;
+
+		internal ref int FVPMax => ref this.ViewPortCounter;
+
+		internal ref CADViewPort FVPMaxPort => ref this.MainViewPort;
+
 		public override void AssignEntity(CADEntity source)
 		{
 			base.AssignEntity(source);
@@ -144,14 +154,14 @@ namespace CADImport
 		public override void Loaded(CADConverter AConverter)
 		{
 			base.Loaded(AConverter);
-			this.RecalculateBox();
+			this.UpdateBounds();
 		}
 
 		/// <summary>
 		/// Starts from the invalid rectangle and unions only visible children, so a group with no
 		/// visible children keeps BadRect.
 		/// </summary>
-		internal virtual void RecalculateBox()
+		internal virtual void UpdateBounds()
 		{
 			this.BoundingBox = DRect.BadRect;
 			int count = this.Entities.Count;

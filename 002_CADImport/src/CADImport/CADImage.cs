@@ -23,6 +23,8 @@ namespace CADImport {
   using DXFExport = CADImport.Export.SimpleCADtoDXF.DXFExport;
 
   public class CADImage : IDisposable {
+    public const string constZeroStr = "0";
+    public const string constDefScaleStr = "100";
     DrawGraphicsMode graphicsOutMode = DrawGraphicsMode.GDIPlus;
     /// <summary>
     /// Order matters: the painter must exist before any setting that reads Painter.Settings. The
@@ -676,6 +678,54 @@ namespace CADImport {
     public CADConverter Converter {
       get { return converter; }
     }
+    // Other names the callers (Obj* editors, subclasses, the 001 painters) use for the members here.
+    internal CADConverter alm { get { return converter; } }
+    internal CADConverter adu { get { return converter; } }
+    internal CADConverter eez { get { return converter; } }
+    internal CADConverter mConv { get { return converter; } }
+    internal CADConverter DsgraphBuilder { get { return converter; } }
+    internal double aei { get { return mmToPixelRatio; } }
+    internal double m1_10mm_converter { get { return mmToPixelRatio; } }
+    internal ref DPoint aIOat { get { return ref viewPortPosition; } }
+    internal float aIOar { get { return viewAngle; } }
+    internal CADLayout wldSelected { get { return currentLayout; } }
+    internal CADLayout adv { get { return CurrentLayout; } }
+    internal DRect adw { get { return extentsRect; } }
+    internal DPoint adp { get { return drawingCenter; } }
+    internal DPoint cameraPoint { get { return drawingCenter; } }
+    internal bool ado { get { return isBusy; } }
+    internal bool eer { get { return isEnterpriseRequired; } set { isEnterpriseRequired = value; } }
+    internal FileInfo eft { get { return sourceFile; } set { sourceFile = value; } }
+    internal bool ChangeUpdateRegion { get { return hasPendingUpdate; } set { hasPendingUpdate = value; } }
+    internal CADImport.FaceModule.Grid LWGrid { get { return grid; } }
+    internal CADMatrix fso() { return GetLayoutMatrix(); }
+    internal Color fss(string s) { return ParseColor(s); }
+    internal CADMatrix egi() { return GetLayoutMatrix(); }
+    internal double efh { get { return maxX; } }
+    internal double efi { get { return minX; } }
+    internal double efj { get { return maxY; } }
+    internal double efk { get { return minY; } }
+    internal void DoZoomExtents(DRect rect, bool transform) { ApplyExtents(rect, transform); }
+    internal void egx(CADConverter conv) { LoadViewPort(conv); }
+    internal void egf() { ShowLicenseNotice(); }
+    // The loaders of the other formats (CGM, HPGL, GBR) under their own names for the steps of
+    // LoadFromStream: the Enterprise check and flag, the viewport, the notice, and the
+    // resolution / scale that UpdateExtents works with.
+    internal static bool ehb() { return IsEnterpriseLicense(); }
+    internal static bool SaveGarbage() { return IsEnterpriseLicense(); }
+    internal static bool IsSupportingOurPlatformPath() { return IsEnterpriseLicense(); }
+    internal bool IsForceSimpleReader { get { return isEnterpriseRequired; } set { isEnterpriseRequired = value; } }
+    internal bool UsedRegion_Changed { get { return isEnterpriseRequired; } set { isEnterpriseRequired = value; } }
+    internal void UpdateRegionList() { LoadViewPort(converter); }
+    internal void Initialize() { ShowLicenseNotice(); }
+    internal int DefaultDpi { get { return resolution; } set { resolution = value; } }
+    internal double GetScale() { return scaleFactor; }
+    // Editing and markers are off while the licence blocks operations (see IsOperationBlocked).
+    internal static bool fsp() { return IsOperationBlocked(); }
+    internal static bool hft() { return IsOperationBlocked(); }
+    internal static bool MarkersDisabled() { return IsOperationBlocked(); }
+    internal static bool GetMarkersProIsDisabled() { return IsOperationBlocked(); }
+    internal static bool SplashImage() { return IsOperationBlocked(); }
     public CADLayout CurrentLayout {
       get { return currentLayout; }
       // Setting null leaves PaperSpace and the extents unchanged.
@@ -1969,6 +2019,13 @@ namespace CADImport {
     internal virtual double GetDefaultScale() {
       return 1;
     }
+
+    // The drawing scale the painter applies to line weights (afd in the 001 painter); HPGL
+    // overrides it.
+    internal virtual double GetDrawScale() {
+      return GetDefaultScale();
+    }
+    internal double afd() { return GetDrawScale(); }
 
     /// <summary>
     /// An added xref image inherits this image's text and dimension visibility before it is

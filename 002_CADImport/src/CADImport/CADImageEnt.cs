@@ -22,6 +22,12 @@ namespace CADImport
 		private bool transparency;
 		private Color transparentColor;
 		private Bitmap cachedBitmap;
+		/// <summary>
+		/// Index of the corner grip being dragged (see LoadFromPoints); -1 when none.
+		/// </summary>
+		internal int api = -1;
+		// The base point under the name the grip code uses (the 001 copy's "first").
+		internal DPoint aqb { get { return this.Point; } set { this.Point = value; } }
 
 		public byte FlagsEx
 		{
@@ -195,7 +201,7 @@ namespace CADImport
 		/// and the image is moved and resized by its offset. Returns false only when the first two
 		/// points coincide.
 		/// </summary>
-		internal override bool MoveGrip(DPoint[] points, CADConverter converter)
+		internal override bool LoadFromPoints(DPoint[] points, CADConverter converter)
 		{
 			if (!CADConst.ccv(this.Point, this.Point3))
 			{
@@ -347,7 +353,7 @@ namespace CADImport
 			{
 				rect = new DRect(Point3.X, Point3.Y, Point.X, Point.Y);
 			}
-			// Four corner markers, indexed to match the grip numbers MoveGrip switches on.
+			// Four corner markers, indexed to match the grip numbers LoadFromPoints switches on.
 			markers.Add(new Marker(this, 10, 0, new DPoint(rect.left, rect.top, rect.ZMin)));
 			markers.Add(new Marker(this, 10, 1, new DPoint(rect.left + rect.Width, rect.top - rect.Height, rect.ZMin)));
 			markers.Add(new Marker(this, 10, 2, new DPoint(rect.left + rect.Width, rect.top, 0.0)));

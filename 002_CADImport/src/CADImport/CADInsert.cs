@@ -55,6 +55,23 @@ namespace CADImport
 
         internal double LineWeightValue;
 
+        // Names the 001 callers (CADLeader) and the Obj* editors use for the members here.
+        internal CADBlock blockRef { get { return this.BlockDefinition; } set { this.BlockDefinition = value; } }
+        internal CADBlock ayj { get { return this.Block; } set { this.Block = value; } }
+        internal ref DPoint scaleFactor { get { return ref this.ScaleFactor2; } }
+        internal DPoint ayk { get { return this.Scale; } set { this.Scale = value; } }
+        internal float rotationAngle { get { return this.RotationAngle; } set { this.RotationAngle = value; } }
+        internal float ayl { get { return this.Angle; } }
+        internal void azc(float angle) { this.SetAngle(angle); }
+        internal DPoint ayg { get { return this.Point; } set { this.Point = value; } }
+        internal DRect bounds { get { return this.ExtentRect; } set { this.ExtentRect = value; } }
+        internal void ProcessEntity2(CADConverter conv, CADEntityProc convProc, CADEntityProc finishProc) { this.Traverse(conv, convProc, finishProc); }
+
+        /// <summary>
+        /// Index of the grip being dragged (see LoadFromPoints); -1 when none.
+        /// </summary>
+        internal int api = -1;
+
         internal override bool IsInsert
         {
             get
@@ -667,7 +684,7 @@ namespace CADImport
             }
         }
 
-        internal override void AddMarkers2(CADCollection<Marker> markers)
+        internal override void AddMarkers(CADCollection<Marker> markers)
         {
             bool flag = this.EntType != EntityType.Insert;
             if (!flag)

@@ -588,6 +588,9 @@ namespace CADImport
 		internal CADImage FCADImage;
 		internal string name;
 		private string FPath;
+		// Names CADConverter.CreateInsertFromCADImage and the 001 painter use for the fields above.
+		internal CADImage xrefImage { get { return FCADImage; } set { FCADImage = value; } }
+		internal string xrefBlockName { get { return name; } set { name = value; } }
         /// <summary>
         /// Create a new instance of the CADXRef class
         /// </summary>
@@ -1206,7 +1209,7 @@ namespace CADImport
 					((CADLayer)Convertor.Layers[i]).IsFrozenByViewPort=false;
 		}
 
-		internal override void ProcessViewport(CADConverter Convertor, CADEntityProc Proc, CADEntityProc exProc)
+		internal override void Traverse(CADConverter Convertor, CADEntityProc Proc, CADEntityProc exProc)
 		{
 			CADIterate r;
 			// Viewports inside inserts and nested passes are not drawn.

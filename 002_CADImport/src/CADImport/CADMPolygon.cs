@@ -90,7 +90,7 @@ namespace CADImport
 			{
 				// Every contour point is moved by the polygon offset as it is copied, in both copy
 				// directions.
-				this.resultPoints.Add(this.currentCurve.PointAt(index) + this.offset);
+				this.resultPoints.Add((CAD2DPoint)((DPoint)this.currentCurve.GetPoint(index) + this.offset));
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace CADImport
 		{
 			for (int index = this.lastSegmentIndex; index >= 0; index--)
 			{
-				this.resultPoints.Add(this.currentCurve.PointAt(index) + this.offset);
+				this.resultPoints.Add((CAD2DPoint)((DPoint)this.currentCurve.GetPoint(index) + this.offset));
 			}
 		}
 	}

@@ -211,7 +211,7 @@ namespace CADImport
 		}
 
 		private void ReleaseObject(object obj) {
-			if (OleObject != null) {
+			if (OleObject != null && System.Runtime.InteropServices.Marshal.IsComObject(OleObject)) {
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(OleObject);
 			}
 			OleObject = null;

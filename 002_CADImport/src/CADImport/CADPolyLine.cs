@@ -225,13 +225,13 @@ namespace CADImport
                 {
                     DPoint point = ( ( CADVertex )this.Entities[i] ).Point;
                     CADExtrusion.DoExtrusion( ref point, this.Extrusion );
-                    markers.Add( new CADImport.Professional.Marker( this, '\n', i, point ) );
+                    markers.Add( new CADImport.Professional.Marker( this, 10, i, point ) );
                 }
                 return;
             }
             for ( int j = 0; j < num; j++ )
             {
-                markers.Add( new CADImport.Professional.Marker( this, '\n', j, ( ( CADVertex )this.Entities[j] ).Point ) );
+                markers.Add( new CADImport.Professional.Marker( this, 10, j, ( ( CADVertex )this.Entities[j] ).Point ) );
             }
         }
 
@@ -548,7 +548,7 @@ namespace CADImport
                 cADArc.EndAngle = CADConst.ccv( num8 );
                 if ( cADArc.StartAngle > cADArc.EndAngle )
                 {
-                    CADMath.SwapDouble( ref cADArc.ars, ref cADArc.arq );
+                    CADMath.SwapDouble( ref cADArc.StartAngleRaw, ref cADArc.EndAngleRaw );
                 }
                 this.converter.Loads( cADArc );
                 if ( this.lineSegments == null )
@@ -633,7 +633,7 @@ namespace CADImport
             CADCollection<DPoint> dPoints = new CADCollection<DPoint>();
             CADCollection<DPoint> dPoints1 = new CADCollection<DPoint>();
             int count1 = this.Entities.Count;
-            this.Lines.dyt();
+            this.Lines.ResetCarryIndex();
             i = 0;
             while ( i < count1 )
             {
@@ -677,7 +677,7 @@ namespace CADImport
                                     this.ExtrudePoint( ref dPoint1 );
                                     if ( !isPlinegen )
                                     {
-                                        this.Lines.dyq( dPoint, dPoint1, dPoints, a );
+                                        this.Lines.DashLine( dPoint, dPoint1, dPoints, a );
                                         this.AppendPoints( dPoints, this.aqz );
                                         dPoints.Clear();
                                     }
@@ -728,8 +728,8 @@ namespace CADImport
                     {
                         this.ara.Add( this.ara[0] );
                     }
-                    this.Lines.dyq( this.ara, this.aqz, a );
-                    this.Lines.dyr( this.ara, this.aqz );
+                    this.Lines.DashPolyline( this.ara, this.aqz, a );
+                    this.Lines.TrimPatternEnds( this.ara, this.aqz );
                 }
             }
             CADConst.ccv( dPoints1 );
@@ -935,10 +935,10 @@ namespace CADImport
         {
             this.GetWidths( v1, ref w1, ref w2 );
             this.GetDirection( v1, v2, ref normX, ref normY, ref d );
-            normalP1.ceu = this.GetOffsetPoint(v1.Point, w1, normX, normY);
-            normalP1.cev = this.GetOffsetPoint( v2.Point, w2, normX, normY );
-            normalP2.ceu = this.GetOffsetPoint(v1.Point, -w1, normX, normY);
-            normalP2.cev = this.GetOffsetPoint( v2.Point, -w2, normX, normY );
+            normalP1.StartPoint = this.GetOffsetPoint(v1.Point, w1, normX, normY);
+            normalP1.EndPoint = this.GetOffsetPoint( v2.Point, w2, normX, normY );
+            normalP2.StartPoint = this.GetOffsetPoint(v1.Point, -w1, normX, normY);
+            normalP2.EndPoint = this.GetOffsetPoint( v2.Point, -w2, normX, normY );
         }
 
         private CADVertex GetNextJoinVertex( CADVertex v1, int index )
@@ -1283,7 +1283,7 @@ namespace CADImport
         /// </summary>
         internal override void RebuildGeometry( DPoint a )
         {
-            this.are = this.Lines.dyq( this.ara, a );
+            this.are = this.Lines.CheckPatternFits( this.ara, a );
             this.RebuildEntities( a );
             base.RebuildGeometry( DPoint.Empty );
             this.ApplyBox();

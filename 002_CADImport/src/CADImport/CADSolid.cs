@@ -2,8 +2,6 @@ namespace CADImport
 {
 	using System;
 	using CADImport.FaceModule;
-	using CADImport.Graph;
-	using CADImport.Win32;
 	/// <summary>
 	/// Class to represent dxf-solid
 	/// </summary>

@@ -91,6 +91,24 @@ namespace CADImport
 		internal bool				flagI = false;
 		internal int				counter = 0;
 		internal bool				flagK = false;
+
+		// Names the 001 painter (CADPainter), the font settings (SHXFontsParameters) and the Obj*
+		// editors (ObjText, ObjInsert) use for the members here.
+		internal bool Bold { get { return IsBold; } set { IsBold = value; } }
+		internal bool Oblique_Italic { get { return IsItalic; } set { IsItalic = value; } }
+		internal bool UsesWinFont { get { return WinFont; } }
+		internal string UnicodeTextValue { get { return UnicodeText; } }
+		internal CADMatrix Transform { get { return transform; } }
+		internal string ShxTextSource { get { return shxPrimaryText; } }
+		internal string ShxFallbackText { get { return shxSecondaryText; } }
+		internal DPoint ayg { get { return Point; } set { Point = value; } }
+		internal DPoint bah { get { return Point1; } set { Point1 = value; } }
+		internal float azv { get { return Rotation; } set { Rotation = value; } }
+		internal string azp { get { return FontName; } set { FontName = value; } }
+		internal bool isInsertText { get { return insideMTextFlag; } set { insideMTextFlag = value; } }
+		internal string textCharsets { get { return unicodeContent; } }
+		internal string txtStyleName { get { return BaseFontName; } }
+		internal void CollectShxVertices(string text, string fallback, CADCollection<SHXVertex> list, ref FontParams fp) { LayoutShxText(text, fallback, list, ref fp); }
 		
 		public override void Dispose()
 		{
@@ -182,7 +200,7 @@ namespace CADImport
 			}
 		}
 		// creates a marker with the code 10 at the second point
-		internal override void AddMarkers3(CADCollection<Professional.Marker> AList)
+		internal override void AddMarkers(CADCollection<Professional.Marker> AList)
 		{
 			if (CADImage.hft())
 			{
@@ -743,7 +761,10 @@ namespace CADImport
 			}
 		}
 
-		internal override void ProcessEntity(CADConverter conv, CADEntityProc h, CADEntityProc st)
+		// CADAttdef's Traverse calls this body directly (base.ProcessEntity).
+		internal override void Traverse(CADConverter conv, CADEntityProc h, CADEntityProc st) { ProcessEntity(conv, h, st); }
+
+		internal void ProcessEntity(CADConverter conv, CADEntityProc h, CADEntityProc st)
 		{
 			if (conv.isBusy)
 				return;

@@ -528,7 +528,7 @@ namespace CADImport
             this.Name = "CADTreeView";
             this.ShowInTaskbar = false;
             this.Text = "CADTreeView";
-            this.Shown += new EventHandler(this.CADTreeView_Shown);
+            this.Shown += new System.EventHandler(this.CADTreeView_Shown);
             this.FormClosing += new FormClosingEventHandler(this.CADTreeView_FormClosing);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

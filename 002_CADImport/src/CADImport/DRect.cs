@@ -12,6 +12,14 @@ namespace CADImport
 	{
 		public double left, top, ZMin, right, bottom, ZMax;
 
+		/// <summary>
+		/// ZMin and ZMax under the names z1 and z2 that some callers use.
+		/// </summary>
+		[XmlIgnore]
+		public double z1 { get { return ZMin; } set { ZMin = value; } }
+		[XmlIgnore]
+		public double z2 { get { return ZMax; } set { ZMax = value; } }
+
 
 		static readonly DRect emptyRect;
 		static readonly DRect badRect;

@@ -15,6 +15,11 @@ namespace CADImport
 		ACR2004=7,
 		ACR2007=8,
 		ACR2010=9,
-		ACR2013=10
+		ACR2013=10,
+		// The names the DWG readers compare with: the release numbers and the "AC10xx" file magics.
+		R11=ACR11,
+		AC1009=ACR12,
+		AC1012=ACR13,
+		AC1018=ACR2004
 	}
 }

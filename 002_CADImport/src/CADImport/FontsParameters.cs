@@ -41,19 +41,22 @@ namespace CADImport
                     for (int i = 0; i < FontFamily.Families.Length; i++)
                     {
                         FontFamily ff = FontFamily.Families[i];
-                        // SortedList.Add throws on duplicate keys, so two installed families whose
-                        // names differ only in case would throw here.
-                        sl.Add(ff.Name.ToUpper(), ff);
+                        // Two installed families whose names differ only in case share one key.
+                        sl[ff.Name.ToUpper()] = ff;
                     }
                     if (CADConst.ccs.ContainsKey(TxtFontName))
                     {
-                        // A missing key yields null from the indexer, so this can still return
-                        // null when neither family is installed.
                         ffDefaultSHXTTFFont = (FontFamily)sl[TxtFontName];
                     }
                     else
                     {
                         ffDefaultSHXTTFFont = (FontFamily)sl[ArialFontName];
+                    }
+                    // Where neither family is installed (no Arial on Linux), the system's sans
+                    // serif family stands in.
+                    if (ffDefaultSHXTTFFont == null)
+                    {
+                        ffDefaultSHXTTFFont = FontFamily.GenericSansSerif;
                     }
                 }
                 return ffDefaultSHXTTFFont;

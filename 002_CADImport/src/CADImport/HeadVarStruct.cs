@@ -121,6 +121,10 @@ namespace CADImport
         public DPoint UCSXDir, UCSYDir;
         public Byte Version;
         internal sgAttributeMode attributeMode;
+        // Other names the exporters and the 001 leader use for the fields above.
+        internal ref DimStyleStruct cex { get { return ref dimStyle; } }
+        internal ref DimStyleStruct DimProps { get { return ref dimStyle; } }
+        internal sgAttributeMode cey { get { return attributeMode; } }
         #endregion
         #region ICloneable Members
 

@@ -6,6 +6,8 @@ namespace CADImport
 	internal enum ImportMode 
 	{
 		View, 
-		Import
+		Import,
+		// Printing: entities partly inside the viewport clip are kept (CADEntity.IsVisibleIn).
+		Print
 	}
 }

@@ -26,9 +26,9 @@ namespace CADImport
 				if (dim.ayj == null)
 					return string.Empty;
 				CADImport.CADEntity entity;
-				for (int k = 0; k < dim.ayj.awu.Count; k++)
+				for (int k = 0; k < dim.ayj.Entities.Count; k++)
 				{
-					entity = dim.ayj.awu[k];
+					entity = dim.ayj.Entities[k];
 					if (entity is CADImport.CADMText)
 						return (entity as CADImport.CADMText).Text;
 				}
@@ -43,9 +43,9 @@ namespace CADImport
 					return;
 				CADImport.CADEntity entity;
 				CADImport.CADMText mtext;
-				for (int k = 0; k < dim.ayj.awu.Count; k++)
+				for (int k = 0; k < dim.ayj.Entities.Count; k++)
 				{
-					entity = dim.ayj.awu[k];
+					entity = dim.ayj.Entities[k];
 					if (entity is CADImport.CADMText)
 					{
 						mtext = (entity as CADImport.CADMText);
@@ -80,7 +80,7 @@ namespace CADImport
 				CADImport.CADEntity entity;
 				for (int k = 0; k < dim.ayj.Count; k++)
 				{
-					entity = dim.ayj.awu[k];
+					entity = dim.ayj.Entities[k];
 					entity.Color = value;
 					ObjEntity.cadImage.alm.Loads(entity);
 				}

@@ -1,7 +1,3 @@
-using System.Windows.Media.Media3D;
-using SlimDX;
-using DXMatrix = SlimDX.Matrix;
-using SlimDX.Direct3D9;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Forms;

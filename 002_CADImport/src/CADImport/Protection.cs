@@ -290,7 +290,7 @@ namespace CADImport
                     // The Windows Forms timer raises Tick on the UI thread every 15 s. It needs a
                     // message loop to be running.
                     copyTimer.Interval = 15000;
-                    copyTimer.Tick += new EventHandler(CopyTimer_Tick);
+                    copyTimer.Tick += new System.EventHandler(CopyTimer_Tick);
                     copyTimer.Start();
                     SendBroadcast();
                 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace CADImport
 {  [Serializable]
-    internal struct SHXVertex
+    public struct SHXVertex
     {
         #region variables
         public CAD2DPoint pos;
@@ -151,6 +151,16 @@ namespace CADImport
             searchedFonts = new Dictionary<string, int>();
           this.fFontsPath = "";
           this.fDefaultFontPath = "";
+        }
+
+        /// <summary>
+        /// A list searching the folders of aSearchPath (semicolon-separated) with aDefault as the
+        /// default font file, looked up in those folders.
+        /// </summary>
+        public SHXFontList(string aSearchPath, string aDefault) : this()
+        {
+          this.SetSearchPath(aSearchPath ?? "");
+          this.ResolveDefaultFontPath(aDefault ?? "");
         }
 
         /// <summary>

@@ -247,5 +247,83 @@ namespace GdiObjects
         internal static readonly GdiFont SansSerifFont = new GdiFont { FontSize = 10f, FontName = "SanSerif" };
         internal static readonly GdiFont SystemFont12 = new GdiFont { FontSize = 12f, FontName = "System" };
         internal static readonly GdiFont DialogFont = new GdiFont { FontSize = 10f, FontName = "Dialog" };
+
+        // little-endian field readers; offsets are relative to the record data passed in, which
+        // starts after the record type and size
+        internal static short ReadInt16(byte[] arr, int offset)
+        {
+            return (short)(arr[offset] | (arr[offset + 1] << 8));
+        }
+        internal static int ReadInt32(byte[] arr, int offset)
+        {
+            return arr[offset] | (arr[offset + 1] << 8) | (arr[offset + 2] << 16) | (arr[offset + 3] << 24);
+        }
+        internal static uint ReadUInt32(byte[] arr, int offset)
+        {
+            return (uint)ReadInt32(arr, offset);
+        }
+        /// <summary>
+        /// EMF+ coordinates, widths and angles are IEEE 4-byte floats.
+        /// </summary>
+        internal static float ReadSingle(byte[] arr, int offset)
+        {
+            return System.BitConverter.ToSingle(arr, offset);
+        }
+        /// <summary>
+        /// Copies count bytes; a count running past the end is cut at the end of the array.
+        /// </summary>
+        internal static byte[] ReadBytes(byte[] arr, int offset, int count)
+        {
+            if (offset < 0 || offset > arr.Length)
+                return new byte[0];
+            count = System.Math.Max(0, System.Math.Min(count, arr.Length - offset));
+            byte[] result = new byte[count];
+            System.Array.Copy(arr, offset, result, 0, count);
+            return result;
+        }
+        /// <summary>
+        /// Reads count UTF-16 characters (two bytes each).
+        /// </summary>
+        internal static char[] ReadWideChars(byte[] arr, int offset, int count)
+        {
+            byte[] bytes = ReadBytes(arr, offset, count * 2);
+            return System.Text.Encoding.Unicode.GetChars(bytes, 0, bytes.Length & ~1);
+        }
+        /// <summary>
+        /// A POINTL: two 32-bit values, x then y.
+        /// </summary>
+        internal static System.Drawing.Point ReadPoint(byte[] arr, int offset)
+        {
+            return new System.Drawing.Point(ReadInt32(arr, offset), ReadInt32(arr, offset + IntFieldSize));
+        }
+        /// <summary>
+        /// A RECTL: left, top, right, bottom as 32-bit values.
+        /// </summary>
+        internal static System.Drawing.Rectangle ReadRectangle(byte[] arr, int offset)
+        {
+            int left = ReadInt32(arr, offset + BoundsLeftOffset);
+            int top = ReadInt32(arr, offset + BoundsTopOffset);
+            int right = ReadInt32(arr, offset + BoundsRightOffset);
+            int bottom = ReadInt32(arr, offset + BoundsRightOffset + IntFieldSize);
+            return System.Drawing.Rectangle.FromLTRB(left, top, right, bottom);
+        }
+        /// <summary>
+        /// A 16-bit rectangle stored bottom, right, top, left.
+        /// </summary>
+        internal static System.Drawing.Rectangle ReadRectangle16(byte[] arr, int offset)
+        {
+            int bottom = ReadInt16(arr, offset + WmfRectBottomOffset);
+            int right = ReadInt16(arr, offset + WmfRectRightOffset);
+            int top = ReadInt16(arr, offset + WmfRectTopOffset);
+            int left = ReadInt16(arr, offset + WmfRectLeftOffset);
+            return System.Drawing.Rectangle.FromLTRB(left, top, right, bottom);
+        }
+        /// <summary>
+        /// Reads the 32-bit mode value of a one-parameter record (map mode, background mode).
+        /// </summary>
+        internal static int zn(byte[] arr, int offset)
+        {
+            return ReadInt32(arr, offset);
+        }
     }
 }

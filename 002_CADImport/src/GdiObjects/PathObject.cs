@@ -9,12 +9,21 @@ namespace GdiObjects
 	/// </summary>
 	internal class PathObject
 	{
-		public ObjTypeRecord TypeRecord;
-		public ArrayList Attribs = new System.Collections.ArrayList();
 		/// <summary>
-		/// Starts at -1 until a name handle is assigned.
+		/// Kind of the subpath: line, Bezier or their closed forms.
 		/// </summary>
-		public int NameHandle = -1;
-		public byte[] Data;
+		public ObjTypeRecord edk;
+		/// <summary>
+		/// The points (PointF).
+		/// </summary>
+		public ArrayList edl = new System.Collections.ArrayList();
+		/// <summary>
+		/// Index of the subpath a closing segment returns to; starts at -1 until one is assigned.
+		/// </summary>
+		public int edn = -1;
+		/// <summary>
+		/// One point type byte per point.
+		/// </summary>
+		public byte[] edm;
 	}
 }

@@ -11,6 +11,14 @@ namespace GdiObjects
 	{
 		private	long loref;
 		/// <summary>
+		/// The handle the metafile created the object under; objects are looked up by it.
+		/// </summary>
+		public long Id
+		{
+			get{return loref;}
+			set{loref=value;}
+		}
+		/// <summary>
 		/// Each subclass overrides this so callers can tell the record kind without type tests.
 		/// </summary>
 		public virtual CADImport.Export.MetaExport.GDITypeObject Type

@@ -3,12 +3,12 @@ using System.IO;
 using CADImport;
 using CADImport.GBR;
 
-namespace GerberImport
+namespace Parsing
 {
     /// <summary>
     /// contains members for Gerber loading 
     /// </summary>
-    internal class GerberReader
+    internal partial class GbrParser
     {
 
         #region Constructor
@@ -17,7 +17,7 @@ namespace GerberImport
         /// The reader takes ownership of the stream; any earlier stream held is closed first and
         /// close errors are ignored.
         /// </summary>
-        public GerberReader(StreamReader reader, GBRImage imgGBR)
+        public GbrParser(StreamReader reader, GBRImage imgGBR)
         {
             //clearing an existing reader
             if (CurentReader != null)

@@ -3,7 +3,6 @@ using System.Collections ;
 using System.Drawing.Imaging;
 
 using CADImport;
-using CADImport.Geometry;
 using CADImport.KernelObject;
 using CADImport.Export.MetaExport;
 
@@ -114,7 +113,7 @@ namespace HpglInternal
 		private int					m_TextCount;
 		private bool				isActive = true;
 		internal	bool			HasOutline;
-		internal BSplines.BoundedInsert	Output;
+		internal CADImport.Sorting.ClippedInsert	Output;
 		internal float				PenThickness;
 		internal byte				ShadeLevel;
 		internal float				Tolerance;

@@ -1,5 +1,4 @@
 using CADImport;
-using CADImport.Geometry;
 using CADImport.KernelObject;
 
 namespace HpglInternal

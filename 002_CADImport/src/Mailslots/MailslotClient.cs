@@ -106,5 +106,77 @@ namespace Mailslots
 
         }
         #endregion // Constructors
+
+        #region Send and receive
+        /// <summary>
+        /// MAILSLOT_NO_MESSAGE: the next-message size GetMailslotInfo reports when none is waiting.
+        /// </summary>
+        private const int noMessage = -1;
+        /// <summary>
+        /// FILE_SHARE_READ: the mailslot's owner keeps reading while this side writes.
+        /// </summary>
+        private const int fileShareRead = 1;
+
+        /// <summary>
+        /// Writes the message to the mailslot of the same name on every machine of the domain
+        /// (\\*\mailslot\ plus the name) when broadcast is set, or else on the machine named by
+        /// receiver. Returns false when the slot cannot be opened or the message is not written
+        /// whole.
+        /// </summary>
+        public bool re(StringBuilder msg, bool broadcast, string receiver)
+        {
+            if (msg == null)
+                return false;
+            string path = broadcast ? slotNet + slotName : @"\\" + receiver + @"\mailslot\" + slotName;
+            int hndl = -1;
+            try
+            {
+                hndl = CreateFile(path, genericWrite, fileShareRead, 0, openExisting, fileAttributeNormal, 0);
+                if (hndl == -1)
+                    return false;
+                int written;
+                return WriteFile(hndl, msg, msg.Length, out written, 0) && written == msg.Length;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                if (hndl != -1)
+                    CloseHandle(hndl);
+            }
+        }
+
+        /// <summary>
+        /// Takes the next waiting message out of this mailslot. It asks GetMailslotInfo first, so it
+        /// returns null at once, without blocking on the slot's infinite read timeout, when no
+        /// message is waiting or the slot was never created.
+        /// </summary>
+        public StringBuilder hdg()
+        {
+            if (hndlSlot == -1)
+                return null;
+            try
+            {
+                int maxSize = 0, nextSize = 0, count = 0, timeout = 0;
+                if (!GetMailslotInfo(hndlSlot, ref maxSize, ref nextSize, ref count, ref timeout))
+                    return null;
+                if (nextSize == noMessage || count == 0)
+                    return null;
+                StringBuilder msg = new StringBuilder(nextSize + 1);
+                int read;
+                if (!ReadFile(hndlSlot, msg, nextSize, out read, 0))
+                    return null;
+                if (msg.Length > read)
+                    msg.Length = read;
+                return msg;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+        #endregion // Send and receive
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CADImport;
 using CADImport.Export.MetaExport;
 using CADImport.Export.SimpleCADtoDXF;
+using HatchStyle = System.Drawing.Drawing2D.HatchStyle;
 
 namespace MetafileApp
 {

@@ -12,7 +12,7 @@ namespace CADImport
         /// </summary>
         internal ObjLayer(CADLayer entitie)
         {
-            _AbsObject = entitie;
+            dvm = entitie;
         }
         /// <summary>
         /// Absent.

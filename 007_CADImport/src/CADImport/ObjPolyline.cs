@@ -83,11 +83,11 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets a value indicating if a polyline is closed")]
         public Boolean Closed
         {
-            get { return ((CADPolyLine)(this._AbsObject)).Closed; }
+            get { return ((CADPolyLine)(this.dvm)).Closed; }
             set
             {
-                ((CADPolyLine)(this._AbsObject)).Closed = value;
-                cadImage.DsgraphBuilder.Loads(_AbsObject);
+                ((CADPolyLine)(this.dvm)).Closed = value;
+                cadImage.DsgraphBuilder.Loads(dvm);
             }
         }
 
@@ -97,8 +97,8 @@ namespace CADImport
         /// </summary>
         internal ObjPolyline(CADPolyLine entitie)
         {
-            _AbsObject = entitie;
-            CADPolyLine tmp = this._AbsObject as CADPolyLine;
+            dvm = entitie;
+            CADPolyLine tmp = this.dvm as CADPolyLine;
             // Without a polyline the vertex array stays null.
             if (tmp == null) return;
 
@@ -123,14 +123,14 @@ namespace CADImport
         /// <param name="Pt"></param>
         private void ChangePoint(Point3D Pt)
         {
-            CADPolyLine tmp = this._AbsObject as CADPolyLine;
+            CADPolyLine tmp = this.dvm as CADPolyLine;
             // The index set in the constructor selects the CAD vertex; the vertex list must not
             // change order or shrink after construction.
             CADVertex vertex = (CADVertex)tmp.Vertexes[Pt.IndexInCADObject];
             vertex.Point = new DPoint(Pt.X, Pt.Y, Pt.Z);
             // The point passed in must be a Point3DExt, or this cast throws.
             this.vertexes[Pt.IndexInCADObject].Point = (Point3DExt)Pt;
-            cadImage.DsgraphBuilder.Loads(_AbsObject);
+            cadImage.DsgraphBuilder.Loads(dvm);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace CADImport
         /// <param name="Vtx"></param>
         private void Change(Vertex3D Vtx)
         {
-            CADPolyLine tmp = this._AbsObject as CADPolyLine;
+            CADPolyLine tmp = this.dvm as CADPolyLine;
             CADVertex vertex = (CADVertex)tmp.Vertexes[Vtx.IndexInCADObject];
             // Point, bulge and both widths are all copied, so a vertex edit replaces every
             // editable field at once.
@@ -147,7 +147,7 @@ namespace CADImport
             vertex.bulge = Vtx.Bulge;
             vertex.startWidth = Vtx.StartWidth;
             vertex.endWidth = Vtx.EndWidth;
-            cadImage.DsgraphBuilder.Loads(_AbsObject);
+            cadImage.DsgraphBuilder.Loads(dvm);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets a name of the linetype containing this entity.")]
         public virtual String LineType
         {
-            get { return ((CADPolyLine)(this._AbsObject)).LineTypeName; }
+            get { return ((CADPolyLine)(this.dvm)).LineTypeName; }
             // Setting is ignored; the line type can only be read here.
             set { }
         }

@@ -6,8 +6,8 @@ namespace CgmSupport
     {
         protected override bool paramEq
         {
-            // Parameters count as equal when atm and atn match.
-            get { return atm == atn; }
+            // Parameters count as equal when arl and arm match.
+            get { return arl == arm; }
         }
     }
 }

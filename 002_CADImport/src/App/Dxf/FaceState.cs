@@ -13,5 +13,11 @@ namespace App.Dxf
         public FaceState()
         {
         }
+
+        /// <summary>A 3DFACE: corners 10 to 13, invisible edge flags 70.</summary>
+        internal override CADEntity CreateEntity()
+        {
+            return new CAD3dFace();
+        }
     }
 }

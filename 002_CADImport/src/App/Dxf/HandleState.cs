@@ -16,5 +16,25 @@ namespace App.Dxf
         public HandleState()
         {
         }
+
+        internal override bool IsTableRecord
+        {
+            get { return true; }
+        }
+
+        /// <summary>A BLOCK_RECORD: name 2; its handle ties blocks and layouts together.</summary>
+        internal override CADEntity CreateEntity()
+        {
+            handle = Handle;
+            return new CADBlockRecord();
+        }
+
+        internal override void Apply(DxfReader r)
+        {
+            CADBlockRecord rec = Entity as CADBlockRecord;
+            if (rec == null)
+                return;
+            rec.Name = Str(2);
+        }
     }
 }

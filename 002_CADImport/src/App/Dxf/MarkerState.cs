@@ -14,5 +14,21 @@ namespace App.Dxf
         public MarkerState()
         {
         }
+
+        /// <summary>A POINT: position 10.</summary>
+        internal override CADEntity CreateEntity()
+        {
+            return new CADPoint();
+        }
+
+        internal override void Apply(DxfReader r)
+        {
+            CADPoint point = Entity as CADPoint;
+            if (point == null)
+                return;
+            point.Point = Points[0];
+            point.Extrusion = Position;
+            point.ZThick = (float)Thickness;
+        }
     }
 }

@@ -1629,7 +1629,7 @@ namespace CADImport.CADImportControls
             openFileFromWebForm = new OpenFileFromWebForm();
             floatingRegForm = new FloatLicForm();
             Protection.FloatLicForm = floatingRegForm;
-            floatingRegForm.Change += new EventHandler(FloatingRegForm_Change);
+            floatingRegForm.Change += new System.EventHandler(FloatingRegForm_Change);
 			regForm = new RegForm();
             Protection.regForm = regForm;
             optionsForm = new OptionsForm();

@@ -218,7 +218,7 @@ namespace CADImport.CADImportForms
                 this.m_lgn.LoadLNG(value);
 			}
 		}
-		public event EventHandler Change;
+		public event System.EventHandler Change;
 
 		public void OnChange( object sender , EventArgs e )
 		{
@@ -373,7 +373,7 @@ namespace CADImport.CADImportForms
 		}
 		public void EnableFloating()
 		{
-			Protection.LicenseTypeValue = LicenseType.Floating;
+			Protection.LicenseTypeValue = (int)LicenseType.Floating;
 			this.chFloating.Checked = true;			
             this.grFloating.Enabled = true;
 		}
@@ -386,7 +386,7 @@ namespace CADImport.CADImportForms
 			this.chFloating.Checked = false;
 			this.grFloating.Enabled = false;
 			this.m_licReg = null;
-			Protection.LicenseTypeValue = LicenseType.Simple;
+			Protection.LicenseTypeValue = (int)LicenseType.Simple;
 			Protection.Register( this );
 		}
 
@@ -525,6 +525,8 @@ namespace CADImport.CADImportForms
 			// m_licReg must be set before this is called, and its fltUpdate must be positive for
 			// the timer to accept it.
 			this.syncTimer.Interval = m_licReg.fltUpdate;
+			// Nothing else starts the timer, so the sync ticks begin here.
+			this.syncTimer.Enabled = true;
 			this.suspended = false;
 		}
 

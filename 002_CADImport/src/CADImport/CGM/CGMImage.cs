@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using CADImport.FaceModule;
+using CgmSupport;
 
 namespace CADImport.CGM
 {
@@ -485,7 +486,8 @@ namespace CADImport.CGM
 			ReadToken();
 			ParseDouble(token);
 		}
-		private void ReadRestrictedText()
+		// TEXT: point, final flag, string.
+		private void ReadText()
 		{
 			if (currentText == null)
 			{
@@ -509,7 +511,8 @@ namespace CADImport.CGM
 				currentText = null;
 			}
 		}
-		private void ReadText()
+		// RESTRTEXT: delta width, delta height, point, final flag, string.
+		private void ReadRestrictedText()
 		{
 			DPoint firstPoint = default(DPoint);
 			DPoint secondPoint = default(DPoint);
@@ -529,7 +532,7 @@ namespace CADImport.CGM
 			currentText.Style = (CADStyle)Converter.Styles[textFontIndex];
 			currentText.Height = characterHeight;
 			currentText.Color = textColor;
-			currentText.Rotation = (float)OrientationAngle(charOrientation);
+			currentText.Rotation = (float)(-OrientationAngle(charOrientation));
 			if (finalFlag != notFinalKeyword)
 			{
 				AddEntity(currentText);
@@ -1013,7 +1016,7 @@ namespace CADImport.CGM
 				colorTable = new ArrayList();
 			}
 			colorTable.Add(pixelColor);
-			while (separator != 2)
+			while (separator == 1)
 			{
 				for (int i = 0; i < 3; i++)
 				{
@@ -1536,25 +1539,25 @@ namespace CADImport.CGM
 				}
 			}
 			text = text.ToUpper();
-			if (text.IndexOf(FontKeywords.grr) > -1 && text.IndexOf(FontKeywords.grs) > -1 || text.IndexOf(FontKeywords.gru) > -1)
+			if (text.IndexOf(CgmConstants.Mil28003Signature) > -1 && text.IndexOf(CgmConstants.Ug180Signature) > -1 || text.IndexOf(CgmConstants.IsoDrawSignature) > -1)
 			{
-				coordinateScale = 6.103515625E-05;
+				coordinateScale = CgmConstants.FixedPointScale;
 				longCoordinates = true;
 				floatCoordinates = true;
 			}
-			int profileStart = text.IndexOf(FontKeywords.grw);
+			int profileStart = text.IndexOf(CgmConstants.ProfileIdPrefix);
 			if (profileStart > -1)
 			{
-				profileStart += FontKeywords.grw.Length;
+				profileStart += CgmConstants.ProfileIdPrefix.Length;
 				length = IndexOfChar('"', text, profileStart);
 				if (length > -1 && length - profileStart > 0 && text.Length > length + profileStart)
 				{
 					profileName = text.Substring(profileStart, length - profileStart);
 				}
 			}
-			if (profileName == FontKeywords.grv)
+			if (profileName == CgmConstants.Mil28003BasicProfile)
 			{
-				coordinateScale = 6.103515625E-05;
+				coordinateScale = CgmConstants.FixedPointScale;
 				longCoordinates = true;
 				floatCoordinates = true;
 			}
@@ -1806,7 +1809,7 @@ namespace CADImport.CGM
 				start += 2;
 				realPrecision.Height = GetInt16(start);
 			}
-			longCoordinates = longCoordinates || profileName == FontKeywords.grt;
+			longCoordinates = longCoordinates || profileName == CgmConstants.WebCgmSignature;
 			if (metafileVersion == 1)
 			{
 				longCoordinates = longCoordinates || realPrecision.Width == 9 && realPrecision.Height == 23;
@@ -3174,7 +3177,7 @@ namespace CADImport.CGM
 			double radius = TransformPoint(new DPoint(ReadCoordinate(), 0.0, 0.0)).X;
 			if (radius > 0.0)
 			{
-				ArcSegment arc = new ArcSegment();
+				ParamEqArc arc = new ParamEqArc();
 				arc.Point = center;
 				arc.Radius = radius;
 				arc.StartAngle = AngleBetween(DPoint.Empty, startVector);
@@ -3740,12 +3743,15 @@ namespace CADImport.CGM
 			CADEntityCollection entities = new CADEntityCollection();
 			try
 			{
-				CADPolyLine polyline = new CADPolyLine();
-				polyline.Color = CADConst.clByBlock;
-				polyline.Layer = layer;
-				polyline.Closed = false;
+				currentEntityType = CGMTypeEntity.DisjtPolyline;
 				while (position < end)
 				{
+					// Each pair of points is a separate line segment.
+					CADPolyLine polyline = new CADPolyLine();
+					polyline.Color = CADConst.clByBlock;
+					polyline.Layer = layer;
+					polyline.Closed = false;
+					entities.Add(polyline);
 					CADVertex vertex = new CADVertex();
 					vertex.point = TransformPoint(ReadRawPoint());
 					polyline.AddEntity(vertex);
@@ -3753,6 +3759,7 @@ namespace CADImport.CGM
 					vertex.point = TransformPoint(ReadRawPoint());
 					polyline.AddEntity(vertex);
 				}
+				AddEntities(entities);
 			}
 			finally
 			{

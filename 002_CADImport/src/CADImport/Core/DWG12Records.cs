@@ -25,6 +25,26 @@ namespace CadImport.Core
             StyleTable = default(DWG12Table);
             LineTypeTable = default(DWG12Table);
         }
+
+        internal int EntitiesStart { get { return entitiesStart; } }
+        internal int EntitiesEnd { get { return entitiesEnd; } }
+        internal int BlocksStart { get { return blocksStart; } }
+        internal int BlocksSize { get { return blocksSize; } }
+
+        /// <summary>
+        /// Reads the six RL of the R12 file header at the reader's position (0x14): entities
+        /// start and end, blocks start and size, extras start and size. The high bits of the
+        /// sizes are flags (0x40000000) and are cut off.
+        /// </summary>
+        internal void ReadSections(System.IO.BinaryReader br)
+        {
+            entitiesStart = br.ReadInt32();
+            entitiesEnd = br.ReadInt32();
+            blocksStart = br.ReadInt32();
+            blocksSize = br.ReadInt32() & 0x3FFFFFFF;
+            extrasStart = br.ReadInt32();
+            extrasSize = br.ReadInt32() & 0x3FFFFFFF;
+        }
     }
 
     internal class SummaryInfo

@@ -32,6 +32,7 @@ namespace CadImport.Core
             {
                 ReadHeader();
                 ReadTables();
+                ReadEntities();
             }
             catch (Exception)
             {

@@ -7,7 +7,7 @@ namespace CadImport.Core
     /// Both tables are indexed by object type code 0 to 87. Unlisted codes (for example 0, 5, 6, 9)
     /// hold null, so a lookup must check for null before creating an instance.
     /// </summary>
-    internal abstract class ObjectTypeRegistry
+    internal abstract partial class ObjectTypeRegistry
     {
         internal const string AppIdName = "APPID";
         public static readonly Type[] ReaderTypes;
@@ -100,8 +100,8 @@ namespace CadImport.Core
             entities[12] = typeof(CADVertex);
             entities[13] = typeof(CADVertex);
             entities[14] = typeof(CADVertex);
-            entities[15] = typeof(DwgPolyLine);
-            entities[16] = typeof(DwgPolyLine);
+            entities[15] = typeof(DwgPolylineEntity);
+            entities[16] = typeof(DwgPolylineEntity);
             entities[17] = typeof(CADArc);
             entities[18] = typeof(CADCircle);
             entities[19] = typeof(CADLine);
@@ -114,8 +114,8 @@ namespace CadImport.Core
             entities[26] = typeof(CADDimension);
             entities[27] = typeof(CADPoint);
             entities[28] = typeof(CAD3dFace);
-            entities[29] = typeof(DwgPolyLine);
-            entities[30] = typeof(DwgPolyLine);
+            entities[29] = typeof(DwgPolylineEntity);
+            entities[30] = typeof(DwgPolylineEntity);
             entities[31] = typeof(CADSolid);
             entities[32] = typeof(CADSolid);
             entities[33] = typeof(CADShape);

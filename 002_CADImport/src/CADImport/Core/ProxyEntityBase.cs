@@ -7,7 +7,7 @@ using CADImport.FaceModule;
 namespace CadImport.Core
 {
     [Serializable]
-    internal class ProxyEntityBase :DwgObjectBase
+    internal partial class ProxyEntityBase :DwgObjectBase
     {
         protected CADColor Color = CADColor.GetByLayer();
 

@@ -113,5 +113,48 @@ namespace CadImport.Core
         private char[] versionId = new char[6];
         private char[] reserved = new char[7];
         internal SectionLocatorRecord[] Locators = new SectionLocatorRecord[6];
+
+        internal int PreviewAddress { get { return previewAddress; } }
+        internal int CodePage { get { return codePage; } }
+        internal int RecordCount { get { return recordCount; } }
+
+        /// <summary>
+        /// Reads the file header: "AC10xx" (6 chars), 7 reserved bytes, RL preview address at
+        /// 0x0D, RS at 0x11, RS code page at 0x13 and, when withRecords (R13-R2000), RL record
+        /// count at 0x15, the 9-byte locator records from 0x19 (at most 6 are kept), an RS CRC
+        /// and the 16-byte end sentinel.
+        /// </summary>
+        internal void ReadFrom(byte[] data, bool withRecords)
+        {
+            for (int i = 0; i < versionId.Length; i++) versionId[i] = (char)data[i];
+            for (int i = 0; i < reserved.Length; i++) reserved[i] = (char)data[6 + i];
+            previewAddress = BitConverter.ToInt32(data, 0x0D);
+            unknownValue = BitConverter.ToUInt16(data, 0x11);
+            codePage = BitConverter.ToUInt16(data, 0x13);
+            if (!withRecords)
+                return;
+            recordCount = BitConverter.ToInt32(data, 0x15);
+            if (recordCount < 0 || 0x19 + (long)recordCount * 9 + 2 > data.Length)
+                throw new InvalidDataException("DWG: bad section locator count");
+            int n = Math.Min(recordCount, Locators.Length);
+            for (int i = 0; i < n; i++)
+                Locators[i].ReadFromBuffer(data, 0x19 + i * 9);
+            int end = 0x19 + recordCount * 9 + 2;
+            if (end + 16 <= data.Length)
+            {
+                sentinel = new byte[16];
+                Array.Copy(data, end, sentinel, 0, 16);
+            }
+        }
+
+        /// <summary>The locator record with this record number (an empty record when missing).</summary>
+        internal SectionLocatorRecord Record(int number)
+        {
+            int n = Math.Min(recordCount, Locators.Length);
+            for (int i = 0; i < n; i++)
+                if (Locators[i].RecordID == number)
+                    return Locators[i];
+            return new SectionLocatorRecord((byte)number, 0, 0);
+        }
     }
 }

@@ -310,7 +310,7 @@ namespace CadImport.Core
 
             if((Opts & 1) != 0)
             {
-                l_pPolyLine.Flags = Reader.DataStream.ReadByte(); // Polyline flag (bit-coded); default = 0:
+                l_pPolyLine.Flags = (byte)Reader.DataStream.ReadByte(); // Polyline flag (bit-coded); default = 0:
                 l_pPolyLine.Closed = (l_pPolyLine.Flags & 0x01) != 0;
             }
 			// These two doubles are consumed but not stored.

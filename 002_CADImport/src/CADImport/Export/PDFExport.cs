@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using CADImport.Export;
-using CADImport.Geometry;
 
 namespace CADImport.Export 
 {

@@ -1,7 +1,6 @@
 namespace CADImport.FaceModule
 {
     using CADImport;
-    using CADImport.Security;
 
     public delegate void CADImportEventHandler();
 

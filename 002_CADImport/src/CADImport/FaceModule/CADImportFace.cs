@@ -4,7 +4,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using CADImport.ToolControls;
 using CADImport.RasterImage;
 using BSplines;
 
@@ -438,7 +437,7 @@ namespace CADImport.FaceModule
 				propertyGrid.SelectedObject = WrapEntity(ent);
 			}
 		}
-		public static void SelectObjectExt(ObjEntities ent)
+		public static void SelectObjectExt(object ent)
 		{
 			if (propertyGrid != null)
 			{
@@ -512,15 +511,15 @@ namespace CADImport.FaceModule
 				case EntityType.Polyline:
 				case EntityType.LWPolyline:
 				case EntityType.DWGPolyline:
-					return new ObjPolyLine(ent as CADPolyLine);
+					return new ObjPolyline(ent as CADPolyLine);
 				case EntityType.Hatch:
 				case EntityType.PolyPolygon:
 				case EntityType.CurvePolygon:
 				case EntityType.GradientPolygon:
 				case EntityType.Gradient:
-					return new ObjCurvePolygon(ent as CADCurvePolygon);
+					return new ObjHatch(ent as CADCurvePolygon);
 				case EntityType.MPolygon:
-					return new ObjMPolygon(ent as CADMPolygon);
+					return new ObjHatch(ent as CADMPolygon);
 				default:
 					return new ObjEntity(ent);
 			}

@@ -1,8 +1,6 @@
 namespace CADImport.GBR
 {
     using CADImport;
-    using CADImport.Security;
-    using CADImport.Security.Exceptions;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.Drawing.Text;

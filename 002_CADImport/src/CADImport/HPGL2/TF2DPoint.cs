@@ -5,29 +5,28 @@ namespace CADImport.HPGL2
 	/// </summary>
 	internal struct TF2DPoint
 	{
-		private double x;
-		private double y;
+		private CAD2DPoint pt;
 
 		public double X
 		{
 			get
 			{
-				return x;
+				return pt.X;
 			}
 			set
 			{
-				x = value;
+				pt.X = value;
 			}
 		}
 		public double Y
 		{
 			get
 			{
-				return y;
+				return pt.Y;
 			}
 			set
 			{
-				y = value;
+				pt.Y = value;
 			}
 		}
 	}

@@ -40,7 +40,7 @@ namespace CADImport.Professional
         private MouseEventHandler m_MouseDown;
         private MouseEventHandler m_MouseUp;
         private MouseEventHandler m_MouseDrag;
-        private EventHandler m_LostFocus;
+        private System.EventHandler m_LostFocus;
         private bool FEndPoly = true;
         private CADImage FImage;
         private EditorOptions FOptionsForm = new EditorOptions();
@@ -434,7 +434,7 @@ namespace CADImport.Professional
             m_MouseDown = new MouseEventHandler(StartEntity);
             m_MouseUp = new MouseEventHandler(CreatorMouseUp);
             m_MouseDrag = new MouseEventHandler(CreatorMouseMove);
-            m_LostFocus = new EventHandler(CreatorLostFocus);
+            m_LostFocus = new System.EventHandler(CreatorLostFocus);
 
             // These handlers keep this object reachable from the parent control until Dispose
             // removes them.
@@ -467,7 +467,7 @@ namespace CADImport.Professional
         /// <param name="entityType">The <see cref="CreatorType"/> of the new entity.</param>
         public void EnableCreator(CreatorType entityType)
         {
-            if (CADImport.GlobalAssemblyCache.dummyFunction()) return;
+            if (CADImage.IsOperationBlocked()) return;
             if (FParent == null)
             {
                 return;

@@ -289,7 +289,6 @@ namespace CADImport.RasterImage
 			Metafile met = meta;
 			Image img = met;
 			InitialNewImage();
-			PointF[] p = Painter.aet;
 			DPoint p0 = new DPoint( 0, 0, 0);
 			// Half the pixel size is used, so a 200x100 metafile gives corner vectors (100,0) and
 			// (0,-50); the negative Y puts the picture below the origin.

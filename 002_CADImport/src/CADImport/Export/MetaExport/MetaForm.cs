@@ -1607,10 +1607,12 @@ namespace CADImport.Export.MetaExport
                     dxfData.point1.X = 0;
                 }
 				dxfData.selfType=1;
-				// Degrees to radians; the start is the record start angle and the end is start
-				// plus sweep.
-				dxfData.startAngle=(float) (x3 * 0.017453292f);
-				dxfData.endAngle=(float) ((y3+x3) * 0.017453292f);
+				// The record angles run clockwise on the screen and are angles of the ellipse
+				// itself; DXF wants counterclockwise ellipse parameters (Y is flipped), so both are
+				// negated, put in order and turned into parameters: tan t = width/height * tan a.
+				double a1=-Math.Max(x3,y3+x3)*0.017453292, a2=-Math.Min(x3,y3+x3)*0.017453292;
+				dxfData.startAngle=(float)Math.Atan2(width*Math.Sin(a1),height*Math.Cos(a1));
+				dxfData.endAngle=Math.Abs(y3)>=360 ? dxfData.startAngle+6.283185f : (float)Math.Atan2(width*Math.Sin(a2),height*Math.Cos(a2));
 				dxfExporter.AddArc(dxfData);
 			}
 		}

@@ -1,17 +1,22 @@
+using XamlWriting;
+
 namespace CADImport.Export.Xaml
 {
     /// <summary>
-    /// Holds no state: the image argument is not stored and no presenter is created.
+    /// Exports a CADImage to XAML: XamlExporter paints the drawing as shapes of one root Canvas
+    /// (lines, polylines, paths, filled paths and text blocks).
     /// </summary>
     public class CadToXaml : ExportSimple<XamlExportSettings>
     {
         public CadToXaml(CADImage cadImage)
-            : base(null)
+            : base(cadImage)
         {
         }
 
         protected override void CreatePresenter()
         {
+            ExportOptions = new XamlExportSettings();
+            Presenter = new XamlExporter();
         }
     }
 }

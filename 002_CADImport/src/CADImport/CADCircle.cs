@@ -1,0 +1,212 @@
+using System;
+
+namespace CADImport
+{
+    /// <summary>
+    /// Circle entity: Point is the center (in object coordinates, mapped through Extrusion when
+    /// the points are built) and Radius the radius. CADArc and CADEllipse extend it; they draw the
+    /// same curve between two angles and, for the ellipse, with two semi-axes.
+    /// </summary>
+    [Serializable]
+    public class CADCircle : CADPolylineBase
+    {
+        #region  Local Variables
+
+        private double radius;
+
+        /// <summary>
+        /// Major semi-axis the points are built with (the radius for circles and arcs).
+        /// </summary>
+        internal double arj;
+
+        /// <summary>
+        /// Minor semi-axis the points are built with (the radius for circles and arcs).
+        /// </summary>
+        internal double ark;
+
+        /// <summary>
+        /// Start angle, in degrees, the points are built from.
+        /// </summary>
+        internal double arl;
+
+        /// <summary>
+        /// End angle, in degrees, the points are built to; above arl.
+        /// </summary>
+        internal double arm;
+
+        /// <summary>
+        /// Sine of the direction of the major axis.
+        /// </summary>
+        internal double arn;
+
+        /// <summary>
+        /// Cosine of the direction of the major axis.
+        /// </summary>
+        internal double aro;
+
+        #endregion
+
+        #region  Constructors
+
+        public CADCircle()
+        {
+            // A circle is a closed curve; CADArc clears the flag when it loads.
+            this.Closed = true;
+            this.arl = 0;
+            this.arm = 360;
+            this.aro = 1;
+        }
+
+        #endregion
+
+        #region  Public Methods
+
+        public override void AssignEntity( CADEntity source )
+        {
+            base.AssignEntity( source );
+            CADCircle circle = source as CADCircle;
+            if ( circle != null )
+            {
+                this.radius = circle.radius;
+                this.arj = circle.arj;
+                this.ark = circle.ark;
+                this.arl = circle.arl;
+                this.arm = circle.arm;
+                this.arn = circle.arn;
+                this.aro = circle.aro;
+            }
+        }
+
+        /// <summary>
+        /// Moves the center; the points are then rebuilt by the converter.
+        /// </summary>
+        public override bool ChangeEntity( double dx, double dy, double dz, CADConverter conv )
+        {
+            this.Point = new DPoint( this.Point.X + dx, this.Point.Y + dy, this.Point.Z + dz );
+            conv.Loads( this );
+            return true;
+        }
+
+        #endregion
+
+        #region  Internal Methods
+
+        /// <summary>
+        /// Sets the values the points are built from: for a circle both semi-axes are the radius,
+        /// the sweep is a full turn from 0 degrees and the major axis runs along X. Subclasses
+        /// change them for their angles and axes.
+        /// </summary>
+        internal virtual void RefreshGeometry()
+        {
+            this.arj = this.radius;
+            this.ark = this.radius;
+            this.arl = 0;
+            this.arm = 360;
+            this.arn = 0;
+            this.aro = 1;
+        }
+
+        /// <summary>
+        /// Keeps the sweep positive: the end angle is raised by whole turns until it is not below
+        /// the start angle.
+        /// </summary>
+        protected virtual void CorrectArcAngles()
+        {
+            while ( this.arm < this.arl )
+            {
+                this.arm += 360;
+            }
+        }
+
+        /// <summary>
+        /// Fills the poly points along the curve, from arl to arm, with as many segments as the
+        /// converter gives for a full circle (fewer for a part of it, at least four). A closed full
+        /// curve does not repeat its first point. The points are mapped through the extrusion.
+        /// </summary>
+        protected override void ReloadPolyPoints()
+        {
+            base.ReloadPolyPoints();
+            this.RefreshGeometry();
+            this.CorrectArcAngles();
+            double sweep = ( this.paramEq ? 360 : this.arm - this.arl );
+            int parts = ( this.converter != null ? this.converter.NumberOfPartsInCircle : 47 );
+            if ( parts < 4 )
+            {
+                parts = 4;
+            }
+            int segments = ( int )Math.Ceiling( parts * Math.Abs( sweep ) / 360.0 );
+            if ( segments < 4 )
+            {
+                segments = 4;
+            }
+            bool fullClosed = this.Closed && Math.Abs( sweep ) >= 360;
+            int last = ( fullClosed ? segments - 1 : segments );
+            DPoint center = this.Point;
+            bool extruded = DPoint.Extruded( this.Extrusion );
+            for ( int i = 0; i <= last; i++ )
+            {
+                double angle = CADMath.Radian( this.arl + sweep * i / segments );
+                double x = this.arj * Math.Cos( angle );
+                double y = this.ark * Math.Sin( angle );
+                DPoint point = new DPoint( center.X + x * this.aro - y * this.arn, center.Y + x * this.arn + y * this.aro, center.Z );
+                if ( extruded )
+                {
+                    CADExtrusion.DoExtrusion( ref point, this.Extrusion );
+                }
+                this.ara.Add( point );
+            }
+        }
+
+        /// <summary>
+        /// A dashed line type is laid along the whole curve; solid lines and thickness are handled
+        /// by the base class.
+        /// </summary>
+        protected override void CreateDottedList()
+        {
+            base.CreateDottedList();
+            if ( !this.IsPolyZThickness && !this.Lines.IsSolid() && this.ara.Count > 1 )
+            {
+                this.aqz.Clear();
+                // Curve appends the first point to a closed list, so it gets a copy.
+                this.Lines.Curve( new CADCollection<DPoint>( this.ara ), this.aqz, this.Closed );
+            }
+        }
+
+        #endregion
+
+        #region  Public Properties
+
+        public override EntityType EntType
+        {
+            get
+            {
+                return EntityType.Circle;
+            }
+        }
+
+        public double Radius
+        {
+            get
+            {
+                return this.radius;
+            }
+            set
+            {
+                this.radius = value;
+            }
+        }
+
+        /// <summary>
+        /// True when the start and end angles are the same, which is drawn as a full turn.
+        /// </summary>
+        protected virtual bool paramEq
+        {
+            get
+            {
+                return this.arl == this.arm;
+            }
+        }
+
+        #endregion
+    }
+}
