@@ -205,10 +205,10 @@ namespace CadImport.Core
             return BD();
         }
 
-        /// <summary>A colour; R13 to R2000 store only the colour index.</summary>
+        /// <summary>A colour (R13 to R2000 store only the colour index).</summary>
         protected System.Drawing.Color CMC()
         {
-            return CADConst.IntToArgb(BS());
+            return Input.ReadCMC(this, ref Input.BitPosition);
         }
 
         /// <summary>

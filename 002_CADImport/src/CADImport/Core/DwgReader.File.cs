@@ -363,6 +363,7 @@ namespace CadImport.Core
             SetBuffer(objectsData);
             objectsBase = 0;
             ReadObjects();
+            ObjectTypeRegistry.LoadObjects(Converter);
         }
 
         /// <summary>

@@ -33,6 +33,13 @@ namespace CadImport.Core
                 t.HandlesOld.Add(H());
             }
         }
+
+        /// <summary>The table registers itself with the converter when it loads.</summary>
+        internal override void Resolve(DwgReader r)
+        {
+            base.Resolve(r);
+            r.Converter.Loads(Entity);
+        }
     }
 
     [Serializable]

@@ -42,7 +42,7 @@ namespace CadImport.Core
                 IsByLayerLineType = B();
             }
             NoLinks = B();
-            Color = new CADColor(CMC());
+            Color = Input.ReadCMCColor(ref Input.BitPosition);
             lineTypeScale = BD();
             if (IsR2000)
             {
@@ -186,15 +186,20 @@ namespace CadImport.Core
         /// </summary>
         protected CADEntity FindOwner(DwgReader r)
         {
-            DwgObjectBase owner = FindObject(ownerRef);
-            if (SpaceKind == 2 && owner != null)
+            if (SpaceKind == 2)
             {
-                BlockObjectReader blockHeader = owner as BlockObjectReader;
-                if (blockHeader != null)
+                // The block of a block record, the polyline of a vertex, the insert of an
+                // attribute. A vertex or attribute whose owner is not there goes nowhere; other
+                // entities go to model space.
+                DwgObjectBase owner = FindObject(ownerRef);
+                if (owner != null && owner.Entity != null)
                 {
-                    return blockHeader.Entity;
+                    return owner.Entity;
                 }
-                return owner.Entity;
+                if (Entity is CADVertex || Entity is CADAttrib)
+                {
+                    return null;
+                }
             }
             return SpaceBlock(r.Converter, SpaceKind == 1 ? 1 : 0);
         }

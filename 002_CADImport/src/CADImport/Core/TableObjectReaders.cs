@@ -417,12 +417,11 @@ namespace CadImport.Core
                 }
                 return;
             }
-            if (block.Count > 0)
-            {
-                layout.Converter = r.Converter;
-                layout.PaperSpaceBlock = block;
-                r.Converter.AddLayout(layout);
-            }
+            // The block's entities may come later in the file, so the layout is added whether
+            // or not they are read yet.
+            layout.Converter = r.Converter;
+            layout.PaperSpaceBlock = block;
+            r.Converter.AddLayout(layout);
         }
     }
 }
