@@ -199,11 +199,11 @@ namespace CADImport {
     /// </summary>
     public bool UseSHXFonts {
       get {
-        return (converter != null) ? converter.SHXSettings.UseTTFFonts: true;  
+        return (converter != null) ? converter.SHXSettings.UseSHXFonts: true;  
       }
       set {
         if (converter != null)
-          converter.SHXSettings.UseMultyTTFFonts = value;
+          converter.SHXSettings.UseSHXFonts = value;
       }
     }
 
@@ -217,7 +217,7 @@ namespace CADImport {
       }
       set {
         if (converter != null)
-          converter.SHXSettings.UseMultyTTFFonts = value;
+          converter.SHXSettings.UseTTFFonts = value;
       }
     }
 

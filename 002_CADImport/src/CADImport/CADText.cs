@@ -872,7 +872,7 @@ namespace CADImport
 			// - b)/2.
 			double rad2 = (1.0 / AStart.bulge - AStart.bulge) * 0.5;
 			double cx = (AStart.X + AEnd.X - rad2 * (AStart.Y - AEnd.Y)) * 0.5;
-			double cy = (AStart.Y + AEnd.Y - rad2 * (AStart.X - AEnd.X)) * 0.5;
+			double cy = (AStart.Y + AEnd.Y + rad2 * (AStart.X - AEnd.X)) * 0.5;
 			// Points are generated from the end vertex, rotating toward the start.
 			double X = AEnd.X;
 			double Y = AEnd.Y;

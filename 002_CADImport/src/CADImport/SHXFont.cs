@@ -1827,8 +1827,8 @@ namespace CADImport
 			{
 				for (j = 0; j < shxList.SearchPath.Count; j++)
 				{
-					string TempStr = shxList.SearchPath[j] + ANormStr.Substring(ANormStr.LastIndexOf('\\') + 1).ToUpper();
-					if (File.Exists(TempStr))
+					string TempStr = SHXFontList.FindFile(shxList.SearchPath[j], ANormStr.Substring(ANormStr.LastIndexOf('\\') + 1).ToUpper());
+					if (TempStr != null)
 					{
 						SHXFontFileName = TempStr;
 						break;
@@ -2109,11 +2109,9 @@ namespace CADImport
 			{
 				for (j = 0; j < AShxList.SearchPath.Count; j++)
 				{
-					if (File.Exists(AShxList.SearchPath[j] + ANormStr.ToUpper()))
-					{
-						SHXFontFileName = AShxList.SearchPath[j] + ANormStr.ToUpper();
+					SHXFontFileName = SHXFontList.FindFile(AShxList.SearchPath[j], ANormStr.ToUpper()) ?? "";
+					if (SHXFontFileName != "")
 						break;
-					}
 				}
 				if (SHXFontFileName == "")
 				{

@@ -85,9 +85,10 @@ namespace CADImport
                         {
                             // Search folders always end with a backslash, so plain concatenation
                             // forms a full file path, for example "C:\FONTS\" plus "TXT.SHX".
-                            if (File.Exists(fSearchPath[i] + fFontsPath))
+                            string found = FindFile(fSearchPath[i], fFontsPath);
+                            if (found != null)
                             {
-                                fDefaultFontPath = fSearchPath[i] + fFontsPath;
+                                fDefaultFontPath = found;
                                 break;
                             }
                         }
@@ -190,10 +191,10 @@ namespace CADImport
               {
                   a2 = a2.Substring(a2.LastIndexOf('\\') + 1);
               }
-            string a4 = this.SearchPath[index] + a2.ToUpper();
+            string a4 = FindFile(this.SearchPath[index], a2.ToUpper());
             // fontExists holds the result of the last folder tried; with no search folders it
             // stays false and the default path is used.
-            a3.fontExists = File.Exists(a4);
+            a3.fontExists = a4 != null;
             if (a3.fontExists)
             {
               a3.fontPath = a4;
@@ -237,10 +238,10 @@ namespace CADImport
             {
               // This overwrites fontExists from the main font search, so after this loop the flag
               // reflects the big font.
-              a3.fontExists = File.Exists(this.fSearchPath[aCount] + a6.ToUpper());
+              a3.bigFontPath = FindFile(this.fSearchPath[aCount], a6.ToUpper());
+              a3.fontExists = a3.bigFontPath != null;
               if (a3.fontExists)
               {
-                a3.bigFontPath = this.fSearchPath[aCount] + a6.ToUpper();
                 break;
               }
             }
@@ -313,7 +314,8 @@ namespace CADImport
             searchedFonts.Clear();
             fSearchPath.Clear();
             fShapeFonts = new ArrayList();
-          string str1 = aSearchPath.ToUpper();
+          // The folders keep their letter case: file systems other than Windows' tell it apart.
+          string str1 = aSearchPath;
           string str2 = "";
           for (int length = str1.IndexOf(";"); length != -1; length = str1.IndexOf(";"))
           {
@@ -354,13 +356,32 @@ namespace CADImport
             return;
           for (int index = 0; index < this.fSearchPath.Count; ++index)
           {
-            string str = this.fSearchPath[index] + this.fFontsPath;
-            if (File.Exists(str))
+            string str = FindFile(this.fSearchPath[index], this.fFontsPath);
+            if (str != null)
             {
               this.fDefaultFontPath = str;
               break;
             }
           }
+        }
+
+        /// <summary>
+        /// The folder's file named aName in any letter case (font names are upper-cased as on
+        /// Windows, while other file systems keep the case of names), or null when there is none.
+        /// </summary>
+        internal static string FindFile(string aFolder, string aName)
+        {
+          if (File.Exists(aFolder + aName))
+            return aFolder + aName;
+          string dir = aFolder.Replace('\\', Path.DirectorySeparatorChar);
+          if (dir == "" || !Directory.Exists(dir))
+            return null;
+          foreach (string file in Directory.GetFiles(dir))
+          {
+            if (string.Equals(Path.GetFileName(file), aName, StringComparison.OrdinalIgnoreCase))
+              return file;
+          }
+          return null;
         }
     }
 }

@@ -108,7 +108,9 @@ namespace CADImport
 			state.WidthFactor = (style != null && style.WidthFactor > 0) ? style.WidthFactor : 1f;
 			state.Oblique = (style != null) ? style.ObliqueAngle : 0f;
 			state.Tracking = 1f;
-			state.Color = this.fon;
+			// Text that sets no colour of its own takes the MText's: ByBlock resolves to the colour
+			// of the MText that shows the block (and through it to the layer's when it is ByLayer).
+			state.Color = (this.fon == CADConst.clByLayer) ? CADConst.clByBlock : this.fon;
 			double wrapWidth = mText.RectWidth;
 			double spacing = (mText.LineSpacingFactor > 0) ? mText.LineSpacingFactor : 1.0;
 

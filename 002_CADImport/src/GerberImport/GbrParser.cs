@@ -81,6 +81,8 @@ namespace Parsing
             }
             FlushTrace();
             FlushContour();
+            //the drawing's units are the file's (%MO, G70/G71)
+            imgGerber.Millimetres = !imgGerber.inchesMode;
             imgGerber.programStatus = GBRDrawStatus.EndProgram;
             imgGerber.OnEndGBRProgram(imgGerber.programStatus);
         }
@@ -440,11 +442,12 @@ namespace Parsing
         private void SelectAperture(int number)
         {
             Aperture aperture = imgGerber.apertureList[number] as Aperture;
+            //the trace so far is put down first, so it stays when the selection fails
+            if (aperture != CurrentAperture)
+                FlushTrace();
             if (aperture == null)
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture,
                     "Gerber: aperture D{0} is not defined (line {1}).", number, LineNumber));
-            if (aperture != CurrentAperture)
-                FlushTrace();
             CurrentAperture = aperture;
         }
 

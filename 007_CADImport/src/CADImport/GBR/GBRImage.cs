@@ -195,11 +195,17 @@ namespace CADImport.GBR
 				this.UsedRegion_Changed = true;
 			}
 
-			parser.ParseCADData();
-			// The region list is updated before extents are computed, after all parsed data is in
-			// place.
-			UpdateRegionList();
-			GetExtents();
+			try
+			{
+				parser.ParseCADData();
+			}
+			finally
+			{
+				// The region list is updated before extents are computed, after all parsed data is in
+				// place - also when the parser stops at an error, so what was read before it shows.
+				UpdateRegionList();
+				GetExtents();
+			}
 		}
 
 		public void DrawPoint( object sender )
