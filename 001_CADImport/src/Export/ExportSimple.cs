@@ -228,8 +228,9 @@ public abstract class ExportSimple<U> : CADExport where U : ExportSettings
 		finally
 		{
 			Presenter.AfterExport();
-			cadImage.CurrentLayout = layout;
+			// The painter goes back first, so the layout's extents are rebuilt with its margins.
 			cadImage.Painter = painter;
+			cadImage.CurrentLayout = layout;
 		}
 	}
 }

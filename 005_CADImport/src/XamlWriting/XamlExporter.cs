@@ -13,6 +13,8 @@ namespace XamlWriting
         /// </summary>
         private XamlWriter writer;
 
+        private bool canvasOpen;
+
         public XamlExporter()
         {
             settings = new XamlExportSettings();
@@ -129,19 +131,41 @@ namespace XamlWriting
             writer.EndContainer("TextBlock");
         }
 
-        /// <summary>
-        /// The root Canvas opens here and stays open until AfterExport, so every shape drawn in
-        /// between becomes its child.
-        /// </summary>
         public override void BeforeExport(Stream stream, CADImage image)
         {
             base.BeforeExport(stream, image);
             writer = new XamlWriter(stream);
+            canvasOpen = false;
+        }
+
+        /// <summary>
+        /// The layout is current by now, so the image's extents are the ones it is drawn by (the
+        /// export's own painter settings keep no margins); the drawing rectangle and the Canvas
+        /// take their size from them.
+        /// </summary>
+        public override void BeforeLayoutExport(int n)
+        {
+            base.BeforeLayoutExport(n);
+            settings.Extents = currentImage.Extents;
+            OpenCanvas();
+        }
+
+        /// <summary>
+        /// The root Canvas opens once, before the first layout, and stays open until AfterExport,
+        /// so every shape drawn in between becomes its child.
+        /// </summary>
+        private void OpenCanvas()
+        {
+            if (canvasOpen)
+            {
+                return;
+            }
+            canvasOpen = true;
             writer.BeginContainer("Canvas", false,
                 XamlWriter.FormatAttribute("Background", ColorToString(settings.BackgroundColor)),
                 XamlWriter.FormatAttribute("Name", "CADImage"),
-                XamlWriter.FormatNumber("Height", image.AbsHeight),
-                XamlWriter.FormatNumber("Width", image.AbsWidth));
+                XamlWriter.FormatNumber("Height", currentImage.AbsHeight),
+                XamlWriter.FormatNumber("Width", currentImage.AbsWidth));
         }
 
         protected override void DrawBackground(int backColor, DRect rect)
@@ -150,10 +174,12 @@ namespace XamlWriting
 
         /// <summary>
         /// Closing the Canvas before the base call keeps the closing tag ahead of any finishing
-        /// work the base performs.
+        /// work the base performs. A Canvas no layout opened is opened here, so the markup stays
+        /// well formed.
         /// </summary>
         public override void AfterExport()
         {
+            OpenCanvas();
             writer.EndContainer("Canvas");
             base.AfterExport();
         }
