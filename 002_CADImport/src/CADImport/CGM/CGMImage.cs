@@ -304,6 +304,11 @@ namespace CADImport.CGM
 			currentText = null;
 			for (byte separator = ReadToken(); separator > 0 && !eez.bbf; separator = ReadToken())
 			{
+				// A truncated file: the element without its closing ';' is not read.
+				if (separator == 1 && Array.IndexOf(data, (byte)59, position, (int)dataLength - position) < 0)
+				{
+					break;
+				}
 				commandIndex = commandTable.IndexOfKey(token.ToUpper());
 				if (commandIndex > -1)
 				{
@@ -1863,7 +1868,7 @@ namespace CADImport.CGM
 			}
 			while (continued);
 			position--;
-			polyline.Closed = false;
+			polyline.Closed = entityType == CGMTypeEntity.Polygone;
 			AddEntity(polyline);
 		}
 		private double NormalizeCoordinate(double value)
@@ -2360,6 +2365,11 @@ namespace CADImport.CGM
 			{
 				UpdateProgress();
 				commandIndex = ReadCommandHeader();
+				// A truncated file: the element whose parameters run past the end (its padding aside) is not read.
+				if (nextCommandPosition > (dataLength + 1 >> 1 << 1))
+				{
+					break;
+				}
 				switch (commandIndex)
 				{
 				case 1:

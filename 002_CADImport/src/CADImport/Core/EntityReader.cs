@@ -94,10 +94,12 @@ namespace CadImport.Core
 	/// </summary>
 	internal partial class DwgObjectReader
 	{
-		/// <summary>Reads the entities section and then the blocks section.</summary>
+		/// <summary>
+		/// Reads the blocks section and then the entities section, so that the inserts find
+		/// their blocks (ReadCIC looks them up as they are read).
+		/// </summary>
 		internal void ReadEntities()
 		{
-			ReadEntityRecords(position, endPosition);
 			if (tables != null && tables.BlocksSize > 0)
 			{
 				int start = tables.BlocksStart;
@@ -105,6 +107,7 @@ namespace CadImport.Core
 				int size = tables.BlocksSize & 0x3FFFFFFF;
 				ReadEntityRecords(start, start + size);
 			}
+			ReadEntityRecords(position, endPosition);
 		}
 
 		void ReadEntityRecords(long start, long end)
