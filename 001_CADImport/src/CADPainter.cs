@@ -1758,7 +1758,8 @@ namespace CADImport
 				if (IsDrawOnBitMap)
 					SetCursorTarget(a);
 
-				if (ACADHatch == null)
+				// A solid hatch has no pattern lines: it is filled like a curve polygon.
+				if (ACADHatch == null || ACADHatch.HatchStyle == CADHatchStyle.Solid)
 				{
 					Extract = PrepareHatchData(ACADPolyPolygon.Boundaries);
 

@@ -746,6 +746,10 @@ namespace CADImport
 				dy = (float)(endPoint.Y - first.Y);
 			}
 
+			// Rounding can leave the start a hair past a whole period, where no element would be
+			// found; the phase is taken within one period.
+			startDistance = (float)(startDistance % period);
+
 			Double position = 0d;
 
 			if (period != startDistance)
