@@ -63,7 +63,9 @@ namespace CADImport
 				}
 				visibleRect.Inflate(Wpix, Wpix);
 			}
-			return (RectangleF)visibleRect;
+			// The box is in screen units, where its larger Y (DRect's top) is the lower edge.
+			return new RectangleF((float)visibleRect.left, (float)Math.Min(visibleRect.top, visibleRect.bottom),
+				(float)visibleRect.Width, (float)visibleRect.Height);
 		}
 		protected override CADPresenter.CADViewMode IsInViewVolume(CADEntity Ent)
 		{
