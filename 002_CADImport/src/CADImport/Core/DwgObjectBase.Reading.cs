@@ -282,6 +282,7 @@ namespace CadImport.Core
                     BitSize = RL();
                 }
                 numReactors = BL();
+                ReadXDicMissing();
             }
             ReadData();
             // The handle references start at HandleOffset; data read short of that point is
@@ -297,6 +298,18 @@ namespace CadImport.Core
         }
 
         protected int numReactors;
+        /// <summary>R2004+: set when the object has no extension dictionary handle.</summary>
+        protected bool xdicMissing;
+
+        /// <summary>R2004+: the no-extension-dictionary bit; R2013+: the has-DS-data bit.</summary>
+        protected void ReadXDicMissing()
+        {
+            xdicMissing = Version >= DWGVersion.ACR2004 && B();
+            if (Version >= DWGVersion.ACR2013)
+            {
+                B();
+            }
+        }
 
         /// <summary>The common data of an entity (see ProxyEntityBase).</summary>
         protected virtual void ReadEntityCommon()
@@ -322,7 +335,10 @@ namespace CadImport.Core
             {
                 ReactorHandles.Add(H());
             }
-            extDictionaryHandle = H();
+            if (!xdicMissing)
+            {
+                extDictionaryHandle = H();
+            }
         }
 
         /// <summary>The object's own handle references.</summary>

@@ -246,6 +246,11 @@ namespace CadImport.Core
                 throw new InvalidDataException("DWG: bad system page type");
             if (address + 20 + sp.CompSize > fileBytes.Length)
                 throw new InvalidDataException("DWG: system page out of the file");
+            // The checksum: of the 20 header bytes with the checksum field 0, then of the data.
+            byte[] head = new byte[20];
+            Array.Copy(fileBytes, address, head, 0, 16);
+            if (PageChecksum(PageChecksum(0, head, 0, 20), fileBytes, address + 20, sp.CompSize) != sp.CRC)
+                throw new InvalidDataException("DWG: bad system page checksum");
             byte[] res = new byte[sp.DecompSize];
             if (sp.CompType == 2)
                 DecompressR2004(fileBytes, (int)address + 20, (int)sp.CompSize, res, 0, res.Length);
@@ -291,6 +296,12 @@ namespace CadImport.Core
                 int room = (int)Math.Min(res.Length - start, page.Length);
                 if (address + 32 + ph.DataSize > fileBytes.Length)
                     throw new InvalidDataException("DWG: section page out of the file");
+                // The data checksum (seed 0) and the header checksum (seeded with the data one,
+                // over the decoded header with its own checksum field 0).
+                uint dataSum = PageChecksum(0, fileBytes, address + 32, ph.DataSize);
+                Array.Clear(hdr, 24, 4);
+                if (dataSum != ph.CRC2 || PageChecksum(dataSum, hdr, 0, 32) != ph.CRC1)
+                    throw new InvalidDataException("DWG: bad data page checksum");
                 if (sd.CompressedSize == 2)
                 {
                     Array.Clear(page, 0, page.Length);
@@ -303,6 +314,29 @@ namespace CadImport.Core
                 }
             }
             return res;
+        }
+
+        /// <summary>
+        /// The checksum of R2004 and later pages: two sums modulo 0xFFF1 (the running sum of the
+        /// bytes and the sum of those sums), taken in blocks of 0x15B0 bytes, high half the second.
+        /// </summary>
+        internal static uint PageChecksum(uint seed, byte[] data, long start, long length)
+        {
+            uint sum1 = seed & 0xFFFF, sum2 = seed >> 16;
+            long end = Math.Min(data.Length, start + length);
+            while (start < end)
+            {
+                long block = Math.Min(0x15B0, end - start);
+                for (long i = start; i < start + block; i++)
+                {
+                    sum1 += data[i];
+                    sum2 += sum1;
+                }
+                sum1 %= 0xFFF1;
+                sum2 %= 0xFFF1;
+                start += block;
+            }
+            return (sum2 << 16) | (sum1 & 0xFFFF);
         }
 
         static bool CheckSentinel(byte[] data, long offset, int[] sentinel)
@@ -391,12 +425,12 @@ namespace CadImport.Core
         }
 
         /// <summary>
-        /// The bytes of the size fields after a sentinel: RL size, and from R2010 (maintenance
-        /// version above 3) one more RL, which pos is moved past.
+        /// The bytes of the size fields after a sentinel: RL size, and in R2010 (maintenance
+        /// version above 3) and R2013+ one more RL, which pos is moved past.
         /// </summary>
         long SizeFieldsLength(ref long pos)
         {
-            if (dwgVersion >= DWGVersion.ACR2010 && maintenanceVersion > 3)
+            if (dwgVersion >= DWGVersion.ACR2013 || (dwgVersion >= DWGVersion.ACR2010 && maintenanceVersion > 3))
             {
                 ReadRawLong(ref pos);
                 return 8;

@@ -22,6 +22,8 @@ namespace CadImport.Core
         protected bool NoLinks;
         protected bool Invisible;
         protected double LineWeightValue = -1;
+        protected int MaterialFlags;
+        protected int VisualStyles;
 
         /// <summary>The rest of the entity, after what DwgReader read (up to the proxy graphics).</summary>
         public override void ReadData(DwgReader r_r)
@@ -37,12 +39,13 @@ namespace CadImport.Core
             }
             entityFlags = (byte)BB();
             numReactors = BL();
+            ReadXDicMissing();
             if (!IsR2000)
             {
                 IsByLayerLineType = B();
             }
             NoLinks = B();
-            Color = Input.ReadCMCColor(ref Input.BitPosition);
+            Color = Version >= DWGVersion.ACR2004 ? Input.ReadENC(ref Input.BitPosition) : Input.ReadCMCColor(ref Input.BitPosition);
             lineTypeScale = BD();
             if (IsR2000)
             {
@@ -52,6 +55,15 @@ namespace CadImport.Core
             else
             {
                 LineTypeFlags = IsByLayerLineType ? 0 : 3;
+            }
+            if (Version >= DWGVersion.ACR2007)
+            {
+                MaterialFlags = BB();
+                RC(); // shadow flags
+            }
+            if (Version >= DWGVersion.ACR2010)
+            {
+                VisualStyles = (B() ? 1 : 0) + (B() ? 1 : 0) + (B() ? 1 : 0); // full, face, edge
             }
             Invisible = (BS() & 1) != 0;
             if (IsR2000)
@@ -92,7 +104,10 @@ namespace CadImport.Core
             {
                 ReactorHandles.Add(H());
             }
-            H(); // extension dictionary
+            if (!xdicMissing)
+            {
+                H(); // extension dictionary
+            }
             if (!IsR2000)
             {
                 LayerHandle = H();
@@ -101,7 +116,7 @@ namespace CadImport.Core
                     lineTypeHandle = H();
                 }
             }
-            if (!NoLinks)
+            if (!NoLinks && Version < DWGVersion.ACR2004)
             {
                 LinkedHandle = H();
                 SourceHandle = H();
@@ -113,9 +128,17 @@ namespace CadImport.Core
                 {
                     lineTypeHandle = H();
                 }
+                if (MaterialFlags == 3)
+                {
+                    H(); // material
+                }
                 if (PlotStyleFlags == 3)
                 {
                     plotStyleHandle = H();
+                }
+                for (int i = 0; i < VisualStyles; i++)
+                {
+                    H();
                 }
             }
         }

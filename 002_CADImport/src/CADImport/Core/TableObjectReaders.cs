@@ -17,6 +17,7 @@ namespace CadImport.Core
     {
         private int insertCount;
         private bool isXRef;
+        private int ownedCount;
         private ulong layoutHandle;
 
         protected override void ReadData()
@@ -46,6 +47,10 @@ namespace CadImport.Core
             {
                 B(); // loaded
             }
+            if (Version >= DWGVersion.ACR2004 && !isXRef)
+            {
+                ownedCount = BL();
+            }
             block.Offset = Point3BD();
             block.XrefPath = TV();
             if (IsR2000)
@@ -59,6 +64,12 @@ namespace CadImport.Core
                 int preview = BL();
                 Input.BitPosition += (long)preview * 8;
             }
+            if (Version >= DWGVersion.ACR2007)
+            {
+                BS(); // insert units
+                B(); // explodable
+                RC(); // block scaling
+            }
             block.Flags = flags;
         }
 
@@ -68,8 +79,11 @@ namespace CadImport.Core
             H(); // BLOCK entity
             if (!isXRef)
             {
-                H(); // first entity
-                H(); // last entity
+                // R13-R2000: first and last entity; R2004+: every owned entity.
+                for (int i = Version >= DWGVersion.ACR2004 ? ownedCount : 2; i > 0; i--)
+                {
+                    H();
+                }
             }
             H(); // ENDBLK entity
             if (IsR2000)
@@ -161,6 +175,20 @@ namespace CadImport.Core
                 }
             }
             int color = BS();
+            if (Version >= DWGVersion.ACR2004)
+            {
+                // R2004+: the colour is a full CMC (RGB value and names after the index).
+                BL();
+                byte names = RC();
+                if ((names & 1) != 0)
+                {
+                    TV(); // colour name
+                }
+                if ((names & 2) != 0)
+                {
+                    TV(); // book name
+                }
+            }
             // A negative colour index also marks a layer that is off.
             isOff = isOff || color < 0;
             layer.Flags = flags;
@@ -175,6 +203,10 @@ namespace CadImport.Core
             if (IsR2000)
             {
                 H(); // plot style
+            }
+            if (Version >= DWGVersion.ACR2007)
+            {
+                H(); // material
             }
             lineTypeHandle = H();
         }
