@@ -736,6 +736,7 @@ namespace CADImport.CADImportControls
             this.Controls.Add(this.tlbTool);
             this.Name = "CADViewerControl";
             this.Size = new System.Drawing.Size(632, 464);
+            this.Load += new System.EventHandler(this.CADViewerControl_Load);
             ((System.ComponentModel.ISupportInitialize)(this.sbOpen)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.sbScale)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.sbCoord)).EndInit();
@@ -1636,7 +1637,9 @@ namespace CADImport.CADImportControls
             printingForm = new PrintingForm();
             printingForm.LayerForm = layerForm;
             selectItemSelectedBody = new ListItemSelectEventHandler(LayerForm_SelectItemEvent);
-            doubleBufferingMode = true;
+            // The painter's double buffer is a GDI+ metafile, which libgdiplus (Mono on Unix)
+            // records empty, so there the control starts with buffering off.
+            doubleBufferingMode = Environment.OSVersion.Platform != PlatformID.Unix;
         }
 
         private void InitConttrols()
@@ -1650,6 +1653,10 @@ namespace CADImport.CADImportControls
             CADImportFace.EntityPropertyGrid = propGrid;
 
             cadPictBox.MouseWheel += new MouseEventHandler(control_MouseWheel);
+            // The arrow keys pan (control_KeyDown), so the picture box takes them as input keys
+            // instead of moving the focus.
+            cadPictBox.PreviewKeyDown += delegate(object sender, PreviewKeyDownEventArgs e) { e.IsInputKey = true; };
+            cadPictBox.KeyDown += new KeyEventHandler(control_KeyDown);
             cadPictBox.ScrollEvent += new ScrollEventHandlerExt(cadPictBox_ScrollEvent);
             // Both options events also go through InitRegsns above. Those handlers apply the
             // colours, and this one refreshes the buttons.
@@ -1942,6 +1949,11 @@ namespace CADImport.CADImportControls
                 ImageScale = 1f;
                 ImagePreviousScale = 1f;
                 Position = PointF.Empty;
+                // New converters (and a DXF load's second pass) copy CADConst.DefaultSHXParameters,
+                // so the font choice of ChangeTypeFont goes there and a reopen applies it.
+                CADConst.DefaultSHXParameters.UseSHXFonts = typeFontIsSHX;
+                CADConst.DefaultSHXParameters.UseTTFFonts = !typeFontIsSHX;
+                CADConst.DefaultSHXParameters.UseMultyTTFFonts = !typeFontIsSHX;
                 try
                 {
                     cadImage = CADImage.CreateImageByExtension(fileName);

@@ -70,7 +70,11 @@ namespace CADImport.CADImportForms
 			// 
 			this.layerList.Dock = DockStyle.Fill;
 			this.layerList.ImageList = this.imgLayers;
+			// The list is sized before the form is first laid out: Mono's scrollbars throw when
+			// the owner refills a list that is still 0 x 0.
+			this.layerList.Location = new Point(0, 0);
 			this.layerList.Name = "layerList";
+			this.layerList.Size = new Size(316, 264);
 			this.layerList.TabIndex = 0;
 			// 
 			// cbDetInvalidate
