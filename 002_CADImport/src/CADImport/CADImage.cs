@@ -2127,6 +2127,8 @@ namespace CADImport {
       Painter.Settings.SaveParams();
       Painter.Settings.DefaultColor = Color.Black.ToArgb();
       Painter.Settings.BackgroundColor = Color.White.ToArgb();
+      // The screen's buffering is not among the saved settings; it is put back after the page.
+      bool screenBuffering = UseDoubleBuffering;
       UseDoubleBuffering = true;
       SetNewMMToPixel(e.Graphics);
       // mmToPixelRatio holds millimetres per device pixel, so this converts NullWidth into device
@@ -2139,6 +2141,7 @@ namespace CADImport {
       } finally {
         printDraw = false;
         Painter.Settings.RestoreParams();
+        UseDoubleBuffering = screenBuffering;
       }
     }
 

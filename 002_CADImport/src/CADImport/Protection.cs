@@ -119,11 +119,13 @@ namespace CADImport
 
             uint[] reg1 = new uint[64];
             uint[] reg2 = new uint[64];
-            reg1 = flagSet.cho(keyModulus);
-            reg2 = flagSet.cho(keyExponent);
             string encstr;
             try
             {
+                // Key material that does not read as a number (the placeholder here) is a key
+                // error too, so a stored key refuses at start instead of throwing.
+                reg1 = flagSet.cho(keyModulus);
+                reg2 = flagSet.cho(keyExponent);
                 encstr = flagSet.cho(val, reg1, reg2, true);
             }
             catch

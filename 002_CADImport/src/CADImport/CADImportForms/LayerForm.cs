@@ -98,10 +98,11 @@ namespace CADImport.CADImportForms
 			// 
 			// pnlBottom
 			// 
+			// Sized before the button is added, so its right anchor keeps it inside the panel.
+			this.pnlBottom.Size = new Size(316, 36);
 			this.pnlBottom.Controls.Add(this.cbDetInvalidate);
 			this.pnlBottom.Controls.Add(this.btClose);
 			this.pnlBottom.Dock = DockStyle.Bottom;
-			this.pnlBottom.Height = 36;
 			this.pnlBottom.Name = "pnlBottom";
 			// 
 			// LayerForm

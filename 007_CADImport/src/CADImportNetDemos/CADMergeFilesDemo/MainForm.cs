@@ -2081,66 +2081,66 @@ namespace CADImportNetDemos.CADMergeFilesDemo
 		void miBack_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Back);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 		private void miTop_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Top);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miBottom_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Bottom);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miLeft_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Left);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miRight_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Right);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miFront_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.Front);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miSW_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.SWIsometric);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miSE_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.SEIsometric);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miNE_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.NEIsometric);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miNW_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotToView(CADViewDirection.NWIsometric);
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void miInitial_Click(object sender, System.EventArgs e)
 		{
 			cadImage.RotDefault();
-			pictureBox.Invalidate();
+			DoRotateEvent();
 		}
 
 		private void menuItem_Initial_Click(object sender, System.EventArgs e)
