@@ -82,7 +82,9 @@ namespace CADImport.Export.DirectCADtoDXF
 			
 			// The stream is built with Encoding.Default. Text that might not survive that encoding
 			// is escaped to ASCII by EncodeString and GetEncodedText before it is written.
-			writer = new StreamWriter(ms, Encoding.Default);
+			// Where the default is UTF-8 (Mono on Linux) no byte-order mark is written: DXF readers
+			// expect the first group code at the very start of the file.
+			writer = new StreamWriter(ms, Encoding.Default.CodePage == 65001 ? new UTF8Encoding(false) : Encoding.Default);
 
 			// The HANDSEED value is not known until every handle has been handed out, so
 			// WriteHeader writes a placeholder and returns its byte offset. WriteEof rewrites it
