@@ -250,6 +250,15 @@ namespace CadImport.Core
         {
             string name = TV();
             flags = 0;
+            if (Version >= DWGVersion.ACR2007)
+            {
+                // R2007+: one BS, the xref index + 1 with 0x100 for xref-dependent.
+                if ((BS() & 0x100) != 0)
+                {
+                    flags |= 16;
+                }
+                return name;
+            }
             if (B())
             {
                 flags |= 64;

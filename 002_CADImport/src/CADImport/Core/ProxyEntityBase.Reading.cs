@@ -24,6 +24,7 @@ namespace CadImport.Core
         protected double LineWeightValue = -1;
         protected int MaterialFlags;
         protected int VisualStyles;
+        protected bool ColorBook;
 
         /// <summary>The rest of the entity, after what DwgReader read (up to the proxy graphics).</summary>
         public override void ReadData(DwgReader r_r)
@@ -44,8 +45,9 @@ namespace CadImport.Core
             {
                 IsByLayerLineType = B();
             }
-            NoLinks = B();
+            NoLinks = Version >= DWGVersion.ACR2004 || B(); // R2004+: no links, no bit
             Color = Version >= DWGVersion.ACR2004 ? Input.ReadENC(ref Input.BitPosition) : Input.ReadCMCColor(ref Input.BitPosition);
+            ColorBook = Version >= DWGVersion.ACR2004 && Input.ColorBook;
             lineTypeScale = BD();
             if (IsR2000)
             {
@@ -120,6 +122,10 @@ namespace CadImport.Core
             {
                 LinkedHandle = H();
                 SourceHandle = H();
+            }
+            if (ColorBook)
+            {
+                H(); // R2004+: the book colour
             }
             if (IsR2000)
             {
