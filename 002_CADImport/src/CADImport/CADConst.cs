@@ -474,10 +474,12 @@ namespace CADImport
 			return (int)r;
 		}
 
-		/// <summary>True when the two numbers are equal within 1e-9 of the larger of them (and of 1).</summary>
-		public static bool EqualDoubles(double a, double b)
+		/// <summary>
+		/// Ortho's choice of axis: true when the move (dx, dy) runs mostly along Y, so X is held.
+		/// </summary>
+		public static bool EqualDoubles(double dx, double dy)
 		{
-			return Math.Abs(a - b) <= 1e-9 * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
+			return Math.Abs(dx) < Math.Abs(dy);
 		}
 
 		/// <summary>

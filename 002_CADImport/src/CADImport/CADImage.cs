@@ -1986,7 +1986,7 @@ namespace CADImport {
         newPt = GetPoint(rNewPt);
       }
       if (!orthoActive) return;
-      // Under ortho, equal deltas lock X to the old point. Any other delta locks Y.
+      // Under ortho, a mostly vertical move locks X to the old point. Any other move locks Y.
       if (CADConst.EqualDoubles(newPt.X - oldX, newPt.Y - oldY)) {
         newPt.X = oldX;
       } else {
@@ -2451,7 +2451,7 @@ namespace CADImport {
     public void SetNewEntityMarkerPos(double dx, double dy, double dz) {
       if (IsOperationBlocked())
         return;
-      // Under ortho, equal deltas drop the X move. Any other delta drops the Y move.
+      // Under ortho, a mostly vertical move drops the X move. Any other move drops the Y move.
       if (Selector.Editor.drawOrtho) {
         if (CADConst.EqualDoubles(dx, dy))
           dx = 0;
