@@ -90,27 +90,13 @@ internal class CgmPresenter : VectorPresenter<CGMExportSettings>, IExportPainter
 	public override void DrawPolyline(PointF[] points, bool closed)
 	{
 		BeginStroke();
-		writer.Polyline(ToVdc(points), 0, points.Length);
+		writer.Polyline(ToWholeUnits(points), 0, points.Length);
 	}
 
 	public override void DrawPolyPolyLine(PointF[] intPoints, int[] counts, bool allClosed)
 	{
 		BeginStroke();
-		Point[] vdc = ToVdc(intPoints);
-		ForEachPart(intPoints, counts, delegate(int start, int count)
-		{
-			if (allClosed && count > 2)
-			{
-				Point[] figure = new Point[count + 1];
-				Array.Copy(vdc, start, figure, 0, count);
-				figure[count] = vdc[start];
-				writer.Polyline(figure, 0, figure.Length);
-			}
-			else
-			{
-				writer.Polyline(vdc, start, count);
-			}
-		});
+		StrokeParts(intPoints, counts, allClosed, writer.Polyline);
 	}
 
 	public override void FillPolyline(PointF[] points)
@@ -121,7 +107,7 @@ internal class CgmPresenter : VectorPresenter<CGMExportSettings>, IExportPainter
 	public override void FillPolyPolyLine(PointF[] intPoints, int[] counts)
 	{
 		writer.SetFillColour(DrawingColor);
-		writer.PolygonSet(ToVdc(intPoints), counts);
+		writer.PolygonSet(ToWholeUnits(intPoints), counts);
 	}
 
 	/// <summary>
@@ -145,15 +131,5 @@ internal class CgmPresenter : VectorPresenter<CGMExportSettings>, IExportPainter
 	{
 		writer.SetLineColour(DrawingColor);
 		writer.SetLineWidth((int)Math.Round(CurrentDrawingWidth));
-	}
-
-	private Point[] ToVdc(PointF[] points)
-	{
-		Point[] result = new Point[points.Length];
-		for (int i = 0; i < points.Length; i++)
-		{
-			result[i] = new Point((int)Math.Round(points[i].X), (int)Math.Round(OutY(points[i].Y)));
-		}
-		return result;
 	}
 }

@@ -84,27 +84,13 @@ internal class HpglPresenter : VectorPresenter<HPGLExportSettings>, IExportPaint
 	public override void DrawPolyline(PointF[] points, bool closed)
 	{
 		BeginStroke();
-		writer.Polyline(ToPlotter(points), 0, points.Length);
+		writer.Polyline(ToWholeUnits(points), 0, points.Length);
 	}
 
 	public override void DrawPolyPolyLine(PointF[] intPoints, int[] counts, bool allClosed)
 	{
 		BeginStroke();
-		Point[] plotted = ToPlotter(intPoints);
-		ForEachPart(intPoints, counts, delegate(int start, int count)
-		{
-			if (allClosed && count > 2)
-			{
-				Point[] figure = new Point[count + 1];
-				Array.Copy(plotted, start, figure, 0, count);
-				figure[count] = plotted[start];
-				writer.Polyline(figure, 0, figure.Length);
-			}
-			else
-			{
-				writer.Polyline(plotted, start, count);
-			}
-		});
+		StrokeParts(intPoints, counts, allClosed, writer.Polyline);
 	}
 
 	public override void FillPolyline(PointF[] points)
@@ -115,7 +101,7 @@ internal class HpglPresenter : VectorPresenter<HPGLExportSettings>, IExportPaint
 	public override void FillPolyPolyLine(PointF[] intPoints, int[] counts)
 	{
 		writer.SelectPen(DrawingColor);
-		writer.FillPolygon(ToPlotter(intPoints), counts);
+		writer.FillPolygon(ToWholeUnits(intPoints), counts);
 	}
 
 	/// <summary>
@@ -141,15 +127,5 @@ internal class HpglPresenter : VectorPresenter<HPGLExportSettings>, IExportPaint
 	{
 		writer.SelectPen(DrawingColor);
 		writer.SetWidth(CurrentDrawingWidth / HpglPlotWriter.UnitsPerMM);
-	}
-
-	private Point[] ToPlotter(PointF[] points)
-	{
-		Point[] result = new Point[points.Length];
-		for (int i = 0; i < points.Length; i++)
-		{
-			result[i] = new Point((int)Math.Round(points[i].X), (int)Math.Round(OutY(points[i].Y)));
-		}
-		return result;
 	}
 }

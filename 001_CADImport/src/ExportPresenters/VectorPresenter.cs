@@ -104,4 +104,42 @@ internal abstract class VectorPresenter<U> : PresenterBase<PointF, U> where U : 
 			}
 		}
 	}
+
+	/// <summary>
+	/// The points rounded to whole device units, with Y turned upward (plotter and metafile
+	/// coordinates).
+	/// </summary>
+	protected Point[] ToWholeUnits(PointF[] points)
+	{
+		Point[] result = new Point[points.Length];
+		for (int i = 0; i < points.Length; i++)
+		{
+			result[i] = new Point((int)Math.Round(points[i].X), (int)Math.Round(OutY(points[i].Y)));
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Strokes each part of a poly-polyline in whole device units through
+	/// polyline(points, start, count); with allClosed, a part of more than two points is closed
+	/// back to its first point.
+	/// </summary>
+	protected void StrokeParts(PointF[] intPoints, int[] counts, bool allClosed, Action<Point[], int, int> polyline)
+	{
+		Point[] device = ToWholeUnits(intPoints);
+		ForEachPart(intPoints, counts, delegate(int start, int count)
+		{
+			if (allClosed && count > 2)
+			{
+				Point[] figure = new Point[count + 1];
+				Array.Copy(device, start, figure, 0, count);
+				figure[count] = device[start];
+				polyline(figure, 0, figure.Length);
+			}
+			else
+			{
+				polyline(device, start, count);
+			}
+		});
+	}
 }
