@@ -925,6 +925,14 @@ namespace HpglInternal
 				if (withLineType && !this.solidLine)
 					line.LineType = CurrentLineType();
 			}
+			Store(entity);
+		}
+
+		/// <summary>
+		/// Loads the entity and adds it to the drawing's entities.
+		/// </summary>
+		private void Store(CADEntity entity)
+		{
 			this.converter.Loads(entity);
 			CADGroup entities = this.converter.GetSection(ConvSection.Entities);
 			if (entities != null)
@@ -2142,12 +2150,7 @@ namespace HpglInternal
 			image.SetImage(picture);
 			this.currentEntity = image;
 			image.Layer = PenLayer();
-			this.converter.Loads(image);
-			CADGroup entities = this.converter.GetSection(ConvSection.Entities);
-			if (entities != null)
-				entities.AddEntity(image);
-			this.converter.OnCreate(image);
-			this.Object_Count++;
+			Store(image);
 		}
 		#endregion
 	}
