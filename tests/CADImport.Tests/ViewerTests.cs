@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using CADImport;
 using CADImport.CADImportForms;
 using CADImport.FaceModule;
+using CADImport.Printing;
 using CADImportNetDemos.CADMergeFilesDemo;
 using Xunit;
 using ListControl = CADImport.FaceModule.ListControl;
@@ -17,7 +18,7 @@ namespace CADImport.Tests
 {
     // The viewer (007 CADMergeFilesDemo.MainForm) driven through its own handlers: the file given on
     // the command line opens, the zoom button doubles the scale around the box centre, the layer
-    // dialog opened from File > Layers hides a layer, and the save path writes the picture after the
+    // dialog opened from File > Print setup... hides a layer, and the save path writes the picture after the
     // raster-size dialog. Modal dialogs are answered from a timer that runs inside their loop.
     public class ViewerTests
     {
@@ -87,16 +88,20 @@ namespace CADImport.Tests
                 Call(form, "tlbTool_ButtonClick", toolBar, new ToolBarButtonClickEventArgs(toolBar.Buttons[12]));
                 Assert.Equal(1f, form.ImageScale);
 
-                // Layers: File > Layers..., a click on the Walls row's "visible" cell hides it.
-                MenuItem layersItem = form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Single(m => m.Text == "&Layers...");
-                Answer<LayerForm>(dialog =>
+                // Layers: File > Print setup... > Layers, a click on the Walls row's "visible" cell hides it.
+                Answer<PrintingForm>(setup =>
                 {
-                    ListControl list = dialog.LayerList;
-                    int walls = list.Items.IndexOf(list.Items.Single(i => i.Text == "Walls"));
-                    list.OnSelectItem(new ArrayList(), new ListEventSelectArgs(walls + 1));
-                    dialog.Close();
+                    Answer<LayerForm>(dialog =>
+                    {
+                        ListControl list = dialog.LayerList;
+                        int walls = list.Items.IndexOf(list.Items.Single(i => i.Text == "Walls"));
+                        list.OnSelectItem(new ArrayList(), new ListEventSelectArgs(walls + 1));
+                        dialog.Close();
+                    });
+                    Field<Button>(setup, "btLayers").PerformClick();
+                    setup.Close();
                 });
-                layersItem.PerformClick();
+                Field<MenuItem>(form, "print2Item").PerformClick();
                 CADLayer wallsLayer = form.Image.Converter.Layers.Cast<CADLayer>().Single(l => l.Name == "Walls");
                 Assert.False(wallsLayer.Visible);
                 ListItemCollection cells = Field<LayerForm>(form, "layerForm").LayerList.Items;

@@ -1135,8 +1135,6 @@ namespace CADImportNetDemos.CADMergeFilesDemo
 		private void SetMenuEventHandler()
 		{
 			orbit3d.Parent = pictureBox;
-			// The layer dialog has no item in the designer's menus, so File gets one here.
-			mFile.MenuItems.Add(4, new System.Windows.Forms.MenuItem("&Layers...", new System.EventHandler(SetupLayer_OnMenuItemClick)));
 		}
 		#endregion
 
