@@ -1936,6 +1936,7 @@ namespace CADImport
 			CADPolyLine poly = sender as CADPolyLine;
 			CADPolylineBase polyBase = sender as CADPolylineBase;
 			ClearVertexArray();
+			PointBuffer = polyBase.DottedSingPoints;
 			ApplyPen(polyBase);
 			if (IsDrawOnBitMap)
 				SetCursorTarget(sender);

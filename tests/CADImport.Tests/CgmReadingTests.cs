@@ -128,6 +128,17 @@ namespace CADImport.Tests
             }
         }
 
+        // GNU plotutils' clear-text frame (`CGM_ENCODING=clear_text graph -T cgm`) writes its
+        // keywords in lower case: an empty rectangle with visible edges.
+        [Fact]
+        public void LowerCaseEdgeVisibilityShowsTheEdges()
+        {
+            CADImage img = Load(Encoding.ASCII.GetBytes("BEGMF \"CGM plot\";\nMFVERSION 3;\nBEGPIC \"picture_1\";\n" +
+                "VDCEXT -8191 -8191 8191 8191;\nBEGPICBODY;\nEDGECOLR 0 0 0;\nINTSTYLE empty;\nEDGEVIS on;\n" +
+                "RECT (-4915, -4915) (4915, 4915);\nENDPIC;\nENDMF;\n"));
+            Assert.True(Assert.Single(Entities(img).OfType<CADPolyLine>()).Visibility);
+        }
+
         // Cut inside the circle: the elements before it load, nothing is made of the missing bytes.
         [Theory]
         [InlineData(true)]

@@ -10,7 +10,9 @@ namespace CADImport.Tests
     // DXF reading: Data/drawing.dxf (R2000, made with ezdxf) holds three layers (Walls red, Doors
     // blue, Frozen frozen), a block DOOR with an attribute definition inserted twice, text, mtext, a
     // dimension, a hatch, a bulged lwpolyline, a spline and a paper-space layout; Data/binary.dxf is
-    // a binary DXF with a line and a circle.
+    // a binary DXF with a line and a circle; Data/image.dxf (R2000, ezdxf) an IMAGE of 64 by 32
+    // units at (200,-80) whose IMAGEDEF names pic.png, beside the drawing; Data/thick.dxf (R12,
+    // ezdxf) a red DASHDOT circle and a blue arc, both 10 thick.
     public class DxfReadingTests
     {
         static string Data(string name)
@@ -85,6 +87,37 @@ namespace CADImport.Tests
             CADLine line = Assert.Single(ents.OfType<CADLine>());
             Assert.Equal(10, line.Point1.Y, 6);
             Assert.Equal(2, Assert.Single(ents.OfType<CADCircle>()).Radius, 6);
+        }
+
+        [Fact]
+        public void ImageLoadsThePictureItsDefinitionNamesAndDrawsIt()
+        {
+            string path = CoreTests.TempFile("image.dxf");
+            File.Copy(Data("image.dxf"), path);
+            using (Bitmap pic = new Bitmap(64, 32))
+            {
+                using (Graphics g = Graphics.FromImage(pic))
+                    g.Clear(Color.Red);
+                pic.Save(Path.Combine(Path.GetDirectoryName(path), "pic.png"));
+            }
+            CADImage img = Load(path);
+            CADImageEnt image = Assert.Single(img.CurrentLayout.Entities.Cast<CADEntity>().OfType<CADImageEnt>());
+            Assert.Equal(new Size(64, 32), image.Picture.Size);
+            using (Bitmap bmp = CoreTests.Render(img, 200, 100))
+                Assert.True(CoreTests.Count(bmp, CoreTests.Red) > 10000);
+        }
+
+        [Fact]
+        public void ThickCircleAndArcDrawSeenFromTheTop()
+        {
+            CADImage img = Load(Data("thick.dxf"));
+            using (Bitmap bmp = CoreTests.Render(img, 400, 200))
+            {
+                // The DASHDOT circle, about 520 pixels round, with gaps; the arc, solid.
+                int dashed = CoreTests.Count(bmp, CoreTests.Red);
+                Assert.InRange(dashed, 200, 450);
+                Assert.True(CoreTests.Count(bmp, CoreTests.Blue) > 100);
+            }
         }
 
         [Fact]

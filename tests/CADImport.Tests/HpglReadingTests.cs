@@ -10,7 +10,9 @@ namespace CADImport.Tests
 {
     // HPGL / HP-GL/2 reading: Data/pens.plt (written by hand) sets pen 1 red 0.5 mm and pen 2 blue
     // 1.2 mm, draws with pen 1 a polyline by absolute and relative moves, a circle and an arc, and
-    // with pen 2 a filled polygon, a line and a label; the other plots are written by the tests.
+    // with pen 2 a filled polygon, a line and a label; Data/graph.plt is GNU plotutils' HP-GL/2
+    // plot of a zigzag (`graph -T hpgl -g 1`: every path as PM0;PD;PA…;PU;PM2;EP, closed glyph
+    // rings with the pen down at PM2); the other plots are written by the tests.
     // Coordinates are plotter units (1/40 mm), pen widths too.
     public class HpglReadingTests
     {
@@ -109,6 +111,21 @@ namespace CADImport.Tests
                     Assert.Equal(0, CoreTests.Count(down, CoreTests.Blue));
                 }
             }
+        }
+
+        [Fact]
+        public void EdgedPolygonsDrawOnlyTheSidesRecordedWithThePenDown()
+        {
+            CADImage img = Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "graph.plt"));
+            CADPolyLine[] lines = Entities(img).OfType<CADPolyLine>().ToArray();
+
+            // The zigzag and the axes' L get no side back to their start (the pen is up at PM2).
+            Assert.False(lines.Single(l => Vertices(l) == "1625.6,1625.6 3251.2,6502.4 4876.8,1625.6 6502.4,6502.4").Closed);
+            Assert.False(lines.Single(l => Vertices(l) == "6502.4,1625.6 1625.6,1625.6 1625.6,6502.4").Closed);
+            // Each ring of two points is its one side: 15 ticks and the two strokes of the label 1.
+            Assert.Equal(17, lines.Count(l => l.Entities.Count == 2));
+            // The outer rings of the two zeros close with the pen down, so they are edged round.
+            Assert.Equal(2, lines.Count(l => l.Entities.Count > 10 && Vertices(l).Split(' ').First() == Vertices(l).Split(' ').Last()));
         }
 
         [Fact]

@@ -163,13 +163,13 @@ namespace CADImport
         /// </summary>
         protected override void CreateDottedList()
         {
-            base.CreateDottedList();
-            if ( !this.IsPolyZThickness && !this.Lines.IsSolid() && this.ara.Count > 1 )
+            if ( !this.Lines.IsSolid() && this.ara.Count > 1 )
             {
-                this.aqz.Clear();
+                this.aqz = new CADCollection<DPoint>();
                 // Curve appends the first point to a closed list, so it gets a copy.
                 this.Lines.Curve( new CADCollection<DPoint>( this.ara ), this.aqz, this.Closed );
             }
+            base.CreateDottedList();
         }
 
         #endregion

@@ -175,7 +175,8 @@ namespace CADImport
 
         /// <summary>
         /// Builds the points to draw from the poly points. With a thickness they are two rows, the
-        /// points and the same points raised along the extrusion, which are drawn as a 2 x N mesh.
+        /// points and the same points raised along the extrusion, which are drawn as a 2 x N mesh;
+        /// with a dashed line type the rows are the dashes made by the subclass, in pairs.
         /// With a solid line type they are a copy of the poly points. Otherwise the dashes made by
         /// the subclass are kept.
         /// </summary>
@@ -187,8 +188,18 @@ namespace CADImport
             }
             if ( this.IsPolyZThickness )
             {
-                this.aqz.Clear();
                 DPoint offset = this.ThicknessOffset();
+                if ( !this.Lines.IsSolid() )
+                {
+                    int dashes = ( this.aqz.Count >> 1 ) << 1;
+                    this.aqz.RemoveRange( dashes, this.aqz.Count - dashes );
+                    for ( int i = 0; i < dashes; i++ )
+                    {
+                        this.aqz.Add( this.aqz[i] + offset );
+                    }
+                    return;
+                }
+                this.aqz.Clear();
                 int count = this.ara.Count;
                 // A closed entity repeats its first point so that the closing side is drawn too.
                 bool close = this.Closed && count > 1;

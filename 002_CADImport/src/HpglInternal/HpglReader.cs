@@ -1447,14 +1447,27 @@ namespace HpglInternal
 
 		private void CloseSubpolygon()
 		{
-			if (this.pObjs.Count >= 3)
-			{
-				List<DPoint> ring = new List<DPoint>();
-				foreach (object o in this.pObjs)
-					ring.Add((DPoint)o);
+			List<DPoint> ring = Subpolygon();
+			if (ring != null)
 				this.Scopus.Add(ring);
-			}
 			this.pObjs.Clear();
+		}
+
+		/// <summary>
+		/// The subpolygon being recorded, or null below two points. Its sides were recorded with
+		/// the pen down; the closing side is one of them (the first point repeated at the end)
+		/// only when the pen is down as it closes, and a ring of two points is one side.
+		/// </summary>
+		private List<DPoint> Subpolygon()
+		{
+			if (this.pObjs.Count < 2)
+				return null;
+			List<DPoint> ring = new List<DPoint>();
+			foreach (object o in this.pObjs)
+				ring.Add((DPoint)o);
+			if (this.penIsDown && ring.Count >= 3)
+				ring.Add(ring[0]);
+			return ring;
 		}
 
 		private List<List<DPoint>> PolygonBuffer()
@@ -1462,20 +1475,16 @@ namespace HpglInternal
 			List<List<DPoint>> rings = new List<List<DPoint>>();
 			foreach (object o in this.Scopus)
 				rings.Add((List<DPoint>)o);
-			if (this.polygonMode && this.pObjs.Count >= 3)
-			{
-				List<DPoint> open = new List<DPoint>();
-				foreach (object o in this.pObjs)
-					open.Add((DPoint)o);
+			List<DPoint> open = this.polygonMode ? Subpolygon() : null;
+			if (open != null)
 				rings.Add(open);
-			}
 			return rings;
 		}
 
 		private void FillPolygonBuffer()
 		{
 			FlushStroke();
-			List<List<DPoint>> rings = PolygonBuffer();
+			List<List<DPoint>> rings = PolygonBuffer().FindAll(ring => ring.Count >= 3);
 			if (rings.Count > 0)
 				Fill(rings);
 		}
@@ -1486,7 +1495,7 @@ namespace HpglInternal
 			if (!this.PenDraws)
 				return;
 			foreach (List<DPoint> ring in PolygonBuffer())
-				AddPolyline(ring, true);
+				AddPolyline(ring, false);
 		}
 
 		private void SetFillType(List<double> p)

@@ -969,7 +969,7 @@ namespace App.Dxf
                 else if (state.Entity is CADImageDef)
                 {
                     imageDefs[state.Handle] = (CADImageDef)state.Entity;
-                    Converter.GetSection(ConvSection.ImageDefs).AddEntity(state.Entity);
+                    Converter.ImageDefs.Add(state.Entity);
                 }
                 else if (state.Entity is CADSortEntsTable)
                     sortEntsTables.Add((CADSortEntsTable)state.Entity);
@@ -1015,15 +1015,20 @@ namespace App.Dxf
         #region Finishing
 
         /// <summary>
-        /// After the last section: the references between objects are resolved (blocks of
-        /// inserts and dimensions, image definitions), the layouts are set up, and every object is
-        /// loaded, the entities of a block before the block, a block before the inserts that show
-        /// it.
+        /// After the last section: the image definitions load their pictures, the references
+        /// between objects are resolved (blocks of inserts and dimensions, image definitions), the
+        /// layouts are set up, and every other object is loaded, the entities of a block before the
+        /// block, a block before the inserts that show it.
         /// </summary>
         private void Finish()
         {
             if (!spacesBound)
                 BindSpaceBlocks();
+            // The pictures first: an image takes its definition's picture when it is resolved.
+            CADEntityCollection images = Converter.GetSection(ConvSection.ImageDefs) == null ? null : Converter.GetSection(ConvSection.ImageDefs).Entities;
+            if (images != null)
+                for (int i = 0; i < images.Count; i++)
+                    Converter.Loads(images[i]);
             for (int i = 0; i < readStates.Count; i++)
             {
                 try
@@ -1051,10 +1056,6 @@ namespace App.Dxf
             // A sort table registers itself with the converter when it loads.
             for (int i = 0; i < sortEntsTables.Count; i++)
                 Converter.Loads(sortEntsTables[i]);
-            CADEntityCollection images = Converter.GetSection(ConvSection.ImageDefs) == null ? null : Converter.GetSection(ConvSection.ImageDefs).Entities;
-            if (images != null)
-                for (int i = 0; i < images.Count; i++)
-                    Converter.Loads(images[i]);
             List<CADBlock> blocks = new List<CADBlock>(blocksByName.Values);
             for (int i = 0; i < blocks.Count; i++)
                 LoadBlock(blocks[i]);

@@ -1004,7 +1004,7 @@ namespace CADImport.CGM
 		private void ReadEdgeVisibility()
 		{
 			ReadToken();
-			edgeProperty.Visibility = Convert.ToInt16(token == "ON");
+			edgeProperty.Visibility = Convert.ToInt16(token.ToUpper() == "ON");
 		}
 		private void ReadEdgeType()
 		{

@@ -367,7 +367,7 @@ namespace CadImport.Core
         internal override void Resolve(DwgReader r)
         {
             base.Resolve(r);
-            r.Converter.GetSection(ConvSection.ImageDefs).AddEntity(Entity);
+            r.Converter.ImageDefs.Add(Entity);
         }
     }
 
