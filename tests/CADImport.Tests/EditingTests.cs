@@ -104,12 +104,8 @@ namespace CADImport.Tests
             Near(10, 10, line.Point);
             Near(60, 10, line.Point1);
 
-            creator.EnableCreator(CreatorType.Polyline);
-            foreach (Point p in new[] { S(10, 30), S(40, 30), S(40, 60) })
-                box.Click(p);
-            box.Up(S(40, 60), MouseButtons.Right);
+            CADPolyLine poly = NewPolyline();
             Assert.False(creator.Enabled);
-            CADPolyLine poly = Last<CADPolyLine>();
             DPoint[] v = poly.Entities.Cast<CADVertex>().Select(x => x.Point).OrderBy(p => p.X + p.Y).ToArray();
             Assert.Equal(3, v.Length);
             Near(10, 30, v[0]);
@@ -158,6 +154,53 @@ namespace CADImport.Tests
                 Assert.True(CoreTests.Count(bmp.Clone(new Rectangle(onLine.X - 2, onLine.Y - 2, 5, 5), bmp.PixelFormat), CoreTests.Red) > 0);
                 Assert.True(CoreTests.Count(bmp.Clone(new Rectangle(onPoly.X - 2, onPoly.Y - 2, 5, 5), bmp.PixelFormat), CoreTests.Red) > 0);
             }
+        }
+
+        CADPolyLine NewPolyline()
+        {
+            img.EnableSnap = false;
+            creator.EnableCreator(CreatorType.Polyline);
+            foreach (Point p in new[] { S(10, 30), S(40, 30), S(40, 60) })
+                box.Click(p);
+            box.Up(S(40, 60), MouseButtons.Right);
+            return Last<CADPolyLine>();
+        }
+
+        [Fact]
+        public void PolylineIsPickedNearItsSegmentsOnly()
+        {
+            CADPolyLine poly = NewPolyline();
+            // Inside its box, 15 units from either segment: nothing; beside a segment: the polyline.
+            Assert.False(img.Select(S(25, 45).X, S(25, 45).Y));
+            Assert.Empty(img.SelectedEntities);
+            Assert.True(img.Select(S(25, 30).X, S(25, 30).Y + 2));
+            Assert.Same(poly, Assert.Single(img.SelectedEntities));
+        }
+
+        [Fact]
+        public void DraggingAPolylineGripMovesThatVertexOnly()
+        {
+            CADPolyLine poly = NewPolyline();
+            Assert.True(img.Select(S(25, 30).X, S(25, 30).Y));
+            Assert.True(img.Select(S(40, 30).X, S(40, 30).Y));
+            Assert.Same(poly, img.CurrentMarker.Entity);
+            img.DrawChangeEntity(0, 0, box);
+            img.SetNewEntityMarkerPos(10, -20, 0);
+
+            Func<CADPolyLine, DPoint[]> vertices = p => p.Entities.Cast<CADVertex>().Select(v => v.Point).OrderBy(v => v.Y).ToArray();
+            DPoint[] moved = vertices(poly);
+            Near(50, 10, moved[0]);
+            Near(10, 30, moved[1]);
+            Near(40, 60, moved[2]);
+            // The DXF written after the edit holds the moved vertex.
+            string file = CoreTests.TempFile("edited.dxf");
+            new CADImport.Export.DirectCADtoDXF.CADtoDXF(img).SaveToFile(file);
+            form.Dispose(); // read with no form open, so no evaluation notice waits for an answer
+            CADImage read = CADImage.CreateImageByExtension(file);
+            read.LoadFromFile(file);
+            DPoint[] written = vertices(read.CurrentLayout.Entities.OfType<CADPolyLine>().Single());
+            for (int i = 0; i < 3; i++)
+                Near(moved[i].X, moved[i].Y, written[i]);
         }
 
         [Fact]

@@ -177,6 +177,33 @@ namespace CADImport.Tests
             });
         }
 
+        // In selection mode each tree node clicked selects its entity in place of the one before.
+        [Fact]
+        public void EntityTreeNodeSelectsItsEntity()
+        {
+            Host(v =>
+            {
+                Click(v, "tlbSelObject");
+                TreeNode wall = null, circle = null;
+                foreach (TreeNode n in v.EntityTree.Nodes[1].Nodes)
+                {
+                    CADEntity ent = v.Image.Converter.Entities[Convert.ToUInt64(n.Tag)];
+                    if (ent is CADCircle)
+                        circle = n;
+                    else if (ent is CADLine && ent.Layer.Name == "Walls")
+                        wall = n;
+                }
+                foreach (TreeNode node in new[] { wall, circle })
+                {
+                    v.EntityTree.SelectedNode = node;
+                    CADEntity selected = Assert.Single(v.Image.SelectedEntities);
+                    Assert.Same(v.Image.Converter.Entities[Convert.ToUInt64(node.Tag)], selected);
+                    Assert.True(selected.Selected);
+                }
+                Assert.False(v.Image.Converter.Entities[Convert.ToUInt64(wall.Tag)].Selected);
+            });
+        }
+
         // The SHX/TTF button reopens the drawing (refilling the layer list of a dialog never shown)
         // with the other fonts.
         [Fact]

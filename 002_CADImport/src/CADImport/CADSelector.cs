@@ -326,8 +326,8 @@ namespace CADImport
     }
 
     /// <summary>
-    /// The topmost (last drawn) visible entity at (x, y). Lines and vertex chains are hit near
-    /// their segments, other entities anywhere inside their box.
+    /// The topmost (last drawn) visible entity at (x, y). Lines, polylines and vertex chains are
+    /// hit near their segments, other entities anywhere inside their box.
     /// </summary>
     internal CADEntity HitTest(int x, int y)
     {
@@ -353,6 +353,17 @@ namespace CADImport
       CADLine line = ent as CADLine;
       if (line != null)
         return SegmentDistance(image.GetPoint(line.Point), image.GetPoint(line.Point1), x, y);
+      // A polyline's vertices are CADVertex: it is measured along its points as drawn, arcs and
+      // the closing side of a closed one too.
+      CADPolyLine poly = ent as CADPolyLine;
+      if (poly != null && poly.PolyPoints != null && poly.PolyPoints.Count > 1)
+      {
+        CADCollection<DPoint> pts = poly.PolyPoints;
+        double near = double.MaxValue;
+        for (int i = 1; i < pts.Count + (poly.Closed ? 1 : 0); i++)
+          near = Math.Min(near, SegmentDistance(image.GetPoint(pts[i - 1]), image.GetPoint(pts[i % pts.Count]), x, y));
+        return near;
+      }
       CADEntityCollection children = (ent is CADInsert) ? null : ent.Entities;
       if (children != null && children.Count > 1)
       {

@@ -348,13 +348,15 @@ namespace CADImport.FaceModule
 					{
 						img.Selector.evy[i].Selected = false;
 					}
+					// The node's entity replaces the selection.
+					img.Selector.evy.Clear();
 				}
 				img.Selector.evv.hdb(ent);
 				img.Selector.InvalidateSelectEntity(cl1, scale);
 				if (ent != null)
 				{
 					ent.Selected = true;
-					if (img.Selector.evy[ent.Handle] != null)
+					if (img.Selector.evy[ent.Handle] == null)
 					{
 						img.Selector.evy.Add(ent);
 						img.Selector.InvalidateSelectEntity(cl1, scale);

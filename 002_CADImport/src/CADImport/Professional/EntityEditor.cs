@@ -269,6 +269,11 @@ namespace CADImport.Professional
                 ((CADCustomVertex)ent.Entities[index]).Point = pt;
                 done = true;
             }
+            else if (ent.Entities != null && index >= 0 && index < ent.Entities.Count && ent.Entities[index] is CADVertex)
+            {
+                ((CADVertex)ent.Entities[index]).Point = pt;
+                done = true;
+            }
             if (done && Converter != null)
                 Converter.Loads(ent);
             return done;
