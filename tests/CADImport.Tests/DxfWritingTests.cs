@@ -71,6 +71,7 @@ namespace CADImport.Tests
         public void SimpleWriterWritesTheEntitiesItIsGivenInR2000AndR14()
         {
             // autoCADVer is static (the demo's R14 box sets it), so it is put back afterwards.
+            AutoCADVersion before = DXFExport.autoCADVer;
             try
             {
                 foreach (AutoCADVersion version in new[] { AutoCADVersion.R2000, AutoCADVersion.R14 })
@@ -147,7 +148,7 @@ namespace CADImport.Tests
             }
             finally
             {
-                DXFExport.autoCADVer = AutoCADVersion.R2000;
+                DXFExport.autoCADVer = before;
             }
         }
 
@@ -252,6 +253,8 @@ namespace CADImport.Tests
             Assert.Equal(100, ents.OfType<CADLine>().Max(l => l.Point1.Z), 6);
             Assert.Equal(5, ents.OfType<CADHatch>().Count());
 
+            // Unticked, as the form starts, the box leaves every export at R2000; ticked, R14.
+            Assert.All(new[] { direct, dims, axes }, f => Assert.Contains("AC1015", File.ReadAllText(f)));
             Assert.Contains("AC1014", File.ReadAllText(r14File));
             Assert.Equal(6, Entities(Load(r14File)).OfType<CADInsert>().Count());
         }

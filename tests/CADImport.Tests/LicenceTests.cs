@@ -150,7 +150,7 @@ namespace CADImport.Tests
                         Thread.Sleep(50);
                     lock (heard)
                     {
-                        Assert.Equal(new[] { "REGISTER app=CAD Import .NET machine=" + Environment.MachineName + " user=" + Environment.UserName, "CLOSE" },
+                        Assert.Equal(new[] { "REGISTER app=CADImport machine=" + Environment.MachineName + " user=" + Environment.UserName, "CLOSE" },
                             heard.Skip(1).Take(2));
                     }
                 }

@@ -243,7 +243,8 @@ namespace CADImport.Tests
 
         // The host saves the control's protection settings with FaceModule.SaveSettings and hands
         // what it loads back to the control: "Type_license" = "floating" switches to the floating
-        // licence and fills its form; any other value switches back to registration.
+        // licence and fills its form (host, port, application); any other value switches back to
+        // registration.
         [Fact]
         public void SavesAndLoadsTheSettings()
         {
@@ -254,6 +255,8 @@ namespace CADImport.Tests
                 list.Add("Type_license", "floating");
                 list.Add("Host", "licences.example");
                 list.Add("Port", "7000");
+                // The application the dialog names is the one it takes back.
+                list.Add("Application", v.FloatingRegistrationForm.App);
                 SaveSettings file = new SaveSettings(CoreTests.TempFile("viewer.ini"));
                 file.SaveOptions(list);
                 SortedList loaded = file.LoadOptions();
@@ -265,6 +268,7 @@ namespace CADImport.Tests
                     Assert.Equal(LicenseType.Floating, Protection.LicenseType);
                     Assert.Equal("licences.example", v.FloatingRegistrationForm.Host);
                     Assert.Equal(7000, v.FloatingRegistrationForm.Port);
+                    Assert.Equal(list["Application"], v.FloatingRegistrationForm.App);
                 }
                 finally
                 {

@@ -30,7 +30,7 @@ namespace CADImport.Export.SimpleCADtoDXF
         /// DXF version of every file written afterwards ($ACADVER AC1014 or AC1015); static, so the
         /// choice applies to all exporters.
         /// </summary>
-        public static AutoCADVersion autoCADVer;
+        public static AutoCADVersion autoCADVer = AutoCADVersion.R2000;
 
         /// <summary>
         /// Spacing of the pattern lines of the hatches added afterwards (each hatch keeps the value
