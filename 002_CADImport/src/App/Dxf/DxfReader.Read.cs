@@ -1025,10 +1025,8 @@ namespace App.Dxf
             if (!spacesBound)
                 BindSpaceBlocks();
             // The pictures first: an image takes its definition's picture when it is resolved.
-            CADEntityCollection images = Converter.GetSection(ConvSection.ImageDefs) == null ? null : Converter.GetSection(ConvSection.ImageDefs).Entities;
-            if (images != null)
-                for (int i = 0; i < images.Count; i++)
-                    Converter.Loads(images[i]);
+            for (int i = 0; i < Converter.ImageDefs.Count; i++)
+                Converter.Loads(Converter.ImageDefs[i]);
             for (int i = 0; i < readStates.Count; i++)
             {
                 try
