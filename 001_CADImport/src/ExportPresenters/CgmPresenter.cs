@@ -34,7 +34,7 @@ internal class CgmPresenter : VectorPresenter<CGMExportSettings>, IExportPainter
 		{
 			name = image.FileInf.Name;
 		}
-		writer.BeginMetafile(name, "CADImport .NET CGM export");
+		writer.BeginMetafile(name, "CADImport CGM export");
 	}
 
 	/// <summary>

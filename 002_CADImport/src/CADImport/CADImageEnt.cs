@@ -367,6 +367,11 @@ namespace CADImport
 				cachedBitmap.Dispose();
 				this.cachedBitmap = null;
 			}
+			// A definition given before its picture was loaded (the DWG reader) lends it now.
+			if ((this.image == null) && (this.imageDef != null))
+			{
+				this.SetImageDef(this.imageDef);
+			}
 			base.Loaded(AConverter);
 		}
 

@@ -361,7 +361,7 @@ namespace ExportContracts
             WriteLine(">>");
             WriteLine("endobj");
             WriteLine(InfoObject + " 0 obj");
-            WriteLine("<< /Producer (CADImport .NET) /CreationDate (D:" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + ") >>");
+            WriteLine("<< /Producer (CADImport) /CreationDate (D:" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + ") >>");
             WriteLine("endobj");
             WriteLine(FontObject + " 0 obj");
             WriteLine("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>");

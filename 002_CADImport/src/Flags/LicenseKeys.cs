@@ -6,7 +6,7 @@ namespace Flags
     internal static class LicenseKeys
     {
         /// <summary>
-        /// App value of CAD Import itself, the first application of the floating licence dialog.
+        /// App value of CADImport itself, the first application of the floating licence dialog.
         /// </summary>
         public const string m_cadReg = "CADImport";
 

@@ -21,13 +21,13 @@ namespace CADImport.CADImportForms
 		private System.Windows.Forms.Button btnOK;
 
 		private static readonly string caption = "CAD .NET - trial version";
-		private static readonly string title = "CAD Import .NET - trial version";
+		private static readonly string title = "CADImport - trial version";
 		private static readonly string notice =
 			"This copy is not registered and runs as a trial version." + "\r\n\r\n" +
 			"While it is unregistered:" + "\r\n" +
 			"  - opening a drawing shows an evaluation notice;" + "\r\n" +
 			"  - drawings exported to DXF carry a \"Trial version\" watermark;" + "\r\n" +
-			"  - metafiles converted to DXF carry the text \"CAD Import .NET - evaluation only\"." + "\r\n\r\n" +
+			"  - metafiles converted to DXF carry an \"evaluation only\" text." + "\r\n\r\n" +
 			"A registered licence key removes these limits.";
 		private static readonly string trialKeyText = "The key entered is a trial key.";
 		private static readonly string trialKeyExpiryText = "The key entered is a trial key, valid until {0}.";
