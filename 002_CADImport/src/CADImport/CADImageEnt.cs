@@ -367,7 +367,7 @@ namespace CADImport
 				cachedBitmap.Dispose();
 				this.cachedBitmap = null;
 			}
-			// A definition given before its picture was loaded (the DWG reader) lends it now.
+			// The readers give an image its definition before the picture loads: it is taken now.
 			if ((this.image == null) && (this.imageDef != null))
 			{
 				this.SetImageDef(this.imageDef);

@@ -1015,18 +1015,15 @@ namespace App.Dxf
         #region Finishing
 
         /// <summary>
-        /// After the last section: the image definitions load their pictures, the references
-        /// between objects are resolved (blocks of inserts and dimensions, image definitions), the
-        /// layouts are set up, and every other object is loaded, the entities of a block before the
-        /// block, a block before the inserts that show it.
+        /// After the last section: the references between objects are resolved (blocks of
+        /// inserts and dimensions, image definitions), the layouts are set up, and every object is
+        /// loaded, the entities of a block before the block, a block before the inserts that show
+        /// it.
         /// </summary>
         private void Finish()
         {
             if (!spacesBound)
                 BindSpaceBlocks();
-            // The pictures first: an image takes its definition's picture when it is resolved.
-            for (int i = 0; i < Converter.ImageDefs.Count; i++)
-                Converter.Loads(Converter.ImageDefs[i]);
             for (int i = 0; i < readStates.Count; i++)
             {
                 try
@@ -1054,6 +1051,8 @@ namespace App.Dxf
             // A sort table registers itself with the converter when it loads.
             for (int i = 0; i < sortEntsTables.Count; i++)
                 Converter.Loads(sortEntsTables[i]);
+            for (int i = 0; i < Converter.ImageDefs.Count; i++)
+                Converter.Loads(Converter.ImageDefs[i]);
             List<CADBlock> blocks = new List<CADBlock>(blocksByName.Values);
             for (int i = 0; i < blocks.Count; i++)
                 LoadBlock(blocks[i]);
