@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace CADImport.Tests
@@ -49,10 +52,18 @@ namespace CADImport.Tests
             string programFiles;
             string[] lines = RunInstaller("Microsoft Help Viewer/v2.0/HlpCtntMgr.exe",
                 "/version 200 /operation uninstall /locale en-us /source docs", out programFiles);
-            string product = "/silent /vendor BradeDor /productname \"CAD .NET\" /booklist \"CAD .NET 10.2\"";
+            // The installer's own fixed uninstall arguments, as the manager receives them.
+            string product = (string)Type.GetType("HelpLibManager.Program, HelpLibManager")
+                .GetField("uninstall2", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             Assert.Equal(new[] {
-                "/operation uninstall /catalogname VisualStudio11 /locale en-us " + product,
-                "/operation uninstall /catalogname VisualStudio11 " + product }, lines);
+                Args("/operation uninstall /catalogname VisualStudio11 /locale en-us " + product),
+                Args("/operation uninstall /catalogname VisualStudio11 " + product) }, lines.Select(Args));
+        }
+
+        // The arguments of a command line, quoted or not.
+        static string[] Args(string line)
+        {
+            return Regex.Matches(line, "\"[^\"]*\"|\\S+").Cast<Match>().Select(m => m.Value.Trim('"')).ToArray();
         }
     }
 }

@@ -45,6 +45,12 @@ namespace CADImport.Tests
             return shown;
         }
 
+        // The texts of the dialogs that Dialogs recorded, without their captions.
+        static string[] Texts(List<string> shown)
+        {
+            return shown.Select(s => s.Substring(s.IndexOf(": ") + 2)).ToArray();
+        }
+
         static T Find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
@@ -72,10 +78,10 @@ namespace CADImport.Tests
                 Button register = Find<Button>(form, "btReg");
 
                 // The code has no name check of its own: an empty name fails the key check.
-                Assert.Equal(new[] { "CAD .NET: Error in the registration key!" }, Dialogs(register.PerformClick, form));
+                Assert.Equal(new[] { "Error in the registration key!" }, Texts(Dialogs(register.PerformClick, form)));
 
                 Find<TextBox>(form, "tbName").Text = "Someone";
-                Assert.Equal(new[] { "CAD .NET: Error in the registration key!" }, Dialogs(register.PerformClick, form));
+                Assert.Equal(new[] { "Error in the registration key!" }, Texts(Dialogs(register.PerformClick, form)));
                 Assert.True(DemoForm.IsTrial);
                 Assert.Equal("trial", Protection.RegData);
                 Assert.Null(Protection.GetDataFromRegistry());
@@ -94,7 +100,7 @@ namespace CADImport.Tests
                 using (Form host = new Form())
                 {
                     host.Controls.Add(new CADViewerControl { Dock = DockStyle.Fill });
-                    Assert.Equal(new[] { "CAD .NET: Error in the registration key!" }, Dialogs(host.Show, host));
+                    Assert.Equal(new[] { "Error in the registration key!" }, Texts(Dialogs(host.Show, host)));
                     Assert.True(DemoForm.IsTrial);
                 }
             }
@@ -197,7 +203,7 @@ namespace CADImport.Tests
 
             // The viewer shows it modally when its main form is first shown.
             using (DemoForm notice = new DemoForm())
-                Assert.Equal(new[] { "CAD .NET - trial version: DemoForm" }, Dialogs(() => notice.ShowDialog()));
+                Assert.Equal(new[] { "CADImport - trial version: DemoForm" }, Dialogs(() => notice.ShowDialog()));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace CADImport.CADImportForms
 		private System.Windows.Forms.Label lbTrialKey;
 		private System.Windows.Forms.Button btnOK;
 
-		private static readonly string caption = "CAD .NET - trial version";
+		private static readonly string caption = "CADImport - trial version";
 		private static readonly string title = "CADImport - trial version";
 		private static readonly string notice =
 			"This copy is not registered and runs as a trial version." + "\r\n\r\n" +
