@@ -104,7 +104,7 @@ namespace CADImport.Tests
                 Field<MenuItem>(form, "print2Item").PerformClick();
                 CADLayer wallsLayer = form.Image.Converter.Layers.Cast<CADLayer>().Single(l => l.Name == "Walls");
                 Assert.False(wallsLayer.Visible);
-                ListItemCollection cells = Field<LayerForm>(form, "layerForm").LayerList.Items;
+                ListControlCollection<ListItem> cells = Field<LayerForm>(form, "layerForm").LayerList.Items;
                 Assert.Equal(8, cells[cells.IndexOf(cells.Single(i => i.Text == "Walls")) + 1].ImageIndex); // the hidden bulb
                 using (Bitmap bmp = Paint(form))
                 {

@@ -21,8 +21,8 @@ namespace CADImport.FaceModule
     {
         private const int CellPadding = 4;
 
-        private readonly ListItemCollection items;
-        private readonly ListHeaderCollection columns;
+        private readonly ListControlCollection<ListItem> items;
+        private readonly ListControlCollection<ListHeader> columns;
         private ImageList imageList;
         private int rowHeight = 18;
         private int selectedIndex = -1;
@@ -30,8 +30,8 @@ namespace CADImport.FaceModule
 
         public ListControl()
         {
-            items = new ListItemCollection(this);
-            columns = new ListHeaderCollection(this);
+            items = new ListControlCollection<ListItem>(this);
+            columns = new ListControlCollection<ListHeader>(this);
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
             BackColor = SystemColors.Window;
             AutoScroll = true;
@@ -43,12 +43,12 @@ namespace CADImport.FaceModule
             remove { selectItemEvent -= value; }
         }
 
-        public ListItemCollection Items
+        public ListControlCollection<ListItem> Items
         {
             get { return items; }
         }
 
-        public ListHeaderCollection Columns
+        public ListControlCollection<ListHeader> Columns
         {
             get { return columns; }
         }
@@ -282,61 +282,24 @@ namespace CADImport.FaceModule
     }
 
     /// <summary>
-    /// The cells of a ListControl; changes repaint the list.
+    /// The cells or the columns of a ListControl; changes repaint the list.
     /// </summary>
-    public class ListItemCollection : System.Collections.ObjectModel.Collection<ListItem>
+    public class ListControlCollection<T> : System.Collections.ObjectModel.Collection<T>
     {
         private readonly ListControl owner;
 
-        internal ListItemCollection(ListControl owner)
+        internal ListControlCollection(ListControl owner)
         {
             this.owner = owner;
         }
 
-        protected override void InsertItem(int index, ListItem item)
+        protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
             owner.ListChanged();
         }
 
-        protected override void SetItem(int index, ListItem item)
-        {
-            base.SetItem(index, item);
-            owner.ListChanged();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            owner.ListChanged();
-        }
-
-        protected override void ClearItems()
-        {
-            base.ClearItems();
-            owner.ListChanged();
-        }
-    }
-
-    /// <summary>
-    /// The columns of a ListControl; changes repaint the list.
-    /// </summary>
-    public class ListHeaderCollection : System.Collections.ObjectModel.Collection<ListHeader>
-    {
-        private readonly ListControl owner;
-
-        internal ListHeaderCollection(ListControl owner)
-        {
-            this.owner = owner;
-        }
-
-        protected override void InsertItem(int index, ListHeader item)
-        {
-            base.InsertItem(index, item);
-            owner.ListChanged();
-        }
-
-        protected override void SetItem(int index, ListHeader item)
+        protected override void SetItem(int index, T item)
         {
             base.SetItem(index, item);
             owner.ListChanged();
