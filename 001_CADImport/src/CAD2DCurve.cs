@@ -438,7 +438,7 @@ namespace CADImport
         if (Math.Abs(c) > 1E-6)
         {
           double angle1 = a / c;
-          b = CADMath.Abs(Math.Atan(angle1 / arcRadius));
+          b = CADMath.Abs(Math.Atan(angle1 / arcRadius)) * 180.0 / Math.PI;
           switch (((Convert.ToInt32((a < 0.0))) << 1) + Convert.ToInt32((c < 0.0)))
           {
             case 1:
