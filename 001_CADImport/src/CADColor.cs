@@ -80,10 +80,10 @@ namespace CADImport
         byte d = (byte)((i >> 16) & 0xff);
         byte b = (byte)((i >> 24) & 0xff);
 
-        // Only RGB colors change. The original low byte moves to the top byte, the middle byte
+        // Only RGB colors change. The original low byte moves to the third byte, the middle byte
         // stays and the third byte moves to the low byte. For example, 0x00112233 becomes
-        // 0x33112211 because d is put back at bits 16-23.
-        this._color = r << 24 | d << 16 | b;
+        // 0x00332211.
+        this._color = r << 16 | d << 8 | b;
       }
     }
 
