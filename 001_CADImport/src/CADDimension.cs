@@ -429,13 +429,13 @@ namespace CADImport
 			}
 			set
 			{
-				// Any value other than 2 sets both flags, so the getter then returns 0; only 2
-				// round-trips unchanged.
+				// Value 1 clears both flags and 2 sets only DIMTOH; any other value sets both
+				// flags, so the getter then returns 0.
 				bool dh = false;
 				bool doh = false;
 				if(value == 2)
 					doh = true;				
-				else 
+				else if(value != 1)
 				{
 					dh = true;
 					doh = true;
@@ -604,9 +604,13 @@ namespace CADImport
 			if (source is CADDimension)
 			{
 				CADDimension  s = source as CADDimension;
-				// The override mask is copied but bbx is not, so overridden variables on the copy
-				// read from its own (possibly empty) Properties.
+				// The override mask is copied together with a copy of the override values in bbx.
 				this.bcg = s.bcg;
+				if(s.bbx != null)
+				{
+					this.bbx = new CADDimensionStyle();
+					this.bbx.AssignEntity(s.bbx);
+				}
 				this.bbt = s.bbt;
 				// The shared style is taken by reference, not cloned.
 				this.bbw = s.bbw;
@@ -927,10 +931,10 @@ namespace CADImport
 				Angle = Math.Asin( Math.Abs(Y) / t);
 				if(X < 0 && Y > 0)
 					Angle = 6.283185307179586 - Angle;
-				else if(X < 0 && Y > 0)
+				else if(X > 0 && Y < 0)
 					Angle = 3.141592653589793 - Angle;
-				else
-					Angle = 0;
+				else if(X >= 0 && Y >= 0)
+					Angle = 3.141592653589793 + Angle;
 			}
 			else
 				Angle = 0;
@@ -1594,11 +1598,11 @@ namespace CADImport
 				Len = pt.Y - ((pt.X - pt1.X)*(pt2.Y - pt1.Y) / X  +pt1.Y);
 			else
 				Len = pt1.X - pt.X;
-			// Both nonzero branches return 1; only a point within 1E-6 of the line gives -1.
+			// One side returns 1, the other -1; a point within 1E-6 of the line also gives -1.
 			if(Len> 1E-006)
 				return 1;
 			else if(Len < -1E-006)
-				return 1;
+				return -1;
 			return -1;
 		}
 
@@ -1662,7 +1666,7 @@ namespace CADImport
 					}
 					else
 						Change = 1;
-					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point), Math.Abs(TextOffset));
+					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 					// Moves the text off the line along the extension direction by the distance
 					// its farthest corner lies from it.
 					BTPath = GetLength(Arrow[0].aui, Arrow[1].aui, this.bcf, ref QoutOfArrows);
@@ -1691,7 +1695,7 @@ namespace CADImport
 						else
 							Change = ChecksLen(FArrowLine.Point, FArrowLine.Point1, TextEntity.Point);
 					}
-					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point), Math.Abs(TextOffset));
+					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 					if (SArrowLine != null)
 					{
 						BTPath = GetLength(SArrowLine.atp, SArrowLine.aui, this.bcf, ref QoutOfArrows);
@@ -1706,7 +1710,7 @@ namespace CADImport
 						if (BTPath > -1)
 						{
 							TextEntity.aus.Y += Change * (BTPath + TextOffset);
-							RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point), Math.Abs(TextOffset));
+							RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 							ExtPoints(FArrowLine.atp, FArrowLine.aui, this.bcf, ref QoutOfArrows);
 							double Step = (FArrowLine.atp.X + FArrowLine.aui.X) * 0.5;
 							double Save = (FArrowLine.atp.Y + FArrowLine.aui.Y) * 0.5;
