@@ -588,10 +588,12 @@ namespace CADImport
 
             // In import mode the bulge segment is also kept as a separate arc, with the angles
             // ordered so the start is below the end.
-            if (asy.ImportMode == ImportMode.Import)
+            if (asy != null && asy.ImportMode == ImportMode.Import)
             {
                 arc = new CADArc();
                 this.asy.OnCreate(arc);
+                arc.Color = this.Color;
+                arc.LineType = this.LineType;
                 arc.atb = this.atb;
                 arc.Layer = this.asz;
                 arc.Visibility = this.ata;
@@ -715,7 +717,7 @@ namespace CADImport
                         {
                             if (bulge == 0)
                             {
-                                if (asy.ImportMode == ImportMode.Import)
+                                if (asy != null && asy.ImportMode == ImportMode.Import)
                                 {
                                     AddLineEntity(beg, end);
                                 }
@@ -958,7 +960,7 @@ namespace CADImport
             // angle.
             if (Math.Abs(result) >= 180)
             {
-                return Math.Abs(result) - 180;
+                return 360 - Math.Abs(result);
             }
             else
             {
