@@ -132,7 +132,7 @@ namespace CADImport
             if (ent.Lines.IsSolid() || (ent.IsPolygonMesh && !ent.IsPolyZThickness))
             {
                 int Vert = VertexArray.Length;
-                Byte IsN = Convert.ToByte(ent.IsMeshNClosed);
+                Byte IsN = Convert.ToByte(closed);
                 Byte IsM = Convert.ToByte(ent.IsMeshMClosed);
                 for (i = 0; i < N; i++)
                 {
