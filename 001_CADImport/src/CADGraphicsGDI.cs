@@ -452,36 +452,28 @@ namespace CADImport
         {
             Point fp = GetPoint(P);
             Point sp;
-            // The offset is doubled until the projected point differs from the start point on both
-            // axes, so a tiny offset still gives a usable direction. This never ends if the offset
-            // projects to no movement on an axis.
-            while (true)
+            // The offset is doubled until the projected point has moved on each axis, and each
+            // axis keeps the direction of its first move, so a tiny offset still gives a usable
+            // direction. An axis the offset cannot move (e.g. in a side view) stops after 64 steps.
+            int dirX = 0;
+            int dirY = 0;
+            for (int i = 0; i < 64 && (dirX == 0 || dirY == 0); i++)
             {
                 sp = GetPoint(P + ADD);
-                if (sp.X != fp.X && sp.Y != fp.Y)
+                if (dirX == 0)
                 {
-                    break;
+                    dirX = Math.Sign(sp.X - fp.X);
+                }
+                if (dirY == 0)
+                {
+                    dirY = Math.Sign(sp.Y - fp.Y);
                 }
                 ADD *= 2;
             }
             // The result is the start point moved 4 pixels toward the offset direction on each
             // axis.
-            if (sp.X > fp.X)
-            {
-                fp.X = fp.X + 4;
-            }
-            else
-            {
-                fp.X = fp.X - 4;
-            }
-            if (sp.Y > fp.Y)
-            {
-                fp.Y = fp.Y + 4;
-            }
-            else
-            {
-                fp.Y = fp.Y - 4;
-            }
+            fp.X = fp.X + (dirX > 0 ? 4 : -4);
+            fp.Y = fp.Y + (dirY > 0 ? 4 : -4);
             return fp;
         }
 
