@@ -53,8 +53,8 @@ namespace CADImport {
 		internal FileInfo sourceFile;
 		private static string lastLoadedFilePath;
 		/// <summary>
-		/// Padding added by SetViewBox for disproportionate drawings. ApplyBorderScale adds it to
-		/// the border fraction.
+		/// Padding added by SetViewBox for disproportionate drawings. ApplyBorderScale adds it, as
+		/// a fraction of the drawing size, to the border fraction.
 		/// </summary>
 		private double paddingX;
 		private double paddingY;
@@ -192,7 +192,7 @@ namespace CADImport {
 			}
 			set {
 				if (this.converter != null) {
-					this.converter.SHXSettings.UseMultyTTFFonts = value;
+					this.converter.SHXSettings.UseTTFFonts = value;
 				}
 			}
 		}
@@ -2065,9 +2065,9 @@ namespace CADImport {
 			bool res = true;
 			if (!IsWithoutMargins) {
 				if (BorderType == CADBorderType.Ratio) {
-					bufScale = BorderSize + paddingX;
+					bufScale = BorderSize + (paddingX != 0 ? paddingX / (pureExtents.right - pureExtents.left) : 0);
 					xScaled = xScaled * (1 + 2 * bufScale) - bufScale;
-					bufScale = BorderSize + paddingY;
+					bufScale = BorderSize + (paddingY != 0 ? paddingY / (pureExtents.top - pureExtents.bottom) : 0);
 					yScaled = yScaled * (1 + 2 * bufScale) - bufScale;
 				} else if (BorderType == CADBorderType.Global) {
 					// For Global the margin is an absolute length, so it is first turned into a
@@ -2078,7 +2078,7 @@ namespace CADImport {
 					} else {
 						return false;
 					}
-					bufScale = bufScale + paddingX;
+					bufScale = paddingX != 0 ? (BorderSize + paddingX) / (pureExtents.right - pureExtents.left) : bufScale;
 					xScaled = xScaled * (1 + 2 * bufScale) - bufScale;
 					bufH = (extents.top - extents.bottom) - 2 * BorderSize;
 					if (bufH != 0) {
@@ -2086,7 +2086,7 @@ namespace CADImport {
 					} else {
 						return false;
 					}
-					bufScale = bufScale + paddingY;
+					bufScale = paddingY != 0 ? (BorderSize + paddingY) / (pureExtents.top - pureExtents.bottom) : bufScale;
 					yScaled = yScaled * (1 + 2 * bufScale) - bufScale;
 				} else {
 					return false;
@@ -2163,7 +2163,9 @@ namespace CADImport {
 					Matr[2, 1] = 0;
 					break;
 				default:                        //просмотр план
-					Matr = Matr2;
+					CADMatrix ident = new CADMatrix();
+					ident.IdentityMat();
+					Matr = CADMatrix.MatXMat(Matr2, ident);
 					break;
 			}
 			return new SizeF
@@ -2627,13 +2629,13 @@ namespace CADImport {
 			if (selEnt == null) {
 				return -1;
 			}
-			// Copies first, then removes. Removal goes through the editor for the current
-			// selection. If that reports failure, each entity of selEnt is taken out of
+			// Copies first, then removes. Removal goes through the editor for selEnt. If that
+			// reports failure, each entity of selEnt is taken out of
 			// converter.Entities by handle.
 			ClearMarkers();
 			CopyEntities(selEnt);
 			int result = selEnt.Count;
-			if (!RemoveEntity()) {
+			if (!RemoveEntity(selEnt)) {
 				for (int i = 0; i < result; i++) {
 					converter.Entities.Remove(selEnt[i].Handle);
 				}
