@@ -119,7 +119,8 @@ namespace CADImport
         {
           try
           {
-            pictureBitmap = new Bitmap(fs);
+            using (Bitmap loaded = new Bitmap(fs))
+              pictureBitmap = new Bitmap(loaded);
           }
           catch(Exception)
           {
@@ -521,8 +522,8 @@ namespace CADImport
     /// </summary>
     public override void Dispose()
     {
-      CADConst.DisposeObject(pictureImage);
-      CADConst.DisposeObject(imageDefinition);
+      if (imageDefinition == null || pictureImage != imageDefinition.Picture)
+        CADConst.DisposeObject(pictureImage);
       pictureImage = null;
       imageDefinition = null;
       base.Dispose();
