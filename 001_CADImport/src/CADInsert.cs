@@ -168,7 +168,7 @@ namespace CADImport
 			if (retColor != CADConst.clByLayer || this == null)
 				return retColor;
 			retColor = color;
-			if (retColor == CADConst.clByLayer)
+			if (retColor == CADConst.clByLayer && ownerInsert != null)
 				retColor = ownerInsert.ResolveColor(retColor);
 			return retColor;
 		}
