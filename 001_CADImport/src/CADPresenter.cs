@@ -496,9 +496,9 @@ namespace CADImport
 
 		public void SaveToFile (string FileName, ImageFormat ImgFormat, DRect aCurRect, Rectangle clipRect)
 		{
-			// OpenOrCreate does not truncate. A shorter output leaves trailing bytes from an
-			// older, longer file.
-			var saveStream = File.Open (FileName, FileMode.OpenOrCreate);
+			// Create truncates an existing file, so no trailing bytes from an older, longer file
+			// remain.
+			var saveStream = File.Open (FileName, FileMode.Create);
 			try {
 				SaveToStream (saveStream, ImgFormat, aCurRect, clipRect);
 			}
@@ -534,7 +534,7 @@ namespace CADImport
 
 		public void SaveToFile (string FileName, ImageFormat ImgFormat, DRect aCurRect, Rectangle clipRect, PixelFormat pixelFormat)
 		{
-			var saveStream = File.Open (FileName, FileMode.OpenOrCreate);
+			var saveStream = File.Open (FileName, FileMode.Create);
 			try {
 				SaveToStream (saveStream, ImgFormat, aCurRect, clipRect, pixelFormat);
 			}
