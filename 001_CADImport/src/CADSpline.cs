@@ -487,8 +487,8 @@ namespace CADImport
         {
 
             int i;
-            // Fixed 9x9 and 18-entry buffers limit this to degree 8 at most.
-            double[,] PointRes = new double[9, 9];
+            // Fixed 10x10 and 18-entry buffers limit this to degree 9 at most.
+            double[,] PointRes = new double[10, 10];
             double[] T = new double[18];
 
             // Shifts the span index to the first knot the degree needs; knots past the end are
