@@ -199,6 +199,9 @@ namespace CADImport {
 				if ((value & FontStyle.Underline) != 0) {
 					IsUnderline = true;
 				}
+				if ((value & FontStyle.Strikeout) != 0) {
+					IsStrikeout = true;
+				}
 			}
 		}
 
@@ -477,7 +480,7 @@ namespace CADImport {
 			if (Encoding.Default.CodePage == codepage) {
 				return str;
 			}
-			Encoding E = Encoding.Default;
+			Encoding E = Encoding.GetEncoding(codepage);
 
 			byte[] E_bytes = E.GetBytes(str);
 
@@ -535,7 +538,7 @@ namespace CADImport {
 			// midpoint.
 			double b2 = 0.5 * (1 / v.bulge - v.bulge);
 			double cx = (v.x + prevV.x - b2 * (v.y - prevV.y)) * 0.5;
-			double cy = (v.y + prevV.y - b2 * (v.x - prevV.x)) * 0.5;
+			double cy = (v.y + prevV.y + b2 * (v.x - prevV.x)) * 0.5;
 			double px = prevV.x;
 			double py = prevV.y;
 			SHXVertex p = new SHXVertex();
@@ -590,10 +593,12 @@ namespace CADImport {
 						mt = CADMatrix.MatXMat(mt, matrix);
 					}
 
+					currVerts = new CADCollection<DPoint>();
+					VertsExt.Add(currVerts);
 					if (b) {
-						currVerts = new CADCollection<DPoint>();
-						VertsExt.Add(currVerts);
 						this.CopyVertex(currVerts, mt, PerpenBalloon[0].pos);
+					} else {
+						this.CopyVertex(currVerts, mt, PerpenBalloon[0]);
 					}
 
 					int i = 1;
@@ -887,6 +892,7 @@ namespace CADImport {
 					
 					scale = TextHeight * uni.BaseFontHeight / 5472;
 					this.CalculateSHXFontMatrix();
+					IsShxFont = false;
 					// The font is measured in its own units and then scaled by TextHeight. The X
 					// scale also carries WidthScale.
 					Transform = CADMatrix.MatXMat(Transform, CADMatrix.StdMat(new DPoint((double)(WidthScale * scale), scale, 1), DPoint.Empty));
@@ -1149,6 +1155,10 @@ namespace CADImport {
 			AppliedStyle = AStyle;
 			BaseFontName = AppliedStyle.FontName;
 			this.TextStyle = System.Drawing.FontStyle.Regular;
+			IsBold = false;
+			IsItalic = false;
+			IsUnderline = false;
+			IsStrikeout = false;
 			if (AppliedStyle.FontName.Length > 0) {
 				this.TextStyle = AppliedStyle.FontStyle;
 				int pos = AppliedStyle.FontName.IndexOf(".");
