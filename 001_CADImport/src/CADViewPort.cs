@@ -420,7 +420,7 @@ namespace CADImport
             return(result);
         }
       }
-      return(result);
+      return(null);
     }
 
     /// <summary>
