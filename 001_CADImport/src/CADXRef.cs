@@ -91,8 +91,8 @@ namespace CADImport {
                 return false;
             }
             try {
-                // Load errors are ignored, and the finally block then disposes the image and sets
-                // it to null, so true is returned with no image kept.
+                // A load error drops the image and returns false; the finally block disposes the
+                // stream.
                 try {
                     if (path.ToUpper().IndexOf(".DWG") != -1)
                         xrefImage = new DWGImage();
@@ -103,9 +103,11 @@ namespace CADImport {
                     xrefImage.LoadFromStream(stx);
                     xrefImage.CurrentLayout = xrefImage.Converter.ModelLayout;
                 } catch (Exception) {
+                    CADConst.DisposeObject(xrefImage); xrefImage = null;
+                    return false;
                 }
             } finally {
-                CADConst.DisposeObject(xrefImage); xrefImage = null;
+                CADConst.DisposeObject(stx); stx = null;
             }
             return true;
         }
