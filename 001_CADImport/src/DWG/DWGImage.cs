@@ -52,6 +52,7 @@ namespace CADImport.DWG
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			finally
 			{
