@@ -152,6 +152,8 @@ namespace CADImport.Export
 			base.Assign(entity);
 			this.xSizeValue = entity.XSize;
 			this.xScaleFactor = entity.XScale;
+			this.exportLayouts = entity.LayoutsExportMode;
+			this.extentsRect = entity.Extents;
 		}
 	}
 }
