@@ -223,6 +223,7 @@ public abstract class ExportSimple<U> : CADExport where U : ExportSettings
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 		finally
