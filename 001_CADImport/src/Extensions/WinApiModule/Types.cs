@@ -11,7 +11,7 @@ internal enum ETOOptions : uint
 	ETO_NUMERICSLOCAL = 1024u,
 	ETO_OPAQUE = 2u,
 	ETO_PDY = 8192u,
-	ETO_RTLREADING = 2048u
+	ETO_RTLREADING = 128u
 }
 
 /// <summary>
