@@ -64,6 +64,7 @@ namespace CADImport.FaceModule
 				return;
 			}
 			int i=0;
+			int start = aTreeNodeCollection.Count;
 			string s;
 			CADEntity aEnt;
 			string handleText;
@@ -83,27 +84,27 @@ namespace CADImport.FaceModule
 					// Entities under an insert get a pair of handles: the insert's, then their
 					// own. DecodeEntity resolves the first and looks up the second in the insert's
 					// blockRef.
-					aTreeNodeCollection[i].Tag = new string[] {handle, handleText};
+					aTreeNodeCollection[start+i].Tag = new string[] {handle, handleText};
 				}
 				else
 				{
-					aTreeNodeCollection[i].Tag = handleText;
+					aTreeNodeCollection[start+i].Tag = handleText;
 				}
-				aTreeNodeCollection[i].Checked = true;
+				aTreeNodeCollection[start+i].Checked = true;
 				if (aEnt is CADInsert)
 				{
 					CADInsert ins = (CADInsert)aEnt;
-					LoadTreeNodes(ins.Attribs, aTreeNodeCollection[i].Nodes, ins, handleText);
+					LoadTreeNodes(ins.Attribs, aTreeNodeCollection[start+i].Nodes, ins, handleText);
 					if (ins.Block != null)
 					{
-						LoadTreeNodes(ins.Block.Entities, aTreeNodeCollection[i].Nodes, ins, handleText);
+						LoadTreeNodes(ins.Block.Entities, aTreeNodeCollection[start+i].Nodes, ins, handleText);
 					}
 				}
 				if (aEnt is CADACISEntity)
 				{
 					CADACISEntity acd = (CADACISEntity)aEnt;
 					// ACIS sub-entities are added with a plain handle tag, not a pair.
-					LoadTreeNodes(acd.atg,aTreeNodeCollection[i].Nodes,null, string.Empty);
+					LoadTreeNodes(acd.atg,aTreeNodeCollection[start+i].Nodes,null, string.Empty);
 				}
 			}
 		}
@@ -170,14 +171,13 @@ namespace CADImport.FaceModule
 					if (ent is CADACISEntity)
 					{
 						CADACISEntity acd = (CADACISEntity)ent;
-						// ACIS and proxy children are added to the block node's own collection,
-						// not under the entity's node.
-						LoadTreeNodes(acd.atg,aTreeNodeCollection[i].Nodes,null, string.Empty);
+						// ACIS and proxy children are added under the entity's node.
+						LoadTreeNodes(acd.atg,aTreeNodeCollection[i].Nodes[j].Nodes,null, string.Empty);
 					}
 					if (ent is CADProxy)
 					{
 						CADProxy proxyEntitiesGetter = (CADProxy)ent;
-						LoadTreeNodes(proxyEntitiesGetter.Entities, aTreeNodeCollection[i].Nodes, null, handtext);
+						LoadTreeNodes(proxyEntitiesGetter.Entities, aTreeNodeCollection[i].Nodes[j].Nodes, null, handtext);
 					}
 				}
 			}
@@ -462,10 +462,12 @@ namespace CADImport.FaceModule
 				if(aEnt!=null)
 				{
 					aEnt.Selected=true;
+					if(img.Selector.ecy[aEnt.Handle] == null)
+					{
+						img.Selector.ecy.Add(aEnt);
+						img.Selector.InvalidateSelectEntity(cl1, scale);
+					}
 				}
-
-				img.Selector.ecy.Add(aEnt);
-				img.Selector.InvalidateSelectEntity(cl1, scale);
 			}
 			return aEnt;
 		}
@@ -485,6 +487,8 @@ namespace CADImport.FaceModule
 		/// <returns>Габаритный бокс примитива</returns>
 		public static System.Drawing.Rectangle DrawEntityBox(TreeNode node, CADImage image)
 		{
+			if (node.Tag is String[] || (node.Tag is String && (string)node.Tag == String.Empty))
+				return System.Drawing.Rectangle.Empty;
 			CADEntity aEnt=image.Converter.Entities[Convert.ToUInt64(node.Tag)]; 
 			if (aEnt == null)
 				aEnt=image.Converter.asb((string)node.Tag); 
