@@ -194,8 +194,8 @@ namespace CADImport.FaceModule
     private void WmHScroll(ref Message m)
     {
       Point pt = position;
-      int n = System.Math.Max(this.Width, _VirtualSize.Width);
-      int wParam = (int)m.WParam;
+      int n = System.Math.Max(0, _VirtualSize.Width - this.Width);
+      int wParam = (int)(long)m.WParam;
       int sc = LowWord(wParam);
       int sbPos = HighWord(wParam);
 
@@ -203,8 +203,8 @@ namespace CADImport.FaceModule
       seet.oldValue = position.X;            
       seet.scrollOrientation = ScrollOrientation.HorizontalScroll;
 
-      // GetScroll decodes the request from the message again, using the larger of the window and
-      // canvas widths as the upper limit.
+      // GetScroll decodes the request from the message again, using the canvas width less the
+      // window width, but not below zero, as the upper limit.
       pt.X = GetScroll(m, pt.X, n);
 
       position.X = pt.X;
@@ -218,8 +218,8 @@ namespace CADImport.FaceModule
     private void WmVScroll(ref Message m)
     {
       Point pt = position;
-      int n = System.Math.Max(this.Height, _VirtualSize.Height);
-      int wParam = (int)m.WParam;
+      int n = System.Math.Max(0, _VirtualSize.Height - this.Height);
+      int wParam = (int)(long)m.WParam;
 
       int sc = LowWord(wParam);
       int sbPos = HighWord(wParam);
