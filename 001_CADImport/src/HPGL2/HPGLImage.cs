@@ -89,6 +89,7 @@ namespace CADImport.HPGL2
 			}
 			catch (System.Exception)
 			{
+				throw;
 			}
 			finally
 			{
