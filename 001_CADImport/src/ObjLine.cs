@@ -119,6 +119,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(value, p.Y, p.Z);
+                BeginPointValue.X = value;
                 cadImage.adu.Loads(dev);
             }
         }
@@ -135,6 +136,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, value, p.Z);
+                BeginPointValue.Y = value;
                 cadImage.adu.Loads(dev);
             }
         }
@@ -151,6 +153,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, p.Y, value);
+                BeginPointValue.Z = value;
                 cadImage.adu.Loads(dev);
             }
         }
@@ -171,6 +174,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(value, p.Y, p.Z);
+                EndPointValue.X = value;
                 cadImage.adu.Loads(dev);
             }
         }
@@ -187,6 +191,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, value, p.Z);
+                EndPointValue.Y = value;
                 cadImage.adu.Loads(dev);
             }
         }
@@ -203,6 +208,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, value);
+                EndPointValue.Z = value;
                 cadImage.adu.Loads(dev);
             }
         }
