@@ -125,7 +125,7 @@ namespace CADImport.Professional
 			if (image!=null && image.EnableSnap)
 			{
 				points[n]=image.SnapScreenPoint;
-				realPoints[n]=image.SnapRealPoint;
+				if (n<realPoints.Count) realPoints[n]=image.SnapRealPoint;
 			}
 			else
 			{
@@ -619,14 +619,22 @@ namespace CADImport.Professional
 				OnCreateNewCADImage();
 			}	
 			DPoint[] p=DrawEntitty(2);
-			// The center is the midpoint of the drag rectangle and Ratio is its height over width.
+			// The center is the midpoint of the drag rectangle and Ratio is its shorter half-side over the longer.
 			// Corners (0,0) and (10,4) give dX 5, dY 2, center (5,2) and Ratio 0.4.
 			double dX=(p[1].X-p[0].X)/2;
 			double dY=(p[1].Y-p[0].Y)/2;
 			CADEllipse ell=new  CADEllipse();
 			ell.Point = new DPoint (p[0].X+dX, p[0].Y+dY, 0);
-			ell.RadPt = new DPoint ((p[1].X-p[0].X)/2,(p[1].Y-p[1].Y)/2, 0);
-			ell.Ratio = dY/dX;
+			if (Math.Abs(dX)>=Math.Abs(dY))
+			{
+				ell.RadPt = new DPoint (dX, 0, 0);
+				ell.Ratio = Math.Abs(dY/dX);
+			}
+			else
+			{
+				ell.RadPt = new DPoint (0, dY, 0);
+				ell.Ratio = Math.Abs(dX/dY);
+			}
 			ell.LineWeight=0.1;
 			ell.StartAngle=360;
 			ell.EndAngle=0;	
@@ -720,6 +728,7 @@ namespace CADImport.Professional
 			text.Layer = image.Converter.Layers[0]  as CADLayer;
 			image.Converter.Loads(text);			
 			DrawEntityInSelected(text);
+			ClearAll();
 			// Repaints only when drawing into an existing image.
 			if (!f) parent.Invalidate();
 		}
@@ -762,6 +771,7 @@ namespace CADImport.Professional
 			text.Color=this.ColorEntity;
 			image.Converter.Loads(text);
 			DrawEntityInSelected(text);
+			ClearAll();
 			if (!f) parent.Invalidate();
 		}
 
