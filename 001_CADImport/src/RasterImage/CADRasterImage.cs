@@ -73,7 +73,7 @@ namespace CADImport.RasterImage
 		{
 			var ms = new MemoryStream ();
 			img.Save (ms, ImageFormat.Png);
-			LoadFromStream (ms);
+			LoadFromStream (new MemoryStream (ms.ToArray ()));
 			ms.Close ();
 		}
 
@@ -140,9 +140,8 @@ namespace CADImport.RasterImage
 						CADImageEnt frameEnt;
 						frameEnt = new CADImageEnt ();
 						frameEnt.Flags = 1;
-						// Every frame entity shares the same Image object. SelectActiveFrame
-						// changes that shared object, so only the last selected frame remains
-						// active on it.
+						// SetImage keeps a clone of aImg with all its frames, so each frame entity
+						// selects its frame on its own copy.
 						frameEnt.SetImage (aImg);
 						frameEnt.Picture.SelectActiveFrame (aFrameDimension, i);	//Selecting appropriate frame
 						frameEnt.Point = DPoint.Empty;
