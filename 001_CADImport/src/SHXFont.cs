@@ -192,7 +192,7 @@ namespace CADImport
 							SHXFont shxFont = (SHXFont) obj;
 							if (fontName != string.Empty)
 								{
-								if (shxFont.Name.Substring(0, shxFont.Name.ToUpper().IndexOf(".SHX") - 1) == fontName)
+								if (Path.GetFileNameWithoutExtension(shxFont.Name).ToUpper() == Path.GetFileNameWithoutExtension(fontName).ToUpper())
 									{
 									Result = shxFont.FindShapeInFont(ref shapeNumber, ref shapeName);
 									}
@@ -326,7 +326,7 @@ namespace CADImport
 							drawX = 0;
 							drawY = 0;
 							poly = new CADCollection<SHXVertex>();
-							if (!source.DrawShape((ushort) shapeIndex, drawX, drawY, vertical, false, isUnderline, isStrikeout, poly, ref drawX, ref drawY))
+							if (!source.DrawShape(record.shapeNumber, drawX, drawY, vertical, false, isUnderline, isStrikeout, poly, ref drawX, ref drawY))
 							{
 								ClearVertices(poly);
 								continue;
@@ -411,7 +411,7 @@ namespace CADImport
 							drawX = 0;
 							drawY = 0;
 							poly = new CADCollection<SHXVertex>();
-							if (!source.DrawShape((ushort) shapeIndex, drawX, drawY, vertical, false, isUnderline, isStrikeout, poly, ref drawX, ref drawY))
+							if (!source.DrawShape(record.shapeNumber, drawX, drawY, vertical, false, isUnderline, isStrikeout, poly, ref drawX, ref drawY))
 							{
 								ClearVertices(poly);
 								continue;
@@ -1576,7 +1576,16 @@ namespace CADImport
 								subHeight = this.NextByte(ref position, record);
 								curX = baseX * scale;
 								curY = baseY * scale;
-								result = this.ParseExtendedBigFontShape(subShape, ref curX, ref curY, ref scale, subWidth, subHeight, vertical, backwards, vertices);
+								int subIndex = this.IndexOfShape(subShape, false);
+								if (subIndex < 0)
+								{
+									return false;
+								}
+								if (this.shapes[subIndex].shapeBytes == null)
+								{
+									this.ReadBigFontShape((ushort) subIndex);
+								}
+								result = this.ParseExtendedBigFontShape((ushort) subIndex, ref curX, ref curY, ref scale, subWidth, subHeight, vertical, backwards, vertices);
 								if (!result)
 								{
 									return result;
@@ -2245,7 +2254,7 @@ namespace CADImport
 							ushort ab = text[index];
 							if (mustUpdate)
 									{
-									if (!font.DrawScaledShape(ab, posX, posY, (double)bigFont.fontAbove/font.fontAbove, vertical, backwards, false, false, vertices, ref posX, ref posY))
+									if (!font.DrawScaledShape(ab, posX, posY, (double)bigFont.fontAbove/font.fontAbove, vertical, backwards, isBoldFont, isItalicFont, vertices, ref posX, ref posY))
 										{
 										font.DrawScaledShape(63, posX, posY, (double)bigFont.fontAbove/font.fontAbove, vertical, backwards, isBoldFont, isItalicFont, vertices, ref posX, ref posY);
 										}
@@ -2307,7 +2316,7 @@ namespace CADImport
 							}
 						else
 							{
-							if (!font.DrawShape(code, posX, posY, vertical, backwards, false, false, vertices, ref posX, ref posY))
+							if (!font.DrawShape(code, posX, posY, vertical, backwards, isBoldFont, isItalicFont, vertices, ref posX, ref posY))
 								{
 								font.DrawShape(63, posX, posY, vertical, backwards, isBoldFont, isItalicFont, vertices, ref posX, ref posY);
 								}
