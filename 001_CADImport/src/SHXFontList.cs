@@ -136,10 +136,10 @@ namespace CADImport
 
 				index=search.IndexOf(";");
 			}
-			// The segment after the last semicolon; if it names a missing folder, the constructor
-			// returns without setting the default file name.
+			// The segment after the last semicolon; if it names a missing folder, that folder
+			// is skipped.
 			x=search.Trim();
-			if(x!="")
+			if(x!="" && Directory.Exists(x))
 			{
 				if(!Directory.Exists(x))
 				{
