@@ -703,7 +703,7 @@ namespace CADImport
     /// List of boundary curves
     /// </summary>
     [Serializable()]
-    public class CAD2DBoundaryList : CADCollection<CAD2DCurve>, IDisposable
+    public class CAD2DBoundaryList : CADCollection<CAD2DCurve>, IDisposable, System.Runtime.Serialization.ISerializable
     {
         public int BoundaryType {
             get { return BoundaryFlags; }
@@ -731,6 +731,22 @@ namespace CADImport
         public CAD2DBoundaryList(int capacity)
             : base(capacity)
         { }
+
+        protected CAD2DBoundaryList(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        {
+            foreach (System.Runtime.Serialization.SerializationEntry entry in info)
+            {
+                if (entry.Name == "BoundaryFlags")
+                    BoundaryFlags = Convert.ToInt32(entry.Value);
+            }
+        }
+
+        void System.Runtime.Serialization.ISerializable.GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("BoundaryFlags", BoundaryFlags);
+        }
 
         public override object Clone()
         {
