@@ -56,7 +56,7 @@ namespace BSplines
 		public bool IsSupportedDegree(int ord)
 		{
 			// Degree 3 is excluded because it has its own path in SampleBSpline.
-			return ord > 0 & ord < 10 & ord != 3;
+			return ord > 0 & ord < 9 & ord != 3;
 		}
 		
 		public void SampleNurbsCurve(CADCollection<DPoint> pts, CADCollection<double> knt, CADCollection<float> wgh, int sum)
