@@ -1092,9 +1092,6 @@ namespace CADImport
                         Point1 = tP1;
                         return result;
                     }
-                    // After a clip the matrix is reset to identity, which changes it for every
-                    // entity drawn after this one.
-                    converter.Params.matrix.IdentityMat();
                     result = true;
                 }
             }
