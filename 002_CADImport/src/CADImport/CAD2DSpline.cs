@@ -61,6 +61,7 @@ namespace CADImport
 		{
 			knots.Clear();
 			controlPoints.Clear();
+			if (weights != null) weights.Clear();
 			ClearPoints();
 			base.Reset();
 		}
