@@ -409,8 +409,7 @@ namespace CADImport
             token = currentText.Substring(position, separatorPos - position);
             position = separatorPos + 1;
             } while ((token.Length == 0) && (position < currentText.Length));
-         result = ParseDouble(token, -1);
-         if (result == -1) // controls don't exist!
+         if (!double.TryParse(token, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, CADConst.ccn, out result)) // controls don't exist!
             {
             result = 0;
             return 1;
