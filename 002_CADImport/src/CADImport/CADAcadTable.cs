@@ -18,8 +18,8 @@ namespace CADImport
 		{
 			get
 			{
-				// Tables report the Gradient entity type, not a table-specific one.
-				return EntityType.Gradient;
+				// Tables report the table-specific entity type.
+				return EntityType.ACADTable;
 			}
 		}
 
