@@ -231,10 +231,10 @@ namespace CADImport
 				{
 					num += 3;
 					result = CADConst.HexToInt(text.Substring(num, num2 - num), 0);
-					num2 = CADConst.HexToInt(text.Substring(num2, text.Length - num2), 0);
-					// For ISO 8859 strings the result becomes 28590 + 8859. HexToInt is applied to
-					// a substring that still starts with '-'.
-					if (num2 == 8859)
+					num2 = CADConst.HexToInt(text.Substring(num2 + 1, text.Length - num2 - 1), 0);
+					// For ISO 8859 strings the result becomes 28590 plus the part number that
+					// follows the dash.
+					if (result == 8859)
 					{
 						result = 28590 + num2;
 					}
