@@ -261,8 +261,8 @@ namespace CADImport
 				bool BetweenOrRight = false;
 				if (value != 2)
 				{
-					LeftOrRight = true;
-					BetweenOrRight = true;
+					LeftOrRight = value == 0;
+					BetweenOrRight = value == 0;
 				}
 				else BetweenOrRight = true;
 				Properties_Wr(DimName.DIMTIH, true);
@@ -477,6 +477,11 @@ namespace CADImport
 			{
 				CADDimension obj = source as CADDimension;
 				this.flags = obj.flags;
+				if (obj.DimensionStyle != null)
+				{
+					this.DimensionStyle = new CADDimensionStyle();
+					this.DimensionStyle.AssignEntity(obj.DimensionStyle);
+				}
 				this.defPoint = obj.defPoint;
 				this.dimstyle = obj.dimstyle;
 				this.type = obj.type;
@@ -703,12 +708,12 @@ namespace CADImport
 			if (d2 > 0.000001)
 			{
 				double d3 = Math.Asin(Math.Abs(d1) / d2);
-				if (d < 0.0 && d1 > 0.0) 
+				if (d <= 0.0 && d1 > 0.0) 
 					d3 = 2 * Math.PI - d3;
-				else if (d < 0.0 && d1 > 0.0) 
+				else if (d > 0.0 && d1 < 0.0) 
 					d3 = Math.PI - d3;
-				else 
-					d3 = 0.0;
+				else if (d > 0.0) 
+					d3 = Math.PI + d3;
 				return d3;
 			} else return 0.0;
 		}
@@ -765,6 +770,7 @@ namespace CADImport
 				{
 					ACounter++;
 				}
+				if (ACounter > 1) break;
 			}
 			// check intersection
 			if (ACounter == 0) return;
@@ -1296,12 +1302,12 @@ namespace CADImport
 				d = pt.Y - ((pt.X - p1.X) * (p2.Y - p1.Y) / d1 + p1.Y);
 			else 
 				d = p1.X - pt.X;
-			// Returns -1 only when the point lies on the line (within 1e-6); both strict sides
-			// give 1.
+			// Returns 1 on one side and -1 on the other; a point on the line (within 1e-6) also
+			// gives -1.
 			if (d > 0.000001)
 				M = 1;
 			else if (d < (-0.000001))
-				M = 1;
+				M = -1;
 			else
 				M = -1;
 			return M;
@@ -1795,7 +1801,7 @@ namespace CADImport
 			insert.BlockDefinition = AConverter.BlockByName(ablock);
 			insert.Color = CADConst.clByBlock;
 			insert.Point = p[1];
-			// This adds 180 to an angle in radians; the second arrow's angle must keep that unit.
+			// FixRadAngle above turned angle into degrees, so the second arrow is turned by 180.
 			insert.Angle = (float)(angle + 180);
 			insert.Scale = new DPoint(ArrowSize, ArrowSize, ArrowSize);
 			AConverter.Loads(insert);
