@@ -1142,11 +1142,15 @@ namespace CADImport
 							// turns 1 and a remainder of 180.
 							turns = (int)Math.Floor(this.patternData[x].lineAngle / 360);
 
-							// Reverse runs on the stored list, so the dash pattern stays reversed
-							// for later parses too.
+							// Reverse runs on a copy of the stored list, so the stored dash pattern
+							// keeps its order for later parses.
+							CADCollection<Double> dashPattern = this.patternData[x].lines;
+
 							if (this.patternData[x].lineAngle - turns * 360 >= 180)
 							{
-								this.patternData[x].lines.Reverse();
+								dashPattern = (CADCollection<Double>)this.patternData[x].lines.Clone();
+
+								dashPattern.Reverse();
 							}
 
 							startPoint.Z = 0;
@@ -1173,9 +1177,9 @@ namespace CADImport
 
 								// A list of zero or one value is drawn as a solid line from start
 								// to end.
-								if (this.patternData[x].lines.Count > 1)
+								if (dashPattern.Count > 1)
 								{
-									this.HatchLine(this.patternData[x].lines, startPoint, endPoint, basePoint, dashPoints);
+									this.HatchLine(dashPattern, startPoint, endPoint, basePoint, dashPoints);
 
 									// Each dash point is charged 24 toward the size limit.
 									this.CheckGeneratedSize(24 * dashPoints.Count);

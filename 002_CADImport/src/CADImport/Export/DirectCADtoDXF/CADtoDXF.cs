@@ -2155,19 +2155,10 @@ namespace CADImport.Export.DirectCADtoDXF
 				if (pattData != null)
 				{
 					WriteInt(79, pattData.Count);
-					// The angle is brought into the range 0 to 360 first; for example, -160
-					// becomes 200 and 560 becomes 200. From 180 upward, the dash list is written
-					// in reverse order.
-					if ((mLine.lineAngle - Math.Floor(mLine.lineAngle / 360.0f) * 360.0) >= 180.0)
-					{
-						for (int c = pattData.Count - 1; c >= 0; c--)
-							WriteDouble(49, Convert.ToSingle(pattData[c]));
-					}
-					else
-					{
-						for (int c = 0; c < pattData.Count; c++)
-							WriteDouble(49, Convert.ToSingle(pattData[c]));
-					}
+					// The stored dash list keeps the file's order (CADHatch.ParseLines reverses
+					// only a copy), so it is written as it is.
+					for (int c = 0; c < pattData.Count; c++)
+						WriteDouble(49, Convert.ToSingle(pattData[c]));
 
 				}
 				else
