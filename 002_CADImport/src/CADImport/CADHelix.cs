@@ -28,6 +28,7 @@ namespace CADImport
 			var off = Start - Point;
 			var rs = DPoint.Distance(DPoint.Empty, off);
 			var alp = Math.Atan2(off.Y, off.X);
+			off.Z = Start.Z;
 			// Sixteen fit points per turn, rounded up, e.g. 2.5 turns gives 40 segments and 41
 			// points.
 			int count = (int)Math.Ceiling(16 * Turns);
