@@ -241,7 +241,7 @@ namespace CADImport
 					{
 						dx /= ratio;
 					}
-					else
+					else if (!double.IsNaN(ratio))
 					{
 						dy *= ratio;
 					}
@@ -441,9 +441,10 @@ namespace CADImport
 
 		public override void Dispose()
 		{
-			CADConst.DisposeObject(image);
-			// Also disposes the definition, which other entities may still reference.
-			CADConst.DisposeObject(imageDef);
+			if (this.OwnsImage())
+			{
+				CADConst.DisposeObject(image);
+			}
 			this.image = null;
 			this.imageDef = null;
 			base.Dispose();
