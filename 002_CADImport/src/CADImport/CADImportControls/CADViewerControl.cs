@@ -1963,6 +1963,8 @@ namespace CADImport.CADImportControls
                     // If creation throws, cadImage stays null and the check below reports failure
                     // through EndLoadFile.
                     MessageBox.Show(string.Format("[{0}] {1}", ex.Message, ex.StackTrace), ak.fy.dqa, MessageBoxButtons.OK);
+                    Cursor = Cursors.Default;
+                    stBar.Panels[0].Text = ak.fy.dqc;
                 }
                 // Raster images are given the picture box to draw on.
                 if (cadImage is CADRasterImage)
@@ -1994,6 +1996,11 @@ namespace CADImport.CADImportControls
             catch (Exception ex)
             {
                 MessageBox.Show(string.Format("[{0}] {1}", ex.Message, ex.StackTrace), ak.fy.dqa, MessageBoxButtons.OK);
+                Cursor = Cursors.Default;
+                stBar.Panels[0].Text = ak.fy.dqc;
+                cadImage.Dispose();
+                cadImage = null;
+                EnableButton(false);
                 OnEndLoadFile(false);
                 return;
             }
@@ -2434,7 +2441,7 @@ namespace CADImport.CADImportControls
             {
                 setRasterSizeForm.Image = cadImage;
                 setRasterSizeForm.CurrentSize = rect;
-                setRasterSizeForm.SaveFileName = dlgSaveImg.FileName;
+                setRasterSizeForm.SaveFileName = fName;
                 if(setRasterSizeForm.ShowDialog() == DialogResult.OK)
                 {
                     rect = setRasterSizeForm.SizeImage;
@@ -2449,22 +2456,22 @@ namespace CADImport.CADImportControls
             {
                 if(imageFormat == ImageFormat.Emf || imageFormat == ImageFormat.Wmf)
                 {
-                    cadImage.ExportToMetafile(dlgSaveImg.FileName,rect,ClipRect.ClientRectangle);
+                    cadImage.ExportToMetafile(fName,rect,ClipRect.ClientRectangle);
                 }
                 else
                 {
-                    cadImage.Painter.SaveToFile(dlgSaveImg.FileName,imageFormat,rect,ClipRect.ClientRectangle,setRasterSizeForm.ImagePixelFormat); 
+                    cadImage.Painter.SaveToFile(fName,imageFormat,rect,ClipRect.ClientRectangle,setRasterSizeForm.ImagePixelFormat); 
                 }
             }
             else
             {
                 if(imageFormat == ImageFormat.Emf || imageFormat == ImageFormat.Wmf)
                 {
-                    cadImage.ExportToMetafile(dlgSaveImg.FileName,rect); 
+                    cadImage.ExportToMetafile(fName,rect); 
                 }
                 else
                 {
-                    cadImage.Painter.SaveToFile(dlgSaveImg.FileName,imageFormat,rect,setRasterSizeForm.ImagePixelFormat,ImageRectangleF,null); 
+                    cadImage.Painter.SaveToFile(fName,imageFormat,rect,setRasterSizeForm.ImagePixelFormat,ImageRectangleF,null); 
                 }
             }
 
@@ -3292,11 +3299,11 @@ namespace CADImport.CADImportControls
         public void AddSHXPaths()
 		{
             shxForm.ShowDialog();
-            // A reload only happens when the SHX form asks for it. ChangeTypeFont toggles the font
-            // type and then reloads.
-            if(shxForm.NeedReopen)
+            // A reload only happens when the SHX form asks for it and an image is loaded. ReOpen
+            // reloads the file with the current font type.
+            if(shxForm.NeedReopen && cadImage != null)
             {
-                ChangeTypeFont();
+                ReOpen();
             }
 		}
 
@@ -3326,6 +3333,7 @@ namespace CADImport.CADImportControls
             this.trvEntity.Nodes.Clear();
             cadPictBox.Invalidate();
             layerForm.LayerList.Clear();
+            layerForm.LayerList.SelectItemEvent -= selectItemSelectedBody;
         }
 
         public void DoNormalColor()
