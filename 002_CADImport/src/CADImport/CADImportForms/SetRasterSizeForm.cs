@@ -455,9 +455,9 @@ namespace CADImport.CADImportForms
 		
 		private void UpdateOnePix()
 		{
-			// Scales the drawing's absolute width to pixels through MMToPixelX. The three steps
-			// reduce to width = AbsWidth * MMToPixelX, with the height scaled by the same factor,
-			// which keeps the ratio of currentSize.
+			// Scales the drawing's absolute width to pixels through MMToPixelX (millimetres per
+			// pixel). The three steps reduce to width = AbsWidth / MMToPixelX, with the height
+			// scaled by the same factor, which keeps the ratio of currentSize.
 			double m = currentSize.Width/image.AbsWidth*image.MMToPixelX;
 			double k = currentSize.Width/m;
 			currentSizeImage.Width = currentSize.Width/(currentSize.Width/k);
@@ -569,17 +569,17 @@ namespace CADImport.CADImportForms
 
 		/// <summary>
 		/// Width and height each update the other through Koef. The second assignment gives back
-		/// almost the same value, so the chain stops within a round or two; a value outside
-		/// Minimum/Maximum makes the assignment throw.
+		/// almost the same value, so the chain stops within a round or two; a derived value is
+		/// kept within the other box's Minimum/Maximum.
 		/// </summary>
 		private void dupWidth_ValueChanged(object sender, System.EventArgs e)
 		{
-			dupHeight.Value =(decimal)((double)dupWidth.Value/Koef);
+			dupHeight.Value = Math.Min(dupHeight.Maximum, Math.Max(dupHeight.Minimum, (decimal)((double)dupWidth.Value/Koef)));
 		}
 
 		private void dupHeight_ValueChanged(object sender, System.EventArgs e)
 		{
-			dupWidth.Value =(decimal)((double)dupHeight.Value*Koef);
+			dupWidth.Value = Math.Min(dupWidth.Maximum, Math.Max(dupWidth.Minimum, (decimal)((double)dupHeight.Value*Koef)));
 		}
 
 		private void SetRasterSizeForm_Load(object sender, System.EventArgs e)
