@@ -62,6 +62,7 @@ namespace CADImport {
             // The insert is shared by reference, not copied; disposing either instance disposes
             // the same insert object.
             clone.insert = this.insert;
+            clone.convertor = this.convertor;
             clone.color = this.color;
             clone.angle = this.angle;
             clone.additional = this.additional;
