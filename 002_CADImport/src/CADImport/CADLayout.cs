@@ -744,8 +744,8 @@ namespace CADImport
 			{
 				CADConst.DisposeObject(FCADImage);
 				FCADImage = null;
+				return false;
 			}
-			// This returns true even when parsing fails and the image is null.
 			return true;
 		}
 
@@ -787,7 +787,7 @@ namespace CADImport
 				else
 				{
 					// The host can resolve the file through OnResolveXRef. When that succeeds
-					// FileInfo stays null, so it is used below only if the file still exists.
+					// FileInfo is created below once the file exists.
 					converter.OnResolveXRef(this, path, ref rez);
 					if (!rez)
 						return false;
@@ -805,6 +805,8 @@ namespace CADImport
 				if (!System.IO.File.Exists(path))
 					return false;
 			}
+			if (FileInfo == null)
+				FileInfo = new System.IO.FileInfo(path);
 			try
 			{
 				// Only .DXF and .DWG extensions produce an image; any other extension gives false.
@@ -1111,8 +1113,7 @@ namespace CADImport
 			if (FClippingBoundary!=null) return result;
 			if (FClippingBoundaryHandle==0) return result;
 			// A handle is resolved by a linear search, either through the drawing's entities or
-			// through the owning block. With no match, the last entity checked is returned, or
-			// null if there are none.
+			// through the owning block. With no match, null is returned.
 			int k=AConverter.GetCounts(ConvSection.Entities);
 			if (blockRef==null)
 			{
@@ -1131,7 +1132,7 @@ namespace CADImport
 					if(result.Handle==FClippingBoundaryHandle) return result;
 				}
 			}
-			return result;
+			return null;
 		}
 
 		internal void OffsetMSpaceCenter(DPoint p)
