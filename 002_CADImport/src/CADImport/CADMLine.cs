@@ -211,8 +211,9 @@ namespace CADImport
 							// Each element starts at the vertex point shifted along the miter by
 							// that element's first parameter.
 							var dp0 = cvp(mvv.Point, mvv.Miter, mvv.Params[i][0]);
-							CADVertex v = new CADVertex();
+							CADVertex v = null;
 							for (var k = 1; k <= jmax; k++) {
+								v = new CADVertex();
 								v.Point = cvp(dp0, mvv.Direction, (float)mvv.Params[i][k]);
 								_pol.AddEntity(v);
 								if (k == jmax)
@@ -280,9 +281,9 @@ namespace CADImport
 				Flags = sour.Flags;
 				Justify = sour.Justify;
 				_ITE.Clear();
-				for (var i = 0; i <= sour.Count - 1; i++) {
+				for (var i = 0; i <= sour.Items.Count - 1; i++) {
 					var mvv = new MVertex();
-					mvv.AssignEntity(sour.Entities[i]);
+					mvv.AssignEntity(sour.Items[i]);
 					AddEntity(mvv);
 				}
 			}
