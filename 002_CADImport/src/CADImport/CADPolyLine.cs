@@ -539,6 +539,8 @@ namespace CADImport
             {
                 cADArc = new CADArc();
                 this.converter.OnCreate( cADArc );
+                cADArc.Color = this.Color;
+                cADArc.LineType = this.LineType;
                 cADArc.LineTypeScaleFactor = this.LineTypeScaleFactor;
                 cADArc.Layer = this.layer;
                 cADArc.Visibility = this.visibility;
@@ -928,7 +930,7 @@ namespace CADImport
             {
                 return num;
             }
-            return System.Math.Abs( num ) - 180;
+            return 360 - System.Math.Abs( num );
         }
 
         private void GetSegmentEdges( CADVertex v1, CADVertex v2, ref double normX, ref double normY, ref double d, ref double w1, ref double w2, BSplines.LinePoints normalP1, BSplines.LinePoints normalP2 )
