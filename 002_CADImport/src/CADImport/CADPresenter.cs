@@ -565,9 +565,9 @@ namespace CADImport
 			DRect aCurRect,
 			Rectangle clipRect)
 		{
-			// OpenOrCreate does not truncate. A shorter image written over a longer existing file
-			// leaves its old trailing bytes in place.
-			Stream str = File.Open(FileName, FileMode.OpenOrCreate);
+			// Create truncates an existing file, so no old trailing bytes remain after a shorter
+			// image is written.
+			Stream str = File.Open(FileName, FileMode.Create);
 			try
 			{
 				SaveToStream(str, ImgFormat, aCurRect, clipRect);
@@ -584,7 +584,7 @@ namespace CADImport
 			Rectangle clipRect,
 			PixelFormat pixelFormat)
 		{
-			Stream str = File.Open(FileName, FileMode.OpenOrCreate);
+			Stream str = File.Open(FileName, FileMode.Create);
 			try
 			{
 				SaveToStream(str, ImgFormat, aCurRect, clipRect, pixelFormat);
