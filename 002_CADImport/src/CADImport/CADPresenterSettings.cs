@@ -479,9 +479,10 @@ namespace CADImport
 				LineWeightScale = entity.LineWeightScale;
 				NullWidth = entity.NullWidth;
 				TextVisible = entity.TextVisible;
-				// DefaultAngle and TTFSmoothingStyle are handled differently: DefaultAngle is
-				// copied above, but TTFSmoothingStyle is not copied here.
+				// DefaultAngle is copied above; TTFSmoothingStyle is copied here with
+				// TTFSmoothing.
 				this.TTFSmoothing = entity.TTFSmoothing;
+				this.TTFSmoothingStyle = entity.TTFSmoothingStyle;
 				UseDoubleBuffering = entity.UseDoubleBuffering;
 			}
 		}
