@@ -72,14 +72,13 @@ namespace CADImport
 		{
 			if (this.EntityIndex != null)
 			{
-				// The upper-cased name is stored as the table's own name, not only used for the
-				// lookup.
-				this.TableName = AName.ToUpper();
+				// The upper-cased name is used for the lookup.
+				string upperName = AName.ToUpper();
 				CADEntity value = null;
 				// When no entry matches, value stays null and null is passed to Remove.
-				this.EntityIndex.TryGetValue(this.TableName, out value);
+				this.EntityIndex.TryGetValue(upperName, out value);
 				this.EntityList.Remove(value);
-				this.EntityIndex.Remove(this.TableName);
+				this.EntityIndex.Remove(upperName);
 			}
 		}
 
