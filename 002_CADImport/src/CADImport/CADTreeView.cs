@@ -222,7 +222,7 @@ namespace CADImport
                 tpparent = this.Invoke(d1, args) as TreeNode;
                 // Blocks whose upper-cased name equals either CADConst constant are shown in red.
                 if (bl.Name.ToUpper() == CADConst.cay || bl.Name.ToUpper() == CADConst.cba)
-                    tpparent.ForeColor = Color.Red;
+                    this.Invoke((MethodInvoker)delegate { tpparent.ForeColor = Color.Red; });
                 if (bl.Entities != null && bl.Entities.Count > 0)
                     OutFillTreeView(bl.Entities, tpparent);
             }
@@ -328,13 +328,13 @@ namespace CADImport
                     TurnTreeView(img.Converter.Entities, tpRoot, 0, tpRoot.Checked);
                 }
                 else
-                    if (tpRoot.Name == "Drawing")
+                    if (tpRoot.Name == "Drawing" && tpRoot.Nodes.Count > 1)
                     {
+                        tpRoot.Nodes[0].Checked = tpRoot.Checked;
                         for (i = 0; i < img.Converter.Blocks.Count; i++)
                         {
-                            // Passes Nodes[0] for every block, so the "Blocks" node itself is
-                            // re-checked each time and not the individual block nodes.
-                            OutTreeView(img.Converter.Blocks[i] as CADBlock, tpRoot.Nodes[0], tpRoot.Checked);
+                            // Each block is matched with its own node under the "Blocks" node.
+                            OutTreeView(img.Converter.Blocks[i] as CADBlock, tpRoot.Nodes[0].Nodes[i], tpRoot.Checked);
                         }
                         TurnTreeView(img.Converter.Entities, tpRoot.Nodes[1], 0, tpRoot.Checked);
                     }
