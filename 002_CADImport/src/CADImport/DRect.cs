@@ -80,7 +80,7 @@ namespace CADImport
 			set
 			{
 				// A negative value is ignored and leaves bottom unchanged.
-				if (value >= 0) bottom = value + top;
+				if (value >= 0) bottom = top - value;
 			}
 		}
 
