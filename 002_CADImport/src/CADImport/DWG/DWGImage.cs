@@ -60,6 +60,7 @@ namespace CADImport.DWG
             }
             catch(Exception)
             {
+                throw;
             }
             finally
             {
