@@ -96,6 +96,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteEntities();
 			WriteObjects();
 			WriteEof(handseedpos);
+			writer.Flush();
 			ms.WriteTo(wr);
 
 			ms.Close();
@@ -1551,9 +1552,9 @@ namespace CADImport.Export.DirectCADtoDXF
                     codeType = 0x02;
 					break;
 				default:
-                    // Outside the four double-byte code pages, entity text is returned without any
-                    // escaping.
-                    return s;
+                    // Outside the four double-byte code pages, entity text is escaped the same way
+                    // as EncodeString does.
+                    return EncodeString(s);
 			}
 			Encoding cp = Encoding.GetEncoding(agz.Converter.HeadStruct.CodePage);
 			byte[] buf = cp.GetBytes(s.ToCharArray());
@@ -1760,9 +1761,9 @@ namespace CADImport.Export.DirectCADtoDXF
 		private bool WriteFlatHatch(FlatHatch entity)
 		{
 			int pIndex = 0;
-			// Counts is a flat list. Each hatch is a loop count followed by that many vertex
-			// counts, so ci advances once for the loop count and once per loop. A loop count of
-			// zero ends the output.
+			// Counts is a flat list. Each hatch is a loop count, that many vertex counts and the
+			// hatch's total point count (FlatHatch.Add), which the loop's ci++ skips. A loop
+			// count of zero ends the output.
 			for (int ci = 0; ci < entity.Counts.Count; ci++)
 			{
 				int bSize = entity.Counts[ci];
@@ -1784,7 +1785,7 @@ namespace CADImport.Export.DirectCADtoDXF
 					WriteInt(93, count); //Number of edges in this boundary path(Number of points that describe this Boundary Path)
 
 					// The edges join consecutive points, starting from the second point of the
-					// loop. The closing edge below runs from the last point back to the second.
+					// loop. The closing edge below runs from the last point back to the first.
 					for (int i = pIndex + 1; i < pIndex + count; i++)
 					{
 						WriteInt(72, 1); //Edge type (=1: Line; =2: Circular arc; =3: Elliptic arc; =4: Spline
@@ -1793,7 +1794,7 @@ namespace CADImport.Export.DirectCADtoDXF
 					}
 					WriteInt(72, 1);
 					Write2DPoint(10, entity.GetXY(pIndex + count - 1));
-					Write2DPoint(11, entity.GetXY(pIndex + 1));
+					Write2DPoint(11, entity.GetXY(pIndex));
 
 					WriteInt(97, 0); //no of source boundary objects
 					pIndex += count;
@@ -1906,8 +1907,8 @@ namespace CADImport.Export.DirectCADtoDXF
 		private bool WritePolyPolygon(CADPolyPolygon ent)
 		{
 			bool hasScale = false;
-			CADCurvePolygon cent = (CADCurvePolygon)ent;
-			bool isMPG = cent.isClosed;
+			CADCurvePolygon cent = ent as CADCurvePolygon;
+			bool isMPG = cent != null && cent.isClosed;
 			WriteEntityHeader(ent as CADPlotEntity);
 			if (ent is CADCurvePolygon)
 			{
@@ -2186,7 +2187,7 @@ namespace CADImport.Export.DirectCADtoDXF
 
 			WriteString(1001, AcadAppName);
 			WriteString(1000, @"DSTYLE");
-			WriteString(1002, @"/*");
+			WriteString(1002, @"{");
 			WriteInt(1070, 40);
 			WriteDouble(1040, ent.ArrowScale);
 			WriteInt(1070, 41);//dimasz
@@ -2197,7 +2198,7 @@ namespace CADImport.Export.DirectCADtoDXF
 				WriteInt(1070, 341);//dimldrblk
 				WriteHandle(1005, idx);
 			}
-			WriteString(1002, @"*/");
+			WriteString(1002, @"}");
 			return true;
 
 		}
@@ -2366,7 +2367,10 @@ namespace CADImport.Export.DirectCADtoDXF
 			// written below.
 			if (attSize > 0)
 				WriteInt(66, 1);//objects follow after the attrib
-			WriteString(2, EncodeString(entity.Block.Name).ToUpper());
+			string blockName = NormalizeBlockName(entity.Block.Name).ToUpper();
+			if (blockName == "")
+				blockName = entity.Block.GetHashCode().ToString();
+			WriteString(2, EncodeString(blockName));
 			WritePoint(10, entity.VertexPoint);//base point of the block being referenced
 			WriteDouble(41, entity.Scale.X);
 			WriteDouble(42, entity.Scale.Y);
