@@ -330,10 +330,12 @@ namespace CADImport.Export.MetaExport
 					currentPosition=ObjectRecordBase.abj(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetWorldTransform:
-					// This sets the transform to null; TransformX, TransformY and the scale
-					// methods read worldTransform.acr and will throw until a ModifyWorldTransform
-					// record replaces it.
-					worldTransform=null;
+					// The record holds six floats in the same order as worldTransform.acr.
+					float[] xform=new float[6];
+					for(int k=0;k<6;k++)
+						xform[k]=BitConverter.ToSingle(data,k*4);
+					worldTransform=new AffineTransform();
+					worldTransform.acr=xform;
 					break;
 				case EmfPlusRecordType.EmfModifyWorldTransform:
 					worldTransform=BrushStyleHolder.acf(data,EmfTypeRecords.Emf);
@@ -350,8 +352,9 @@ namespace CADImport.Export.MetaExport
 					AddToTable((GdiObject)brush);
 					break;
 				case EmfPlusRecordType.EmfDeleteObject:
-					// Deleted objects stay in gdiObjects, so a later create with a reused id is
-					// dropped by AddToTable.
+					// Deleted objects leave gdiObjects, so a later create with a reused id is
+					// added by AddToTable.
+					gdiObjects.Remove((long)MetafileConstants.ReadUInt32(data,0));
 					break;
 				case EmfPlusRecordType.EmfRectangle:
 					rectangleReader=new BoundsRecord();
@@ -359,9 +362,9 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfLineTo:
 					linePoint=StateRecordBase.abm(data,EmfTypeRecords.Emf);
-					// Draws from the current position but does not advance it; only MoveToEx
-					// updates currentPosition.
+					// Draws from the current position and then advances it to the end point.
 					AddLineSegment(currentPosition,linePoint);
+					currentPosition=linePoint;
 					break;
 				case EmfPlusRecordType.EmfPolyDraw:
 					polyDrawReader=new PolyDrawRecord(false);
