@@ -29,7 +29,7 @@ internal class PdfPresenter : VectorPresenter<PDFExportSettings>, IExportPainter
 	private PdfDocumentWriter writer;
 
 	/// <summary>
-	/// XScale of the settings before the layout; GetExportRect divides it on every call.
+	/// XScale of the settings before the layout, restored after it.
 	/// </summary>
 	private double layoutXScale;
 

@@ -340,8 +340,8 @@ namespace CADImport.Export
 		{
 		
 			double shiftscale = XScale;
-			// XScale is changed in place on every call, so repeated calls keep dividing it; the
-			// original value is kept for the comparisons below.
+			// XScale is divided for the scale computation and restored afterwards; the original
+			// value is kept for the comparisons below.
 			XScale /= MMPerPDFUnit;
 			double rr = 1.0;
 			DRect clip = ExtentsRect;
@@ -373,6 +373,7 @@ namespace CADImport.Export
 				pageScale= ComputeScale(mm_pageHeight , mm_pageHeight>clip.Height*shiftscale ? mm_pageHeight:clip.Height*shiftscale);
 			    metarect = BuildPageRect(pageScale);
 			}
+			XScale = shiftscale;
 			
 			double num7;
 			double num8;
