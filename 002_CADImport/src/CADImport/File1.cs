@@ -390,7 +390,7 @@ namespace CADImport
                     startDistance = (float)Math.Sqrt(CADMath.Sqr(first.X - basePoint.X) + CADMath.Sqr(first.Y - basePoint.Y));
                 else
                     startDistance = (float)Math.Sqrt(CADMath.Sqr(endPoint.X - basePoint.X) + CADMath.Sqr(endPoint.Y - basePoint.Y));
-                if (basePoint.X > first.X || basePoint.Y > endPoint.Y)
+                if (basePoint.X > first.X || basePoint.X > endPoint.X)
                 {
                     periods = FloorToInt(startDistance / patternLength) + 1;
                     basePoint.X = basePoint.X - patternLength * periods;
@@ -819,7 +819,7 @@ namespace CADImport
                                     secondPoint = points[pointIndex + 1];
                                     // Picks the stored length of the next segment from the
                                     // backwards-filled array.
-                                    lengthOfVector = vectorLengths[points.Count - 1 - pointIndex] / newScale;
+                                    lengthOfVector = vectorLengths[points.Count - 2 - pointIndex] / newScale;
                                     vector = new DPoint(
                                         secondPoint.X - firstPoint.X,
                                         secondPoint.Y - firstPoint.Y,
@@ -1106,6 +1106,8 @@ namespace CADImport
                         } 
                         continue;
                     }
+                    if (lengthOfVector == 0)
+                        continue;
                 }
                 while (firstTime)
                 {
