@@ -121,7 +121,7 @@ namespace CADImport.HPGL2
                 this.GetExtents();
                 this.AutoSetPageSize();
             }
-            catch(Exception ){}
+            catch(Exception ){ throw; }
             finally
             {
                 CADConst.DisposeObject(reader);
