@@ -129,7 +129,7 @@ namespace CADImport
         #region ICloneable Members
 
         /// <summary>
-        /// PSLTScale is not copied, so the clone keeps the constructor's value of 0. dimStyle is a
+        /// PSLTScale is copied along with the other fields. dimStyle is a
         /// struct, so it is copied by value.
         /// </summary>
         public object Clone()
@@ -151,6 +151,7 @@ namespace CADImport
             headers.Measurement = Measurement;
             headers.PointDisplayMode = PointDisplayMode;
             headers.PointDisplaySize = PointDisplaySize;
+            headers.PSLTScale = PSLTScale;
             headers.TextSize = TextSize;
             headers.TileMode = TileMode;
             headers.UCSORG = UCSORG;
