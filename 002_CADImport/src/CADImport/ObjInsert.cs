@@ -105,7 +105,7 @@ namespace CADImport
 			insert.ayg = new CADImport.DPoint(p.X, p.Y, p.Z);
 			// Both Point and Point1 of every attribute are moved, whether or not it has a second
 			// point.
-			for (int i = 0; i < insert.Attribs.Count; i++)
+			for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
 			{
 				CADImport.CADAttrib attrib = (CADImport.CADAttrib)insert.Attribs[i];
 				attrib.Point = new CADImport.DPoint(attrib.Point.X - dx, attrib.Point.Y - dy, attrib.Point.Z - dz);
@@ -185,7 +185,7 @@ namespace CADImport
 				float df = value - insert.ayl;
 				insert.azc(value);
 				ObjEntity.cadImage.Converter.Loads(insert);
-				for (int i = 0; i < insert.Attribs.Count; i++)
+				for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
 				{
 					CADImport.CADAttrib attrib = (CADImport.CADAttrib)insert.Attribs[i];
 					attrib.azv += df;
