@@ -296,7 +296,7 @@ namespace CADImport.Professional
                 if (FImage.EnableSnap && !FUsingSnap)
                 {
                     FPoints[i] = FImage.SnapScreenPoint;
-                    FRealPoints[i] = FImage.SnapRealPoint;
+                    if (i < FRealPoints.Count) FRealPoints[i] = FImage.SnapRealPoint;
                     return;
                 }
                 if (FImage.LWGrid != null)
@@ -706,7 +706,7 @@ namespace CADImport.Professional
                     return;
                 case CreatorType.MText:
                     {
-                        AddToPoints(x, y);
+                        AddToPoints(new Point(x, y));
                         AddMText(x, y);
                         return;
                     }
@@ -1006,6 +1006,7 @@ namespace CADImport.Professional
             cadText.Layer = FImage.Converter.Layers[0] as CADLayer;
             FImage.Converter.Loads(cadText);
             AddToCADImage(cadText);
+            RemoveCreators();
             // Invalidates only when an existing image was used.
             if (!nwImg)
             {
@@ -1476,15 +1477,23 @@ namespace CADImport.Professional
                 OnCreateNewCADImage();
             }
             DPoint[] p = GetRealPoints(2);
-            // Half of the drag extent in X and Y. The centre is the midpoint of the two corners,
-            // and Ratio is the Y half-extent divided by the X half-extent.
+            // Half of the drag extent in X and Y. The centre is the midpoint of the two corners;
+            // the longer half-extent is the major axis and Ratio is the shorter over the longer.
             double m3 = (p[1].X - p[0].X) / 2;
             double m4 = (p[1].Y - p[0].Y) / 2;
 
             CADEllipse cadElipse = new CADEllipse();
             cadElipse.Point = new DPoint(p[0].X + m3, p[0].Y + m4, 0);
-            cadElipse.RadPt = new DPoint((p[1].X - p[0].X) / 2, (p[1].Y - p[1].Y) / 2, 0);
-            cadElipse.Ratio = m4 / m3;
+            if (Math.Abs(m3) >= Math.Abs(m4))
+            {
+                cadElipse.RadPt = new DPoint(m3, 0, 0);
+                cadElipse.Ratio = Math.Abs(m4 / m3);
+            }
+            else
+            {
+                cadElipse.RadPt = new DPoint(0, m4, 0);
+                cadElipse.Ratio = Math.Abs(m3 / m4);
+            }
             cadElipse.LineWeight = 0.1;
             // StartAngle 360 and EndAngle 0 describe a full ellipse.
             cadElipse.StartAngle = 360;
