@@ -155,6 +155,11 @@ namespace CADImport.RasterImage
 					try
 					{
 						cur = new Cursor(str);
+						img = new Bitmap(cur.Size.Width, cur.Size.Height);
+						using (Graphics g = Graphics.FromImage(img))
+						{
+							cur.Draw(g, new Rectangle(0, 0, cur.Size.Width, cur.Size.Height));
+						}
 					}
 					catch
 					{
@@ -198,7 +203,7 @@ namespace CADImport.RasterImage
 
 
 
-            // Every frame of each frame dimension after the first gets its own layout named Tiff0,
+            // Every frame of each frame dimension gets its own layout named Tiff0,
             // Tiff1 and so on, in order across dimensions.
             if (img.RawFormat.Guid==ImageFormat.Tiff.Guid)
             {
@@ -210,7 +215,7 @@ namespace CADImport.RasterImage
 
 
 
-                for (int dimens = 1; dimens < frameDimensions.Length; dimens++)
+                for (int dimens = 0; dimens < frameDimensions.Length; dimens++)
                 {
                     //create the frame dimension
                     frameDimension = new FrameDimension(frameDimensions[dimens]);
