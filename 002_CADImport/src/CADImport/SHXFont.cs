@@ -114,7 +114,7 @@ namespace CADImport
 					{
 						if (fontName != String.Empty)
 						{
-							if (ShxShape.Name.Substring(0, ShxShape.Name.ToUpper().IndexOf(".SHX")) == fontName)
+							if (String.Compare(Path.GetFileNameWithoutExtension(ShxShape.Name), Path.GetFileNameWithoutExtension(fontName), true) == 0)
 							{
 								result = ShxShape.SetInfo(ref shapeNumber, ref shapeName);
 							}
@@ -182,7 +182,7 @@ namespace CADImport
 			StrNum = EncodeWithMarkers(AFont, ABigFont, AStr, ANumStr, ref ABigFontFlag);
 
 			if (ABigFontFlag)
-				bigScale = ABigFont.Above / AFont.Above;
+				bigScale = (double)ABigFont.Above / AFont.Above;
 			else
 				bigScale = 1;
 
@@ -221,7 +221,7 @@ namespace CADImport
 							endX = 0;
 							endY = 0;
 							Vertexes = new CADCollection<SHXVertex>();
-							if (!AShapeFile.FillVertexList((ushort)shapeIndex, endX, endY, AVertical, false, AUnderline, AOverline, Vertexes, ref endX, ref endY))
+							if (!AShapeFile.FillVertexList(SHXShape.ShapeNumber, endX, endY, AVertical, false, AUnderline, AOverline, Vertexes, ref endX, ref endY))
 							{
 								ClearVertices(Vertexes);
 								continue;
@@ -288,7 +288,7 @@ namespace CADImport
 					else
 						AShapeFile = ABigFont;
 
-					shapeIndex = AFont.GetShapeNumber(iChar, AShapeFile.FShxKind == SHXKinds.NormSHX);
+					shapeIndex = AShapeFile.GetShapeNumber(iChar, AShapeFile.FShxKind == SHXKinds.NormSHX);
 					if (shapeIndex < 0)
 					{
 						shapeIndex = AFont.GetShapeNumber((ushort)63, AFont.FShxKind == SHXKinds.NormSHX);
@@ -304,7 +304,7 @@ namespace CADImport
 							endX = 0;
 							endY = 0;
 							Vertexes = new CADCollection<SHXVertex>();
-							if (!AShapeFile.FillVertexList((ushort)shapeIndex, endX, endY, AVertical, false, AUnderline, AOverline, Vertexes, ref endX, ref endY))
+							if (!AShapeFile.FillVertexList(SHXShape.ShapeNumber, endX, endY, AVertical, false, AUnderline, AOverline, Vertexes, ref endX, ref endY))
 							{
 								ClearVertices(Vertexes);
 								continue;
@@ -1311,7 +1311,8 @@ namespace CADImport
 			FillFlag = true;
 			while (N < shape.ShapeMode)
 			{
-				int bt, Fragment1, Fragment2_7, Fragment3, OffsetStartArc, OffsetEndArc, HRParam, SizeShape;
+				int bt, Fragment1, Fragment2_7, Fragment3, OffsetStartArc, OffsetEndArc, HRParam;
+				double SizeShape;
 				byte b = TakeByte(ref N, shape);
 				if (b < 16)
 				{
@@ -1377,8 +1378,13 @@ namespace CADImport
 								SubHeight = TakeByte(ref N, shape);
 								PosX = OriginX * SpaceBetweenStringsCoff; // подвинуть точку пера на новую начальную позицию
 								PosY = OriginY * SpaceBetweenStringsCoff;
-								done = SetPolyForBigFont(RParam, ref PosX, ref PosY, ref SpaceBetweenStringsCoff, SubWidth, SubHeight,
+								int SubIndex = GetShapeNumber(RParam, false);
+								if (SubIndex < 0) return false;
+								bool SubLoad = FShxShapes[SubIndex].Description == null;
+								if (SubLoad) LoadBigFigure((ushort)SubIndex);
+								done = SetPolyForBigFont((ushort)SubIndex, ref PosX, ref PosY, ref SpaceBetweenStringsCoff, SubWidth, SubHeight,
 												AVertical, ABackwards, vertexList);
+								if (SubLoad) FShxShapes[SubIndex].Description = null;
 								if (!done) return done;
 							}
 							else
@@ -1945,15 +1951,15 @@ namespace CADImport
 							i = i + 2;
 							CResFromBigFont = true;
 							if (!ABigFont.FillVertexList(iChar, ADist, ALineFeed, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
-								AFont.FillScaledVertexList(63, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
+								AFont.FillScaledVertexList(63, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
 						}
 						else
 						{
 							if (AHasBigGlyph)
 							{
 								iChar = AStr[i];
-								if (!AFont.FillScaledVertexList(iChar, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, false, false, AVertices, ref ADist, ref ALineFeed))
-									AFont.FillScaledVertexList(63, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
+								if (!AFont.FillScaledVertexList(iChar, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
+									AFont.FillScaledVertexList(63, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
 							}
 							else
 							{
@@ -1987,17 +1993,17 @@ namespace CADImport
 						i++;
 						CResFromBigFont = true;
 						if (!ABigFont.FillVertexList(iChar, ADist, ALineFeed, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
-							AFont.FillScaledVertexList(63, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
+							AFont.FillScaledVertexList(63, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
 					}
 					else
 					{
 						iChar = ANumStr[i];
 						if (AHasBigGlyph)
 						{
-							if (!AFont.FillScaledVertexList(iChar, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
-								AFont.FillScaledVertexList(63, ADist, ALineFeed, ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
+							if (!AFont.FillScaledVertexList(iChar, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
+								AFont.FillScaledVertexList(63, ADist, ALineFeed, (double)ABigFont.FShxAbove / AFont.FShxAbove, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
 						}
-						else if (!AFont.FillVertexList(iChar, ADist, ALineFeed, AVertical, AUpsideDown, false, false, AVertices, ref ADist, ref ALineFeed))
+						else if (!AFont.FillVertexList(iChar, ADist, ALineFeed, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed))
 							AFont.FillVertexList(63, ADist, ALineFeed, AVertical, AUpsideDown, AUnderline, AOverline, AVertices, ref ADist, ref ALineFeed);
 						i++;
 					}
@@ -2401,6 +2407,7 @@ namespace CADImport
 			for (int i = 0; i < stWork.ShapeMode; i++)
 				stWork.Description = stWork.Description + (char)VertexesSequence[i];
 			stWork.ShapeMode = (ushort)(stWork.ShapeMode + (shapeName.Length + 1));
+			FShxShapes.Add(stWork);
 		}
 		#endregion
 
