@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Text;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -219,9 +220,9 @@ namespace GdiObjects
             referencePoint = new Point(y, x);
 
             int sart = 8;
-            // Option bit 0x4 marks a clip rectangle of 8 bytes; when it is absent the text starts
-            // directly at offset 8.
-            if ((options & 0x4) == 0x4)
+            // Option bits 0x2 and 0x4 mark a rectangle of 8 bytes; when both are absent the text
+            // starts directly at offset 8.
+            if ((options & 0x6) != 0)
             {
                 clipRect = MetafileConstants.ReadRectangle16(arr, 8);
                 sart += 8;
@@ -231,8 +232,8 @@ namespace GdiObjects
                 clipRect = new Rectangle();
             }
 
-            // BitConverter.ToString gives hyphen-separated hex pairs, not decoded characters.
-            text = BitConverter.ToString(MetafileConstants.ReadBytes(arr, sart, count), 0);
+            // The bytes are decoded as single-byte characters with the default encoding.
+            text = Encoding.Default.GetString(MetafileConstants.ReadBytes(arr, sart, count));
         }
         /// <summary>
         /// 
@@ -257,7 +258,7 @@ namespace GdiObjects
             }
             else
             {
-                text = BitConverter.ToString(MetafileConstants.ReadBytes(arr, offsetToString, chcount), 0);
+                text = Encoding.Default.GetString(MetafileConstants.ReadBytes(arr, offsetToString, chcount));
             }
         }
         /// <summary>
