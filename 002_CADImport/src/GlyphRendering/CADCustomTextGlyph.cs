@@ -205,11 +205,11 @@ namespace GlyphRendering
 		    // All glyph outlines are handed to the painter in one batch after the loop.
 		    painter.AddCollection(dummyTriangles, indices, aTriangles);
 
-		    // Strikeout is drawn with DrawOverline, placed by glyph metrics rather than at
-		    // mid-height.
+		    // Strikeout is drawn with DrawMidline, placed at mid-height between glyph
+		    // metrics.
 		    if ((fStyle & FontStyle.Strikeout) > 0)
             {
-            	DrawOverline(lastXPos, aMatrix, textGlyph);
+            	DrawMidline(lastXPos, aMatrix, textGlyph);
 
             };
 		    
