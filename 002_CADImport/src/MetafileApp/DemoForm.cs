@@ -276,7 +276,7 @@ namespace MetafileApp
         /// <summary>
         /// Reads the unit size from the text box. A parsed number is returned as is. A format or
         /// overflow error shows a message, resets the box to "1" and returns 1. A null or blank
-        /// string resets the box to "1" but returns -1, not 1.
+        /// string resets the box to "1" and returns 1.
         /// </summary>
         private float ParseUnitSize(string s)
         {
@@ -310,7 +310,7 @@ namespace MetafileApp
             // Reached only for null or blank input, since every successful or caught path above
             // returns first.
             unitSizeTextBox.Text = "1";
-            return -1;
+            return 1;
         }
         /// <summary>
         /// MetaExporter is created in the first Paint, so a click here before any paint would find
