@@ -19,6 +19,9 @@ namespace PkzipCipher
 		int slideBufStartPos;
 		int slideBufFreePos;
 		int blockAndAuth;
+		byte[] plainBuffer = new byte[BlockSize];
+		int plainStartPos;
+		int plainFreePos;
 
 		public AesDecryptionStream(Stream stream, AesTransform transform, CryptoStreamMode mode) : 
 			base(stream, transform, mode)
@@ -40,6 +43,15 @@ namespace PkzipCipher
 			var bytesRead = 0;
 			while (bytesRead < count)
 			{
+				if (plainStartPos < plainFreePos)
+				{
+					int take = Math.Min(plainFreePos - plainStartPos, count - bytesRead);
+					Buffer.BlockCopy(plainBuffer, plainStartPos, outBuffer, offset, take);
+					plainStartPos += take;
+					bytesRead += take;
+					offset += take;
+					continue;
+				}
 				// process unused buffer
 				int availBytes = slideBufFreePos - slideBufStartPos;
 				int needBytes = blockAndAuth - availBytes;
@@ -69,6 +81,14 @@ namespace PkzipCipher
 				// 10 are never treated as data.
 				if (availBytes >= blockAndAuth)
 				{
+					if (count - bytesRead < BlockSize)
+					{
+						transform.TransformBlock(slideBuffer, slideBufStartPos, BlockSize, plainBuffer, 0);
+						plainStartPos = 0;
+						plainFreePos = BlockSize;
+						slideBufStartPos += BlockSize;
+						continue;
+					}
 					transform.TransformBlock(slideBuffer, slideBufStartPos, BlockSize, outBuffer, offset);
 					bytesRead += BlockSize;
 					offset += BlockSize;
@@ -82,8 +102,17 @@ namespace PkzipCipher
 						// Final short block: with 17 bytes buffered, 7 are decrypted and 10 are
 						// left as the code.
 						int rb = availBytes - 10;
-						transform.TransformBlock(slideBuffer, slideBufStartPos, rb, outBuffer, offset);
-						bytesRead += rb;
+						if (rb > count - bytesRead)
+						{
+							transform.TransformBlock(slideBuffer, slideBufStartPos, rb, plainBuffer, 0);
+							plainStartPos = 0;
+							plainFreePos = rb;
+						}
+						else
+						{
+							transform.TransformBlock(slideBuffer, slideBufStartPos, rb, outBuffer, offset);
+							bytesRead += rb;
+						}
 						slideBufStartPos += rb;
 					}
 					else if (availBytes < 10)
@@ -104,6 +133,8 @@ namespace PkzipCipher
 								"The file may be damaged.");
 						}
 					}
+					if (plainStartPos < plainFreePos)
+						continue;
 					break;
 				}
 			}
