@@ -65,38 +65,39 @@ namespace CADImport.FaceModule
             {
                 CADEntity entity = entities[i];
                 string handle = entity.Handle.ToString();
+                TreeNode entityNode = null;
                 try
                 {
-                    nodes.Add(SetName(entity));
+                    entityNode = nodes.Add(SetName(entity));
                 }
                 catch
                 {
-                    // If adding a node fails, the rest of the collection is dropped, so node
-                    // indices always line up with entity indices up to that point.
+                    // If adding a node fails, the rest of the collection is dropped, so the
+                    // nodes added so far always follow the entity order up to that point.
                     break;
                 }
                 if (insert != null)
                 {
-                    nodes[i].Tag = new string[] { insertHandle, handle };
+                    entityNode.Tag = new string[] { insertHandle, handle };
                 }
                 else
                 {
-                    nodes[i].Tag = handle;
+                    entityNode.Tag = handle;
                 }
-                nodes[i].Checked = true;
+                entityNode.Checked = true;
                 if (entity is CADInsert)
                 {
                     CADInsert childInsert = (CADInsert)entity;
-                    AddEntityNodes(childInsert.Attribs, nodes[i].Nodes, childInsert, handle);
+                    AddEntityNodes(childInsert.Attribs, entityNode.Nodes, childInsert, handle);
                     if (childInsert.Block != null)
                     {
-                        AddEntityNodes(childInsert.Block.Entities, nodes[i].Nodes, childInsert, handle);
+                        AddEntityNodes(childInsert.Block.Entities, entityNode.Nodes, childInsert, handle);
                     }
                 }
                 if (entity is CADACISEntity)
                 {
                     CADACISEntity acisEntity = (CADACISEntity)entity;
-                    AddEntityNodes(acisEntity.entities, nodes[i].Nodes, null, string.Empty);
+                    AddEntityNodes(acisEntity.entities, entityNode.Nodes, null, string.Empty);
                 }
             }
         }
@@ -365,7 +366,7 @@ namespace CADImport.FaceModule
                 if (entity != null)
                 {
                     entity.Selected = true;
-                    if (img.Selector.selectedEntities[entity.Handle] != null)
+                    if (img.Selector.selectedEntities[entity.Handle] == null)
                     {
                         img.Selector.selectedEntities.Add(entity);
                         img.Selector.InvalidateSelectEntity(cl1, scale);
@@ -466,10 +467,14 @@ namespace CADImport.FaceModule
         /// </summary>
         public static Rectangle DrawEntityBox(TreeNode node, CADImage image)
         {
+            if (node.Tag is string[] || (node.Tag is string && (string)node.Tag == string.Empty))
+            {
+                return Rectangle.Empty;
+            }
             CADEntity entity = image.Converter.Entities[Convert.ToUInt64(node.Tag)];
             if (entity == null)
             {
-                entity = image.Converter.BlockByName((string)node.Tag);
+                entity = image.Converter.Blocks[Convert.ToUInt64(node.Tag)];
             }
             if (entity == null)
             {
