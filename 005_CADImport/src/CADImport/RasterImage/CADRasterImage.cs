@@ -170,9 +170,9 @@ namespace CADImport.RasterImage
             {
                 Guid[] dimensions = image.FrameDimensionsList;
                 int pageIndex = 0;
-                // Starts at index 1, which skips the first frame dimension. Each frame of the
-                // remaining dimensions becomes its own layout named Tiff0, Tiff1 and so on.
-                for (int i = 1; i < dimensions.Length; i++)
+                // Each frame of every frame dimension becomes its own layout named Tiff0, Tiff1
+                // and so on.
+                for (int i = 0; i < dimensions.Length; i++)
                 {
                     FrameDimension dimension = new FrameDimension(dimensions[i]);
                     int frameCount = image.GetFrameCount(dimension);
