@@ -258,7 +258,7 @@ namespace CADImport
 					{
 						if (fontName != string.Empty)
 						{
-							if (f.Name.Substring(0,f.Name.ToUpper().IndexOf(".SHX")-1) == fontName)
+							if (Path.GetFileNameWithoutExtension(f.Name) == fontName)
 								found = f.FindShapeInFont(ref shapeNumber, ref shapeName);
 							else
 								found = false;
@@ -350,7 +350,7 @@ namespace CADImport
 			double bigScale;
 			if (usedBigFont)
 			{
-				bigScale = bigFont.Above / font.Above;
+				bigScale = (double)bigFont.Above / font.Above;
 			}
 			else
 			{
@@ -1704,7 +1704,7 @@ namespace CADImport
 								if (kind == SHXKinds.BigSHX && hasSubShapes)
 								{
 									code = ReadShapeByte(ref pos, source);
-									subShape = (ushort)(256 + code);
+									subShape = (ushort)(256 * code);
 									code = ReadShapeByte(ref pos, source);
 									subShape += code;
 									byte originX = ReadShapeByte(ref pos, source);
@@ -1713,7 +1713,12 @@ namespace CADImport
 									byte subHeight = ReadShapeByte(ref pos, source);
 									curX = originX * height;
 									curY = originY * height;
-									result = ParseExtendedShape(subShape, ref curX, ref curY, ref height, subWidth, subHeight, isVertical, isBackwards, vertices);
+									int subIndex = FindShapeIndex(subShape, false);
+									if (subIndex >= 0 && shapes[subIndex].Data == null)
+									{
+										LoadBigShapeData((ushort)subIndex);
+									}
+									result = subIndex >= 0 && ParseExtendedShape((ushort)subIndex, ref curX, ref curY, ref height, subWidth, subHeight, isVertical, isBackwards, vertices);
 									if (!result)
 									{
 										return result;
@@ -1962,49 +1967,49 @@ namespace CADImport
 							AddScaledVertex((double)length, 0.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 1:
-							AddScaledVertex((double)length, (double)(length / 2), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)length, (double)length / 2.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 2:
 							AddScaledVertex((double)length, (double)length, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 3:
-							AddScaledVertex((double)(length / 2), (double)length, height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)length / 2.0, (double)length, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 4:
 							AddScaledVertex(0.0, (double)length, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 5:
-							AddScaledVertex((double)(-length / 2), (double)length, height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)(-length) / 2.0, (double)length, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 6:
 							AddScaledVertex((double)(-length), (double)length, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 7:
-							AddScaledVertex((double)(-length), (double)(length / 2), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)(-length), (double)length / 2.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 8:
 							AddScaledVertex((double)(-length), 0.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 9:
-							AddScaledVertex((double)(-length), (double)(-length / 2), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)(-length), (double)(-length) / 2.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 10:
 							AddScaledVertex((double)(-length), (double)(-length), height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 11:
-							AddScaledVertex((double)(-length / 2), (double)(-length), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)(-length) / 2.0, (double)(-length), height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 12:
 							AddScaledVertex(0.0, (double)(-length), height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 13:
-							AddScaledVertex((double)(length / 2), (double)(-length), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)length / 2.0, (double)(-length), height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 14:
 							AddScaledVertex((double)length, (double)(-length), height, vertices, ref curX, ref curY, penDown);
 							break;
 						case 15:
-							AddScaledVertex((double)length, (double)(-length / 2), height, vertices, ref curX, ref curY, penDown);
+							AddScaledVertex((double)length, (double)(-length) / 2.0, height, vertices, ref curX, ref curY, penDown);
 							break;
 					}
 				}
@@ -2436,7 +2441,7 @@ namespace CADImport
 							usedBigFont = true;
 							if (!bigFont.GetShapeGeometry(shapeNumber, x, y, vertical, backwards, underline, strikeout, vertices, ref x, ref y))
 							{
-								font.GetScaledShapeGeometry(63, x, y, (double)(bigFont.above / font.above), vertical, backwards, underline, strikeout, vertices, ref x, ref y);
+								font.GetScaledShapeGeometry(63, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y);
 							}
 						}
 						else
@@ -2444,9 +2449,9 @@ namespace CADImport
 							ushort shapeNumber = text[k];
 							if (mixed)
 							{
-								if (!font.GetScaledShapeGeometry(shapeNumber, x, y, (double)(bigFont.above / font.above), vertical, backwards, false, false, vertices, ref x, ref y))
+								if (!font.GetScaledShapeGeometry(shapeNumber, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y))
 								{
-									font.GetScaledShapeGeometry(63, x, y, (double)(bigFont.above / font.above), vertical, backwards, underline, strikeout, vertices, ref x, ref y);
+									font.GetScaledShapeGeometry(63, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y);
 								}
 							}
 							else
@@ -2484,7 +2489,7 @@ namespace CADImport
 						usedBigFont = true;
 						if (!bigFont.GetShapeGeometry(shapeNumber, x, y, vertical, backwards, underline, strikeout, vertices, ref x, ref y))
 						{
-							font.GetScaledShapeGeometry(63, x, y, (double)(bigFont.above / font.above), vertical, backwards, underline, strikeout, vertices, ref x, ref y);
+							font.GetScaledShapeGeometry(63, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y);
 						}
 					}
 					else
@@ -2492,12 +2497,12 @@ namespace CADImport
 						ushort shapeNumber = codes[k];
 						if (mixed)
 						{
-							if (!font.GetScaledShapeGeometry(shapeNumber, x, y, (double)(bigFont.above / font.above), vertical, backwards, underline, strikeout, vertices, ref x, ref y))
+							if (!font.GetScaledShapeGeometry(shapeNumber, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y))
 							{
-								font.GetScaledShapeGeometry(63, x, y, (double)(bigFont.above / font.above), vertical, backwards, underline, strikeout, vertices, ref x, ref y);
+								font.GetScaledShapeGeometry(63, x, y, (double)bigFont.above / font.above, vertical, backwards, underline, strikeout, vertices, ref x, ref y);
 							}
 						}
-						else if (!font.GetShapeGeometry(shapeNumber, x, y, vertical, backwards, false, false, vertices, ref x, ref y))
+						else if (!font.GetShapeGeometry(shapeNumber, x, y, vertical, backwards, underline, strikeout, vertices, ref x, ref y))
 						{
 							font.GetShapeGeometry(63, x, y, vertical, backwards, underline, strikeout, vertices, ref x, ref y);
 						}
@@ -2864,6 +2869,7 @@ namespace CADImport
 				shape.Data += (char)array[i];
 			}
 			shape.Length += (ushort)(shapeName.Length + 1);
+			shapes.Add(shape);
 		}
 		#endregion
 		#region byte PackSimpleLine( byte[] pShapeBytes,ArrayList pPolyLine )
