@@ -242,7 +242,7 @@ namespace CADImport
 					
 				if (fontName != string.Empty)
 				{
-					string tmpFontName = shape.Name.Substring(0, shape.Name.ToUpper().IndexOf(".SHX") - 1);
+					string tmpFontName = Path.GetFileNameWithoutExtension(shape.Name);
 
 					if (tmpFontName == fontName)
 						res = shape.ShXGettextshape(ref shapeNumber, ref shapeName);
@@ -426,7 +426,7 @@ namespace CADImport
 							lOriginX = 0;
 							lOriginY = 0;
 							lPoly = new CADCollection<SHXVertex>();
-							if (!CurrentFont.ShXGetshapepoints((ushort)foundPos, lOriginX, lOriginY, vertical, false, underline, strikeout, lPoly, ref lOriginX, ref lOriginY))
+							if (!CurrentFont.ShXGetshapepoints(CurrentShape.Number, lOriginX, lOriginY, vertical, false, underline, strikeout, lPoly, ref lOriginX, ref lOriginY))
 							{
 								ClearSHXPoints(lPoly);
 								continue;
@@ -499,7 +499,7 @@ namespace CADImport
 					else
 						CurrentFont = bigFont;
 
-					foundPos = font.CADCalcShapeNum(ShapeNumber, CurrentFont.FSHXKind == SHXKinds.NormSHX);
+					foundPos = CurrentFont.CADCalcShapeNum(ShapeNumber, CurrentFont.FSHXKind == SHXKinds.NormSHX);
 					if (foundPos  < 0)
 					{
 						foundPos = font.CADCalcShapeNum((ushort)63, font.FSHXKind == SHXKinds.NormSHX);
@@ -516,7 +516,7 @@ namespace CADImport
 							lOriginX = 0;
 							lOriginY = 0;
 							lPoly = new CADCollection<SHXVertex>();
-							if (!CurrentFont.ShXGetshapepoints((ushort)foundPos, lOriginX, lOriginY, vertical, false, underline, strikeout, lPoly, ref lOriginX, ref lOriginY))
+							if (!CurrentFont.ShXGetshapepoints(CurrentShape.Number, lOriginX, lOriginY, vertical, false, underline, strikeout, lPoly, ref lOriginX, ref lOriginY))
 							{
 								ClearSHXPoints(lPoly);
 								continue;
@@ -1599,7 +1599,7 @@ namespace CADImport
 							if (FSHXKind == SHXKinds.BigSHX && FUnicodesearched)
 							{
 								shxCode = ShXReadFileChar(ref JmpCount, CShape);
-								DoubleByte = (ushort)(256 + shxCode);
+								DoubleByte = (ushort)(256 * shxCode);
 								shxCode = ShXReadFileChar(ref JmpCount, CShape);
 								DoubleByte += shxCode;
 								OriginX = ShXReadFileChar(ref JmpCount, CShape);
@@ -1608,17 +1608,26 @@ namespace CADImport
 								SubHeight = ShXReadFileChar(ref JmpCount, CShape);
 								AbsX = OriginX * HeightScale;
 								AbsY = OriginY * HeightScale;
+								int SubIndex = CADCalcShapeNum(DoubleByte, FSHXKind == SHXKinds.NormSHX);
+								if (SubIndex < 0)
+									return false;
+								ushort SubPos = (ushort)SubIndex;
 								if (FShapesInProgress == null)
 									FShapesInProgress = new HashSet<ushort>();
-								if (!FShapesInProgress.Add(DoubleByte))
+								if (!FShapesInProgress.Add(SubPos))
 									return false;
+								bool SubLoaded = FShapes[SubPos].Definition == null;
 								try
 								{
-									Result = ShXDecodeExtendedShape(DoubleByte, ref AbsX, ref AbsY, ref HeightScale, SubWidth, SubHeight, aVertical, backwards, APoints);
+									if (SubLoaded)
+										ShXReadpolydef_big(SubPos);
+									Result = ShXDecodeExtendedShape(SubPos, ref AbsX, ref AbsY, ref HeightScale, SubWidth, SubHeight, aVertical, backwards, APoints);
 								}
 								finally
 								{
-									FShapesInProgress.Remove(DoubleByte);
+									if (SubLoaded)
+										FShapes[SubPos].Definition = null;
+									FShapesInProgress.Remove(SubPos);
 								}
 								if (!Result) return Result;
 							}
@@ -1785,7 +1794,7 @@ namespace CADImport
 									ShXPosition(AbsX, AbsY, Bulge, APoints, PenDown);
 								}
 							}
-							while (!Result);
+							while (true);
 							break;
 						case 14: //process the next command only for vertical text
 							bDisabledrawing = !aVertical;
@@ -1802,7 +1811,7 @@ namespace CADImport
 				}
 				else
 				{
-					int Length = shxCode / 16;
+					double Length = shxCode / 16;
 					switch (shxCode % 16)
 					{
 						case 0:
@@ -2194,6 +2203,7 @@ namespace CADImport
 			}
 			
 			Shape.Bytes += (ushort)(shapeName.Length + 1);
+			FShapes.Add(Shape);
 		}
 		#endregion
 
@@ -2428,7 +2438,7 @@ namespace CADImport
 							ShapeNumber = singleBytes[i];
 							if (bBigFontText)
 							{
-								if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, (double)bigFont.FAbove / font.FAbove, vertical, backwards, false, false, allPoints, ref endX, ref endY))
+								if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, (double)bigFont.FAbove / font.FAbove, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY))
 									font.ShXGetshapepoints((ushort)63, endX, endY, (double)bigFont.FAbove / font.FAbove, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY);
 							}
 							else if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY))
@@ -2469,7 +2479,7 @@ namespace CADImport
 							if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, (double)bigFont.FAbove / font.FAbove, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY))
 								font.ShXGetshapepoints((ushort)63, endX, endY, (double)bigFont.FAbove / font.FAbove, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY);
 						}
-						else if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, vertical, backwards, false, false, allPoints, ref endX, ref endY))
+						else if (!font.ShXGetshapepoints(ShapeNumber, endX, endY, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY))
 							font.ShXGetshapepoints((ushort)63, endX, endY, vertical, backwards, underline, strikeout, allPoints, ref endX, ref endY);
 						i++;
 					}
