@@ -424,7 +424,8 @@ namespace CADImport
 		{
 			shxSearchPaths=null;
 			CADConst.DisposeObject(shxFont);
-			CADConst.DisposeObject(defaultSHXTTFFont);
+			if (!CADConst.MultyFonts.ContainsValue(defaultSHXTTFFont))
+				CADConst.DisposeObject(defaultSHXTTFFont);
 			shxFont=null;
 			defaultSHXTTFFont=null;
 			tempObject=null;
