@@ -151,6 +151,7 @@ namespace OpenGL.Tesselator
         private TessNative.CombineCallback m_combineCallBack;
         private TessNative.EdgeFlagCallback m_edgeFlagCallBack;
         private TessNative.ErrorCallback m_errorCallBack;
+        private System.Collections.Generic.List<GCHandle> m_pinned = new System.Collections.Generic.List<GCHandle>();
         /// <summary>
         /// Set by the begin callback to the primitive type GLU is about to emit, so it reflects the
         /// last primitive, not every group in vertexTess.
@@ -240,10 +241,11 @@ namespace OpenGL.Tesselator
                           weight[1] * vertprop[1][i - 3] +
                           weight[2] * vertprop[2][i - 3];
                     }
-                    // The pinned pointer is handed out after the fixed block ends, so the array
-                    // may move once pinning stops.
+                    // The array stays pinned by a handle until Tesselate finishes, so the
+                    // pointer handed out remains valid.
                     fixed (double* dblPtr = &vertex[0])
                     {
+                        m_pinned.Add(GCHandle.Alloc(vertex, GCHandleType.Pinned));
                         outData[0] = dblPtr;
                     }
                 };
@@ -330,6 +332,7 @@ namespace OpenGL.Tesselator
                     }
                     fixed (double* dblPtr = &vertex[0])
                     {
+                        m_pinned.Add(GCHandle.Alloc(vertex, GCHandleType.Pinned));
                         outData[0] = dblPtr;
                     }
                 };
@@ -415,6 +418,7 @@ namespace OpenGL.Tesselator
                     }
                     fixed (double* dblPtr = &vertex[0])
                     {
+                        m_pinned.Add(GCHandle.Alloc(vertex, GCHandleType.Pinned));
                         outData[0] = dblPtr;
                     }                     
                 };
@@ -498,6 +502,7 @@ namespace OpenGL.Tesselator
                                     // The same array serves as location and vertex data, so the
                                     // combine handler reads the coordinates back from that
                                     // pointer.
+                                    m_pinned.Add(GCHandle.Alloc(_contours[i][itr], GCHandleType.Pinned));
                                     TessNative.TessVertex(TessNative.tessObj, _contours[i][itr], _contours[i][itr]);
                                 }
                             }
@@ -521,6 +526,9 @@ namespace OpenGL.Tesselator
 			{
                 // Runs on every path, so each instance can be tessellated once before the shared
                 // object is released.
+                foreach (GCHandle pin in m_pinned)
+                    pin.Free();
+                m_pinned.Clear();
                 TessNative.ReleaseTess();
             }
 		}
