@@ -1617,7 +1617,7 @@ namespace CADImport.Export.DirectCADtoDXF
                     }
                     this.WriteInt(0x48, 1);
                     this.WritePoint2D(10, fl.GetXY((index + num4) - 1));
-                    this.WritePoint2D(11, fl.GetXY(index + 1));
+                    this.WritePoint2D(11, fl.GetXY(index));
                     this.WriteInt(0x61, 0);
                     // index advances over the ring's points so the next ring starts right after
                     // them in the point list.
@@ -1986,7 +1986,7 @@ namespace CADImport.Export.DirectCADtoDXF
             // The leader's DSTYLE overrides carry code 40 for arrow scale and code 41 for arrow
             // size. Code 341 for the arrow block is added only when the leader's insert block
             // resolves to a handle.
-            this.WriteString(0x3ea, "/*");
+            this.WriteString(0x3ea, "{");
             this.WriteInt(0x42e, 40);
             this.WriteDouble(0x410, la.ArrowScale);
             this.WriteInt(0x42e, 0x29);
@@ -1997,7 +1997,7 @@ namespace CADImport.Export.DirectCADtoDXF
                 this.WriteInt(0x42e, 0x155);
                 this.WriteHandle(0x3ed, handle);
             }
-            this.WriteString(0x3ea, "*/");
+            this.WriteString(0x3ea, "}");
             return true;
         }
 
