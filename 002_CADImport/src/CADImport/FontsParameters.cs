@@ -461,7 +461,8 @@ namespace CADImport
             // then throws.
             this._mSHXSearchPaths = null;
             CADConst.DisposeObject(this._mSHXFonts);
-            CADConst.DisposeObject(this.ffDefaultSHXTTFFont);
+            if (!CADConst.ccs.ContainsValue(this.ffDefaultSHXTTFFont))
+                CADConst.DisposeObject(this.ffDefaultSHXTTFFont);
             this._mSHXFonts = null;
             this.ffDefaultSHXTTFFont = null;
         }
