@@ -71,10 +71,11 @@ namespace CADImport.FaceModule
 			{
 				var ent = a[j];
 				var entHandle = ent.Handle.ToString();
+				TreeNode node = null;
 				try
 				{
 					var name = SetName(ent);
-					b.Add(name);
+					node = b.Add(name);
 				}
 				catch
 				{
@@ -84,24 +85,24 @@ namespace CADImport.FaceModule
 				}
 				if (e != null)
 				{
-					b[j].Tag = new string[2] { i, entHandle };
+					node.Tag = new string[2] { i, entHandle };
 				}
 				else
 				{
-					b[j].Tag = entHandle;
+					node.Tag = entHandle;
 				}
-				b[j].Checked = true;
+				node.Checked = true;
 				if ((ent is CADInsert))
 				{
 					var ins = (CADInsert)ent;
-					LoadTreeToBindingSubSource(ins.Attribs, b[j].Nodes, ins, entHandle);
+					LoadTreeToBindingSubSource(ins.Attribs, node.Nodes, ins, entHandle);
                     if (ins.Block != null)
-                        LoadTreeToBindingSubSource(ins.Block.Entities, b[j].Nodes, ins, entHandle);
+                        LoadTreeToBindingSubSource(ins.Block.Entities, node.Nodes, ins, entHandle);
 				}
 				if ((ent is CADACISEntity))
 				{
 					var acisEnt = (CADACISEntity)ent;
-					LoadTreeToBindingSubSource(acisEnt.EntityList, b[j].Nodes, null, string.Empty);
+					LoadTreeToBindingSubSource(acisEnt.EntityList, node.Nodes, null, string.Empty);
 				}
 			}
 		}
@@ -151,12 +152,12 @@ namespace CADImport.FaceModule
 					if ((ent is CADACISEntity))
 					{
 						var acisEnt = (CADACISEntity)ent;
-						LoadTreeToBindingSubSource(acisEnt.EntityList, b[j].Nodes, null, string.Empty);
+						LoadTreeToBindingSubSource(acisEnt.EntityList, b[j].Nodes[i].Nodes, null, string.Empty);
 					}
 					if ((ent is CADProxy))
 					{
 						var cADProxy = (CADProxy)ent;
-						LoadTreeToBindingSubSource(cADProxy.Entities, b[j].Nodes, null, entHandle);
+						LoadTreeToBindingSubSource(cADProxy.Entities, b[j].Nodes[i].Nodes, null, entHandle);
 					}
 				}
 			}
@@ -366,8 +367,7 @@ namespace CADImport.FaceModule
 			return ent;
 		}
 		/// <summary>
-		/// Unlike DecodeEntity, the selection list here is cleared with no null test and the entity
-		/// is added with no handle check.
+		/// Unlike DecodeEntity, the selection list here is cleared with no null test.
 		/// </summary>
 		public static CADEntity DecodeEntityExt(TreeNode node, CADImage img, Control cl1, float scale)
 		{
@@ -425,9 +425,12 @@ namespace CADImport.FaceModule
 				if (ent != null)
 				{
 					ent.Selected = true;
+					if (img.Selector.evy[ent.Handle] == null)
+					{
+						img.Selector.evy.Add(ent);
+						img.Selector.InvalidateSelectEntity(cl1, scale);
+					}
 				}
-				img.Selector.evy.Add(ent);
-				img.Selector.InvalidateSelectEntity(cl1, scale);
 			}
 			return ent;
 		}
@@ -450,9 +453,10 @@ namespace CADImport.FaceModule
 
 		public static Rectangle DrawEntityBox(TreeNode node, CADImage image)
 		{
+			if (node.Tag is string[] || (node.Tag is string && (string)node.Tag == string.Empty)) return Rectangle.Empty;
 			var ent = image.Converter.Entities[Convert.ToUInt64(node.Tag)];
 			if (ent == null)
-				ent = image.Converter.BlockByName((string)node.Tag);
+				ent = image.Converter.Blocks[Convert.ToUInt64(node.Tag)];
 			if (ent == null) return Rectangle.Empty;
 
 			var p1 = image.GDIPainter.GetPoint(ent.Box.TopLeft);
@@ -519,6 +523,9 @@ namespace CADImport.FaceModule
 				case EntityType.CurvePolygon:
 				case EntityType.GradientPolygon:
 				case EntityType.Gradient:
+					// ACADTable has the same value as Gradient; a table is an insert.
+					if (ent is CADAcadTable)
+						return new ObjInsert(ent as CADInsert);
 					return new ObjHatch(ent as CADCurvePolygon);
 				case EntityType.MPolygon:
 					return new ObjHatch(ent as CADMPolygon);
