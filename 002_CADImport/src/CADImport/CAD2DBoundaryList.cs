@@ -4,7 +4,7 @@ namespace CADImport
 {
 	/// <summary> A container for data that comprise a boundary used in a hatch</summary>
 	[Serializable()]
-	public class CAD2DBoundaryList : CADCollection<CAD2DCurve>, IDisposable
+	public class CAD2DBoundaryList : CADCollection<CAD2DCurve>, IDisposable, System.Runtime.Serialization.ISerializable
 	{
 		/// <summary> Gets or sets the type of this boundary. </summary>
 		public int BoundaryType { get { return boundaryFlags; } set { boundaryFlags = value; } }
@@ -26,6 +26,18 @@ namespace CADImport
 		public CAD2DBoundaryList() { }
 		/// <summary> Constructor </summary>
 		public CAD2DBoundaryList(int capacity) : base(capacity) { }
+		/// <summary> Deserialization constructor; the boundary flags are read back with the edges. </summary>
+		protected CAD2DBoundaryList(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+			: base(info, context)
+		{
+			foreach (System.Runtime.Serialization.SerializationEntry entry in info)
+				if (entry.Name == "BoundaryFlags") boundaryFlags = Convert.ToInt32(entry.Value);
+		}
+		void System.Runtime.Serialization.ISerializable.GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("BoundaryFlags", boundaryFlags);
+		}
 		/// <summary> Returns a deep copy of this object. </summary>
 		public override object Clone()
 		{
