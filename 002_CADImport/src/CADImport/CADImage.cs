@@ -1698,9 +1698,9 @@ namespace CADImport {
       bool res = true;
       if (!IsWithoutMargins) {
         if (BorderType == CADBorderType.Ratio) {
-          k1 = BorderSize + horizontalPad;
+          k1 = BorderSize + (horizontalPad != 0 ? horizontalPad / (pureExtents.right - pureExtents.left) : 0);
           x = x * (1 + 2 * k1) - k1;  /* compressing */
-          k1 = BorderSize + verticalPad;
+          k1 = BorderSize + (verticalPad != 0 ? verticalPad / (pureExtents.top - pureExtents.bottom) : 0);
           y = y * (1 + 2 * k1) - k1;  /* at bottom    */
         } else if (BorderType == CADBorderType.Global) {
           // For Global, the margin becomes a fraction of the inner width. With extents 120 wide
@@ -1709,7 +1709,7 @@ namespace CADImport {
           if (dscrMultX != 0)
             dscrMultX = BorderSize / dscrMultX;
           else return false;
-          k1 = dscrMultX + horizontalPad;
+          k1 = horizontalPad != 0 ? (BorderSize + horizontalPad) / (pureExtents.right - pureExtents.left) : dscrMultX;
           x = x * (1 + 2 * k1) - k1;  /* compressing */
 
           dscrMultY = this.extentsRect.top - this.extentsRect.bottom - 2 * BorderSize;
@@ -1717,7 +1717,7 @@ namespace CADImport {
             dscrMultY = BorderSize / dscrMultY;
           else return false;
 
-          k1 = dscrMultY + verticalPad;
+          k1 = verticalPad != 0 ? (BorderSize + verticalPad) / (pureExtents.top - pureExtents.bottom) : dscrMultY;
           y = y * (1 + 2 * k1) - k1;  /* at bottom    */
 
         } else {
@@ -2265,7 +2265,7 @@ namespace CADImport {
       CopyEntities(selEnt);
       int cnt = selEnt.Count;
       // remove entitity
-      if (!RemoveEntity()) {
+      if (!RemoveEntity(selEnt)) {
         for (int i = 0; i < cnt; i++) {
           // Remove entities from collection  
           Converter.Entities.Remove(selEnt[i].Handle);
