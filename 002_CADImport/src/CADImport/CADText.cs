@@ -295,6 +295,10 @@ namespace CADImport
 				{
 					this.IsUnderlined = true;
 				}
+				if ((value & System.Drawing.FontStyle.Strikeout) != 0)
+				{
+					this.IsStrikeoutSet = true;
+				}
 			}
 		}
 		// name of the font being used
@@ -809,7 +813,7 @@ namespace CADImport
 			if (System.Text.Encoding.Default.CodePage == codePage)
 				return text;
 			
-			System.Text.Encoding e = System.Text.Encoding.Default;
+			System.Text.Encoding e = System.Text.Encoding.GetEncoding(codePage);
 			byte[] str = e.GetBytes(text);
 			string res = "";
 			for (int i = 0; i < str.Length; i++)
@@ -1389,6 +1393,7 @@ namespace CADImport
 				// The line height is scaled from the font's Spacing by the constant 5472.
 				double ah = TextHeight * ttfFont.Spacing / 5472;
 				PrepareMatrix();
+				this.shxLoaded = false;
 				this.transform = CADMatrix.MatXMat(transform, CADMatrix.StdMat(new DPoint(WidthScale * ah, ah, 1), DPoint.Empty));
 				FontParams sSegmentationFP = new FontParams();
 				// A first measure with a temporary matrix gives the text width, which is needed to
@@ -2012,6 +2017,10 @@ namespace CADImport
 			StyleRef = AStyle;
 			this.BaseFontName = StyleRef.FontName;
 			this.TextStyle = System.Drawing.FontStyle.Regular;
+			this.IsBold = false;
+			this.IsItalic = false;
+			this.IsUnderlined = false;
+			this.IsStrikeoutSet = false;
 			int i;
 			if (StyleRef.FontName.Length > 0)
 			{
