@@ -161,6 +161,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point;
 				(dvm as CADLine).Point = new DPoint(value, p.Y, p.Z);
+				beginPoint.X = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
@@ -182,6 +183,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point;
 				(dvm as CADLine).Point = new DPoint(p.X, value, p.Z);
+				beginPoint.Y = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
@@ -203,6 +205,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point;
 				(dvm as CADLine).Point = new DPoint(p.X, p.Y, value);
+				beginPoint.Z = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
@@ -226,6 +229,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point1;
 				(dvm as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
+				endPoint.X = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
@@ -247,6 +251,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point1;
 				(dvm as CADLine).Point1 = new DPoint(p.X, value, p.Z);
+				endPoint.Y = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
@@ -268,6 +273,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(dvm as CADLine).Point1;
 				(dvm as CADLine).Point1 = new DPoint(p.X, p.Y, value);
+				endPoint.Z = value;
 				ObjEntity.cadImage.alm.Loads(dvm);
 			}
 		}
