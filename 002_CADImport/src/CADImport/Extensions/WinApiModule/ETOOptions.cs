@@ -15,6 +15,6 @@ namespace CADImport.Extensions.WinApiModule
         ETO_NUMERICSLOCAL = 0x400,
         ETO_OPAQUE = 0x2,
         ETO_PDY = 0x2000,
-        ETO_RTLREADING = 0x800
+        ETO_RTLREADING = 0x80
     }
 }
