@@ -650,11 +650,15 @@ namespace CADImport
                     {                        
                         if (FillingLines.Count != 0)
                         {   
-                            // Angles between 180 and 360, after reducing by 360, reverse the dash
-                            // list in place, so the stored pattern is changed on every parse.
+                            // Angles between 180 and 360, after reducing by 360, reverse a copy
+                            // of the dash list, so the stored pattern keeps its order.
                             int ifl = (int)Math.Floor(HatchPatternData0[i].lineAngle / 360.0F);                            
+                            CADCollection<double> dashes = HatchPatternData0[i].lines;
                             if (HatchPatternData0[i].lineAngle - (ifl * 360.0F) >= 180.0F)
-                                HatchPatternData0[i].lines.Reverse();
+                            {
+                                dashes = (CADCollection<double>)dashes.Clone();
+                                dashes.Reverse();
+                            }
 
                             for (j = 0; j < FillingLines.Count; j++)
                             {
@@ -672,9 +676,9 @@ namespace CADImport
 
                                 // A single entry has no dash and gap pair, so the segment is drawn
                                 // solid.
-                                if (HatchPatternData0[i].lines.Count > 1)
+                                if (dashes.Count > 1)
                                 {
-                                    HatchLine(HatchPatternData0[i].lines, dpoint1, dpoint2, dpoint3, tempPts);
+                                    HatchLine(dashes, dpoint1, dpoint2, dpoint3, tempPts);
                                     for (k = 0; k < tempPts.Count; k++)
                                     {
                                         this.dPointCollection0.Add(tempPts[k]);
