@@ -83,9 +83,37 @@ namespace CADImport.Tests
                 Assert.True(Count(saved, Blue) > 0);
             }
 
+            // Saved over a longer file, only the new image is left.
+            File.WriteAllBytes(outPng, new byte[1 << 20]);
+            img.SaveToFile(outPng, ImageFormat.Png, img.Extents, new Rectangle(0, 0, 100, 100));
+            Assert.True(new FileInfo(outPng).Length < 1 << 20);
+
             string emf = TempFile("out.emf");
             img.ExportToMetafile(emf, img.Extents);
             Assert.True(File.Exists(emf));
+        }
+
+        [Fact]
+        public void CursorFileOpens()
+        {
+            // A 32x32 one-bit cursor: header, one entry, bitmap header (height doubled for the mask),
+            // two palette colours, XOR rows, AND rows.
+            string cur = TempFile("arrow.cur");
+            using (BinaryWriter w = new BinaryWriter(File.Create(cur)))
+            {
+                w.Write((short)0); w.Write((short)2); w.Write((short)1);
+                w.Write((byte)32); w.Write((byte)32); w.Write((byte)2); w.Write((byte)0);
+                w.Write((short)0); w.Write((short)0); w.Write(40 + 8 + 256); w.Write(22);
+                w.Write(40); w.Write(32); w.Write(64); w.Write((short)1); w.Write((short)1);
+                w.Write(0); w.Write(256); w.Write(0); w.Write(0); w.Write(2); w.Write(0);
+                w.Write(0); w.Write(0x00FFFFFF);
+                for (int i = 0; i < 128; i++) w.Write((byte)0xAA);
+                w.Write(new byte[128]);
+            }
+            CADImage img = CADImage.CreateImageByExtension(cur);
+            img.LoadFromFile(cur);
+            CADImageEnt ent = Assert.IsType<CADImageEnt>(Assert.Single(img.CurrentLayout.Entities));
+            Assert.Equal(32, ent.Picture.Width);
         }
 
         internal static CADImage NewDrawing()

@@ -120,6 +120,21 @@ namespace CADImport.Tests
             }
         }
 
+        // An R12 file names its code page in the header: "ISO8859-1" is code page 28591, so the
+        // text's byte E9 reads as "\u00e9".
+        [Fact]
+        public void IsoCodePageOfAnR12HeaderDecodesTheText()
+        {
+            string path = CoreTests.TempFile("latin1.dxf");
+            File.WriteAllText(path, string.Join("\r\n", new[] {
+                "0", "SECTION", "2", "HEADER", "9", "$ACADVER", "1", "AC1009", "9", "$DWGCODEPAGE", "3", "ISO8859-1",
+                "0", "ENDSEC", "0", "SECTION", "2", "ENTITIES",
+                "0", "TEXT", "8", "0", "10", "0", "20", "0", "30", "0", "40", "2.5", "1", "caf\u00e9",
+                "0", "ENDSEC", "0", "EOF", "" }), System.Text.Encoding.GetEncoding(28591));
+            CADImage img = Load(path);
+            Assert.Equal("caf\u00e9", img.Converter.Entities.Cast<CADEntity>().OfType<CADText>().Single().Text);
+        }
+
         [Fact]
         public void MissingOrBrokenFileIsRefusedQuietly()
         {

@@ -267,6 +267,23 @@ namespace CADImport.Tests
         }
 
         [Fact]
+        public void CutEntitiesRemovesThePassedEntitiesAndKeepsTheSelection()
+        {
+            CADLine selected = NewLine();
+            creator.EnableCreator(CreatorType.Line);
+            box.Click(S(10, 40));
+            box.Click(S(60, 40));
+            CADLine other = Last<CADLine>();
+            img.MultipleSelect(new DRect(0, 20, 70, 0), true, true);
+            Assert.Same(selected, Assert.Single(img.SelectedEntities));
+            CADEntityCollection cut = new CADEntityCollection();
+            cut.Add(other);
+            Assert.Equal(1, img.CutEntities(cut));
+            Assert.False(InDrawing(other));
+            Assert.True(InDrawing(selected));
+        }
+
+        [Fact]
         public void SnapFindsTheEndpointAndGridAndOrthoRoundAsSet()
         {
             CADLine line = NewLine();

@@ -49,23 +49,31 @@ namespace CADImport.Tests
             Assert.Contains("1 1 0 rg", File.ReadAllText(pdf));
         }
 
-        [Fact]
-        public void DashedPatternHatchDrawsEveryLine()
+        // A 100 x 100 square hatched by one pattern line at the angle, lines 10 apart, dashes 5 on
+        // and the gap off.
+        static CADImage PatternHatch(string name, string angle, string gap)
         {
-            // A 100 x 100 square hatched at 45 degrees, lines 10 apart, dashes 5 on and 5 off.
-            string path = CoreTests.TempFile("pattern.dxf");
+            string path = CoreTests.TempFile(name);
             File.WriteAllLines(path, new[] {
                 "0", "SECTION", "2", "ENTITIES",
                 "0", "HATCH", "8", "0", "62", "3", "100", "AcDbEntity", "100", "AcDbHatch",
                 "10", "0", "20", "0", "30", "0", "210", "0", "220", "0", "230", "1",
                 "2", "USER", "70", "0", "71", "0", "91", "1", "92", "2", "72", "0", "73", "1", "93", "4",
                 "10", "0", "20", "0", "10", "100", "20", "0", "10", "100", "20", "100", "10", "0", "20", "100",
-                "97", "0", "75", "0", "76", "0", "52", "45", "41", "1", "77", "0", "78", "1",
-                "53", "45", "43", "0", "44", "0", "45", "-7.0710678", "46", "7.0710678",
-                "79", "2", "49", "5", "49", "-5", "98", "0",
+                "97", "0", "75", "0", "76", "0", "52", angle, "41", "1", "77", "0", "78", "1",
+                "53", angle, "43", "0", "44", "0", "45", "-7.0710678", "46", "7.0710678",
+                "79", "2", "49", "5", "49", gap, "98", "0",
                 "0", "ENDSEC", "0", "EOF" });
             CADImage img = CADImage.CreateImageByExtension(path);
             img.LoadFromFile(path);
+            return img;
+        }
+
+        [Fact]
+        public void DashedPatternHatchDrawsEveryLine()
+        {
+            // A 100 x 100 square hatched at 45 degrees, lines 10 apart, dashes 5 on and 5 off.
+            CADImage img = PatternHatch("pattern.dxf", "45", "-5");
             CADHatch hatch = img.CurrentLayout.Entities.Cast<CADEntity>().OfType<CADHatch>().Single();
 
             // 15 lines cross the square (y - x = -98.99 .. 98.99), each cut into dashes no longer than 5.
@@ -77,6 +85,27 @@ namespace CADImport.Tests
                 int green = CoreTests.Count(bmp, CoreTests.Green);
                 Assert.InRange(green, 300, 300 * 300 / 4); // lines, not a fill
             }
+        }
+
+        // A dashed pattern line at 225 degrees (dashes 5 on, 3 off) draws the same lines however
+        // often the hatch is loaded again, and is written back with its dashes in the file's order.
+        [Fact]
+        public void DashedPatternAt225KeepsItsDashesOnReloadAndExport()
+        {
+            CADImage img = PatternHatch("pattern225.dxf", "225", "-3");
+            CADHatch hatch = img.CurrentLayout.Entities.Cast<CADEntity>().OfType<CADHatch>().Single();
+            DPoint[] first = hatch.ParsedLines.ToArray();
+
+            img.Converter.Loads(hatch);
+            DPoint[] again = hatch.ParsedLines.ToArray();
+            Assert.Equal(first.Length, again.Length);
+            Assert.All(Enumerable.Range(0, first.Length), i => Assert.True(DPoint.Distance(first[i], again[i]) < 1e-6));
+
+            string saved = CoreTests.TempFile("pattern225-out.dxf");
+            new CADImport.Export.DirectCADtoDXF.CADtoDXF(img).SaveToFile(saved);
+            string[] lines = File.ReadAllLines(saved).Select(l => l.Trim()).ToArray();
+            int at = Array.IndexOf(lines, "79", Array.IndexOf(lines, "HATCH"));
+            Assert.Equal(new[] { "49", "5", "49", "-3" }, lines.Skip(at + 2).Take(4).ToArray());
         }
     }
 }
