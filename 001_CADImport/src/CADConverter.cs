@@ -1486,8 +1486,8 @@ namespace CADImport
 				viewTransform = CADMatrix.MatXMat(viewTransform, CADMatrix.StdMat(new DPoint(1, -1, 1), new DPoint(0, 0, 0)));
 			for (int i = 0, end = LayoutsCount; i < end; i++)
 				Loads(Layouts[i]);
-			// Layout 1 must exist here, because indexing past the end throws rather than giving
-			// null. Paper space is dropped when its bounding box is invalid.
+			// Layouts[1] is null when there is no paper space layout (the indexer checks the
+			// range). Paper space is dropped when its bounding box is invalid.
 			if (Layouts[1] != null)
 				CleaningLayouts(DRect.IsBadRect(Layouts[1].boundingBox));
 			isComputingExtents = false;

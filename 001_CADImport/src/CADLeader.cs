@@ -354,8 +354,8 @@ namespace CADImport
             {
 
                 // Clamped knot vector from cumulative chord lengths: two zeros, one knot per
-                // point, then three repeats of the total; e.g. controls (0,0),(3,4) give
-                // 0,0,0,5,5,5,5.
+                // point after the first, then three repeats of the total (controls + 4 knots, as
+                // BuildControlCurve expects for degree 3); e.g. controls (0,0),(3,4) give 0,0,5,5,5,5.
                 j = 0;
                 Knots.Add(j);
                 Knots.Add(j);
