@@ -476,7 +476,7 @@ namespace CADImport
 			AddLayout(new CADLayout());
 			// The paper space layout gets its name only here. The model layout keeps its default
 			// name.
-			layoutList[layoutList.Count - 1].Name = CADConst.zr;
+			layoutList[layoutList.Count - 1].Name = CADConst.sDefaultPaperLayoutName;
 
 			Initialize();
 
@@ -487,7 +487,7 @@ namespace CADImport
 			// The shared number format is forced to use "." as its decimal separator, so numbers
 			// parse the same way under any culture. Because it is static, this affects every
 			// converter instance.
-			CADConst.abc.NumberDecimalSeparator = ".";
+			CADConst.DecimalPointFormat.NumberDecimalSeparator = ".";
 			iterateParams = new CADIterate();
 
 			// With SHX path searching on, DoExtents skips its Y-flip matrix.
@@ -553,7 +553,7 @@ namespace CADImport
 			headVars = new HeadVarStruct();
 			headVars.color = CADConst.clByLayer;
 			headVars.layer = "0";
-			headVars.ELType = CADConst.zz;
+			headVars.ELType = CADConst.sByLayerLineTypeName;
 			headVars.ELTScale = 1;
 			headVars.ELWeight = -1;
 			headVars.CodePage = 0;
@@ -861,8 +861,8 @@ namespace CADImport
 				Name = Name.ToUpper();
 				if (str[0] != '_')
 					Name = "_" + Name;
-				for (int i = 0; i < CADConst.aar.Length; i++) {
-					if (Name == CADConst.aar[i]) {
+				for (int i = 0; i < CADConst.sArrowBlockNames.Length; i++) {
+					if (Name == CADConst.sArrowBlockNames[i]) {
 						Result = (byte)i;
 						break;
 					}
@@ -979,34 +979,34 @@ namespace CADImport
 			if (GetSection(ConvSection.LTypes) == null)
 				lineTypesTable = new CADTable();
 
-			if (LTypeByName(CADConst.zz) == null) {
+			if (LTypeByName(CADConst.sByLayerLineTypeName) == null) {
 				CADLineType Line = new CADLineType();
-				Line.Name = CADConst.zz;
+				Line.Name = CADConst.sByLayerLineTypeName;
 				Loads(Line);
 				((CADTable)GetSection(ConvSection.LTypes)).AddEntity(Line);
 			}
 
-			if (LTypeByName(CADConst.zy) == null) {
+			if (LTypeByName(CADConst.sContinuousLineTypeName) == null) {
 				CADLineType Line = new CADLineType();
-				Line.Name = CADConst.zy;
+				Line.Name = CADConst.sContinuousLineTypeName;
 				Loads(Line);
 				((CADTable)GetSection(ConvSection.LTypes)).AddEntity(Line);
 			}
 
-			if (LTypeByName(CADConst.zn) == null) {
+			if (LTypeByName(CADConst.sByBlockLineTypeName) == null) {
 				CADLineType Line = new CADLineType();
-				Line.Name = CADConst.zn;
+				Line.Name = CADConst.sByBlockLineTypeName;
 				Loads(Line);
 				((CADTable)GetSection(ConvSection.LTypes)).AddEntity(Line);
 			}
 
 			// Called only for its side effect: this creates the default text style when it is
 			// absent.
-			StyleByName(CADConst.zl);
+			StyleByName(CADConst.sStandardStyleName);
 
 			// Called only for its side effect: this creates the default dimension style when it is
 			// absent.
-			DimensionStyleByName(CADConst.zl);
+			DimensionStyleByName(CADConst.sStandardStyleName);
 
 			// Walks every section from Tables to VPorts except Entities and reloads it, so tables
 			// filled during reading pick up their final state. Sections that are still null are
@@ -1218,7 +1218,7 @@ namespace CADImport
 		{
 			// An empty name falls back to the default style name.
 			if (aName == String.Empty)
-				aName = CADConst.zl;
+				aName = CADConst.sStandardStyleName;
 
 			if (stylesTable == null)
 				stylesTable = new CADTable();
@@ -1415,11 +1415,11 @@ namespace CADImport
 			layout.Converter = this;
 			// The model space block goes to slot 0. Paper space blocks with entities are appended.
 			// Anything else replaces slot 1, which keeps the slot 0 and slot 1 roles fixed.
-			if (layout.PaperSpaceBlock.Name.ToUpper() == CADConst.zo)
+			if (layout.PaperSpaceBlock.Name.ToUpper() == CADConst.sModelSpaceBlockName)
 				SetLayoutAt(0, layout);
 			else {
 				layout.Space = CADSpace.Undefined;
-				if (layout.PaperSpaceBlock.Name.ToUpper().IndexOf(CADConst.zq) != -1 && layout.PaperSpaceBlock.Count > 0)
+				if (layout.PaperSpaceBlock.Name.ToUpper().IndexOf(CADConst.sPaperSpaceBlockName) != -1 && layout.PaperSpaceBlock.Count > 0)
 					AddLayout(layout);
 				else
 					SetLayoutAt(1, layout);
@@ -1458,11 +1458,11 @@ namespace CADImport
 						Block = null;
 						// The model and paper space records map to layouts 0 and 1 instead of
 						// being looked up by name in the blocks section.
-						if (S == CADConst.zo) {
+						if (S == CADConst.sModelSpaceBlockName) {
 							if (layoutList != null && layoutList.Count > 0)
 								Block = layoutList[0].PaperSpaceBlock;
 						}
-						else if (S == CADConst.zq) {
+						else if (S == CADConst.sPaperSpaceBlockName) {
 							if (layoutList != null && layoutList.Count > 1)
 								Block = layoutList[1].PaperSpaceBlock;
 						}

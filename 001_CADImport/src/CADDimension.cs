@@ -769,7 +769,7 @@ namespace CADImport
 				if(blockRef == null)
 					return true;
 				else
-					return blockRef.Name.IndexOf(CADConst.zm) != -1;
+					return blockRef.Name.IndexOf(CADConst.sDimensionBlockPrefix) != -1;
 			}
 		}
 
@@ -783,7 +783,7 @@ namespace CADImport
 			// The default style is looked up by name only when none was assigned, and must be set
 			// before ConvertInternal reads bbw.DIMLFAC.
 			if(bbw == null)
-				this.bbw = Converter.DimensionStyleByName(CADConst.zl);
+				this.bbw = Converter.DimensionStyleByName(CADConst.sStandardStyleName);
 			// Geometry is rebuilt only after reading is finished and only for internal dimensions,
 			// before the base class loads the block.
 			if(AConverter.afterReadDone && IsInternalDimension)
@@ -1261,7 +1261,7 @@ namespace CADImport
 					Arrow[3].Point = CPoint;
 					Arrow[2].Point1 = Arrow[2].Point;
 					Arrow[3].Point1 = Arrow[3].Point;
-					ArrType = CADConst.aal;
+					ArrType = CADConst.sDimArrowTailBlockName;
 					break;
 				}
 				case 3:
@@ -1272,7 +1272,7 @@ namespace CADImport
 					Arrow[3].Point = CPoint;
 					Arrow[2].Point1 = Arrow[2].Point;
 					Arrow[3].Point1 = Arrow[3].Point;
-					ArrType = CADConst.aal;
+					ArrType = CADConst.sDimArrowTailBlockName;
 					if (TextWidth - (BPath + 2 * TextOffset) < TextOffset && Flags != 129)
 						ArrowOutLine(false, Arrow, Converter, ref FonArrow, ArrowText, Style);
 					break;
@@ -1907,7 +1907,7 @@ namespace CADImport
 					ArrowText.Point = this.bcb;
 					// The measured value uses bbw directly, so a style must have been set in
 					// Loaded; "G6" gives at most six significant digits.
-					LoadTextStr(ArrowText, (DistancePoint(this.bbt, this.bca) * this.bbw.DIMLFAC).ToString("G6", CADConst.abc));
+					LoadTextStr(ArrowText, (DistancePoint(this.bbt, this.bca) * this.bbw.DIMLFAC).ToString("G6", CADConst.DecimalPointFormat));
 					Converter.Loads(ArrowText);
 					ArrowText.aus.X -= ArrowText.Box.Width * 0.5;
 					ArrowText.aus.Y -= ArrowText.Box.Height * 0.5;
@@ -2064,13 +2064,13 @@ namespace CADImport
 			End1.Scale = new DPoint(ArrowSize, ArrowSize, ArrowSize);
 			Converter.Loads(End1);
 			blockRef.AddEntity(End1);
-			// Unmoved dimensions also get tick marks from the aam block, scaled by ExtLineExt.
+			// Unmoved dimensions also get tick marks from the sDimExtTickBlockName block, scaled by ExtLineExt.
 			if (Flags < 128)
 			{
 				FonArrow += 180;
 				End1 = new CADInsert();
 				Converter.OnCreate(End1);
-				End1.blockRef = Converter.BlockByName(CADConst.aam);
+				End1.blockRef = Converter.BlockByName(CADConst.sDimExtTickBlockName);
 				End1.Color = CADConst.clByBlock;
 				End1.Point = Ar[0];
 				End1.Angle = (float)FonArrow;
@@ -2079,7 +2079,7 @@ namespace CADImport
 				blockRef.AddEntity(End1);
 				End1 = new CADInsert();
 				Converter.OnCreate(End1);
-				End1.blockRef = Converter.BlockByName(CADConst.aam);
+				End1.blockRef = Converter.BlockByName(CADConst.sDimExtTickBlockName);
 				End1.Color = CADConst.clByBlock;
 				End1.Point = Ar[1];
 				End1.Angle = (float)FonArrow;
@@ -2123,7 +2123,7 @@ namespace CADImport
 		/// </summary>
 		private void MakeTriangle(CADConverter Converter)
 		{		
-			if(Converter.BlockByName(CADConst.aal) == null)
+			if(Converter.BlockByName(CADConst.sDimArrowTailBlockName) == null)
 			{
 				// The blocks section is attached to the drawing and named only if it has no name
 				// yet.
@@ -2150,7 +2150,7 @@ namespace CADImport
 				Li1.Point1 = new DPoint(-2,0,0);
 				Converter.Loads(Li1);	
 				XBlock = new CADBlock();
-				XBlock.Name = CADConst.aal;
+				XBlock.Name = CADConst.sDimArrowTailBlockName;
 				XBlock.AddEntity(Solid);
 				XBlock.AddEntity(Li1);
 				Converter.Loads(XBlock);
@@ -2160,7 +2160,7 @@ namespace CADImport
 
 		private void MakeSolid(CADConverter Converter)
 		{
-			if(Converter.BlockByName(CADConst.aak) == null)
+			if(Converter.BlockByName(CADConst.sDimArrowFilledBlockName) == null)
 			{
 				if(((CADTable)Converter.GetSection(ConvSection.Blocks)).Name == string.Empty)
 				{
@@ -2177,7 +2177,7 @@ namespace CADImport
 				Solid.Point3 = new DPoint(-1,-0.16666666666666666,0);
 				Solid.Color = CADConst.clByBlock;				
 				XBlock = new CADBlock();
-				XBlock.Name = CADConst.aak;
+				XBlock.Name = CADConst.sDimArrowFilledBlockName;
 				Converter.Loads(Solid);				
 				XBlock.AddEntity(Solid);
 				Converter.Loads(XBlock);
@@ -2190,11 +2190,11 @@ namespace CADImport
 		/// </summary>
 		private void MakeNo(CADConverter Converter)
 		{
-			if(Converter.BlockByName(CADConst.aam) == null)
+			if(Converter.BlockByName(CADConst.sDimExtTickBlockName) == null)
 			{
 				CADBlock XBlock;
 				XBlock = new CADBlock();
-				XBlock.Name = CADConst.aam;
+				XBlock.Name = CADConst.sDimExtTickBlockName;
 				CADLine Li;
 				Li = new CADLine();
 				Li.Color = CADConst.clByBlock;
@@ -2238,7 +2238,7 @@ namespace CADImport
 			if (blockName == string.Empty || blockName == null)
 			{
 				// Unnamed dimensions get a unique internal name from the converter counter.
-				NameOfBlock = CADConst.zm + Converter.readStage.ToString();
+				NameOfBlock = CADConst.sDimensionBlockPrefix + Converter.readStage.ToString();
 				Converter.readStage++;
 			}
 			else
@@ -2254,7 +2254,7 @@ namespace CADImport
 						blockRef.Name = NameOfBlock;
 						Converter.GetSection(ConvSection.Blocks).AddEntity(blockRef);
 					}
-					ArrType = CADConst.aak;
+					ArrType = CADConst.sDimArrowFilledBlockName;
 					MakeSolid(Converter);
 					MakeTriangle(Converter);
 					MakeNo(Converter);

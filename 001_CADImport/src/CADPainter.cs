@@ -722,7 +722,7 @@ namespace CADImport
 			ClipStack = new Stack<Object>();
 			iterationState = new CADIterate();
 			presenterSettings = new CADPresenterSettings();
-			presenterSettings.Parent = CADConst.zg;
+			presenterSettings.Parent = CADConst.DefaultPresenterSettings;
 			this.drawColor = Color.FromArgb(presenterSettings.DefaultColor);
 			this.drawPen = new Pen(drawColor);
 			drawWidth = drawPen.Width;
@@ -742,7 +742,7 @@ namespace CADImport
 			ClipStack = new Stack<Object>();
 			iterationState = new CADIterate();
 			presenterSettings = new CADPresenterSettings();
-			presenterSettings.Parent = CADConst.zg;
+			presenterSettings.Parent = CADConst.DefaultPresenterSettings;
 			this.drawColor = Color.FromArgb(presenterSettings.DefaultColor);
 			this.drawPen = new Pen(drawColor);
 			drawWidth = drawPen.Width;

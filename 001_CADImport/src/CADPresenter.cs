@@ -122,7 +122,7 @@ namespace CADImport
 			get
 			{
 				if (presenterSettings == null)
-					presenterSettings = new CADPresenterSettings (CADImport.CADConst.zg);
+					presenterSettings = new CADPresenterSettings (CADImport.CADConst.DefaultPresenterSettings);
 				return presenterSettings;
 			}
 			// A null value is ignored. An existing instance is updated in place with Assign, so

@@ -165,7 +165,7 @@ namespace CADImport
       private double ParseDouble(string text, int defaultValue)
          {
          double result;
-         try { result = double.Parse(text, CADConst.ccn); }
+         try { result = double.Parse(text, CADConst.InvariantNumberFormat); }
          catch { result = defaultValue; }
          return result;
          }
@@ -198,7 +198,7 @@ namespace CADImport
          pos = pos + length;
          if (IsFloatNumber(tokenText))
             {
-            value = double.Parse(tokenText, CADConst.ccn);
+            value = double.Parse(tokenText, CADConst.InvariantNumberFormat);
             return true;
             }   
          return false;
@@ -409,7 +409,7 @@ namespace CADImport
             token = currentText.Substring(position, separatorPos - position);
             position = separatorPos + 1;
             } while ((token.Length == 0) && (position < currentText.Length));
-         if (!double.TryParse(token, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, CADConst.ccn, out result)) // controls don't exist!
+         if (!double.TryParse(token, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, CADConst.InvariantNumberFormat, out result)) // controls don't exist!
             {
             result = 0;
             return 1;
@@ -603,7 +603,7 @@ namespace CADImport
          int target, count;
 
          string row = rows[rowIndex]; // vertex row
-         if (row.IndexOf(CADConst.cbv) == -1)
+         if (row.IndexOf(CADConst.AcisTVertexName) == -1)
             {
             target = GetRowNumber(rowIndex);
             }

@@ -8,76 +8,76 @@ namespace CADImport
 {
 	/// <summary>
 	/// The members of CADConst that the callers use under short scrambled names. The 002 files
-	/// use the cav..ccx / hey group, the 001 files the aak..abl / bvf, bvg / zg..zz group; both
+	/// use the StandardStyleName..ccx / TruncateAtNull group, the 001 files the sDimArrowFilledBlockName..abl / bvf, bvg / DefaultPresenterSettings..sByLayerLineTypeName group; both
 	/// groups stand for the same constants and helpers.
 	/// </summary>
 	public static partial class CADConst
 	{
 		#region Names of tables, blocks, layouts, styles and line types
 
-		/// <summary>Name of the standard text and dimension style (002; 001 calls it zl).</summary>
-		public const string cav = "STANDARD";
-		/// <summary>Name prefix of the anonymous dimension blocks (002; 001 calls it zm).</summary>
-		public const string caw = "*D";
-		/// <summary>Name of the model space block, upper case (002; 001 calls it zo).</summary>
-		public const string cay = "*MODEL_SPACE";
-		/// <summary>Default layout name, kept by the model layout (002; 001 calls it zp).</summary>
-		public const string caz = "Model";
-		/// <summary>Name of the paper space block, upper case; further paper blocks add an index (002; 001 calls it zq).</summary>
-		public const string cba = "*PAPER_SPACE";
-		/// <summary>DXF table names (002; 001 calls them zs, zt, zu, zv, zw, zx).</summary>
-		public const string cbd = "LAYER";
-		public const string cbe = "LTYPE";
-		public const string cbf = "STYLE";
-		public const string cbg = "VPORT";
-		public const string cbh = "VIEW";
-		public const string cbi = "UCS";
-		/// <summary>Line type names (002 cbj, cbk; 001 zy, zz, zn).</summary>
-		public const string cbj = "Continuous";
-		public const string cbk = "ByLayer";
+		/// <summary>Name of the standard text and dimension style (002; 001 calls it sStandardStyleName).</summary>
+		public const string StandardStyleName = "STANDARD";
+		/// <summary>Name prefix of the anonymous dimension blocks (002; 001 calls it sDimensionBlockPrefix).</summary>
+		public const string DimensionBlockPrefix = "*D";
+		/// <summary>Name of the model space block, upper case (002; 001 calls it sModelSpaceBlockName).</summary>
+		public const string ModelSpaceBlockName = "*MODEL_SPACE";
+		/// <summary>Default layout name, kept by the model layout (002; 001 calls it sModelLayoutName).</summary>
+		public const string ModelLayoutName = "Model";
+		/// <summary>Name of the paper space block, upper case; further paper blocks add an index (002; 001 calls it sPaperSpaceBlockName).</summary>
+		public const string PaperSpaceBlockName = "*PAPER_SPACE";
+		/// <summary>DXF table names (002; 001 calls them sLayerTableName, sLineTypeTableName, sStyleTableName, sVPortTableName, sViewTableName, sUcsTableName).</summary>
+		public const string LayerTableName = "LAYER";
+		public const string LineTypeTableName = "LTYPE";
+		public const string StyleTableName = "STYLE";
+		public const string VPortTableName = "VPORT";
+		public const string ViewTableName = "VIEW";
+		public const string UcsTableName = "UCS";
+		/// <summary>Line type names (002 ContinuousLineTypeName, ByLayerLineTypeName; 001 sContinuousLineTypeName, sByLayerLineTypeName, sByBlockLineTypeName).</summary>
+		public const string ContinuousLineTypeName = "Continuous";
+		public const string ByLayerLineTypeName = "ByLayer";
 
-		public const string zl = cav;
-		public const string zm = caw;
-		public const string zn = "ByBlock";
-		public const string zo = cay;
-		public const string zp = caz;
-		public const string zq = cba;
+		public const string sStandardStyleName = StandardStyleName;
+		public const string sDimensionBlockPrefix = DimensionBlockPrefix;
+		public const string sByBlockLineTypeName = "ByBlock";
+		public const string sModelSpaceBlockName = ModelSpaceBlockName;
+		public const string sModelLayoutName = ModelLayoutName;
+		public const string sPaperSpaceBlockName = PaperSpaceBlockName;
 		/// <summary>Name given to the paper space layout created at start-up.</summary>
-		public const string zr = "Layout1";
-		public const string zs = cbd;
-		public const string zt = cbe;
-		public const string zu = cbf;
-		public const string zv = cbg;
-		public const string zw = cbh;
-		public const string zx = cbi;
-		public const string zy = cbj;
-		public const string zz = cbk;
+		public const string sDefaultPaperLayoutName = "Layout1";
+		public const string sLayerTableName = LayerTableName;
+		public const string sLineTypeTableName = LineTypeTableName;
+		public const string sStyleTableName = StyleTableName;
+		public const string sVPortTableName = VPortTableName;
+		public const string sViewTableName = ViewTableName;
+		public const string sUcsTableName = UcsTableName;
+		public const string sContinuousLineTypeName = ContinuousLineTypeName;
+		public const string sByLayerLineTypeName = ByLayerLineTypeName;
 
 		/// <summary>Names of the arrow blocks the dimensions build for themselves (001).</summary>
-		public const string aak = "_DIMARROWFILLED";
-		public const string aal = "_DIMARROWTAIL";
-		public const string aam = "_DIMEXTTICK";
+		public const string sDimArrowFilledBlockName = "_DIMARROWFILLED";
+		public const string sDimArrowTailBlockName = "_DIMARROWTAIL";
+		public const string sDimExtTickBlockName = "_DIMEXTTICK";
 
 		/// <summary>
 		/// Arrow block names indexed by the arrow type byte (ArrowType1/2, DIMBLK). Index 0 is the
 		/// closed filled arrow, written to DXF as an empty name. The others carry the leading '_'
 		/// and are upper case, as GetArrowTypeByName expects.
 		/// </summary>
-		public static readonly string[] ccd = new string[] {
+		public static readonly string[] ArrowBlockNames = new string[] {
 			"", "_CLOSEDBLANK", "_CLOSED", "_DOT", "_ARCHTICK", "_OBLIQUE", "_OPEN", "_ORIGIN",
 			"_ORIGIN2", "_OPEN90", "_OPEN30", "_DOTSMALL", "_DOTBLANK", "_SMALL", "_BOXBLANK",
 			"_BOXFILLED", "_DATUMBLANK", "_DATUMFILLED", "_INTEGRAL", "_NONE" };
-		public static readonly string[] aar = ccd;
+		public static readonly string[] sArrowBlockNames = ArrowBlockNames;
 
 		/// <summary>
 		/// The DXF line weights in hundredths of a millimetre below the 211 cap, ascending.
 		/// </summary>
-		public static readonly int[] aas = new int[] {
+		public static readonly int[] StandardLineWeights = new int[] {
 			0, 5, 9, 13, 15, 18, 20, 25, 30, 35, 40, 50, 53, 60, 70, 80, 90, 100, 106, 120, 140,
 			158, 200 };
 
 		/// <summary>Text of an ACIS row that keeps its point reference three fields from the end.</summary>
-		public const string cbv = "tvertex";
+		public const string AcisTVertexName = "tvertex";
 
 		#endregion
 
@@ -98,8 +98,8 @@ namespace CADImport
 		/// Number format of the DXF, CGM and ACIS text: '.' as the decimal separator whatever the
 		/// machine's culture. It is a writable copy, as CADConverter sets the separator again.
 		/// </summary>
-		public static readonly System.Globalization.NumberFormatInfo ccn = (System.Globalization.NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
-		public static readonly System.Globalization.NumberFormatInfo abc = ccn;
+		public static readonly System.Globalization.NumberFormatInfo InvariantNumberFormat = (System.Globalization.NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
+		public static readonly System.Globalization.NumberFormatInfo DecimalPointFormat = InvariantNumberFormat;
 
 		private static Hashtable ccsTable;
 
@@ -134,7 +134,7 @@ namespace CADImport
 		}
 
 		/// <summary>The default presenter settings that new painters and presenters copy.</summary>
-		public static readonly CADPresenterSettings zg = new CADPresenterSettings();
+		public static readonly CADPresenterSettings DefaultPresenterSettings = new CADPresenterSettings();
 
 		#endregion
 
@@ -145,12 +145,12 @@ namespace CADImport
 		/// Latin capital letters as its SHX text (the 001 names are sCopyLettersR, sCopyLettersL
 		/// and sCopyLettersLatinAlphabet).
 		/// </summary>
-		public const string ccg = "\u0410\u0411\u0412\u0413\u0414\u0415\u0416\u0417\u0418\u0419\u041A\u041B\u041C\u041D\u041E\u041F\u0420\u0421\u0422\u0423\u0424\u0425\u0426\u0427\u0428\u0429\u042A\u042B\u042C\u042D\u042E\u042F";
-		public const string cci = "Arial";
-		public const string cch = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+		public const string CyrillicCapitalLetters = "\u0410\u0411\u0412\u0413\u0414\u0415\u0416\u0417\u0418\u0419\u041A\u041B\u041C\u041D\u041E\u041F\u0420\u0421\u0422\u0423\u0424\u0425\u0426\u0427\u0428\u0429\u042A\u042B\u042C\u042D\u042E\u042F";
+		public const string ArialFamilyName = "Arial";
+		public const string LatinCapitalLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
 		/// <summary>Text as stored by CADText.Text: null becomes empty, a '\0' ends the text.</summary>
-		public static string hey(string value)
+		public static string TruncateAtNull(string value)
 		{
 			if (value == null)
 				return string.Empty;

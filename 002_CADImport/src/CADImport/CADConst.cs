@@ -32,11 +32,11 @@ namespace CADImport
 
 		/// <summary>
 		/// The default presenter settings (black default colour on white) that a presenter copies
-		/// when it makes its settings; the 001 files call it zg.
+		/// when it makes its settings; the 001 files call it DefaultPresenterSettings.
 		/// </summary>
 		public static CADPresenterSettings clBlack
 		{
-			get { return zg; }
+			get { return DefaultPresenterSettings; }
 		}
 
 		private static Color[] aciColors;
@@ -124,35 +124,35 @@ namespace CADImport
 		#region Names of tables, blocks, layouts, styles and line types
 
 		/// <summary>Name of the standard text and dimension style.</summary>
-		public static string Style_Standart { get { return cav; } }
-		public static string DefaultStyleName { get { return cav; } }
-		public static string sDefaultStyleName { get { return cav; } }
+		public static string Style_Standart { get { return StandardStyleName; } }
+		public static string DefaultStyleName { get { return StandardStyleName; } }
+		public static string sDefaultStyleName { get { return StandardStyleName; } }
 		/// <summary>Dimension style a dimension falls back to when it names none.</summary>
-		public static string clDimensionDefStyleName { get { return cav; } }
+		public static string clDimensionDefStyleName { get { return StandardStyleName; } }
 		/// <summary>Name prefix of the anonymous blocks the dimensions are drawn into.</summary>
-		public static string clDimensionBlockNamePrefix { get { return caw; } }
-		/// <summary>Block of the closed filled arrow with its tail (001: aal).</summary>
-		public static string clArrowBlockNameUnderzero { get { return aal; } }
-		/// <summary>Block of the closed filled arrow without tail (001: aak).</summary>
-		public static string clArrowBlockNameObliqueStrokes { get { return aak; } }
-		/// <summary>Block of the tick at the end of an extension line (001: aam).</summary>
-		public static string clDimExtensionLineBlockName { get { return aam; } }
+		public static string clDimensionBlockNamePrefix { get { return DimensionBlockPrefix; } }
+		/// <summary>Block of the closed filled arrow with its tail (001: sDimArrowTailBlockName).</summary>
+		public static string clArrowBlockNameUnderzero { get { return sDimArrowTailBlockName; } }
+		/// <summary>Block of the closed filled arrow without tail (001: sDimArrowFilledBlockName).</summary>
+		public static string clArrowBlockNameObliqueStrokes { get { return sDimArrowFilledBlockName; } }
+		/// <summary>Block of the tick at the end of an extension line (001: sDimExtTickBlockName).</summary>
+		public static string clDimExtensionLineBlockName { get { return sDimExtTickBlockName; } }
 
 		/// <summary>Name of the model space block, upper case.</summary>
-		public static string PSpaceBlockName { get { return cay; } }
-		public static string ModelSpace { get { return cay; } }
+		public static string PSpaceBlockName { get { return ModelSpaceBlockName; } }
+		public static string ModelSpace { get { return ModelSpaceBlockName; } }
 		/// <summary>Name of the (first) paper space block, upper case; further ones add an index.</summary>
-		public static string PaperSpaceBlockName0 { get { return cba; } }
-		public static string PaperSpace { get { return cba; } }
+		public static string PaperSpaceBlockName0 { get { return PaperSpaceBlockName; } }
+		public static string PaperSpace { get { return PaperSpaceBlockName; } }
 		/// <summary>Name of the model layout; "[" + EndMarker + "]" ends the block list in the tree.</summary>
-		public static string EndMarker { get { return caz; } }
+		public static string EndMarker { get { return ModelLayoutName; } }
 		/// <summary>Name of the paper space layout made at start-up.</summary>
-		public static string PaperSpaceName { get { return zr; } }
+		public static string PaperSpaceName { get { return sDefaultPaperLayoutName; } }
 
 		/// <summary>Line type names.</summary>
-		public static string LineType_ByLayer { get { return cbk; } }
-		public static string LineType_ByBlock { get { return zn; } }
-		public static string LineType_Continuous { get { return cbj; } }
+		public static string LineType_ByLayer { get { return ByLayerLineTypeName; } }
+		public static string LineType_ByBlock { get { return sByBlockLineTypeName; } }
+		public static string LineType_Continuous { get { return ContinuousLineTypeName; } }
 
 		/// <summary>
 		/// Lookup name (upper-cased by the callers) of the closed filled arrow block a leader falls
@@ -162,11 +162,11 @@ namespace CADImport
 		public const string asArrow = sClosedFilledArrowBAK;
 
 		/// <summary>Arrow block names indexed by the arrow type byte.</summary>
-		public static string[] ArrowNames { get { return ccd; } }
-		public static string[] ArrowTypes { get { return ccd; } }
+		public static string[] ArrowNames { get { return ArrowBlockNames; } }
+		public static string[] ArrowTypes { get { return ArrowBlockNames; } }
 
 		/// <summary>The DXF line weights in hundredths of a millimetre, ascending.</summary>
-		public static int[] DXFLineWeights { get { return aas; } }
+		public static int[] DXFLineWeights { get { return StandardLineWeights; } }
 
 		/// <summary>
 		/// Display names of the entity classes, sorted by name. The tree views show the name whose
@@ -249,10 +249,10 @@ namespace CADImport
 
 		#region Number format, counters and settings
 
-		/// <summary>The number format with '.' as the decimal separator (CADConst.2.cs: ccn).</summary>
-		public static NumberFormatInfo numFormInfo { get { return ccn; } }
-		public static NumberFormatInfo NumberFormat { get { return ccn; } }
-		public static NumberFormatInfo NumberFormatInfo { get { return ccn; } }
+		/// <summary>The number format with '.' as the decimal separator (CADConst.2.cs: InvariantNumberFormat).</summary>
+		public static NumberFormatInfo numFormInfo { get { return InvariantNumberFormat; } }
+		public static NumberFormatInfo NumberFormat { get { return InvariantNumberFormat; } }
+		public static NumberFormatInfo NumberFormatInfo { get { return InvariantNumberFormat; } }
 
 		/// <summary>Number of CADEntity objects that are alive (counted up and down by CADEntity).</summary>
 		public static int entityCount;
@@ -358,10 +358,10 @@ namespace CADImport
 			return ccv(value, defValue);
 		}
 
-		/// <summary>Text as stored by CADText (CADConst.2.cs: hey).</summary>
+		/// <summary>Text as stored by CADText (CADConst.2.cs: TruncateAtNull).</summary>
 		public static string GetCorrectStr(string value)
 		{
-			return hey(value);
+			return TruncateAtNull(value);
 		}
 
 		/// <summary>Font family name as stored in CADText.FontName (CADConst.2.cs: ccx).</summary>

@@ -195,7 +195,7 @@ namespace CADImport
             this.layoutFlags = 0;
             this.extentRect =DRect.BadRect;
             this.FExtMin =DRect.BadRect;
-            this.FName = CADConst.caz;
+            this.FName = CADConst.ModelLayoutName;
             this.FPlotSettings = new BSplines.SizeRecord();
             // These are the defaults for a new layout's plot settings.
             this.FPlotSettings.FirstIndex = 688;

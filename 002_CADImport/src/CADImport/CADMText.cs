@@ -259,7 +259,7 @@ namespace CADImport
 			bool flag = this.TextStyle == null;
 			if (flag)
 			{
-				this.TextStyle = AConverter.StyleByName(CADConst.cav);
+				this.TextStyle = AConverter.StyleByName(CADConst.StandardStyleName);
 			}
 			// The block is rebuilt from scratch on every load. When parsing fails, the extents
 			// become BadRect.

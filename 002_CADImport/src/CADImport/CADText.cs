@@ -449,7 +449,7 @@ namespace CADImport
 			}
 			set
 			{
-				TextContent = CADConst.hey(value);
+				TextContent = CADConst.TruncateAtNull(value);
 			}
 		}
 
@@ -1092,7 +1092,7 @@ namespace CADImport
 			this.shxLoaded = false;
 			if (this.StyleRef == null)
 			{
-				this.Style = AConverter.StyleByName(CADConst.cav);
+				this.Style = AConverter.StyleByName(CADConst.StandardStyleName);
 			}
 			if (!this.insideMTextFlag)
 			{
@@ -1250,9 +1250,9 @@ namespace CADImport
 				uniText = "";
 				if (SHXFont.IsUnicodeSHX(AConverter.SHXFonts, aSHXFont1) || StyleRef.bkh.Length > 0)
 				{
-					if (AText2 == CADConst.ccg && BaseFontName == CADConst.cci)
+					if (AText2 == CADConst.CyrillicCapitalLetters && BaseFontName == CADConst.ArialFamilyName)
 					{
-						uniText = CADConst.cch;
+						uniText = CADConst.LatinCapitalLetters;
 					}
 					else
 					{
@@ -1373,7 +1373,7 @@ namespace CADImport
 			if ((!shxLoaded) | (DRect.IsBadRect(TextBox)))
 			{
 				unicodeContent = unicodeContent.Replace(char.Parse("∅"), 'Ø');
-				if (TextContent.IndexOf(CADConst.ccg) == -1 || FontName != CADConst.cci)
+				if (TextContent.IndexOf(CADConst.CyrillicCapitalLetters) == -1 || FontName != CADConst.ArialFamilyName)
 				{
 					if (unicodeContent.Length == 0 && converter.CodePage != 0)
 					{

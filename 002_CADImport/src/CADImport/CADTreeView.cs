@@ -221,7 +221,7 @@ namespace CADImport
                 args[4] = tp;
                 tpparent = this.Invoke(d1, args) as TreeNode;
                 // Blocks whose upper-cased name equals either CADConst constant are shown in red.
-                if (bl.Name.ToUpper() == CADConst.cay || bl.Name.ToUpper() == CADConst.cba)
+                if (bl.Name.ToUpper() == CADConst.ModelSpaceBlockName || bl.Name.ToUpper() == CADConst.PaperSpaceBlockName)
                     this.Invoke((MethodInvoker)delegate { tpparent.ForeColor = Color.Red; });
                 if (bl.Entities != null && bl.Entities.Count > 0)
                     OutFillTreeView(bl.Entities, tpparent);

@@ -18,7 +18,7 @@ namespace CADImport
             // Defaults: drawn by layer on layer "0", line-type scale 1 and line weight -1.
             color = CADConst.clByLayer;
             layer = "0";
-            ELType = CADConst.cbk;
+            ELType = CADConst.ByLayerLineTypeName;
             ELTScale = 1.0;
             ELWeight = -1;
             CodePage = 0;

@@ -321,7 +321,7 @@ namespace GdiObjects
         /// <summary>
         /// Reads the 32-bit mode value of a one-parameter record (map mode, background mode).
         /// </summary>
-        internal static int zn(byte[] arr, int offset)
+        internal static int ReadMode(byte[] arr, int offset)
         {
             return ReadInt32(arr, offset);
         }

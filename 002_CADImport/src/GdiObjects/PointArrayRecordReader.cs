@@ -147,7 +147,7 @@ namespace GdiObjects
         /// Poly-Bezier: the points are the start point and three per segment; the -To form starts
         /// at the current position and moves it to the last point.
         /// </summary>
-        internal void aak(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void PlayPolyBezier(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             AddBezier(form, ToDevicePoints(form, lineTo));
@@ -167,7 +167,7 @@ namespace GdiObjects
         /// <summary>
         /// Open polyline through the points; the current position is not used or changed.
         /// </summary>
-        internal void aal(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void PlayPolyline(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             AddPolyline(form, ToDevicePoints(form, false), false);
@@ -268,7 +268,7 @@ namespace GdiObjects
         /// (24), while DXF text stands on its baseline, so top-aligned text is moved down by its
         /// height.
         /// </summary>
-        internal void aar(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void PlayTextOut(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             string value = text == null ? string.Empty : text.Replace(MetafileConstants.NullCharText, "");

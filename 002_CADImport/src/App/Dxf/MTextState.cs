@@ -10,7 +10,7 @@ namespace App.Dxf
         // Constructors
         public MTextState()
         {
-            Strings[2] = CADConst.cav;
+            Strings[2] = CADConst.StandardStyleName;
             Strings[3] = "txt";
             Doubles[1] = 1;
             // Doubles[2] starts at 2.5, while Doubles[1] starts at 1.

@@ -1371,7 +1371,7 @@ namespace CADImport.CGM
 		{
 			try
 			{
-				return double.Parse(value, CADConst.ccn);
+				return double.Parse(value, CADConst.InvariantNumberFormat);
 			}
 			catch (Exception)
 			{

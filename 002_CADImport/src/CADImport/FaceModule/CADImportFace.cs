@@ -122,13 +122,13 @@ namespace CADImport.FaceModule
 				var blok = (CADBlock)a[j];
 				// Listing stops at the first block with this bracketed name, so it and any blocks
 				// after it are left out of the tree.
-				if (blok.Name == "[" + CADConst.caz + "]") return;
+				if (blok.Name == "[" + CADConst.ModelLayoutName + "]") return;
 				var name = blok.Name;
 				b.Add(name);
 				b[j].Tag = a[j].Handle;
 				name = name.ToUpper();
 				// Blocks with the two reserved names are shown in red.
-				if (name == CADConst.cay || name == CADConst.cba)
+				if (name == CADConst.ModelSpaceBlockName || name == CADConst.PaperSpaceBlockName)
 				{
 					b[j].ForeColor = Color.Red;
 				}
@@ -242,7 +242,7 @@ namespace CADImport.FaceModule
 			for (var m = 0; m < a.Count; m++)
 			{
 				var blok = (CADBlock)a[m];
-				if (blok.Name == "[" + CADConst.caz + "]") return;
+				if (blok.Name == "[" + CADConst.ModelLayoutName + "]") return;
 				if (j < 0)
 				{
 					blok.Visibility = i;

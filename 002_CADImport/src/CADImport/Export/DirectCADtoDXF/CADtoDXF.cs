@@ -244,10 +244,10 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteInt(71, 2);
 			WriteDouble(49, 0.5);
 			WriteInt(62, 256);
-			WriteString(6, CADConst.cbk);
+			WriteString(6, CADConst.ByLayerLineTypeName);
 			WriteDouble(49, -0.5);
 			WriteInt(62, 256);
-			WriteString(6, CADConst.cbk);
+			WriteString(6, CADConst.ByLayerLineTypeName);
 
 			if ((int)Version > 5 && cnt > 1)
 			{
@@ -371,8 +371,8 @@ namespace CADImport.Export.DirectCADtoDXF
 			// The model space and paper space blocks come first, in the same order as the block
 			// records written in WriteBlockRecordTable. EnumerateBlocks then yields the remaining
 			// blocks in the same order for both tables.
-			WriteBlock(null, CADConst.cay);
-			WriteBlock(null, CADConst.cba);
+			WriteBlock(null, CADConst.ModelSpaceBlockName);
+			WriteBlock(null, CADConst.PaperSpaceBlockName);
 			EnumerateBlocks(new BlockVisitor(WriteBlock));
 			EndSection();
 		}
@@ -410,18 +410,18 @@ namespace CADImport.Export.DirectCADtoDXF
 		}
 		private void WriteFirstEmptyTable()
 		{
-			BeginTable(null, CADConst.cbi);
+			BeginTable(null, CADConst.UcsTableName);
 			EndTable();
 		}
 		private void WriteViewportTable()
 		{
-			BeginTable(null, CADConst.cbg);
+			BeginTable(null, CADConst.VPortTableName);
 			WriteActiveViewport(null);
 			EndTable();
 		}
 		private void WriteSecondEmptyTable()
 		{
-			BeginTable(null, CADConst.cbh);
+			BeginTable(null, CADConst.ViewTableName);
 			EndTable();
 		}
 		private void WriteActiveViewport(CADVPort vp)
@@ -455,7 +455,7 @@ namespace CADImport.Export.DirectCADtoDXF
 
 			}
 
-			BeginTableEntry(vp, CADConst.cbg, @"Viewport", @"*ACTIVE", 5, 0);
+			BeginTableEntry(vp, CADConst.VPortTableName, @"Viewport", @"*ACTIVE", 5, 0);
 			Write2DPoint(10, CAD2DPoint.Empty);
 			Write2DPoint(11, new CAD2DPoint(1.0, 1.0));
 
@@ -502,7 +502,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			if ((label.Flags & 0x1) != 0)
 				nm = string.Empty;
 
-			BeginTableEntry(label, CADConst.cbf, @"TextStyle", nm, 5, label.Flags);
+			BeginTableEntry(label, CADConst.StyleTableName, @"TextStyle", nm, 5, label.Flags);
 			WriteDouble(40, label.FixedHeight);
 			WriteDouble(41, label.WidthFactor);
 			WriteDouble(50, label.ObliqueAngle);
@@ -521,12 +521,12 @@ namespace CADImport.Export.DirectCADtoDXF
 		}
 		private void WriteStyleTable()
 		{
-			BeginTable(agz.Converter.GetSection(ConvSection.Styles), CADConst.cbf);
-			// A default style named CADConst.cav is added when the drawing's style table lacks it.
+			BeginTable(agz.Converter.GetSection(ConvSection.Styles), CADConst.StyleTableName);
+			// A default style named CADConst.StandardStyleName is added when the drawing's style table lacks it.
 			if (agz.Converter.GetSection(ConvSection.Styles) == null ||
-				((CADTable)agz.Converter.GetSection(ConvSection.Styles)).EntityIndex[CADConst.cav] == null)
+				((CADTable)agz.Converter.GetSection(ConvSection.Styles)).EntityIndex[CADConst.StandardStyleName] == null)
 			{
-				BeginTableEntry(null, CADConst.cbf, @"TextStyle", CADConst.cav, 5, 0);
+				BeginTableEntry(null, CADConst.StyleTableName, @"TextStyle", CADConst.StandardStyleName, 5, 0);
 				WriteDouble(40, 0.0);
 				WriteDouble(41, 1.0);
 				WriteDouble(50, 0.0);
@@ -541,34 +541,34 @@ namespace CADImport.Export.DirectCADtoDXF
 		}
 		private void WriteLineTypeTable()
 		{
-			BeginTable(agz.Converter.GetSection(ConvSection.LTypes), CADConst.cbe);
+			BeginTable(agz.Converter.GetSection(ConvSection.LTypes), CADConst.LineTypeTableName);
 			bool isContinClass = false;
 			bool isByBlockClass = false;
 			for (int i = 0, cnt = agz.Converter.GetCounts(ConvSection.LTypes); i < cnt; i++)
 				WriteLineTypeEntry((CADLineType)agz.Converter.LTypes[i], ref isContinClass, ref isByBlockClass);
 			CADLineType lt = new CADLineType();
-			// The two linetypes named by CADConst.cbj and CADConst.cbk are always present in the
+			// The two linetypes named by CADConst.ContinuousLineTypeName and CADConst.ByLayerLineTypeName are always present in the
 			// table. They are added here if the drawing did not define them.
 			if (!isContinClass)
 			{
-				lt.Name  = CADConst.cbj; 
+				lt.Name  = CADConst.ContinuousLineTypeName; 
 				WriteLineTypeEntry(lt, ref isContinClass, ref isByBlockClass);
 			}
 			if (!isByBlockClass)
 			{
-				lt.Name = CADConst.cbk;
+				lt.Name = CADConst.ByLayerLineTypeName;
 				WriteLineTypeEntry(lt, ref isContinClass, ref isByBlockClass);
 			}
 			EndTable();
 		}
 		private void WriteLineTypeEntry(CADLineType ltype, ref bool isContinClass, ref bool isByBlockClass)
 		{
-			BeginTableEntry(ltype, CADConst.cbe, @"Linetype", EncodeString(ltype.Name), 5, (int)ltype.Flags);
+			BeginTableEntry(ltype, CADConst.LineTypeTableName, @"Linetype", EncodeString(ltype.Name), 5, (int)ltype.Flags);
 
 			if (!isContinClass)
-				isContinClass = ltype.Name.ToUpper() == CADConst.cbj.ToUpper();
+				isContinClass = ltype.Name.ToUpper() == CADConst.ContinuousLineTypeName.ToUpper();
 			if (!isByBlockClass)
-				isByBlockClass = ltype.Name.ToUpper() == CADConst.cbk.ToUpper();
+				isByBlockClass = ltype.Name.ToUpper() == CADConst.ByLayerLineTypeName.ToUpper();
 			int cnt = ltype.Lines.Elements.Count;
 			double totLength = 0;
 			LTypeElementStruct seg;
@@ -637,12 +637,12 @@ namespace CADImport.Export.DirectCADtoDXF
 		}
 		private void WriteLayerTable()
 		{
-			BeginTable(agz.Converter.GetSection(ConvSection.Layers), CADConst.cbd);
+			BeginTable(agz.Converter.GetSection(ConvSection.Layers), CADConst.LayerTableName);
 			// The layer "0" is always present in the table. It is added here if the drawing lacks
 			// it.
 			if (((CADTable)agz.Converter.GetSection(ConvSection.Layers)).EntityIndex[@"0"] == null)
 			{
-				BeginTableEntry(null, CADConst.cbd, @"Layer", @"0", 5, 0);
+				BeginTableEntry(null, CADConst.LayerTableName, @"Layer", @"0", 5, 0);
 				WriteInt(62, 7);
 				WriteString(6, @"Continuous");
 				if ((int)Version > 5)
@@ -658,7 +658,7 @@ namespace CADImport.Export.DirectCADtoDXF
 		private bool WriteLayer(CADLayer layer)
 		{
 			// Flag bits 0x10, 0x20 and 0x40 are cleared before the layer entry is written.
-			BeginTableEntry(layer, CADConst.cbd, @"Layer", NormalizeLayerName(layer.Name), 5, (layer.Flags & (~0x70)));
+			BeginTableEntry(layer, CADConst.LayerTableName, @"Layer", NormalizeLayerName(layer.Name), 5, (layer.Flags & (~0x70)));
 			// A negative color number marks the layer as not visible. ByLayer is written as 7.
 			if (layer.Color == CADConst.clByLayer)
 			{
@@ -765,8 +765,8 @@ namespace CADImport.Export.DirectCADtoDXF
 			else
 				WriteHandle(340, dim.TextStyle.HandleValue);
 
-			WriteXDataHandle(343, agz.Converter.BlockByName(CADConst.ccd[(int)dim.ArrowType1]));
-			WriteXDataHandle(344, agz.Converter.BlockByName(CADConst.ccd[(int)dim.ArrowType2]));
+			WriteXDataHandle(343, agz.Converter.BlockByName(CADConst.ArrowBlockNames[(int)dim.ArrowType1]));
+			WriteXDataHandle(344, agz.Converter.BlockByName(CADConst.ArrowBlockNames[(int)dim.ArrowType2]));
 			return true;
 		}
 		private void WriteDimStyleTable()
@@ -779,10 +779,10 @@ namespace CADImport.Export.DirectCADtoDXF
 				WriteInt(71, 0);
 			}
 			// This adds the default dimension style when the table is missing or lacks
-			// CADConst.cav.
-			if (agz.Converter.GetSection(ConvSection.DimStyles) == null || ((CADTable)agz.Converter.GetSection(ConvSection.DimStyles)).EntityIndex[CADConst.cav] == null)
+			// CADConst.StandardStyleName.
+			if (agz.Converter.GetSection(ConvSection.DimStyles) == null || ((CADTable)agz.Converter.GetSection(ConvSection.DimStyles)).EntityIndex[CADConst.StandardStyleName] == null)
 			{
-				BeginTableEntry(null, DimStyleTableName, @"DimStyle", CADConst.cav, 105, 0);
+				BeginTableEntry(null, DimStyleTableName, @"DimStyle", CADConst.StandardStyleName, 105, 0);
 				WriteString(340, "0");
 			}
 			if (agz.Converter.GetSection(ConvSection.DimStyles) != null)
@@ -802,14 +802,14 @@ namespace CADImport.Export.DirectCADtoDXF
 			// of that, this table must be written before anything asks for a block handle, and
 			// records must be added in the same order they are numbered.
 			blockRecordBaseHandle = nextHandle;
-			WriteBlockRecord(agz.Layouts[0].PaperSpaceBlock, CADConst.cay);
+			WriteBlockRecord(agz.Layouts[0].PaperSpaceBlock, CADConst.ModelSpaceBlockName);
 			CADLayout extLayout = GetPaperLayout();
 			CADBlock pspace;
 			if (extLayout == null)
 				pspace = null;
 			else
 				pspace = extLayout.PaperSpaceBlock;
-			WriteBlockRecord(pspace, CADConst.cba);
+			WriteBlockRecord(pspace, CADConst.PaperSpaceBlockName);
 			EnumerateBlocks(new BlockVisitor(WriteBlockRecord));
 			EndTable();
 		}
@@ -943,7 +943,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteString(1, agz.Converter.bbi.cex.Post);
 
 			WriteString(9, @"$DIMBLK");
-			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk, CADConst.ccd[0]));
+			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk, CADConst.ArrowBlockNames[0]));
 
 			WriteString(9, @"$DIMBLK1");
 			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk1, ""));
@@ -1036,10 +1036,10 @@ namespace CADImport.Export.DirectCADtoDXF
 
 		private string GetArrowBlockName(byte mark, string customName)
 		{
-			// A mark within the CADConst.ccd table selects a built-in arrow name. Any other mark
+			// A mark within the CADConst.ArrowBlockNames table selects a built-in arrow name. Any other mark
 			// falls back to customName.
-			if (mark < CADConst.ccd.Length)
-				return CADConst.ccd[mark];
+			if (mark < CADConst.ArrowBlockNames.Length)
+				return CADConst.ArrowBlockNames[mark];
 			else
 				return customName;
 		}
@@ -1119,7 +1119,7 @@ namespace CADImport.Export.DirectCADtoDXF
 				// paper space block. Only the other layouts get numbered paper space names here.
 				if (agz.Layouts[n] != GetPaperLayout())
 				{
-					callback(agz.Layouts[n].PaperSpaceBlock, CADConst.cba + n.ToString());
+					callback(agz.Layouts[n].PaperSpaceBlock, CADConst.PaperSpaceBlockName + n.ToString());
 				}
 			}
 		}
@@ -1196,9 +1196,9 @@ namespace CADImport.Export.DirectCADtoDXF
 		private void WriteDouble(int code, double value)
 		{
 			WriteCode(code);
-			// Doubles are formatted with CADConst.ccn rather than the current culture, so the
+			// Doubles are formatted with CADConst.InvariantNumberFormat rather than the current culture, so the
 			// decimal separator does not depend on the machine's settings.
-			string str = value.ToString(CADConst.ccn);
+			string str = value.ToString(CADConst.InvariantNumberFormat);
 			writer.WriteLine(str);
 		}
 		private void BeginTableEntry(CADEntity ent, string tp, string tn, string nm, int lngCode, int v)
@@ -1256,7 +1256,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			// The handle is formatted as ten hex digits and then stripped of leading zeros; for
 			// example, 0x2A becomes "000000002A", which becomes "2A". A zero handle would become
 			// empty, so it is written as "0".
-			string str = v.ToString("X10", CADConst.ccn).TrimStart(new char[] { @"0"[0] });
+			string str = v.ToString("X10", CADConst.InvariantNumberFormat).TrimStart(new char[] { @"0"[0] });
 			if (str == String.Empty)
 				str = "0";
 			writer.WriteLine(str);
@@ -1504,15 +1504,15 @@ namespace CADImport.Export.DirectCADtoDXF
 		}
 		private string NormalizeBlockName(string name)
 		{
-			// If the CADConst.caw marker occurs with text after it, the name becomes the marker,
+			// If the CADConst.DimensionBlockPrefix marker occurs with text after it, the name becomes the marker,
 			// then "0", then the text after it. Anything before the marker is dropped.
-			int pos = name.IndexOf(CADConst.caw);
+			int pos = name.IndexOf(CADConst.DimensionBlockPrefix);
 			if (pos < 0)
 				return name;
 
-			int lgth = (pos + CADConst.caw.Length);
+			int lgth = (pos + CADConst.DimensionBlockPrefix.Length);
 			if (name.Length > lgth)
-				return CADConst.caw + @"0" + name.Substring(lgth, name.Length - lgth);
+				return CADConst.DimensionBlockPrefix + @"0" + name.Substring(lgth, name.Length - lgth);
 			return name;
 		}
 		private string GetEncodedText(CADEntity tn)
@@ -2170,7 +2170,7 @@ namespace CADImport.Export.DirectCADtoDXF
 		private bool WriteLeader(CADLeader ent) 
 		{
 			WriteEntityHeader(ent as CADPlotEntity);
-			WriteString(3, CADConst.cav);
+			WriteString(3, CADConst.StandardStyleName);
 			WriteInt(71, Convert.ToInt32(ent.Arrowhead));
 			WriteInt(72, Convert.ToInt32(ent.IsSpline));
 			WriteInt(73, 0);

@@ -274,7 +274,7 @@ namespace CADImport.Export.MetaExport
 				{
 				case EmfPlusRecordType.EmfPolyBezier:
 					bezierReader=new LegacyPointArrayRecordReader(false,false);
-					bezierReader.aak(this,data,EmfTypeRecords.Emf);
+					bezierReader.PlayPolyBezier(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolygon:
 					polygonReader=new PolygonRecord(false);
@@ -282,11 +282,11 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfPolyline:
 					polylineReader=new PointArrayRecordVariant(false);
-					polylineReader.aal(this,data,EmfTypeRecords.Emf);
+					polylineReader.PlayPolyline(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyBezierTo:
 					bezierReader=new LegacyPointArrayRecordReader(false,true);
-					bezierReader.aak(this,data,EmfTypeRecords.Emf);
+					bezierReader.PlayPolyBezier(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyLineTo:
 					polylineToReader=new PolylineRecord(false);
@@ -309,10 +309,10 @@ namespace CADImport.Export.MetaExport
 					viewportOrigin=RecordBase.hdx(data);
 					break;
 				case EmfPlusRecordType.EmfSetMapMode:
-					mapMode=MetafileConstants.zn(data,0);
+					mapMode=MetafileConstants.ReadMode(data,0);
 					break;
 				case EmfPlusRecordType.EmfSetBkMode:
-					backgroundMode=MetafileConstants.zn(data,0);
+					backgroundMode=MetafileConstants.ReadMode(data,0);
 					break;
 				case EmfPlusRecordType.EmfSetROP2:
 					binaryRasterOperation=RecordBase.aas(data);
@@ -484,23 +484,23 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfPolyline16:
 					polylineReader=new PointArrayRecordVariant(true);
-					polylineReader.aal(this,data,EmfTypeRecords.Emf);						
+					polylineReader.PlayPolyline(this,data,EmfTypeRecords.Emf);						
 					break;
 				case EmfPlusRecordType.EmfPolyBezierTo16:
 					bezierReader=new LegacyPointArrayRecordReader(true,true);
-					bezierReader.aak(this,data,EmfTypeRecords.Emf);
+					bezierReader.PlayPolyBezier(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyBezier16:
 					bezierReader=new LegacyPointArrayRecordReader(true,false);
-					bezierReader.aak(this,data,EmfTypeRecords.Emf);
+					bezierReader.PlayPolyBezier(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfExtTextOutW:
 					textReader=new TextOutRecordReader(true);
-					textReader.aar(this,data,EmfTypeRecords.Emf);
+					textReader.PlayTextOut(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyTextOutA:
 					textReader=new TextOutRecordReader(false);
-					textReader.aar(this,data,EmfTypeRecords.Emf);
+					textReader.PlayTextOut(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolylineTo16:
 					polylineToReader=new PolylineRecord(true);
