@@ -973,11 +973,11 @@ namespace CADImport
         {
             GetWidths(vertex, ref width, ref height);
             GetDirection(vertex, next, ref sin, ref cos, ref length);
-            curve.acv = GetSidePoint(vertex.Point, width, sin, cos);
-            curve.acw = GetSidePoint(next.Point, height, sin, cos);
+            curve.StartPoint = GetSidePoint(vertex.Point, width, sin, cos);
+            curve.EndPoint = GetSidePoint(next.Point, height, sin, cos);
 
-            tang.acv = GetSidePoint(vertex.Point, -width, sin, cos);
-            tang.acw = GetSidePoint(next.Point, -height, sin, cos);
+            tang.StartPoint = GetSidePoint(vertex.Point, -width, sin, cos);
+            tang.EndPoint = GetSidePoint(next.Point, -height, sin, cos);
         }
 
         private CADVertex GetNextSegmentVertex(CADVertex vertex, int index)

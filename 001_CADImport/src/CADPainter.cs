@@ -625,7 +625,7 @@ namespace CADImport
 			CADConst.DoScale2D(ref this.iterationState);
 			if (aCADText.WidthScale == 0 || aCADText.Text.Trim() == String.Empty)
 				return;
-			FontHandle fontStorage = FontCache.djl[fontName, txtStyle];
+			FontHandle fontStorage = FontCache.Shared[fontName, txtStyle];
 			fontStorage.dku(aCADText.UnicodeText);
 
 			if (TextRenderer != null)

@@ -1204,7 +1204,7 @@ namespace CADImport
 			}
 			if (!this.insideMTextFlag)
 			{
-				AConverter.importState.bck(this.TextContent, this.WinFontFlag, ref this.unicodeContent, this, AConverter.SHXSettings.UseSHXFonts);
+				AConverter.importState.DecodeControlCodes(this.TextContent, this.WinFontFlag, ref this.unicodeContent, this, AConverter.SHXSettings.UseSHXFonts);
 			}
 			if (this.unicodeContent.Length == 0)
 			{
@@ -1389,7 +1389,7 @@ namespace CADImport
 					this.unicodeFlag = true;
 				}
 				var ttfFont = GlyphRendering.TextDefaults.SharedCache[aFontName, aFontStyle];
-				ttfFont.amd(this.UnicodeText);
+				ttfFont.PrepareGlyphs(this.UnicodeText);
 				// The line height is scaled from the font's Spacing by the constant 5472.
 				double ah = TextHeight * ttfFont.Spacing / 5472;
 				PrepareMatrix();
@@ -2067,7 +2067,7 @@ namespace CADImport
 		{
 			// The cached glyph data for this font and style is dropped first, so the reload
 			// measures fresh.
-			GlyphRendering.TextDefaults.SharedCache.heb(this.BaseFontName, this.TextStyle);
+			GlyphRendering.TextDefaults.SharedCache.Remove(this.BaseFontName, this.TextStyle);
 			this.Loaded(AConverter);
 		}
 

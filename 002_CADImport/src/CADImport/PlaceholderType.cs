@@ -25,7 +25,7 @@ namespace CADImport
 		/// winFont and useSHXFonts are kept for the caller's contract; the same characters are
 		/// produced for TrueType and SHX fonts.
 		/// </summary>
-		internal void bck(string content, bool winFont, ref string unicode, CADText text, bool useSHXFonts)
+		internal void DecodeControlCodes(string content, bool winFont, ref string unicode, CADText text, bool useSHXFonts)
 		{
 			unicode = "";
 			if (text != null)

@@ -12,18 +12,18 @@ namespace GdiObjects
 		/// <summary>
 		/// Kind of the subpath: line, Bezier or their closed forms.
 		/// </summary>
-		public ObjTypeRecord edk;
+		public ObjTypeRecord Kind;
 		/// <summary>
 		/// The points (PointF).
 		/// </summary>
-		public ArrayList edl = new System.Collections.ArrayList();
+		public ArrayList Points = new System.Collections.ArrayList();
 		/// <summary>
 		/// Index of the subpath a closing segment returns to; starts at -1 until one is assigned.
 		/// </summary>
-		public int edn = -1;
+		public int CloseToIndex = -1;
 		/// <summary>
 		/// One point type byte per point.
 		/// </summary>
-		public byte[] edm;
+		public byte[] PointTypes;
 	}
 }

@@ -301,7 +301,7 @@ namespace GdiObjects
         /// A point record: two 32-bit values x, y in enhanced records; 16-bit y then x in the
         /// 16-bit format.
         /// </summary>
-        internal static Point hdu(byte[] data, EmfTypeRecords type)
+        internal static Point ReadPoint(byte[] data, EmfTypeRecords type)
         {
             if (type == EmfTypeRecords.Wmf)
                 return new Point(MetafileConstants.ReadInt16(data, 2), MetafileConstants.ReadInt16(data, 0));
@@ -310,21 +310,21 @@ namespace GdiObjects
         /// <summary>
         /// Window extent (cx, cy), stored like a point.
         /// </summary>
-        internal static Point hdw(byte[] data, EmfTypeRecords type)
+        internal static Point ReadWindowExtent(byte[] data, EmfTypeRecords type)
         {
-            return hdu(data, type);
+            return ReadPoint(data, type);
         }
         /// <summary>
         /// Viewport extent or origin of an enhanced record.
         /// </summary>
-        internal static Point hdx(byte[] data)
+        internal static Point ReadViewportPoint(byte[] data)
         {
-            return hdu(data, EmfTypeRecords.Emf);
+            return ReadPoint(data, EmfTypeRecords.Emf);
         }
         /// <summary>
         /// Mode of a one-parameter record: 32-bit in enhanced records, 16-bit otherwise.
         /// </summary>
-        internal static int aat(byte[] data, EmfTypeRecords type)
+        internal static int ReadMode(byte[] data, EmfTypeRecords type)
         {
             if (type == EmfTypeRecords.Wmf)
                 return MetafileConstants.ReadInt16(data, 0);
@@ -342,7 +342,7 @@ namespace GdiObjects
         /// </summary>
         internal static int aas(byte[] data, EmfTypeRecords type)
         {
-            return aat(data, type);
+            return ReadMode(data, type);
         }
         /// <summary>
         /// Reads a colour at offset and returns its DXF colour number. GDI colours are
@@ -419,24 +419,24 @@ namespace GdiObjects
         /// header gives its flags (bit 0 set for a video display reference, clear for a printer)
         /// and its logical DPI at bytes 8 and 12.
         /// </summary>
-        internal static PrinterMetrics hdv(byte[] data, EmfTypeRecords type)
+        internal static PrinterMetrics ReadHeader(byte[] data, EmfTypeRecords type)
         {
             PrinterMetrics metrics = new PrinterMetrics();
             if (data.Length >= MetafileConstants.HeaderMillimetersSizeOffset + 8 && MetafileConstants.ReadInt32(data, MetafileConstants.HeaderSignatureOffset) == 0x464D4520)
             {
-                metrics.acz = MetafileConstants.ReadRectangle(data, MetafileConstants.HeaderBoundsOffset);
+                metrics.Bounds = MetafileConstants.ReadRectangle(data, MetafileConstants.HeaderBoundsOffset);
                 Point device = MetafileConstants.ReadPoint(data, MetafileConstants.HeaderDeviceSizeOffset);
                 Point millimeters = MetafileConstants.ReadPoint(data, MetafileConstants.HeaderMillimetersSizeOffset);
                 if (millimeters.X > 0)
-                    metrics.ada = (int)Math.Round(device.X * 25.4 / millimeters.X);
+                    metrics.DpiX = (int)Math.Round(device.X * 25.4 / millimeters.X);
                 if (millimeters.Y > 0)
-                    metrics.adb = (int)Math.Round(device.Y * 25.4 / millimeters.Y);
+                    metrics.DpiY = (int)Math.Round(device.Y * 25.4 / millimeters.Y);
             }
             else if (data.Length >= 16)
             {
                 metrics.Mode = MetafileConstants.ReadInt32(data, 4);
-                metrics.ada = MetafileConstants.ReadInt32(data, 8);
-                metrics.adb = MetafileConstants.ReadInt32(data, 12);
+                metrics.DpiX = MetafileConstants.ReadInt32(data, 8);
+                metrics.DpiY = MetafileConstants.ReadInt32(data, 12);
             }
             return metrics;
         }
@@ -454,7 +454,7 @@ namespace GdiObjects
         /// Poly-polyline: one open polyline per stored count. The reader keeps enhanced Y values
         /// negated, so they are negated back before mapping to device space.
         /// </summary>
-        internal void aau(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void DrawPolyPolyline(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             int ySign = type == EmfTypeRecords.Wmf ? 1 : -1;
@@ -485,7 +485,7 @@ namespace GdiObjects
         /// Polyline-to: lines from the current position through the points, which then leaves
         /// the current position at the last point.
         /// </summary>
-        internal void aav(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void DrawPolylineTo(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             AddPolyline(form, ToDevicePoints(form, true), false);
@@ -504,7 +504,7 @@ namespace GdiObjects
         /// <summary>
         /// Polygon: filled with the selected brush, then outlined and closed with the pen.
         /// </summary>
-        internal void aaw(MetaForm form, byte[] data, EmfTypeRecords type)
+        internal void DrawPolygon(MetaForm form, byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             PointF[] points = ToDevicePoints(form, false);
@@ -574,7 +574,7 @@ namespace GdiObjects
         /// <summary>
         /// Reads a drawing record of the given format.
         /// </summary>
-        internal void abf(byte[] data, EmfTypeRecords type)
+        internal void ReadImageRecord(byte[] data, EmfTypeRecords type)
         {
             ReadRecord(data, type);
         }
@@ -584,9 +584,9 @@ namespace GdiObjects
         /// compressed file such as PNG or JPEG) before its data at byte 28; a metafile holds its
         /// type and data size before its data at byte 16.
         /// </summary>
-        internal void abf(byte[] data)
+        internal void ReadImageRecord(byte[] data)
         {
-            abe();
+            ReleaseImage();
             if (data.Length < 16)
                 return;
             int imageType = MetafileConstants.ReadInt32(data, 4);
@@ -627,7 +627,7 @@ namespace GdiObjects
         /// <summary>
         /// Releases the image read for the current record.
         /// </summary>
-        internal void abe()
+        internal void ReleaseImage()
         {
             if (image != null)
             {
@@ -641,9 +641,9 @@ namespace GdiObjects
         /// <summary>
         /// The point of a MoveToEx record.
         /// </summary>
-        internal static Point abj(byte[] data, EmfTypeRecords type)
+        internal static Point ReadMoveToPoint(byte[] data, EmfTypeRecords type)
         {
-            return RecordBase.hdu(data, type);
+            return RecordBase.ReadPoint(data, type);
         }
     }
     internal abstract class StateRecordBase
@@ -651,9 +651,9 @@ namespace GdiObjects
         /// <summary>
         /// The end point of a LineTo record.
         /// </summary>
-        internal static Point abm(byte[] data, EmfTypeRecords type)
+        internal static Point ReadLineToPoint(byte[] data, EmfTypeRecords type)
         {
-            return RecordBase.hdu(data, type);
+            return RecordBase.ReadPoint(data, type);
         }
     }
     internal abstract class ClipRecordBase
@@ -664,7 +664,7 @@ namespace GdiObjects
         /// width is mapped to device units. The null pen style gets colour -1, which draws
         /// nothing.
         /// </summary>
-        internal static GdiPen abo(byte[] data, MetaForm form, EmfTypeRecords type)
+        internal static GdiPen ReadPen(byte[] data, MetaForm form, EmfTypeRecords type)
         {
             GdiPen pen = new GdiPen();
             pen.Id = MetafileConstants.ReadUInt32(data, 0);
@@ -689,7 +689,7 @@ namespace GdiObjects
         /// brush colour as a DXF colour number and PatternStyle the hatch style (-1 when not
         /// hatched), as for EMF+ brushes; the hollow brush gets colour -1, which fills nothing.
         /// </summary>
-        internal static GdiBrush abz(byte[] data, MetaForm form, EmfTypeRecords type)
+        internal static GdiBrush ReadBrush(byte[] data, MetaForm form, EmfTypeRecords type)
         {
             GdiBrush brush = new GdiBrush();
             brush.Id = MetafileConstants.ReadUInt32(data, 0);
@@ -714,7 +714,7 @@ namespace GdiObjects
         /// length and the family name; its size is turned into pixels at 96 DPI.
         /// FontStyle uses the EMF+ flag values in both cases.
         /// </summary>
-        internal static GdiFont acc(byte[] data, EmfTypeRecords type)
+        internal static GdiFont ReadFont(byte[] data, EmfTypeRecords type)
         {
             GdiFont font = new GdiFont();
             if (type == EmfTypeRecords.EmfPlus)
@@ -767,14 +767,14 @@ namespace GdiObjects
         /// ModifyWorldTransform: a 2x3 matrix of six floats (M11, M12, M21, M22, dx, dy), then the
         /// mode. The identity mode gives the identity matrix whatever the record holds.
         /// </summary>
-        internal static AffineTransform acf(byte[] data, EmfTypeRecords type)
+        internal static AffineTransform ReadWorldTransform(byte[] data, EmfTypeRecords type)
         {
             AffineTransform transform = new AffineTransform();
             transform.Mode = MetafileConstants.ReadInt32(data, MetafileConstants.TransformModeOffset);
             if (transform.Mode != MetafileConstants.TransformIdentity)
             {
                 for (int i = 0; i < 6; i++)
-                    transform.acr[i] = MetafileConstants.ReadSingle(data, MetafileConstants.TransformOffset + i * 4);
+                    transform.Elements[i] = MetafileConstants.ReadSingle(data, MetafileConstants.TransformOffset + i * 4);
             }
             return transform;
         }
@@ -859,7 +859,7 @@ namespace GdiObjects
         /// bit adds a line back to the figure's start. The current position ends at the last
         /// point.
         /// </summary>
-        internal void acn(byte[] data, MetaForm form, EmfTypeRecords type)
+        internal void DrawTypedPoints(byte[] data, MetaForm form, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             PointF current = ToDevice(form, form.currentPosition.X, form.currentPosition.Y);
@@ -928,7 +928,7 @@ namespace GdiObjects
         /// <summary>
         /// Rectangle: filled with the selected brush, then outlined with the pen.
         /// </summary>
-        internal void acp(byte[] data, MetaForm form, EmfTypeRecords type)
+        internal void DrawRectangle(byte[] data, MetaForm form, EmfTypeRecords type)
         {
             ReadRecord(data, type);
             PointF[] corners = new PointF[] {
@@ -947,7 +947,7 @@ namespace GdiObjects
         /// <summary>
         /// Elements are M11, M12, M21, M22, dx, dy and start as the identity.
         /// </summary>
-        public float[] acr = new float[] { 1, 0, 0, 1, 0, 0 };
+        public float[] Elements = new float[] { 1, 0, 0, 1, 0, 0 };
     }
     /// <summary>
     /// Field readers for EMF+ records, which hold floats, 16-bit compressed coordinates and
@@ -958,21 +958,21 @@ namespace GdiObjects
         /// <summary>
         /// A 4-byte float (coordinates, widths, angles).
         /// </summary>
-        internal static float acs(byte[] data, int offset)
+        internal static float ReadSingle(byte[] data, int offset)
         {
             return MetafileConstants.ReadSingle(data, offset);
         }
         /// <summary>
         /// A 32-bit integer (counts, flags, types).
         /// </summary>
-        internal static int act(byte[] data, int offset)
+        internal static int ReadInt32(byte[] data, int offset)
         {
             return MetafileConstants.ReadInt32(data, offset);
         }
         /// <summary>
         /// A 16-bit value (compressed coordinates, UTF-16 characters).
         /// </summary>
-        internal static short acu(byte[] data, int offset)
+        internal static short ReadInt16(byte[] data, int offset)
         {
             return MetafileConstants.ReadInt16(data, offset);
         }
@@ -980,14 +980,14 @@ namespace GdiObjects
         /// The object type of an Object record: the 7 bits at shift in the flags. EMF+ numbers
         /// them from 1 (brush) in the order of TypeObject, which starts at 0.
         /// </summary>
-        internal static TypeObject acv(int flags, int shift)
+        internal static TypeObject ObjectTypeFromFlags(int flags, int shift)
         {
             return (TypeObject)(((flags >> shift) & 0x7F) - 1);
         }
         /// <summary>
         /// The 4-bit field at shift in a flags value.
         /// </summary>
-        internal static int hdy(int flags, int shift)
+        internal static int FlagNibble(int flags, int shift)
         {
             return (flags >> shift) & 0xF;
         }
@@ -997,7 +997,7 @@ namespace GdiObjects
         /// 24-byte transform, six 4-byte values, a counted list of dash floats, the alignment, a
         /// counted list of compound floats and two custom caps of stated byte size.
         /// </summary>
-        internal static int acx(byte[] data, int penFlags)
+        internal static int PenBrushOffset(byte[] data, int penFlags)
         {
             int offset = 20;
             if ((penFlags & 0x1) != 0)
@@ -1008,24 +1008,24 @@ namespace GdiObjects
                     offset += 4;
             }
             if ((penFlags & 0x100) != 0)
-                offset += 4 + 4 * act(data, offset);
+                offset += 4 + 4 * ReadInt32(data, offset);
             if ((penFlags & 0x200) != 0)
                 offset += 4;
             if ((penFlags & 0x400) != 0)
-                offset += 4 + 4 * act(data, offset);
+                offset += 4 + 4 * ReadInt32(data, offset);
             if ((penFlags & 0x800) != 0)
-                offset += 4 + act(data, offset);
+                offset += 4 + ReadInt32(data, offset);
             if ((penFlags & 0x1000) != 0)
-                offset += 4 + act(data, offset);
+                offset += 4 + ReadInt32(data, offset);
             return offset;
         }
         /// <summary>
         /// The colour of the brush object at offset (version, type, then data) as a DXF colour
         /// number: a solid brush's colour, or a hatch brush's foreground colour after its style.
         /// </summary>
-        internal static int acw(byte[] data, int offset)
+        internal static int ReadBrushColor(byte[] data, int offset)
         {
-            int brushType = act(data, offset + 4);
+            int brushType = ReadInt32(data, offset + 4);
             return RecordBase.aas(data, EmfTypeRecords.EmfPlus, brushType == 1 ? offset + 12 : offset + 8);
         }
     }
@@ -1041,14 +1041,14 @@ namespace GdiObjects
 		/// <summary>
 		/// Bounds; its left and top are subtracted from device coordinates
 		/// </summary>
-		public Rectangle acz;
+		public Rectangle Bounds;
 		/// <summary>
 		/// Horizontal resolution, dots per inch
 		/// </summary>
-		public int ada = 96;
+		public int DpiX = 96;
 		/// <summary>
 		/// Vertical resolution, dots per inch
 		/// </summary>
-		public int adb = 96;
+		public int DpiY = 96;
 	}
 }

@@ -61,7 +61,7 @@ namespace GlyphRendering
                 {
                     if (handle == null)
                     {
-                        handle = FontCache.djl[Key.fontName, Key.fontStyle];
+                        handle = FontCache.Shared[Key.fontName, Key.fontStyle];
                         Spacing = handle.BaseFontHeight;
                         Ascent = (int)Math.Round(handle.Ascent);
                         Descent = (int)Math.Round(handle.Descent);
@@ -86,7 +86,7 @@ namespace GlyphRendering
         /// <summary>
         /// Makes the glyphs of text ready before it is measured (same as AddGlyph).
         /// </summary>
-        internal void amd(string text)
+        internal void PrepareGlyphs(string text)
         {
             AddGlyph(text);
         }

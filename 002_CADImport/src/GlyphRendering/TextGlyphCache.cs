@@ -41,14 +41,14 @@ namespace GlyphRendering
         /// Drops the glyph set (and the shared font) of a font name and style, so the next use
         /// loads and measures it afresh.
         /// </summary>
-        public void heb(string fontName, FontStyle fontStyle)
+        public void Remove(string fontName, FontStyle fontStyle)
         {
             CellOfContainer key = new CellOfContainer(fontStyle, fontName ?? string.Empty);
             lock (Cash)
             {
                 Cash.Remove(key);
             }
-            TextRendering.FontCache.djl.Remove(key.fontName, fontStyle);
+            TextRendering.FontCache.Shared.Remove(key.fontName, fontStyle);
         }
     }
     

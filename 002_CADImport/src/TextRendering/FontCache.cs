@@ -5,16 +5,16 @@ using System.Drawing;
 namespace TextRendering
 {
     /// <summary>
-    /// Shared fonts by name and style, so each font is loaded once. FontCache.djl[name, style]
+    /// Shared fonts by name and style, so each font is loaded once. FontCache.Shared[name, style]
     /// gives the font for drawing; Metrics is the same cache, used for measuring.
     /// </summary>
     internal class FontCache
     {
-        internal static readonly FontCache djl = new FontCache();
+        internal static readonly FontCache Shared = new FontCache();
 
         internal static FontCache Metrics
         {
-            get { return djl; }
+            get { return Shared; }
         }
 
         private readonly Dictionary<string, FontHandle> fonts = new Dictionary<string, FontHandle>(StringComparer.OrdinalIgnoreCase);

@@ -119,7 +119,7 @@ namespace CADImport.CGM
 		}
 		private short GetInt16(int offset)
 		{
-			return decoder.hhz(GetByte(offset), GetByte(offset + 1));
+			return decoder.ToInt16(GetByte(offset), GetByte(offset + 1));
 		}
 		private int GetInt32(int offset)
 		{
@@ -137,10 +137,10 @@ namespace CADImport.CGM
 		private int ReadParameterLength()
 		{
 			position += 2;
-			int length = decoder.gri.Param3;
+			int length = decoder.Header.Param3;
 			if (length == 31)
 			{
-				length = decoder.hhz(GetByte(position), GetByte(position + 1));
+				length = decoder.ToInt16(GetByte(position), GetByte(position + 1));
 				position += 2;
 			}
 			return length;
@@ -1438,7 +1438,7 @@ namespace CADImport.CGM
 		private int FindCommand(ParametrsFld parameters)
 		{
 			int index = 0;
-			while (index < commandTable.Count && ((CommandDecoder)commandTable.GetByIndex(index)).gri.FirstTwoParams != parameters.FirstTwoParams)
+			while (index < commandTable.Count && ((CommandDecoder)commandTable.GetByIndex(index)).Header.FirstTwoParams != parameters.FirstTwoParams)
 			{
 				index++;
 			}
@@ -2327,7 +2327,7 @@ namespace CADImport.CGM
 			int start = position;
 			decoder.grj(GetByte(position), GetByte(position + 1));
 			position += 2;
-			short length = decoder.gri.Param3;
+			short length = decoder.Header.Param3;
 			if (length >= 31)
 			{
 				int afterLength = position + 2;
@@ -2357,7 +2357,7 @@ namespace CADImport.CGM
 				AddPartition(length);
 			}
 			position = start;
-			return FindCommand(decoder.gri);
+			return FindCommand(decoder.Header);
 		}
 		private void ParseBinary()
 		{
@@ -2914,7 +2914,7 @@ namespace CADImport.CGM
 		}
 		private void SkipToNextCommand()
 		{
-			nextCommandPosition = position + (Convert.ToInt32(decoder.gri.Param3 == 31) << 1) + 2;
+			nextCommandPosition = position + (Convert.ToInt32(decoder.Header.Param3 == 31) << 1) + 2;
 		}
 		private void ReadDirectColor16(ref Color color)
 		{
@@ -3248,7 +3248,7 @@ namespace CADImport.CGM
 				high = 0;
 				low = GetByte(position);
 			}
-			pixelColor = ColorFromTable(decoder.hhz(high, low));
+			pixelColor = ColorFromTable(decoder.ToInt16(high, low));
 			position += 1 + Convert.ToInt32(!byteColorIndex);
 		}
 		private void ReadRun()
@@ -3267,7 +3267,7 @@ namespace CADImport.CGM
 			{
 				ReadPartitionHeader();
 			}
-			runLength = decoder.hhz(countBytes[0], countBytes[1]);
+			runLength = decoder.ToInt16(countBytes[0], countBytes[1]);
 			if (directPixelColor)
 			{
 				ReadRgbPixel();
@@ -3386,7 +3386,7 @@ namespace CADImport.CGM
 			int end = position;
 			end += Math.Abs(length) - 1;
 			end += Convert.ToInt32(IsEven(end));
-			int pointSize = (1 + Convert.ToInt32(longCoordinates && decoder.gri.Param3 == 31)) << 2;
+			int pointSize = (1 + Convert.ToInt32(longCoordinates && decoder.Header.Param3 == 31)) << 2;
 			position += length % pointSize;
 			length /= pointSize;
 			CADCollection<CADVertex> vertices = new CADCollection<CADVertex>();
@@ -3444,7 +3444,7 @@ namespace CADImport.CGM
 		}
 		private void ReadArcCenterCloseBinary()
 		{
-			if (decoder.gri.Param3 == 16)
+			if (decoder.Header.Param3 == 16)
 			{
 				int end = position + ReadParameterLength() - 1;
 				end += Convert.ToInt32(IsEven(end));
@@ -3852,8 +3852,8 @@ namespace CADImport.CGM
 		{
 			decoder.grj(classCode, idCode);
 			CommandDecoder command = new CommandDecoder();
-			command.gri = decoder.gri;
-			command.gri.Param4 = extra;
+			command.Header = decoder.Header;
+			command.Header.Param4 = extra;
 			commandTable.Add(commandTable.Count - 1, command);
 		}
 		private void InitializeBinaryCommands()

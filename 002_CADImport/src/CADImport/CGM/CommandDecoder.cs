@@ -5,7 +5,7 @@ namespace CADImport.CGM
 {
 	/// <summary>
 	/// Decodes the big-endian words of a binary CGM (ISO 8632-3). The header of the last element
-	/// read with grj(byte, byte) is kept in gri, the ParametrsFld of the holder it extends:
+	/// read with grj(byte, byte) is kept in Header, the ParametrsFld of the holder it extends:
 	/// Param1 = element class, Param2 = element id, Param3 = parameter list length (31 means the
 	/// long form, whose length follows in the next word), Param4 = free for the caller,
 	/// Parametrs = the whole header word. FirstTwoParams (class and id) names the element.
@@ -15,12 +15,12 @@ namespace CADImport.CGM
 		/// <summary>
 		/// The decoded header: the holder's Parameters under the name the reader uses.
 		/// </summary>
-		internal ref ParametrsFld gri { get { return ref Parameters; } }
+		internal ref ParametrsFld Header { get { return ref Parameters; } }
 
 		/// <summary>
 		/// Signed 16-bit integer from two bytes, most significant byte first.
 		/// </summary>
-		internal short hhz(byte high, byte low)
+		internal short ToInt16(byte high, byte low)
 		{
 			return (short)((high << 8) | low);
 		}
@@ -34,7 +34,7 @@ namespace CADImport.CGM
 		}
 
 		/// <summary>
-		/// Splits the element header word b0 b1 into gri: class in bits 15-12, id in bits 11-5,
+		/// Splits the element header word b0 b1 into Header: class in bits 15-12, id in bits 11-5,
 		/// parameter list length in bits 4-0.
 		/// </summary>
 		internal void grj(byte b0, byte b1)

@@ -278,7 +278,7 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfPolygon:
 					polygonReader=new PolygonRecord(false);
-					polygonReader.aaw(this,data,EmfTypeRecords.Emf);
+					polygonReader.DrawPolygon(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyline:
 					polylineReader=new PointArrayRecordVariant(false);
@@ -290,23 +290,23 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfPolyLineTo:
 					polylineToReader=new PolylineRecord(false);
-					polylineToReader.aav(this,data,EmfTypeRecords.Emf);
+					polylineToReader.DrawPolylineTo(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyPolyline:
 					polyPolylineReader=new PolyPolygonRecord(false);
-					polyPolylineReader.aau(this,data,EmfTypeRecords.Emf);
+					polyPolylineReader.DrawPolyPolyline(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetWindowExtEx:
-					windowExtent=RecordBase.hdw(data,EmfTypeRecords.Emf);
+					windowExtent=RecordBase.ReadWindowExtent(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetWindowOrgEx:
-					windowOrigin=RecordBase.hdu(data,EmfTypeRecords.Emf);
+					windowOrigin=RecordBase.ReadPoint(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetViewportExtEx:
-					VpExtEx=RecordBase.hdx(data);
+					VpExtEx=RecordBase.ReadViewportPoint(data);
 					break;
 				case EmfPlusRecordType.EmfSetViewportOrgEx:
-					viewportOrigin=RecordBase.hdx(data);
+					viewportOrigin=RecordBase.ReadViewportPoint(data);
 					break;
 				case EmfPlusRecordType.EmfSetMapMode:
 					mapMode=MetafileConstants.ReadMode(data,0);
@@ -318,7 +318,7 @@ namespace CADImport.Export.MetaExport
 					binaryRasterOperation=RecordBase.aas(data);
 					break;
 				case EmfPlusRecordType.EmfSetStretchBltMode:
-					stretchBltMode=RecordBase.aat(data,EmfTypeRecords.Emf);
+					stretchBltMode=RecordBase.ReadMode(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetTextAlign:
 					textAlign=RecordBase.aas(data,EmfTypeRecords.Emf);
@@ -327,28 +327,28 @@ namespace CADImport.Export.MetaExport
 					textColor=RecordBase.aas(data,EmfTypeRecords.Emf,0);
 					break;
 				case EmfPlusRecordType.EmfMoveToEx:
-					currentPosition=ObjectRecordBase.abj(data,EmfTypeRecords.Emf);
+					currentPosition=ObjectRecordBase.ReadMoveToPoint(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSetWorldTransform:
-					// The record holds six floats in the same order as worldTransform.acr.
+					// The record holds six floats in the same order as worldTransform.Elements.
 					float[] xform=new float[6];
 					for(int k=0;k<6;k++)
 						xform[k]=BitConverter.ToSingle(data,k*4);
 					worldTransform=new AffineTransform();
-					worldTransform.acr=xform;
+					worldTransform.Elements=xform;
 					break;
 				case EmfPlusRecordType.EmfModifyWorldTransform:
-					worldTransform=BrushStyleHolder.acf(data,EmfTypeRecords.Emf);
+					worldTransform=BrushStyleHolder.ReadWorldTransform(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfSelectObject:
 					RecordBase.aas(data,this,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfCreatePen:
-					pen=ClipRecordBase.abo(data,this,EmfTypeRecords.Emf);
+					pen=ClipRecordBase.ReadPen(data,this,EmfTypeRecords.Emf);
 					AddToTable((GdiObject)pen);
 					break;
 				case EmfPlusRecordType.EmfCreateBrushIndirect:
-					brush=EmfPlusObjectBase.abz(data,this,EmfTypeRecords.Emf);
+					brush=EmfPlusObjectBase.ReadBrush(data,this,EmfTypeRecords.Emf);
 					AddToTable((GdiObject)brush);
 					break;
 				case EmfPlusRecordType.EmfDeleteObject:
@@ -358,32 +358,32 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfRectangle:
 					rectangleReader=new BoundsRecord();
-					rectangleReader.acp(data,this,EmfTypeRecords.Emf);
+					rectangleReader.DrawRectangle(data,this,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfLineTo:
-					linePoint=StateRecordBase.abm(data,EmfTypeRecords.Emf);
+					linePoint=StateRecordBase.ReadLineToPoint(data,EmfTypeRecords.Emf);
 					// Draws from the current position and then advances it to the end point.
 					AddLineSegment(currentPosition,linePoint);
 					currentPosition=linePoint;
 					break;
 				case EmfPlusRecordType.EmfPolyDraw:
 					polyDrawReader=new PolyDrawRecord(false);
-					polyDrawReader.acn(data,this,EmfTypeRecords.Emf);
+					polyDrawReader.DrawTypedPoints(data,this,EmfTypeRecords.Emf);
 					break;
 
 				case EmfPlusRecordType.Object:
 					// For Object records the object type comes from the flags, read at bit offset
 					// 8.
-					objectType=RecordFactory.acv(recordFlags,8);
+					objectType=RecordFactory.ObjectTypeFromFlags(recordFlags,8);
 					switch(objectType)
 					{
 						case TypeObject.Font:
-							textState=PenStyleHolder.acc(data,EmfTypeRecords.EmfPlus);
+							textState=PenStyleHolder.ReadFont(data,EmfTypeRecords.EmfPlus);
 							break;
 						case TypeObject.Brush:
 							// Brush type 0 is read as a solid fill with a hatch colour only; type
 							// 1 also takes a pattern style, which doubles as the colour index.
-							brushType=RecordFactory.act(data,4);
+							brushType=RecordFactory.ReadInt32(data,4);
 							switch(brushType)
 							{
 								case 0:
@@ -391,24 +391,24 @@ namespace CADImport.Export.MetaExport
 									brushState.ColorIndex=-1;
 									break;
 								case 1:
-									brushState.PatternStyle=RecordFactory.act(data,8);
+									brushState.PatternStyle=RecordFactory.ReadInt32(data,8);
 									brushState.ColorIndex=brushState.PatternStyle;
 									brushState.HatchIndex=RecordBase.aas(data,EmfTypeRecords.EmfPlus,12);
 									break;
 							}
 							break;
 						case TypeObject.Pen:
-							lineThickness=RecordFactory.acs(data,16);
+							lineThickness=RecordFactory.ReadSingle(data,16);
 							// The style offset depends on a value read at byte 8, so the pen
 							// layout is variable and the style is read from the computed position.
-							styleOffset=RecordFactory.acx(data,RecordFactory.act(data,8));
-							penState.LineStyle=RecordFactory.acw(data,styleOffset);
+							styleOffset=RecordFactory.PenBrushOffset(data,RecordFactory.ReadInt32(data,8));
+							penState.LineStyle=RecordFactory.ReadBrushColor(data,styleOffset);
 							break;
 						case TypeObject.Path:
 							readPath(data);
 							break;
 						case TypeObject.Image:
-							imageRecord.abf(data);
+							imageRecord.ReadImageRecord(data);
 							break;
 					}
 					break;				
@@ -477,10 +477,10 @@ namespace CADImport.Export.MetaExport
 					brushState.HatchIndex=RecordBase.aas(data,EmfTypeRecords.EmfPlus,0);
 					break;						
 				case EmfPlusRecordType.DrawImage:
-					imageRecord.abf(data,EmfTypeRecords.EmfPlus);
+					imageRecord.ReadImageRecord(data,EmfTypeRecords.EmfPlus);
 					break;						
 				case EmfPlusRecordType.Header:
-					metaHeader=RecordBase.hdv(data,EmfTypeRecords.Emf);
+					metaHeader=RecordBase.ReadHeader(data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyline16:
 					polylineReader=new PointArrayRecordVariant(true);
@@ -504,23 +504,23 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfPolylineTo16:
 					polylineToReader=new PolylineRecord(true);
-					polylineToReader.aav(this,data,EmfTypeRecords.Emf);
+					polylineToReader.DrawPolylineTo(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolyPolyline16:
 					polyPolylineReader=new PolyPolygonRecord(true);
-					polyPolylineReader.aau(this,data,EmfTypeRecords.Emf);
+					polyPolylineReader.DrawPolyPolyline(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfPolygon16:
 					polygonReader=new PolygonRecord(true);
-					polygonReader.aaw(this,data,EmfTypeRecords.Emf);
+					polygonReader.DrawPolygon(this,data,EmfTypeRecords.Emf);
 					break;
 				case EmfPlusRecordType.EmfExtCreateFontIndirect:
-					font=PenStyleHolder.acc(data,EmfTypeRecords.Emf);
+					font=PenStyleHolder.ReadFont(data,EmfTypeRecords.Emf);
 					AddToTable((GdiObject)font);
 					break;
 				case EmfPlusRecordType.EmfPolyDraw16:
 					polyDrawReader=new PolyDrawRecord(true);
-					polyDrawReader.acn(data,this,EmfTypeRecords.Emf);
+					polyDrawReader.DrawTypedPoints(data,this,EmfTypeRecords.Emf);
 					break;
 				default: return true;
 				}
@@ -530,7 +530,7 @@ namespace CADImport.Export.MetaExport
 			}
 			// Reached for every handled record, including ones that threw; the default branch
 			// returns early and skips it.
-			imageRecord.abe();
+			imageRecord.ReleaseImage();
 			return true;			
 		}
 		private bool AddToTable(GdiObject obj)
@@ -551,18 +551,18 @@ namespace CADImport.Export.MetaExport
 		{
 			X-=windowOrigin.X;
 			X=ScaleLengthX(X); 
-			X+=(int)worldTransform.acr[4];
+			X+=(int)worldTransform.Elements[4];
 			X+=viewportOrigin.X;
-			X-=metaHeader.acz.X;
+			X-=metaHeader.Bounds.X;
 			return X;
 		}		
 		internal int TransformY(int Y)
 		{			
 			Y-=windowOrigin.Y;
 			Y=ScaleLengthY(Y);
-			Y+=(int)worldTransform.acr[5];
+			Y+=(int)worldTransform.Elements[5];
 			Y+=viewportOrigin.Y;
-			Y-=metaHeader.acz.Y;
+			Y-=metaHeader.Bounds.Y;
 			return Y;
 		}
 		/// <summary>
@@ -576,19 +576,19 @@ namespace CADImport.Export.MetaExport
 			switch(mapMode)
 			{
 				case 4:
-					iWidth=iWidth*metaHeader.ada/100;
+					iWidth=iWidth*metaHeader.DpiX/100;
 					break;
 				case 5:
-					iWidth=iWidth*metaHeader.ada/1000;
+					iWidth=iWidth*metaHeader.DpiX/1000;
 					break;
 				case 2:
-					iWidth=iWidth*metaHeader.ada/254;
+					iWidth=iWidth*metaHeader.DpiX/254;
 					break;
 				case 3:
-					iWidth=iWidth*metaHeader.ada/2540;
+					iWidth=iWidth*metaHeader.DpiX/2540;
 					break;
 				case 6:
-					iWidth=iWidth*metaHeader.ada/1440;
+					iWidth=iWidth*metaHeader.DpiX/1440;
 					break;
 				case 8:
 					iWidth=(int)((float)(iWidth*VpExtEx.X)/(float)windowExtent.X);
@@ -599,7 +599,7 @@ namespace CADImport.Export.MetaExport
 				default:
 					break;
 			}
-			float width_res=iWidth*worldTransform.acr[0];
+			float width_res=iWidth*worldTransform.Elements[0];
 			return (int)width_res;
 		}
 		/// <summary>
@@ -612,19 +612,19 @@ namespace CADImport.Export.MetaExport
 			switch(mapMode)
 			{
 				case 4:
-					iWidth=-(iWidth*metaHeader.adb)/100;
+					iWidth=-(iWidth*metaHeader.DpiY)/100;
 					break;
 				case 5:
-					iWidth=-(iWidth*metaHeader.adb)/1000;
+					iWidth=-(iWidth*metaHeader.DpiY)/1000;
 					break;
 				case 2:
-					iWidth=-(iWidth*metaHeader.adb)/254;
+					iWidth=-(iWidth*metaHeader.DpiY)/254;
 					break;
 				case 3:
-					iWidth=-(iWidth*metaHeader.adb)/2540;
+					iWidth=-(iWidth*metaHeader.DpiY)/2540;
 					break;
 				case 6:
-					iWidth=-(iWidth*metaHeader.adb)/1440;
+					iWidth=-(iWidth*metaHeader.DpiY)/1440;
 					break;
 				case 8:
 					iWidth=iWidth*VpExtEx.Y/windowExtent.Y;
@@ -635,7 +635,7 @@ namespace CADImport.Export.MetaExport
 				default:
 					break;
 			}
-			float width_res=iWidth*worldTransform.acr[3];
+			float width_res=iWidth*worldTransform.Elements[3];
 			return (int)width_res;			
 		}	
 		/// <summary>
@@ -647,13 +647,13 @@ namespace CADImport.Export.MetaExport
 			switch(action)
 			{
 				case 1:
-					worldTransform.acr=new float[]{1,0,0,1,0,0};
+					worldTransform.Elements=new float[]{1,0,0,1,0,0};
 					break;
 				case 2:
-					worldTransform.acr=MatrixMultiple(mx,worldTransform.acr);
+					worldTransform.Elements=MatrixMultiple(mx,worldTransform.Elements);
 					break;
 				case 3:
-					worldTransform.acr=MatrixMultiple(worldTransform.acr,mx);
+					worldTransform.Elements=MatrixMultiple(worldTransform.Elements,mx);
 					break;
 				default:break;
 			}
@@ -683,24 +683,24 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		internal int InverseTransformX(int X)
 		{
-			X+=metaHeader.acz.X;
+			X+=metaHeader.Bounds.X;
 			X-=viewportOrigin.X;
 			switch(mapMode)
 			{
 				case 4:
-					X=X*100/metaHeader.ada;
+					X=X*100/metaHeader.DpiX;
 					break;
 				case 5:
-					X=X*1000/metaHeader.ada;
+					X=X*1000/metaHeader.DpiX;
 					break;
 				case 2:
-					X=X*254/metaHeader.ada;
+					X=X*254/metaHeader.DpiX;
 					break;
 				case 3:
-					X=X*2540/metaHeader.ada;
+					X=X*2540/metaHeader.DpiX;
 					break;
 				case 6:
-					X=X*1440/metaHeader.ada;
+					X=X*1440/metaHeader.DpiX;
 					break;
 				case 8:
 					X=X*windowExtent.X/VpExtEx.X;
@@ -711,31 +711,31 @@ namespace CADImport.Export.MetaExport
 				default:
 					break;
 			}
-			float y=X/worldTransform.acr[0];
+			float y=X/worldTransform.Elements[0];
 			X=(int)y;
 			X+=windowOrigin.X;
 			return X;
 		}		
 		internal int InverseTransformY(int Y)
 		{
-			Y+=metaHeader.acz.Y;
+			Y+=metaHeader.Bounds.Y;
 			Y-=viewportOrigin.Y;
 			switch(mapMode)
 			{
 				case 4:
-					Y=Y*100/metaHeader.adb;
+					Y=Y*100/metaHeader.DpiY;
 					break;
 				case 5:
-					Y=Y*1000/metaHeader.adb;
+					Y=Y*1000/metaHeader.DpiY;
 					break;
 				case 2:
-					Y=Y*254/metaHeader.adb;
+					Y=Y*254/metaHeader.DpiY;
 					break;
 				case 3:
-					Y=Y*2540/metaHeader.adb;
+					Y=Y*2540/metaHeader.DpiY;
 					break;
 				case 6:
-					Y=Y*1440/metaHeader.adb;
+					Y=Y*1440/metaHeader.DpiY;
 					break;
 				case 8:
 					Y=Y*windowExtent.Y/VpExtEx.Y;
@@ -746,7 +746,7 @@ namespace CADImport.Export.MetaExport
 				default:
 					break;
 			}
-			float y=(float)Y/worldTransform.acr[3];
+			float y=(float)Y/worldTransform.Elements[3];
 			Y=(int)y;
 			Y+=windowOrigin.Y;
 			return Y;
@@ -758,15 +758,15 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		private void read16BitDiagonalRecord(byte[] record)
 		{
-			clipLeft=RecordFactory.acs(record,0);
-			clipTop=RecordFactory.acs(record,4);
-			clipRight=RecordFactory.acs(record,8);
-			clipBottom=RecordFactory.acs(record,12);
-			boundsLeft=RecordFactory.acs(record,16);
-			boundsTop=RecordFactory.acs(record,20);
-			boundsRight=RecordFactory.acs(record,24);
-			boundsBottom=RecordFactory.acs(record,28);
-			polyFillMode=RecordFactory.act(record,32);
+			clipLeft=RecordFactory.ReadSingle(record,0);
+			clipTop=RecordFactory.ReadSingle(record,4);
+			clipRight=RecordFactory.ReadSingle(record,8);
+			clipBottom=RecordFactory.ReadSingle(record,12);
+			boundsLeft=RecordFactory.ReadSingle(record,16);
+			boundsTop=RecordFactory.ReadSingle(record,20);
+			boundsRight=RecordFactory.ReadSingle(record,24);
+			boundsBottom=RecordFactory.ReadSingle(record,28);
+			polyFillMode=RecordFactory.ReadInt32(record,32);
 		}
 		private void readDrawRectRecord(byte[] record)
 		{
@@ -775,8 +775,8 @@ namespace CADImport.Export.MetaExport
 		private void readTranslate(byte[] record)
 		{
 			penOrWorldTransform=true;
-			originOffset.X=RecordFactory.acs(record,0);
-			originOffset.Y=RecordFactory.acs(record,4);
+			originOffset.X=RecordFactory.ReadSingle(record,0);
+			originOffset.Y=RecordFactory.ReadSingle(record,4);
 		}
 		/// <summary>
 		/// Layout: point count at byte 4, flags at byte 8, points from byte 12, then one type byte
@@ -786,9 +786,9 @@ namespace CADImport.Export.MetaExport
 		private void readPath(byte[] record)
 		{
 			int i;
-			int length=RecordFactory.act(record,4);
-			int flags=RecordFactory.act(record,8);
-			int pType=RecordFactory.hdy(flags,12);
+			int length=RecordFactory.ReadInt32(record,4);
+			int flags=RecordFactory.ReadInt32(record,8);
+			int pType=RecordFactory.FlagNibble(flags,12);
 			bool _is16Bit=false;
 		
 			switch(pType)
@@ -815,9 +815,9 @@ namespace CADImport.Export.MetaExport
 				{
 					if((i+2)>=record.Length)
 						break;
-					float x=RecordFactory.acu(record,i);
-					float y=RecordFactory.acu(record,i+2);
-					PolyPoints.edl.Add(new PointF(x,y));
+					float x=RecordFactory.ReadInt16(record,i);
+					float y=RecordFactory.ReadInt16(record,i+2);
+					PolyPoints.Points.Add(new PointF(x,y));
 				}
 			}
 			else
@@ -826,16 +826,16 @@ namespace CADImport.Export.MetaExport
 				{
 					if((i+4)>=record.Length)
 						break;
-					float x=RecordFactory.acs(record,i);
-					float y=RecordFactory.acs(record,i+4);
-					PolyPoints.edl.Add(new PointF(x,y));
+					float x=RecordFactory.ReadSingle(record,i);
+					float y=RecordFactory.ReadSingle(record,i+4);
+					PolyPoints.Points.Add(new PointF(x,y));
 				}
 			}
 			// The type bytes start where the point loop ended, so i must keep its last value; if
 			// the loop broke early they are read from the wrong place or run off the end.
-			PolyPoints.edm=new byte[length];
+			PolyPoints.PointTypes=new byte[length];
 			for(int j=0;j<length;j++)
-				PolyPoints.edm[j]=record[i+j];
+				PolyPoints.PointTypes[j]=record[i+j];
 		}
 		/// <summary>
 		/// Splits the path into subpaths wherever a type byte is 0 (a start point). The last type
@@ -844,14 +844,14 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		private void drawPath(PathObject path)
 		{
-			if(path.edm.Length==0) 
+			if(path.PointTypes.Length==0) 
 				return;
 			ArrayList path_mas=new ArrayList();
 			PathObject path_1=null;
-			for (int i=0;i<path.edm.Length;i++)
+			for (int i=0;i<path.PointTypes.Length;i++)
 			{
 
-						if(path.edm[i]==0)//new line
+						if(path.PointTypes[i]==0)//new line
 						{
 							if(path_1!=null)
 							{
@@ -860,27 +860,27 @@ namespace CADImport.Export.MetaExport
 							}
 
 							path_1=new PathObject();
-							path_1.edl=new ArrayList();
+							path_1.Points=new ArrayList();
 						}
 
 						// If the first type byte is not 0, path_1 is still null here and this
 						// throws, which ends the record through the caught exception.
-						path_1.edl.Add(path.edl[i]);
+						path_1.Points.Add(path.Points[i]);
 			
-						if(path.edm[i]==1)
-							path_1.edk=ObjTypeRecord.objLine;
+						if(path.PointTypes[i]==1)
+							path_1.Kind=ObjTypeRecord.objLine;
 						else
 						{
-							if(path.edm[i]==3) 
-								path_1.edk=ObjTypeRecord.objBezier;
+							if(path.PointTypes[i]==3) 
+								path_1.Kind=ObjTypeRecord.objBezier;
 							else
 							{
-								if((path.edm[i]==129) || (path.edm[i]==161)) 
-									path_1.edk=ObjTypeRecord.objCloseLine;
+								if((path.PointTypes[i]==129) || (path.PointTypes[i]==161)) 
+									path_1.Kind=ObjTypeRecord.objCloseLine;
 								else
 								{
-									if((path.edm[i]==131) || (path.edm[i]==163)) 
-										path_1.edk=ObjTypeRecord.objCloseBezier;
+									if((path.PointTypes[i]==131) || (path.PointTypes[i]==163)) 
+										path_1.Kind=ObjTypeRecord.objCloseBezier;
 								}
 							}
 						}
@@ -902,72 +902,72 @@ namespace CADImport.Export.MetaExport
 			{
 				int n;
 				int j;
-				switch ((path_mas[iii] as PathObject).edk)
+				switch ((path_mas[iii] as PathObject).Kind)
 				{
 					case ObjTypeRecord.objCloseLine:					
-						n=(path_mas[iii] as PathObject).edl.Count-1;
+						n=(path_mas[iii] as PathObject).Points.Count-1;
 						j=0;
 						for (;j<=n;j++)
 						{
 							if(j<n)
-								AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[j],(PointF)(path_mas[iii] as PathObject).edl[j+1]);									
+								AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[j],(PointF)(path_mas[iii] as PathObject).Points[j+1]);									
 						}
 						// After the loop j is n+1, so stepping back one makes it the index of the
 						// last point.
 						j=j-1;
-						if((path_mas[iii] as PathObject).edn==-1)//not beginning of subcontur
+						if((path_mas[iii] as PathObject).CloseToIndex==-1)//not beginning of subcontur
 						{
 							if(j<=n)
-								AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[j],(PointF)(path_mas[iii] as PathObject).edl[0]);
+								AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[j],(PointF)(path_mas[iii] as PathObject).Points[0]);
 						}
 						else
 						{									
-							int stmas=(path_mas[iii] as PathObject).edn;
+							int stmas=(path_mas[iii] as PathObject).CloseToIndex;
 							int step=iii;
 							// Walks back through the earlier subpaths while they have a start
 							// index set, to find which subpath the closing segment should return
 							// to.
-							while((path_mas[step] as PathObject).edn!=-1)
+							while((path_mas[step] as PathObject).CloseToIndex!=-1)
 							{
-								stmas=(path_mas[step] as PathObject).edn;
+								stmas=(path_mas[step] as PathObject).CloseToIndex;
 								step=step-1;
 								if(step<0)
 									break;
 							}							    
 							if(j<=n)
-								AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[j],(PointF)(path_mas[stmas] as PathObject).edl[0]);
+								AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[j],(PointF)(path_mas[stmas] as PathObject).Points[0]);
 						}
 						break;
 					case ObjTypeRecord.objLine:
-						n=(path_mas[iii] as PathObject).edl.Count-1;
+						n=(path_mas[iii] as PathObject).Points.Count-1;
 						j=0;
 						for (;j<=n;j++)
 						{
 							if(j<n)
-								AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[j],(PointF)(path_mas[iii] as PathObject).edl[j+1]);									
+								AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[j],(PointF)(path_mas[iii] as PathObject).Points[j+1]);									
 						}
 						break;
 					case ObjTypeRecord.objCloseBezier:
-						ConversionGekkoPointF((path_mas[iii] as PathObject).edl);
-						n=(path_mas[iii] as PathObject).edl.Count-1;
-						if((path_mas[iii] as PathObject).edn==-1)
-							AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[n],(PointF)(path_mas[iii] as PathObject).edl[0]);
+						ConversionGekkoPointF((path_mas[iii] as PathObject).Points);
+						n=(path_mas[iii] as PathObject).Points.Count-1;
+						if((path_mas[iii] as PathObject).CloseToIndex==-1)
+							AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[n],(PointF)(path_mas[iii] as PathObject).Points[0]);
 						else
 						{
-							int stmas=(path_mas[iii] as PathObject).edn;
+							int stmas=(path_mas[iii] as PathObject).CloseToIndex;
 							int step=iii;
-							while((path_mas[step] as PathObject).edn!=-1)
+							while((path_mas[step] as PathObject).CloseToIndex!=-1)
 							{
-								stmas=(path_mas[step] as PathObject).edn;
+								stmas=(path_mas[step] as PathObject).CloseToIndex;
 								step=step-1;
 								if(step<0)
 									break;
 							}
-							AddLineSegment((PointF)(path_mas[iii] as PathObject).edl[n],(PointF)(path_mas[stmas] as PathObject).edl[0]);
+							AddLineSegment((PointF)(path_mas[iii] as PathObject).Points[n],(PointF)(path_mas[stmas] as PathObject).Points[0]);
 						}					
 						break;
 					case ObjTypeRecord.objBezier:
-						ConversionGekkoPointF((path_mas[iii] as PathObject).edl);											
+						ConversionGekkoPointF((path_mas[iii] as PathObject).Points);											
 						break;
 				}
 			}
@@ -979,70 +979,70 @@ namespace CADImport.Export.MetaExport
 		private void LastPathRecord(PathObject path)
 		{
 			int j,k;
-			switch (path.edk)
+			switch (path.Kind)
 			{
 				case ObjTypeRecord.objCloseLine:					
-					k=path.edl.Count-1;
+					k=path.Points.Count-1;
 					j=0;
 					for (;j<=k;j++)
 					{
 						if(j<k)
-							AddLineSegment((PointF)path.edl[j],(PointF)path.edl[j+1]);									
+							AddLineSegment((PointF)path.Points[j],(PointF)path.Points[j+1]);									
 					}
 					j=j-1;
-					if(path.edn==-1)
+					if(path.CloseToIndex==-1)
 					{
 						if(j<=k)
-							AddLineSegment((PointF)path.edl[j],(PointF)path.edl[0]);
+							AddLineSegment((PointF)path.Points[j],(PointF)path.Points[0]);
 					}
 					else
 					{									
-						int stmas=path.edn;	
+						int stmas=path.CloseToIndex;	
 					
 						int step=0;
-						// path.edn never changes in this loop, so it runs once when edn is not -1
+						// path.CloseToIndex never changes in this loop, so it runs once when CloseToIndex is not -1
 						// and then breaks because step falls below zero.
-						while(path.edn!=-1)
+						while(path.CloseToIndex!=-1)
 						{
-							stmas=path.edn;
+							stmas=path.CloseToIndex;
 							step=step-1;
 							if(step<0)
 								break;
 						}							            
 						if(j<=k)
-							AddLineSegment((PointF)path.edl[j],(PointF)path.edl[0]);
+							AddLineSegment((PointF)path.Points[j],(PointF)path.Points[0]);
 					}					
 					break;
 				case ObjTypeRecord.objLine:
-					k=path.edl.Count-1;
+					k=path.Points.Count-1;
 					j=0;
 					for (;j<=k;j++)
 					{
 						if(j<k)
-							AddLineSegment((PointF)path.edl[j],(PointF)path.edl[j+1]);									
+							AddLineSegment((PointF)path.Points[j],(PointF)path.Points[j+1]);									
 					}
 					break;
 				case ObjTypeRecord.objCloseBezier:
-					ConversionGekkoPointF(path.edl);									
-					k=path.edl.Count-1;
-					if(path.edn==-1)
-						AddLineSegment((PointF)path.edl[k],(PointF)path.edl[0]);
+					ConversionGekkoPointF(path.Points);									
+					k=path.Points.Count-1;
+					if(path.CloseToIndex==-1)
+						AddLineSegment((PointF)path.Points[k],(PointF)path.Points[0]);
 					else
 					{
-						int stmas=path.edn;
+						int stmas=path.CloseToIndex;
 						int step=0;
-						while(path.edn!=-1)
+						while(path.CloseToIndex!=-1)
 						{
-							stmas=path.edn;
+							stmas=path.CloseToIndex;
 							step=step-1;
 							if(step<0)
 								break;
 						}
-						AddLineSegment((PointF)path.edl[k],(PointF)path.edl[0]);
+						AddLineSegment((PointF)path.Points[k],(PointF)path.Points[0]);
 					}					
 					break;
 				case ObjTypeRecord.objBezier:
-					ConversionGekkoPointF(path.edl);											
+					ConversionGekkoPointF(path.Points);											
 					break;
 			}		
 		}
@@ -1058,9 +1058,9 @@ namespace CADImport.Export.MetaExport
 			dxfData.points.Add(new ArrayList());
 			PointF prev,cur;
 			prev=new PointF();
-			for (int iii=0;iii<path.edl.Count;iii++)
+			for (int iii=0;iii<path.Points.Count;iii++)
 			{									
-				cur=(PointF)path.edl[iii];			 
+				cur=(PointF)path.Points[iii];			 
 				// prev starts at (0,0), so a path whose first point is the origin produces an
 				// empty boundary.
 				if( cur == prev)
@@ -1283,17 +1283,17 @@ namespace CADImport.Export.MetaExport
 			float x1,y1,x2,y2;
 			if(LRR)
 			{
-				x1=RecordFactory.acu(record,offsetInBytes);
-				y1=RecordFactory.acu(record,offsetInBytes+2);
-				x2=RecordFactory.acu(record,offsetInBytes+4);
-				y2=RecordFactory.acu(record,offsetInBytes+6);
+				x1=RecordFactory.ReadInt16(record,offsetInBytes);
+				y1=RecordFactory.ReadInt16(record,offsetInBytes+2);
+				x2=RecordFactory.ReadInt16(record,offsetInBytes+4);
+				y2=RecordFactory.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x1=RecordFactory.acs(record,offsetInBytes);
-				y1=RecordFactory.acs(record,offsetInBytes+4);
-				x2=RecordFactory.acs(record,offsetInBytes+8);
-				y2=RecordFactory.acs(record,offsetInBytes+12);
+				x1=RecordFactory.ReadSingle(record,offsetInBytes);
+				y1=RecordFactory.ReadSingle(record,offsetInBytes+4);
+				x2=RecordFactory.ReadSingle(record,offsetInBytes+8);
+				y2=RecordFactory.ReadSingle(record,offsetInBytes+12);
 			}
 
 			if(penOrWorldTransform)
@@ -1316,7 +1316,7 @@ namespace CADImport.Export.MetaExport
 
 		private void drawRect(byte[] record, bool isFilled,int recordFlags)
 		{
-			int rectCount=RecordFactory.act(record,0); 
+			int rectCount=RecordFactory.ReadInt32(record,0); 
 			float x1,y1,x2,y2;
 			int sl=4;
 			if(isFilled)
@@ -1332,10 +1332,10 @@ namespace CADImport.Export.MetaExport
 			{
 				for(int j=sl;j<record.Length;j+=8)
 				{
-					x1=RecordFactory.acu(record,j);
-					y1=RecordFactory.acu(record,j+2);
-					x2=RecordFactory.acu(record,j+4);
-					y2=RecordFactory.acu(record,j+6);
+					x1=RecordFactory.ReadInt16(record,j);
+					y1=RecordFactory.ReadInt16(record,j+2);
+					x2=RecordFactory.ReadInt16(record,j+4);
+					y2=RecordFactory.ReadInt16(record,j+6);
 					// Only the corner gets the translate offset; width and height are sizes and
 					// stay as they are.
 					if(penOrWorldTransform)
@@ -1350,10 +1350,10 @@ namespace CADImport.Export.MetaExport
 			{
 				for(int j=sl;j<record.Length;j+=16)
 				{
-					x1=RecordFactory.acs(record,j);
-					y1=RecordFactory.acs(record,j+4);
-					x2=RecordFactory.acs(record,j+8);
-					y2=RecordFactory.acs(record,j+12);
+					x1=RecordFactory.ReadSingle(record,j);
+					y1=RecordFactory.ReadSingle(record,j+4);
+					x2=RecordFactory.ReadSingle(record,j+8);
+					y2=RecordFactory.ReadSingle(record,j+12);
 					if(penOrWorldTransform)
 					{
 						x1+=originOffset.X;
@@ -1417,14 +1417,14 @@ namespace CADImport.Export.MetaExport
 			float x,y;
 			string str="";
 			penState.LineStyle=RecordBase.aas(record,EmfTypeRecords.EmfPlus,0);				
-			x=RecordFactory.acs(record,12);
-			y=RecordFactory.acs(record,16);
+			x=RecordFactory.ReadSingle(record,12);
+			y=RecordFactory.ReadSingle(record,16);
 			
 			// The character count is the single byte at offset 8, so strings longer than 255
 			// characters are cut short. The text starts at byte 28 as 2-byte characters.
 			for (int i=0;i<record[8]*2;i+=2)
 			{
-				char chr=System.Convert.ToChar(RecordFactory.acu(record,28 + i));
+				char chr=System.Convert.ToChar(RecordFactory.ReadInt16(record,28 + i));
 				// This character is written as the DXF diameter-symbol code so CAD programs show
 				// the sign instead of the raw character.
 				if(chr=='Æ')
@@ -1535,21 +1535,21 @@ namespace CADImport.Export.MetaExport
 		private void readDrawArc(byte[] record)
 		{
 			float x,y,width,height;
-			float x3 = RecordFactory.acs(record,0);
-			float y3 = RecordFactory.acs(record,4);
+			float x3 = RecordFactory.ReadSingle(record,0);
+			float y3 = RecordFactory.ReadSingle(record,4);
 			if(LRR)
 			{
-				x=RecordFactory.acu(record,8);
-				y=RecordFactory.acu(record,10);
-				width=RecordFactory.acu(record,12);
-				height=RecordFactory.acu(record,14);
+				x=RecordFactory.ReadInt16(record,8);
+				y=RecordFactory.ReadInt16(record,10);
+				width=RecordFactory.ReadInt16(record,12);
+				height=RecordFactory.ReadInt16(record,14);
 			}
 			else
 			{
-				x=RecordFactory.acs(record,8);
-				y=RecordFactory.acs(record,12);
-				width=RecordFactory.acs(record,16);
-				height=RecordFactory.acs(record,20);
+				x=RecordFactory.ReadSingle(record,8);
+				y=RecordFactory.ReadSingle(record,12);
+				width=RecordFactory.ReadSingle(record,16);
+				height=RecordFactory.ReadSingle(record,20);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1625,17 +1625,17 @@ namespace CADImport.Export.MetaExport
 			float x,y,width,height;
 			if(LRR)
 			{
-				x=RecordFactory.acu(record,offsetInBytes);
-				y=RecordFactory.acu(record,offsetInBytes+2);
-				width=RecordFactory.acu(record,offsetInBytes+4);
-				height=RecordFactory.acu(record,offsetInBytes+6);
+				x=RecordFactory.ReadInt16(record,offsetInBytes);
+				y=RecordFactory.ReadInt16(record,offsetInBytes+2);
+				width=RecordFactory.ReadInt16(record,offsetInBytes+4);
+				height=RecordFactory.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x=RecordFactory.acs(record,offsetInBytes);
-				y=RecordFactory.acs(record,offsetInBytes+4);
-				width=RecordFactory.acs(record,offsetInBytes+8);
-				height=RecordFactory.acs(record,offsetInBytes+12);
+				x=RecordFactory.ReadSingle(record,offsetInBytes);
+				y=RecordFactory.ReadSingle(record,offsetInBytes+4);
+				width=RecordFactory.ReadSingle(record,offsetInBytes+8);
+				height=RecordFactory.ReadSingle(record,offsetInBytes+12);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1682,17 +1682,17 @@ namespace CADImport.Export.MetaExport
 			}			
 			if(LRR)
 			{
-				x=RecordFactory.acu(record,offsetInBytes);
-				y=RecordFactory.acu(record,offsetInBytes+2);
-				width=RecordFactory.acu(record,offsetInBytes+4);
-				height=RecordFactory.acu(record,offsetInBytes+6);
+				x=RecordFactory.ReadInt16(record,offsetInBytes);
+				y=RecordFactory.ReadInt16(record,offsetInBytes+2);
+				width=RecordFactory.ReadInt16(record,offsetInBytes+4);
+				height=RecordFactory.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x=RecordFactory.acs(record,offsetInBytes);
-				y=RecordFactory.acs(record,offsetInBytes+4);
-				width=RecordFactory.acs(record,offsetInBytes+8);
-				height=RecordFactory.acs(record,offsetInBytes+12);
+				x=RecordFactory.ReadSingle(record,offsetInBytes);
+				y=RecordFactory.ReadSingle(record,offsetInBytes+4);
+				width=RecordFactory.ReadSingle(record,offsetInBytes+8);
+				height=RecordFactory.ReadSingle(record,offsetInBytes+12);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1803,7 +1803,7 @@ namespace CADImport.Export.MetaExport
 
 		private void readDrawLines(byte[] record)
 		{
-			byte j=(byte)RecordFactory.act(record,0);
+			byte j=(byte)RecordFactory.ReadInt32(record,0);
 			int size;
 			if(LRR)
 				size=2;
@@ -1815,12 +1815,12 @@ namespace CADImport.Export.MetaExport
 			{
 				// The first point is read before the loop and the loop starts at the same offset,
 				// so the first segment joins the first point to itself.
-				x2=RecordFactory.acu(record,4);
-				y2=RecordFactory.acu(record,4+size);
+				x2=RecordFactory.ReadInt16(record,4);
+				y2=RecordFactory.ReadInt16(record,4+size);
 				for (int i=4;i<record.Length;i+=4)
 				{
-					x=RecordFactory.acu(record,i);
-					y=RecordFactory.acu(record,i+2);
+					x=RecordFactory.ReadInt16(record,i);
+					y=RecordFactory.ReadInt16(record,i+2);
 					Draw0Pen(x,y,x2,y2);
 					x2=x;
 					y2=y;
@@ -1828,12 +1828,12 @@ namespace CADImport.Export.MetaExport
 			}
 			else
 			{
-				x2=RecordFactory.acs(record,4);
-				y2=RecordFactory.acs(record,4+size);
+				x2=RecordFactory.ReadSingle(record,4);
+				y2=RecordFactory.ReadSingle(record,4+size);
 				for (int i=4;i<record.Length;i+=8)
 				{
-					x=RecordFactory.acs(record,i);
-					y=RecordFactory.acs(record,i+4);
+					x=RecordFactory.ReadSingle(record,i);
+					y=RecordFactory.ReadSingle(record,i+4);
 					Draw0Pen(x,y,x2,y2);
 					x2=x;
 					y2=y;
@@ -1847,7 +1847,7 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		private void readDrawPolyBezier(byte[] record,bool fillType)
 		{
-			int j=RecordFactory.act(record,0);
+			int j=RecordFactory.ReadInt32(record,0);
 			dxfData.Clear();
 			dxfData.color=penState.LineStyle;
 			textLineType(iBrush);
@@ -1859,8 +1859,8 @@ namespace CADImport.Export.MetaExport
 			{
 				for (int i=4;i<record.Length;i+=4)
 				{
-					x=RecordFactory.acu(record,i);
-					y=-RecordFactory.acu(record,i+2)+canvasHeight;
+					x=RecordFactory.ReadInt16(record,i);
+					y=-RecordFactory.ReadInt16(record,i+2)+canvasHeight;
 					if(penOrWorldTransform)
 					{
 						x+=originOffset.X;
@@ -1873,8 +1873,8 @@ namespace CADImport.Export.MetaExport
 			{
 				for (int i=4;i<record.Length;i+=8)
 				{
-					x=RecordFactory.acs(record,i);
-					y=-RecordFactory.acs(record,i+4)+canvasHeight;
+					x=RecordFactory.ReadSingle(record,i);
+					y=-RecordFactory.ReadSingle(record,i+4)+canvasHeight;
 					if(penOrWorldTransform)
 					{
 						x+=originOffset.X;
@@ -1902,7 +1902,7 @@ namespace CADImport.Export.MetaExport
 			int i=recordFlags >> 12;
 			if ((i==8) || (i==12) || (i==10))
 				penState.LineStyle=RecordBase.aas(record,EmfTypeRecords.EmfPlus,0);
-			int j=RecordFactory.act(record,4);
+			int j=RecordFactory.ReadInt32(record,4);
 			dxfData.Clear();
 
 			dxfData.color=penState.LineStyle;
@@ -1917,8 +1917,8 @@ namespace CADImport.Export.MetaExport
 				{
 					for (i=8;i<record.Length;i+=4)
 					{
-						x=RecordFactory.acu(record,i);
-						y=-RecordFactory.acu(record,i+2)+canvasHeight;
+						x=RecordFactory.ReadInt16(record,i);
+						y=-RecordFactory.ReadInt16(record,i+2)+canvasHeight;
 						if(penOrWorldTransform)
 						{
 							x+=originOffset.X;
@@ -1931,8 +1931,8 @@ namespace CADImport.Export.MetaExport
 				{
 					for (i=8;i<record.Length;i+=8)
 					{
-						x=RecordFactory.acs(record,i);
-						y=-RecordFactory.acs(record,i+4)+canvasHeight;
+						x=RecordFactory.ReadSingle(record,i);
+						y=-RecordFactory.ReadSingle(record,i+4)+canvasHeight;
 						if(penOrWorldTransform)
 						{
 							x+=originOffset.X;
