@@ -196,13 +196,13 @@ namespace CADImport
             // Both angles are brought into the range -180 to 180 degrees. The end is then raised
             // by 360 whenever it is not past the start, so the sweep is always positive. For
             // example, start 350 and end 10 become -10 and 10.
-            this.arl = this.StartAngleRaw - Math.Round(this.StartAngleRaw / 360.0) * 360.0;
-            this.arm = this.EndAngleRaw - Math.Round(this.EndAngleRaw / 360.0) * 360.0;
+            this.curveStartAngle = this.StartAngleRaw - Math.Round(this.StartAngleRaw / 360.0) * 360.0;
+            this.curveEndAngle = this.EndAngleRaw - Math.Round(this.EndAngleRaw / 360.0) * 360.0;
             // Equal angles also take the +360, so they count as a full circle rather than an empty
             // sweep.
-            if (this.arm <= this.arl)
+            if (this.curveEndAngle <= this.curveStartAngle)
             {
-                this.arm += 360.0;
+                this.curveEndAngle += 360.0;
             }
         }
     }

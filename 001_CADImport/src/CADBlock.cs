@@ -23,7 +23,7 @@ namespace CADImport
         internal CADXRef xRef;
         // Names the 002 callers (CADInsert, CADConverter, CADMText) and the 001 painter use.
         internal CADXRef xref { get { return xRef; } set { xRef = value; } }
-        internal CADXRef bam { get { return xRef; } }
+        internal CADXRef LinkedXRef { get { return xRef; } }
         internal Int32 blockInsertIndex { get { return firstUnloadedIndex; } set { firstUnloadedIndex = value; } }
         private String FXrefPath;
 

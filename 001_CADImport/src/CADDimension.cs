@@ -10,32 +10,32 @@ namespace CADImport
 	[Serializable()]
 	public class CADDimension: CADInsert
 	{
-		private DPoint bbt;
-		private DPoint bbu;
-		private CADEntity bbv;
-		private CADDimensionStyle bbw;
-		private CADDimensionStyle bbx;
-		private byte bby;
-		private DPoint bbz;
-		private DPoint bca;
-		private DPoint bcb;
-		private DPoint bcc;
-		private double bcd;
-		private string bce;
-		private DPoint[] bcf;
-		private DimName bcg;
+		private DPoint defPoint;
+		private DPoint arcDefPoint;
+		private CADEntity assocEntity;
+		private CADDimensionStyle sharedStyle;
+		private CADDimensionStyle overrideStyle;
+		private byte flags;
+		private DPoint linDefPoint1;
+		private DPoint linDefPoint2;
+		private DPoint middlePoint;
+		private DPoint radDefPoint;
+		private double textRotation;
+		private string textOverride;
+		private DPoint[] textBoxCorners;
+		private DimName overrideMask;
 
 
 		public override void Dispose()
 		{
-			// bbv and bbw are only referenced here, so they are released without disposing; bbx is
+			// assocEntity and sharedStyle are only referenced here, so they are released without disposing; overrideStyle is
 			// owned by this dimension and disposed.
-			bbv = null;
-			bbw = null;
-			CADConst.DisposeObject(bbx);
+			assocEntity = null;
+			sharedStyle = null;
+			CADConst.DisposeObject(overrideStyle);
 
-			bbx = null;
-			bcf = null;
+			overrideStyle = null;
+			textBoxCorners = null;
 
 			base.Dispose();
 		}
@@ -305,11 +305,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bbu;
+				return arcDefPoint;
 			}
 			set
 			{
-				bbu = value;
+				arcDefPoint = value;
 			}
 		}
 
@@ -320,11 +320,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bcc;
+				return radDefPoint;
 			}
 			set
 			{
-				bcc = value;
+				radDefPoint = value;
 			}
 		}
 
@@ -403,11 +403,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bcd;
+				return textRotation;
 			}
 			set
 			{
-				bcd = value;
+				textRotation = value;
 			}
 		}
 
@@ -454,11 +454,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bce;
+				return textOverride;
 			}
 			set
 			{
-				bce = value;
+				textOverride = value;
 			}
 		}
 
@@ -533,33 +533,33 @@ namespace CADImport
 		{
 			get
 			{
-				return bbv;
+				return assocEntity;
 			}
 			set
 			{
-				bbv = value;
+				assocEntity = value;
 			}
 		}
 
 		private CADDimensionStyle GetStyle(DimName Name)
 		{
-			// A per-dimension override is kept in bbx; the shared style bbw is used only when it
-			// exists and the bit for this variable is not set in bcg.
-			if (bbw == null || (bcg & Name) != 0)				
+			// A per-dimension override is kept in overrideStyle; the shared style sharedStyle is used only when it
+			// exists and the bit for this variable is not set in overrideMask.
+			if (sharedStyle == null || (overrideMask & Name) != 0)				
 			{
 				// The override copy starts as a copy of the shared style, so unset fields read
 				// back as the shared values rather than defaults.
-				if(bbx == null) 
+				if(overrideStyle == null) 
 				{
-					this.bbx = new CADDimensionStyle();
-					// bbw may be null here; what AssignEntity does with a null source is up to
+					this.overrideStyle = new CADDimensionStyle();
+					// sharedStyle may be null here; what AssignEntity does with a null source is up to
 					// CADDimensionStyle.
-					bbx.AssignEntity(this.bbw);
+					overrideStyle.AssignEntity(this.sharedStyle);
 				}
-				return bbx;
+				return overrideStyle;
 			}
 			else
-				return bbw;
+				return sharedStyle;
 		}
 
 		private void SetValue(DimName Name, bool Value)
@@ -567,15 +567,15 @@ namespace CADImport
 			// Only marks which variables are overridden; the value itself is written to Properties
 			// by the caller.
 			if(Value)
-				bcg |= Name;			
+				overrideMask |= Name;			
 			else
-				bcg &= ~Name;
+				overrideMask &= ~Name;
 		}
 
 		public CADDimension()
 		{
-			bbw = null;
-			bce = string.Empty;
+			sharedStyle = null;
+			textOverride = string.Empty;
 		}
 
 		/// <summary>
@@ -585,12 +585,12 @@ namespace CADImport
 		{
 			get
 			{
-				// Unlike GetStyle, this creates an empty style without copying bbw, so if a setter
+				// Unlike GetStyle, this creates an empty style without copying sharedStyle, so if a setter
 				// runs before any getter the override starts from defaults rather than the shared
 				// style.
-				if(bbx == null) 
-					bbx = new CADDimensionStyle();				
-				return bbx;
+				if(overrideStyle == null) 
+					overrideStyle = new CADDimensionStyle();				
+				return overrideStyle;
 			}
 		}
 
@@ -604,20 +604,20 @@ namespace CADImport
 			if (source is CADDimension)
 			{
 				CADDimension  s = source as CADDimension;
-				// The override mask is copied together with a copy of the override values in bbx.
-				this.bcg = s.bcg;
-				if(s.bbx != null)
+				// The override mask is copied together with a copy of the override values in overrideStyle.
+				this.overrideMask = s.overrideMask;
+				if(s.overrideStyle != null)
 				{
-					this.bbx = new CADDimensionStyle();
-					this.bbx.AssignEntity(s.bbx);
+					this.overrideStyle = new CADDimensionStyle();
+					this.overrideStyle.AssignEntity(s.overrideStyle);
 				}
-				this.bbt = s.bbt;
+				this.defPoint = s.defPoint;
 				// The shared style is taken by reference, not cloned.
-				this.bbw = s.bbw;
-				this.bby = s.bby;
-				this.bbz = s.bbz;
-				this.bca = s.bca;
-				this.bcb = s.bcb;
+				this.sharedStyle = s.sharedStyle;
+				this.flags = s.flags;
+				this.linDefPoint1 = s.linDefPoint1;
+				this.linDefPoint2 = s.linDefPoint2;
+				this.middlePoint = s.middlePoint;
 			}
 		}
 
@@ -671,11 +671,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bbt;
+				return defPoint;
 			}
 			set
 			{
-				bbt = value;
+				defPoint = value;
 			}
 		}
 
@@ -688,11 +688,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bby;
+				return flags;
 			}
 			set
 			{
-				bby = value;
+				flags = value;
 			}
 		}
 
@@ -703,11 +703,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bbz;
+				return linDefPoint1;
 			}
 			set
 			{
-				bbz = value;
+				linDefPoint1 = value;
 			}
 		}
 
@@ -718,11 +718,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bca;
+				return linDefPoint2;
 			}
 			set
 			{
-				bca = value;
+				linDefPoint2 = value;
 			}
 		}
 
@@ -733,11 +733,11 @@ namespace CADImport
 		{
 			get
 			{
-				return bcb;
+				return middlePoint;
 			}
 			set
 			{
-				bcb = value;
+				middlePoint = value;
 			}
 		}
 
@@ -749,14 +749,14 @@ namespace CADImport
 			get
 			{
 				
-				if(bbw == null)
+				if(sharedStyle == null)
 					return new CADDimensionStyle();
 				else
-					return bbw;
+					return sharedStyle;
 			}
 			set
 			{
-				bbw = value;
+				sharedStyle = value;
 			}
 		}
 
@@ -781,9 +781,9 @@ namespace CADImport
 		{
 			Converter = AConverter;
 			// The default style is looked up by name only when none was assigned, and must be set
-			// before ConvertInternal reads bbw.DIMLFAC.
-			if(bbw == null)
-				this.bbw = Converter.DimensionStyleByName(CADConst.sStandardStyleName);
+			// before ConvertInternal reads sharedStyle.DIMLFAC.
+			if(sharedStyle == null)
+				this.sharedStyle = Converter.DimensionStyleByName(CADConst.sStandardStyleName);
 			// Geometry is rebuilt only after reading is finished and only for internal dimensions,
 			// before the base class loads the block.
 			if(AConverter.afterReadDone && IsInternalDimension)
@@ -976,7 +976,7 @@ namespace CADImport
 		}
 
 		/// <summary>
-		/// Intersects the segment with the four text box edges in bcf (set by RotateEnt). BitTest
+		/// Intersects the segment with the four text box edges in textBoxCorners (set by RotateEnt). BitTest
 		/// records hit edges as decimal digits, e.g. 1010 for edges 1 and 3; the search stops after
 		/// two hits, so OutP needs room for two points.
 		/// </summary>
@@ -986,7 +986,7 @@ namespace CADImport
 			BitTest = 0;
 			for(int i = 0; i < 3; i++)
 			{
-				if(TestLines(P,P1,this.bcf[i],this.bcf[i + 1],ref OutP[OutCount]))
+				if(TestLines(P,P1,this.textBoxCorners[i],this.textBoxCorners[i + 1],ref OutP[OutCount]))
 				{
 					switch(i)
 					{
@@ -1005,9 +1005,9 @@ namespace CADImport
 				if (OutCount > 1)
 					break;
 			}
-			// The closing edge bcf[3]–bcf[0] is checked last, and only when fewer than two hits
+			// The closing edge textBoxCorners[3]–textBoxCorners[0] is checked last, and only when fewer than two hits
 			// were found.
-			if(OutCount < 2 && TestLines(P,P1,this.bcf[0],this.bcf[3],ref OutP[OutCount]))
+			if(OutCount < 2 && TestLines(P,P1,this.textBoxCorners[0],this.textBoxCorners[3],ref OutP[OutCount]))
 			{
 				OutCount = OutCount + 1;
 				BitTest = BitTest + 1000;
@@ -1017,8 +1017,8 @@ namespace CADImport
 		private void LoadTextStr(CADText TextEnt, string DefStr)
 		{
 			// A non-empty override replaces the measured text.
-			if(bce != string.Empty)
-				TextEnt.Text = bce;
+			if(textOverride != string.Empty)
+				TextEnt.Text = textOverride;
 			else {
 				TextEnt.Text = DefStr;
 			}
@@ -1068,9 +1068,9 @@ namespace CADImport
 			// Flags of 128 and above mean the user moved the text, so the middle point is used as
 			// reference instead of the definition point.
 			if (Flags < 128)
-				Name = this.bbt;
+				Name = this.defPoint;
 			else
-				Name = this.bcb;
+				Name = this.middlePoint;
 			Len1 = this.DistancePoint(Name, Arrow[2].Point);
 			Len2 = this.DistancePoint(Name, Arrow[3].Point);
 			if (Len1 > Len2)
@@ -1107,7 +1107,7 @@ namespace CADImport
 				Nums = 1;
 			else
 				Nums = -1;
-			// Flag 129 is handled separately because the text position is taken directly from bcb.
+			// Flag 129 is handled separately because the text position is taken directly from middlePoint.
 			if (Flags != 129)
 			{
 				if (Text)
@@ -1155,8 +1155,8 @@ namespace CADImport
 				Shelf = new CADLine();
 				Converter.OnCreate(Shelf);
 				Shelf.Color = CADConst.clByBlock;
-				Shelf.Point = this.bcb;
-				if (this.bcb.X < P2.X)
+				Shelf.Point = this.middlePoint;
+				if (this.middlePoint.X < P2.X)
 					Nums = 1;
 				else
 					Nums = -1;
@@ -1166,7 +1166,7 @@ namespace CADImport
 				{
 					DRect TWI = ArrowText.Box;
 					YEnd = TWI.Width * 0.5;
-					Arr.aui = this.bcb;
+					Arr.aui = this.middlePoint;
 					if (this.DistancePoint(Arr.atp, Arr.aui) > this.ArrowSize + this.TextOffset)
 					{
 						if (P2.X > P1.X)
@@ -1371,7 +1371,7 @@ namespace CADImport
 					else
 						NState = 2;
 				}
-				else if (FCount > 1 || this.bcb.X > Arrow[2].Point.X && this.bcb.X < Arrow[3].Point.X || this.bcb.X < Arrow[2].Point.X && this.bcb.X > Arrow[3].Point.X)
+				else if (FCount > 1 || this.middlePoint.X > Arrow[2].Point.X && this.middlePoint.X < Arrow[3].Point.X || this.middlePoint.X < Arrow[2].Point.X && this.middlePoint.X > Arrow[3].Point.X)
 					NState = 3;
 				else if (TextWidth > 3 * ArrowSize)
 					NState = 1;
@@ -1447,7 +1447,7 @@ namespace CADImport
 
 		/// <summary>
 		/// Moves both extension line ends onto the line parallel to them that passes through the
-		/// middle point bcb.
+		/// middle point middlePoint.
 		/// </summary>
 		private void Arrows(CADLine[] Arrow)
 		{
@@ -1456,14 +1456,14 @@ namespace CADImport
 			if (Math.Abs(dX) > 1E-006)
 			{
 				PX = (Arrow[1].aui.Y - Arrow[0].aui.Y) / dX;
-				PY = bcb.Y - PX * bcb.X;
+				PY = middlePoint.Y - PX * middlePoint.X;
 				Arrow[0].aui = RecalcPoint(PX, PY, Arrow[0].aui);
 				Arrow[1].aui = RecalcPoint(PX, PY, Arrow[1].aui);															
 			}
 			else
 			{
-				Arrow[0].aui.X = this.bcb.X;
-				Arrow[1].aui.X = this.bcb.X;
+				Arrow[0].aui.X = this.middlePoint.X;
+				Arrow[1].aui.X = this.middlePoint.X;
 			}
 		}
 
@@ -1537,7 +1537,7 @@ namespace CADImport
 
 		/// <summary>
 		/// Loads the text once unrotated so Bounds are valid, sets rotation from the override or
-		/// the line angle, then records the four box corners in bcf (clockwise from top-left),
+		/// the line angle, then records the four box corners in textBoxCorners (clockwise from top-left),
 		/// padded by AStep for SHX fonts.
 		/// </summary>
 		private void RotateEnt(CADText AEnt, DPoint CPoint, double ACos, double AStep)
@@ -1557,33 +1557,33 @@ namespace CADImport
 				else if (ACos >= 180 && ACos <= 270)
 					AEnt.Rotation -= 180;
 			}
-			if(this.bcf == null || this.bcf.Length != 4)
-				this.bcf = new DPoint[4];
-			this.bcf[0] = AEnt.Bounds.TopLeft;
-			this.bcf[2] = AEnt.Bounds.BottomRight;
+			if(this.textBoxCorners == null || this.textBoxCorners.Length != 4)
+				this.textBoxCorners = new DPoint[4];
+			this.textBoxCorners[0] = AEnt.Bounds.TopLeft;
+			this.textBoxCorners[2] = AEnt.Bounds.BottomRight;
 			if(AEnt.IsShxFont)
 			{
-				this.bcf[0].X -= AStep;
-				this.bcf[0].Y += AStep;
-				this.bcf[2].X += AStep;
-				this.bcf[2].Y -= AStep;
+				this.textBoxCorners[0].X -= AStep;
+				this.textBoxCorners[0].Y += AStep;
+				this.textBoxCorners[2].X += AStep;
+				this.textBoxCorners[2].Y -= AStep;
 			}
-			this.bcf[1] = this.bcf[0];
-			this.bcf[1].X = this.bcf[2].X;
-			this.bcf[3] = this.bcf[2];
-			this.bcf[3].X = this.bcf[0].X;
+			this.textBoxCorners[1] = this.textBoxCorners[0];
+			this.textBoxCorners[1].X = this.textBoxCorners[2].X;
+			this.textBoxCorners[3] = this.textBoxCorners[2];
+			this.textBoxCorners[3].X = this.textBoxCorners[0].X;
 			// Only aligned or explicitly rotated text at a non-zero angle has its point and
 			// corners rotated about the box center.
 			if (TextAlign == 1 || Math.Abs(TextRotation) > 1E-006)
 			if(ACos != 0 && ACos != 360)
 			{
-				DPoint mPoint = DPoint.Middle(this.bcf[0],this.bcf[2]);
+				DPoint mPoint = DPoint.Middle(this.textBoxCorners[0],this.textBoxCorners[2]);
 				AEnt.Point = DPoint.Rotate(CPoint, mPoint, false, AEnt.Rotation);
 				Converter.Loads(AEnt);
-				this.bcf[0] = DPoint.Rotate(this.bcf[0], mPoint, false, AEnt.Rotation);
-				this.bcf[1] = DPoint.Rotate(this.bcf[1], mPoint, false, AEnt.Rotation);
-				this.bcf[2] = DPoint.Rotate(this.bcf[2], mPoint, false, AEnt.Rotation);
-				this.bcf[3] = DPoint.Rotate(this.bcf[3], mPoint, false, AEnt.Rotation);
+				this.textBoxCorners[0] = DPoint.Rotate(this.textBoxCorners[0], mPoint, false, AEnt.Rotation);
+				this.textBoxCorners[1] = DPoint.Rotate(this.textBoxCorners[1], mPoint, false, AEnt.Rotation);
+				this.textBoxCorners[2] = DPoint.Rotate(this.textBoxCorners[2], mPoint, false, AEnt.Rotation);
+				this.textBoxCorners[3] = DPoint.Rotate(this.textBoxCorners[3], mPoint, false, AEnt.Rotation);
 			}
 		}
 
@@ -1669,7 +1669,7 @@ namespace CADImport
 					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 					// Moves the text off the line along the extension direction by the distance
 					// its farthest corner lies from it.
-					BTPath = GetLength(Arrow[0].aui, Arrow[1].aui, this.bcf, ref QoutOfArrows);
+					BTPath = GetLength(Arrow[0].aui, Arrow[1].aui, this.textBoxCorners, ref QoutOfArrows);
 					if (BTPath > -1)
 					{
 						TextEntity.aus.X += Change * BTPath * k;
@@ -1698,7 +1698,7 @@ namespace CADImport
 					RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 					if (SArrowLine != null)
 					{
-						BTPath = GetLength(SArrowLine.atp, SArrowLine.aui, this.bcf, ref QoutOfArrows);
+						BTPath = GetLength(SArrowLine.atp, SArrowLine.aui, this.textBoxCorners, ref QoutOfArrows);
 						if (FArrowLine != null && BTPath > -1)
 						{
 							TextEntity.aus.Y += Change * (BTPath + TextOffset);
@@ -1706,12 +1706,12 @@ namespace CADImport
 					}
 					else if (FArrowLine != null)
 					{
-						BTPath = GetLength(FArrowLine.atp, FArrowLine.aui, this.bcf, ref QoutOfArrows);
+						BTPath = GetLength(FArrowLine.atp, FArrowLine.aui, this.textBoxCorners, ref QoutOfArrows);
 						if (BTPath > -1)
 						{
 							TextEntity.aus.Y += Change * (BTPath + TextOffset);
 							RotateEnt(TextEntity, TextEntity.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
-							ExtPoints(FArrowLine.atp, FArrowLine.aui, this.bcf, ref QoutOfArrows);
+							ExtPoints(FArrowLine.atp, FArrowLine.aui, this.textBoxCorners, ref QoutOfArrows);
 							double Step = (FArrowLine.atp.X + FArrowLine.aui.X) * 0.5;
 							double Save = (FArrowLine.atp.Y + FArrowLine.aui.Y) * 0.5;
 							double What = double.MinValue;
@@ -1737,9 +1737,9 @@ namespace CADImport
 		}
 
 		/// <summary>
-		/// Builds the four lines from the definition points. bbt to bca defines the extension
+		/// Builds the four lines from the definition points. defPoint to linDefPoint2 defines the extension
 		/// direction; when they coincide, flag 129 takes the moved-text leader path and others fall
-		/// back to classifying bcb against bbz–bca.
+		/// back to classifying middlePoint against linDefPoint1–linDefPoint2.
 		/// </summary>
 		private void Dimensions(CADConverter Converter, ref CADLine[] Arrow, ref DPoint XYZ, CADDimensionStyle Style, ref CADText ArrowText, DPoint[] Out, ref PointClassify P9, ref string ArrType, ref int FCount, ref bool Reside, ref double BPath, ref int TP, ref DPoint CPoint)
 		{
@@ -1767,23 +1767,23 @@ namespace CADImport
 				Arrow[i].Point1 = DPoint.Empty;
 				Converter.OnCreate(Arrow[i]);
 			}
-			Arrow[0].Point = this.bca;
-			Arrow[0].Point1 = this.bbt;
-			Arrow[1].Point = this.bbz;
-			// T is reused: first the bbt–bca distance, then the cosine of the extension angle.
-			T = DistancePoint(this.bbt, this.bca);
+			Arrow[0].Point = this.linDefPoint2;
+			Arrow[0].Point1 = this.defPoint;
+			Arrow[1].Point = this.linDefPoint1;
+			// T is reused: first the defPoint–linDefPoint2 distance, then the cosine of the extension angle.
+			T = DistancePoint(this.defPoint, this.linDefPoint2);
 			if (T > 1E-006)
 			{
 				Length = DPoint.Distance(Arrow[0].Point, Arrow[0].Point1);
 				FonArrow = ConvertAnglePoint(Arrow[0].Point, Arrow[0].Point1);
 				SinAngle = Math.Sin(FonArrow);
 				T = Math.Cos(FonArrow);
-				// XYZ is bbz moved by the same vector as bca to bbt, so the second extension line
+				// XYZ is linDefPoint1 moved by the same vector as linDefPoint2 to defPoint, so the second extension line
 				// runs parallel to the first.
 				XYZ.X = Arrow[1].Point.X + T * Length;
 				XYZ.Y = Arrow[1].Point.Y + SinAngle * Length;
 				XYZ.Z = 0;
-				Arrow[1].aui = GetDimensionPoint(this.bbz, XYZ, this.bbt);
+				Arrow[1].aui = GetDimensionPoint(this.linDefPoint1, XYZ, this.defPoint);
 				// Extension lines start ExtLineOffset away from the measured points.
 				Arrow[0].atp.X += T * ExtLineOffset;
 				Arrow[0].atp.Y += SinAngle * ExtLineOffset;
@@ -1791,8 +1791,8 @@ namespace CADImport
 				Arrow[1].atp.Y += SinAngle * ExtLineOffset;
 				if (Flags >= 128)
 				{
-					Shift = this.bbt.Y - this.bca.Y;
-					if (Shift < 0 && this.bcb.X - this.bbt.X < 0 || Shift > 0)
+					Shift = this.defPoint.Y - this.linDefPoint2.Y;
+					if (Shift < 0 && this.middlePoint.X - this.defPoint.X < 0 || Shift > 0)
 						Arrows(Arrow);
 				}
 				Arrow[2].atp = Arrow[0].aui;
@@ -1806,22 +1806,22 @@ namespace CADImport
 			}
 			else if (Flags == 129)
 			{
-				TextWidth = this.bca.X - this.bbz.X;
+				TextWidth = this.linDefPoint2.X - this.linDefPoint1.X;
 				if ( Math.Abs(TextWidth) > 1E-006)
 				{
-					Slope = (this.bca.Y - this.bbz.Y) / TextWidth;
-					Offset = this.bcb.Y - this.bcb.X * Slope;
-					Arrow[0].aui = RecalcPoint(Slope, Offset, this.bca);
-					Arrow[1].aui = RecalcPoint(Slope, Offset, this.bbz);
+					Slope = (this.linDefPoint2.Y - this.linDefPoint1.Y) / TextWidth;
+					Offset = this.middlePoint.Y - this.middlePoint.X * Slope;
+					Arrow[0].aui = RecalcPoint(Slope, Offset, this.linDefPoint2);
+					Arrow[1].aui = RecalcPoint(Slope, Offset, this.linDefPoint1);
 				}
 				else
 				{
-					Arrow[0].aui.Y = this.bca.Y;
-					Arrow[0].aui.X = this.bcb.X;
-					Arrow[1].aui.Y = this.bbz.Y;
-					Arrow[1].aui.X = this.bcb.X;
+					Arrow[0].aui.Y = this.linDefPoint2.Y;
+					Arrow[0].aui.X = this.middlePoint.X;
+					Arrow[1].aui.Y = this.linDefPoint1.Y;
+					Arrow[1].aui.X = this.middlePoint.X;
 				}
-				ArrowText.Point = this.bcb;
+				ArrowText.Point = this.middlePoint;
 				ArrowText.aus.X -= ArrowText.Box.Width * 0.5;
 				ArrowText.aus.Y -= ArrowText.Box.Height * 0.5;
 				Out[0] = new DPoint(ArrowText.Box.left, ArrowText.Box.bottom, 0);
@@ -1846,12 +1846,12 @@ namespace CADImport
 					YMin = Arrow[0].aui.Y;
 					YMax = Arrow[1].aui.Y;
 				}
-				if (!TestOutArrow(this.bcb, XMin, YMax, YMin, XMax) && InterPoint(Out[0], Out[1], Arrow[0].atp, Arrow[1].atp))
+				if (!TestOutArrow(this.middlePoint, XMin, YMax, YMin, XMax) && InterPoint(Out[0], Out[1], Arrow[0].atp, Arrow[1].atp))
 				{
 					ExtLength = DistancePoint(Arrow[1].aui, Arrow[1].atp);
 					TextWidth = ArrowText.Box.Width; 
 					// Text below and to the left of the definition point gets no extra shift.
-					if (this.bcb.X < this.bbt.X && this.bcb.Y < this.bbt.Y)
+					if (this.middlePoint.X < this.defPoint.X && this.middlePoint.Y < this.defPoint.Y)
 						ExtLength = 1E-006;
 					if (ExtLength > 1E-006)
 					{
@@ -1880,14 +1880,14 @@ namespace CADImport
 					{
 						if ((FonArrow >= 1.5707963267948966 && FonArrow <= 3.141592653589793 || FonArrow >= 4.71238898038469 && FonArrow <= 6.283185307179586))
 						{
-							if (this.bcb.X > this.bbt.X && this.bcb.Y < this.bbt.Y)
+							if (this.middlePoint.X > this.defPoint.X && this.middlePoint.Y < this.defPoint.Y)
 								Arrow[i].aui.X -= TextWidth;
 							else
 								Arrow[i].aui.X += TextWidth;
 						}
 						else
 							Arrow[i].aui.X -= TextWidth;
-						if (this.bcb.Y < this.bbt.Y)
+						if (this.middlePoint.Y < this.defPoint.Y)
 							Arrow[i].aui.Y -= Shift;
 						else
 							Arrow[i].aui.Y += Shift;
@@ -1899,27 +1899,27 @@ namespace CADImport
 			}
 			else
 			{
-				P9 = Angle(this.bcb, this.bbz, this.bca);
+				P9 = Angle(this.middlePoint, this.linDefPoint1, this.linDefPoint2);
 				if (Flags == 0 && (P9 == PointClassify.LEFT || P9 == PointClassify.RIGHT))
 				{
-					if (!Point2Vertical(this.bbt, this.bcb, this.bbz, ref this.bca))
-						this.bca = this.bbz;
-					ArrowText.Point = this.bcb;
-					// The measured value uses bbw directly, so a style must have been set in
+					if (!Point2Vertical(this.defPoint, this.middlePoint, this.linDefPoint1, ref this.linDefPoint2))
+						this.linDefPoint2 = this.linDefPoint1;
+					ArrowText.Point = this.middlePoint;
+					// The measured value uses sharedStyle directly, so a style must have been set in
 					// Loaded; "G6" gives at most six significant digits.
-					LoadTextStr(ArrowText, (DistancePoint(this.bbt, this.bca) * this.bbw.DIMLFAC).ToString("G6", CADConst.DecimalPointFormat));
+					LoadTextStr(ArrowText, (DistancePoint(this.defPoint, this.linDefPoint2) * this.sharedStyle.DIMLFAC).ToString("G6", CADConst.DecimalPointFormat));
 					Converter.Loads(ArrowText);
 					ArrowText.aus.X -= ArrowText.Box.Width * 0.5;
 					ArrowText.aus.Y -= ArrowText.Box.Height * 0.5;
 					Converter.Loads(ArrowText);
 					Arrow[0].Point1 = Arrow[0].Point;
-					Arrow[1].Point = this.bbz;
-					Arrow[1].Point1 = this.bca;
+					Arrow[1].Point = this.linDefPoint1;
+					Arrow[1].Point1 = this.linDefPoint2;
 					ExtReference(1, 1, Arrow[1], Arrow, ref FonArrow, Style, ref ExtLength);
-					Arrow[2].Point = this.bca;
-					Arrow[2].Point1 = this.bbt;
-					Arrow[3].Point = this.bbt;
-					Arrow[3].Point1 = this.bca;
+					Arrow[2].Point = this.linDefPoint2;
+					Arrow[2].Point1 = this.defPoint;
+					Arrow[3].Point = this.defPoint;
+					Arrow[3].Point1 = this.linDefPoint2;
 				}
 				else
 				{
@@ -1940,7 +1940,7 @@ namespace CADImport
 				blockRef.AddEntity(Arrow[i]);
 			}
 			if (Flags == 128)
-				LoadTextStr(ArrowText, (DistancePoint(Arrow[2].Point, Arrow[3].Point) * this.bbw.DIMLFAC).ToString("G6"));
+				LoadTextStr(ArrowText, (DistancePoint(Arrow[2].Point, Arrow[3].Point) * this.sharedStyle.DIMLFAC).ToString("G6"));
 			RotateEnt(ArrowText, ArrowText.Point, ConvertAnglePoint(Arrow[3].Point, Arrow[2].Point) * 57.29577951308232, Math.Abs(TextOffset));
 			blockRef.AddEntity(ArrowText);
 		}
@@ -2000,18 +2000,18 @@ namespace CADImport
 			CADPoint Ent1 = new CADPoint();
 			Converter.headVars.PointDisplayMode = 0;
 			Converter.OnCreate(Ent1);
-			Ent1.aus.X = this.bca.X;
-			Ent1.aus.Y = this.bca.Y;
-			Ent1.aus.Z = this.bca.Z;
+			Ent1.aus.X = this.linDefPoint2.X;
+			Ent1.aus.Y = this.linDefPoint2.Y;
+			Ent1.aus.Z = this.linDefPoint2.Z;
 			Ent1.Color = CADConst.clByBlock;
 			Ent1.Layer = Converter.LayerByName("DEFPOINTS");
 			Converter.Loads(Ent1);
 			blockRef.AddEntity(Ent1);
 			Ent1 = new CADPoint();
 			Converter.OnCreate(Ent1);
-			Ent1.aus.X = this.bbz.X;
-			Ent1.aus.Y = this.bbz.Y;
-			Ent1.aus.Z = this.bbz.Z;
+			Ent1.aus.X = this.linDefPoint1.X;
+			Ent1.aus.Y = this.linDefPoint1.Y;
+			Ent1.aus.Z = this.linDefPoint1.Z;
 			Ent1.Color = CADConst.clByBlock;
 			Ent1.Layer = Converter.LayerByName("DEFPOINTS");
 			Converter.Loads(Ent1);
@@ -2110,11 +2110,11 @@ namespace CADImport
 
 		private void ClearEm()
 		{
-			bbt = DPoint.Empty;
-			bbz = bbt;
-			bca = bbt;
-			bcb = bbt;
-			this.bby = 255;
+			defPoint = DPoint.Empty;
+			linDefPoint1 = defPoint;
+			linDefPoint2 = defPoint;
+			middlePoint = defPoint;
+			this.flags = 255;
 		}
 
 		/// <summary>
@@ -2218,12 +2218,12 @@ namespace CADImport
 
 		/// <summary>
 		/// Rebuilds the dimension block: reuses or creates it, ensures arrow blocks exist, then
-		/// adds definition points, text, lines and arrows. bcf holds the text box only during this
+		/// adds definition points, text, lines and arrows. textBoxCorners holds the text box only during this
 		/// call.
 		/// </summary>
 		private void ConvertInternal(CADConverter Converter)
 		{
-			this.bcf = new DPoint[4];
+			this.textBoxCorners = new DPoint[4];
 			int FCount = 0, TP = 0;
 			CADLine[] Arrow = new CADLine[4];
 			DPoint XYZ = new DPoint();
@@ -2269,7 +2269,7 @@ namespace CADImport
 					Converter.Loads(blockRef);
 					Point = DPoint.Empty;
 				}
-			this.bcf = null;
+			this.textBoxCorners = null;
 		}
 
 		protected struct Line

@@ -153,20 +153,20 @@ namespace CADImport {
 				bool PaperSpace, ViewPortCut;
 				DRect bounds;
 				bool AutoInsert;
-				PaperSpace = ((CADImage)this.imageSource).adu.PaperSpace;
-				bounds = ((CADImage)this.imageSource).adu.boundsRect;
-				ViewPortCut = ((CADImage)this.imageSource).adu.ViewPortCut;
-				AutoInsert = ((CADImage)this.imageSource).adu.AutoInsert;
-				((CADImage)this.imageSource).adu.PaperSpace = false;
-				((CADImage)this.imageSource).adu.boundsRect = AConverter.boundsRect;
-				((CADImage)this.imageSource).adu.viewPortCut = AConverter.ViewPortCut;
-				((CADImage)this.imageSource).adu.AutoInsert = AConverter.AutoInsert;
-				((CADImage)this.imageSource).adu.Iterate(convProc, Proc, AConverter.Params);
+				PaperSpace = ((CADImage)this.imageSource).DrawingConverter.PaperSpace;
+				bounds = ((CADImage)this.imageSource).DrawingConverter.boundsRect;
+				ViewPortCut = ((CADImage)this.imageSource).DrawingConverter.ViewPortCut;
+				AutoInsert = ((CADImage)this.imageSource).DrawingConverter.AutoInsert;
+				((CADImage)this.imageSource).DrawingConverter.PaperSpace = false;
+				((CADImage)this.imageSource).DrawingConverter.boundsRect = AConverter.boundsRect;
+				((CADImage)this.imageSource).DrawingConverter.viewPortCut = AConverter.ViewPortCut;
+				((CADImage)this.imageSource).DrawingConverter.AutoInsert = AConverter.AutoInsert;
+				((CADImage)this.imageSource).DrawingConverter.Iterate(convProc, Proc, AConverter.Params);
 				AConverter.Params = (CADIterate)savedParams.Clone();
-				((CADImage)this.imageSource).adu.PaperSpace = PaperSpace;
-				((CADImage)this.imageSource).adu.boundsRect = bounds;
-				((CADImage)this.imageSource).adu.viewPortCut = ViewPortCut;
-				((CADImage)this.imageSource).adu.AutoInsert = AutoInsert;
+				((CADImage)this.imageSource).DrawingConverter.PaperSpace = PaperSpace;
+				((CADImage)this.imageSource).DrawingConverter.boundsRect = bounds;
+				((CADImage)this.imageSource).DrawingConverter.viewPortCut = ViewPortCut;
+				((CADImage)this.imageSource).DrawingConverter.AutoInsert = AutoInsert;
 			}
 		}
 

@@ -289,7 +289,7 @@ namespace CADImport
             FInsert.Color = Color;
             FInsert.Point = FBegin;
             aCADConverter.Loads(FInsert);
-            ard.Union(FInsert.bounds);
+            pointsBox.Union(FInsert.bounds);
         }
 
         internal override void Traverse(CADConverter acConverter, CADEntityProc str, CADEntityProc end)

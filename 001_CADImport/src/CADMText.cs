@@ -269,15 +269,15 @@ namespace CADImport
 			EntityParser a = new EntityParser(aConverter);
 			if (this.GetType() == typeof(CADTolerance))
 			{
-				a.efb = new ArrayList();
+				a.OutputList = new ArrayList();
 				if (aList != null)
-					a.efb = aList;
+					a.OutputList = aList;
 			}
 			else
-				a.efb = aList;
-			a.efc = aColor;
-			bool result = a.efg(this, this.blockRef);
-			aList = a.efb;
+				a.OutputList = aList;
+			a.DefaultColor = aColor;
+			bool result = a.ParseText(this, this.blockRef);
+			aList = a.OutputList;
 			return result;
 		}
 

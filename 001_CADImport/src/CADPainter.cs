@@ -454,8 +454,8 @@ namespace CADImport
 						ClearBuffer();
 					}
 
-					if (a.Selector.ecx != null) 
-						a.Selector.ecx.ecq();
+					if (a.Selector.MarkerSurface != null) 
+						a.Selector.MarkerSurface.ClearSurface();
 
 					if (!SetSpecialparameters()) return;
 
@@ -475,7 +475,7 @@ namespace CADImport
 					// =============================
 					// Draw Selections...
 
-					Dictionary<ulong, CADCollection<Professional.Marker>>.Enumerator aiter = currentImage.Selector.ecv.euu.GetEnumerator();
+					Dictionary<ulong, CADCollection<Professional.Marker>>.Enumerator aiter = currentImage.Selector.MarkerStore.euu.GetEnumerator();
 					int i;
 					while (aiter.MoveNext())
 					{
@@ -772,7 +772,7 @@ namespace CADImport
 			this.currentImage.Converter.Params = this.iterationState;
 
 			try
-			{ this.currentImage.adv.Iterate(this.currentImage.Converter, DrawEntity, this.DoFinish); }
+			{ this.currentImage.ActiveLayout.Iterate(this.currentImage.Converter, DrawEntity, this.DoFinish); }
 			finally
 			{
 				this.currentImage.Converter.OnInsertEvent -= insertEvHandler;
@@ -951,10 +951,10 @@ namespace CADImport
 
 			if (a is CADInsert)
 			{
-				if (hasBlock && ((CADInsert)a).Block.bam != null && ((CADInsert)a).Block.bam.CADImage != null)
+				if (hasBlock && ((CADInsert)a).Block.LinkedXRef != null && ((CADInsert)a).Block.LinkedXRef.CADImage != null)
 				{
-					((CADInsert)a).Block.bam.CADImage.MMToPixelX = currentImage.MMToPixelX;
-					((CADInsert)a).Block.bam.CADImage.Painter.Settings.DefaultColor = currentImage.Painter.Settings.DefaultColor;
+					((CADInsert)a).Block.LinkedXRef.CADImage.MMToPixelX = currentImage.MMToPixelX;
+					((CADInsert)a).Block.LinkedXRef.CADImage.Painter.Settings.DefaultColor = currentImage.Painter.Settings.DefaultColor;
 				}
 			}
 			SetSelectedStyle(a);
@@ -1588,10 +1588,10 @@ namespace CADImport
 			double EMH = Arect.Bottom - Arect.Top;
 
 
-			xs = currentImage.adw.left;
-			w = currentImage.adw.right;
-			ys = currentImage.adw.bottom;
-			h = currentImage.adw.top;
+			xs = currentImage.ExtentsRect.left;
+			w = currentImage.ExtentsRect.right;
+			ys = currentImage.ExtentsRect.bottom;
+			h = currentImage.ExtentsRect.top;
 
 			w -= xs;
 			h -= ys;
@@ -1607,7 +1607,7 @@ namespace CADImport
 			Scale.Y = ys;
 			Scale.Z = xs;
 			if (Math.Abs(xs) > Math.Abs(ys)) Scale.Z = ys;
-			iterationState.matrix = currentImage.fso().Clone() as CADMatrix;
+			iterationState.matrix = currentImage.LayoutMatrix().Clone() as CADMatrix;
 
 			DPoint tmpDP = new DPoint(DirectionalAxis.X * Scale.X, DirectionalAxis.Y * Scale.Y, DirectionalAxis.Z * Scale.Z);
 			iterationState.matrix = CADMatrix.MatXMat(iterationState.matrix, CADMatrix.StdMat(tmpDP, DPoint.Empty));
@@ -2043,7 +2043,7 @@ namespace CADImport
 			ar /= 4;
 			if (ar <= 0) ar = 1;
 
-			PtCntr = GetPoint(currentImage.adp);
+			PtCntr = GetPoint(currentImage.DrawingCenter);
 
 			this.CurrentDrawingWidth = 2;
 
@@ -2111,7 +2111,7 @@ namespace CADImport
 					j = ((String)currentImage.ColorToLineWeight[i]).IndexOf("=");
 					if (j != -1)
 					{
-						ACColor = currentImage.fss(((String)currentImage.ColorToLineWeight[i]).Substring(0, j).Trim());
+						ACColor = currentImage.ColorFromText(((String)currentImage.ColorToLineWeight[i]).Substring(0, j).Trim());
 						try
 						{
 							if (this.CurrentDrawingColor == ACColor
@@ -2149,7 +2149,7 @@ namespace CADImport
 			else
 			{
 				CADConst.abk(ref iterationState);
-				EMW = (Single)Math.Ceiling((currentImage.afd() * lineWeight / (currentImage.aei != 0 ? currentImage.aei : 1)));
+				EMW = (Single)Math.Ceiling((currentImage.DrawScale() * lineWeight / (currentImage.MmToPixelRatio != 0 ? currentImage.MmToPixelRatio : 1)));
 			}
 
 			if (EMW <= 0)

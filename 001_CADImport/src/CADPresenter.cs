@@ -70,11 +70,11 @@ namespace CADImport
 		// Names the 002 callers (CADImage, HPGLImage, Marker) use for the fields above.
 		internal bool SkipRedraw { get { return isPainting; } set { isPainting = value; } }
 		internal CADIterate Iterator { get { return iterationState; } set { iterationState = value; } }
-		internal ref CADIterate aeo { get { return ref iterationState; } }
+		internal ref CADIterate IterationStateRef { get { return ref iterationState; } }
 		internal Pen DrawPen { get { return drawPen; } set { drawPen = value; } }
 		internal DRect ExtentBox { get { return viewBounds; } }
 		internal CADCollection<EventHandler> HandlerList { get { return eventHandlers; } }
-		internal void afb (object obj) { SetCursorTarget (obj); }
+		internal void ReportCursorTarget (object obj) { SetCursorTarget (obj); }
 
 		public virtual Graphics DrawTarget { get { return null; } set { } }
 

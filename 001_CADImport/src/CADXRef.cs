@@ -188,21 +188,21 @@ namespace CADImport {
                 cadIterator = (CADIterate)converter.Params.Clone();
                 // The saved values go back to the same fields they came from, so the restore is
                 // correct despite the variable names.
-                saveViewPortCut = xrefImage.adu.PaperSpace;
-                DRect al = xrefImage.adu.boundsRect;
-                saveAutoInsert = xrefImage.adu.ViewPortCut;
-                ViewPortCut = xrefImage.adu.AutoInsert;
-                xrefImage.adu.PaperSpace = false;
-                xrefImage.adu.boundsRect = converter.boundsRect;
-                xrefImage.adu.viewPortCut = converter.ViewPortCut;
-                xrefImage.adu.AutoInsert = converter.AutoInsert;
-                xrefImage.adu.ModelLayout.PaperSpaceBlock.Iterate(converter, convProc, proc);
+                saveViewPortCut = xrefImage.DrawingConverter.PaperSpace;
+                DRect al = xrefImage.DrawingConverter.boundsRect;
+                saveAutoInsert = xrefImage.DrawingConverter.ViewPortCut;
+                ViewPortCut = xrefImage.DrawingConverter.AutoInsert;
+                xrefImage.DrawingConverter.PaperSpace = false;
+                xrefImage.DrawingConverter.boundsRect = converter.boundsRect;
+                xrefImage.DrawingConverter.viewPortCut = converter.ViewPortCut;
+                xrefImage.DrawingConverter.AutoInsert = converter.AutoInsert;
+                xrefImage.DrawingConverter.ModelLayout.PaperSpaceBlock.Iterate(converter, convProc, proc);
                 // Restores the host's iteration state from the copy taken before the nested walk.
                 CADConst.abk(converter, cadIterator);
-                xrefImage.adu.PaperSpace = saveViewPortCut;
-                xrefImage.adu.boundsRect = al;
-                xrefImage.adu.viewPortCut = saveAutoInsert;
-                xrefImage.adu.AutoInsert = ViewPortCut;
+                xrefImage.DrawingConverter.PaperSpace = saveViewPortCut;
+                xrefImage.DrawingConverter.boundsRect = al;
+                xrefImage.DrawingConverter.viewPortCut = saveAutoInsert;
+                xrefImage.DrawingConverter.AutoInsert = ViewPortCut;
                 if (proc != null) {
                     proc.Invoke(this);
                 }

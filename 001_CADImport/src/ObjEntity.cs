@@ -16,7 +16,7 @@ namespace CADImport
         /// <summary>
         /// Developed CAD entity.
         /// </summary>
-        internal CADEntity dvm;
+        internal CADEntity cadEntity;
 
         /// <summary>
         /// Creates a view over a new, detached entity; the other constructor wraps an entity
@@ -24,12 +24,12 @@ namespace CADImport
         /// </summary>
         public ObjEntity()
         {
-            dvm = new CADEntity();
+            cadEntity = new CADEntity();
         }
 
         internal ObjEntity(CADEntity entity)
         {
-            dvm = entity;
+            cadEntity = entity;
         }
         #region Common
         /// <summary>
@@ -52,7 +52,7 @@ namespace CADImport
         [CategoryAttribute("ReadOnly property")]
         public virtual string Name
         {
-            get { return CADImportFace.SetName(dvm); }
+            get { return CADImportFace.SetName(cadEntity); }
             set { }
         }
         [DescriptionAttribute("Gets or sets a color of the entity.")]
@@ -63,19 +63,19 @@ namespace CADImport
             // and no colour becomes the painter's default, so the grid never shows a marker value.
             get
             {
-                Color col = dvm.Color;
+                Color col = cadEntity.Color;
                 if (col == CADConst.clByLayer)
-                    col = dvm.Layer.Color;
+                    col = cadEntity.Layer.Color;
                 if (col == CADConst.clNone)
                     col = Color.FromArgb(cadImage.Painter.Settings.DefaultColor);
                 return col;
             }
             set
             {
-                dvm.Color = value;
+                cadEntity.Color = value;
                 // Every write to the entity is followed by Loads so the drawing recomputes and
                 // redraws it; skipping it leaves the old picture on screen.
-                cadImage.adu.Loads(dvm);
+                cadImage.DrawingConverter.Loads(cadEntity);
             }
         }
         [CategoryAttribute("Property")]
@@ -86,7 +86,7 @@ namespace CADImport
             // "ByValue".
             get
             {
-                Color col = dvm.Color;
+                Color col = cadEntity.Color;
                 if (col == CADConst.clByLayer)
                     return ColorTypeNames[1];
                 if (col == CADConst.clByBlock)
@@ -98,16 +98,16 @@ namespace CADImport
             set
             {
                 if (value == ColorTypeNames[1])
-                    dvm.Color = CADConst.clByLayer;
+                    cadEntity.Color = CADConst.clByLayer;
                 if (value == ColorTypeNames[2])
-                    dvm.Color = CADConst.clByBlock;
+                    cadEntity.Color = CADConst.clByBlock;
                 if (value == ColorTypeNames[3])
-                    dvm.Color = CADConst.clNone;
+                    cadEntity.Color = CADConst.clNone;
                 // Switching to "ByValue" stores the resolved colour from the Color getter, so an
                 // entity that was by layer keeps the layer's current colour as a fixed value.
                 if (value == ColorTypeNames[0])
-                    dvm.Color = Color;
-                cadImage.adu.Loads(dvm);
+                    cadEntity.Color = Color;
+                cadImage.DrawingConverter.Loads(cadEntity);
                 // Refreshes the grid because changing the type also changes what Color displays.
                 if (propGrid != null)
                     propGrid.Refresh();
@@ -117,28 +117,28 @@ namespace CADImport
         [CategoryAttribute("Property")]
         public virtual double Left
         {
-            get { return dvm.Box.TopLeft.X; }
+            get { return cadEntity.Box.TopLeft.X; }
             set { }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's highest point.")]
         [CategoryAttribute("Property")]
         public virtual double Top
         {
-            get { return dvm.Box.TopLeft.Y; }
+            get { return cadEntity.Box.TopLeft.Y; }
             set { }
         }
         [DescriptionAttribute("Gets the X coordinate of the entity's right-most point.")]
         [CategoryAttribute("Property")]
         public virtual double Right
         {
-            get { return dvm.Box.BottomRight.X; }
+            get { return cadEntity.Box.BottomRight.X; }
             set { }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's lowest point.")]
         [CategoryAttribute("Property")]
         public virtual double Bottom
         {
-            get { return dvm.Box.BottomRight.Y; }
+            get { return cadEntity.Box.BottomRight.Y; }
             set { }
         }
         [BrowsableAttribute(false)]
@@ -157,7 +157,7 @@ namespace CADImport
         [CategoryAttribute("ReadOnly property")]
         public System.UInt64 Handle
         {
-            get { return dvm.Handle; }
+            get { return cadEntity.Handle; }
             set { }
         }
 
@@ -174,7 +174,7 @@ namespace CADImport
         {
             get
             {
-                string s = dvm.Layer.Name;
+                string s = cadEntity.Layer.Name;
                 // A layer name not in the list is shown as the first entry rather than the real
                 // name.
                 if (Array.BinarySearch(LayerNames, s) >= 0)
@@ -183,12 +183,12 @@ namespace CADImport
             }
             set
             {
-                CADLayer lay = cadImage.adu.LayerByName(value);
+                CADLayer lay = cadImage.DrawingConverter.LayerByName(value);
                 // Unknown layer names are ignored and the entity is left unchanged.
                 if (lay == null)
                     return;
-                dvm.Layer = lay;
-                cadImage.adu.Loads(dvm);
+                cadEntity.Layer = lay;
+                cadImage.DrawingConverter.Loads(cadEntity);
                 if (propGrid != null)
                     propGrid.Refresh();
             }
@@ -235,7 +235,7 @@ namespace CADImport
         {
             get
             {
-                double t = dvm.LineWeight;
+                double t = cadEntity.LineWeight;
 
                 // Negative weights are codes, not sizes: -1 by layer, -2 by block, -3 default.
                 if (t == -1)
@@ -268,8 +268,8 @@ namespace CADImport
                 catch
                 {
                 }
-                dvm.LineWeight = t;
-                cadImage.adu.Loads(dvm);
+                cadEntity.LineWeight = t;
+                cadImage.DrawingConverter.Loads(cadEntity);
             }
         }
         #endregion

@@ -17,7 +17,7 @@ namespace CADImport.DwgInternal
 		/// </summary>
 		internal static void ReadGraphicData(CADProxy proxy, MemoryStream data, ref long pos, CADConverter converter)
 		{
-			ObjectTypeRegistry.ggx(proxy, data, ref pos, converter);
+			ObjectTypeRegistry.ParseProxyGraphics(proxy, data, ref pos, converter);
 		}
 	}
 }

@@ -346,9 +346,9 @@ namespace CADImport.FaceModule
 			UInt64 intTag = 0;
 			String[] stags = null;
 			// The previous highlight set is cleared before the new lookup.
-			if (img.Selector.ecv!=null)
-				if (img.Selector.ecv.euu!=null)
-					img.Selector.ecv.euu.Clear();
+			if (img.Selector.MarkerStore!=null)
+				if (img.Selector.MarkerStore.euu!=null)
+					img.Selector.MarkerStore.euu.Clear();
 			if(node.Tag is String[])
 			{
 				stags = (String[]) node.Tag;
@@ -393,7 +393,7 @@ namespace CADImport.FaceModule
 					{
 						img.Selector.ecy[i].Selected=false;
 					}
-				img.Selector.ecv.evf(aEnt);
+				img.Selector.MarkerStore.evf(aEnt);
 				img.Selector.InvalidateSelectEntity(cl1,scale);
 				if(aEnt!=null)
 				{
@@ -417,7 +417,7 @@ namespace CADImport.FaceModule
 		{
 			UInt64 intTag = 0;
 			String[] stags = null;
-			img.Selector.ecv.euu.Clear();
+			img.Selector.MarkerStore.euu.Clear();
 			if(node.Tag is String[])
 			{
 				stags = (String[]) node.Tag;
@@ -457,7 +457,7 @@ namespace CADImport.FaceModule
 					{
 						img.Selector.ecy[i].Selected = false;
 					}
-				img.Selector.ecv.evf(aEnt);
+				img.Selector.MarkerStore.evf(aEnt);
 				img.Selector.InvalidateSelectEntity(cl1,scale);
 				if(aEnt!=null)
 				{

@@ -57,7 +57,7 @@ namespace CADImport.HPGL2
 			Internal.Hpgl.HpglReader aClass = null;
 			try
 			{
-				aClass = new Internal.Hpgl.HpglReader(this.adu);
+				aClass = new Internal.Hpgl.HpglReader(this.DrawingConverter);
 				// A null path skips reading, but extents and paper size are still recalculated.
 				if ( path != null )
 					aClass.cmv(path);
@@ -80,7 +80,7 @@ namespace CADImport.HPGL2
 			Internal.Hpgl.HpglReader aClass = null;
 			try
 			{
-				aClass = new Internal.Hpgl.HpglReader(this.adu);
+				aClass = new Internal.Hpgl.HpglReader(this.DrawingConverter);
 				// A null stream skips reading, but extents and paper size are still recalculated.
 				if ( str != null )
 					aClass.cmt(str);
@@ -161,7 +161,7 @@ namespace CADImport.HPGL2
 			// Painter.afu is scaled in place before it is read, so the returned factor reflects
 			// that scaling.
 			CADConst.DoScale2D(ref Painter.afu);
-			return Painter.afu.yScale * this.aei;
+			return Painter.afu.yScale * this.MmToPixelRatio;
 		}
 
 	}

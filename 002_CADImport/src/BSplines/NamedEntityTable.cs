@@ -46,7 +46,7 @@ namespace BSplines
             set { base[name] = value; }
         }
 
-        internal void cdu(CADEntity entity)
+        internal void IndexEntity(CADEntity entity)
         {
             this.AddEntity(entity);
         }

@@ -17,32 +17,32 @@ namespace CADImport
         /// <summary>
         /// Major semi-axis the points are built with (the radius for circles and arcs).
         /// </summary>
-        internal double arj;
+        internal double majorRadius;
 
         /// <summary>
         /// Minor semi-axis the points are built with (the radius for circles and arcs).
         /// </summary>
-        internal double ark;
+        internal double minorRadius;
 
         /// <summary>
         /// Start angle, in degrees, the points are built from.
         /// </summary>
-        internal double arl;
+        internal double curveStartAngle;
 
         /// <summary>
-        /// End angle, in degrees, the points are built to; above arl.
+        /// End angle, in degrees, the points are built to; above curveStartAngle.
         /// </summary>
-        internal double arm;
+        internal double curveEndAngle;
 
         /// <summary>
         /// Sine of the direction of the major axis.
         /// </summary>
-        internal double arn;
+        internal double axisSin;
 
         /// <summary>
         /// Cosine of the direction of the major axis.
         /// </summary>
-        internal double aro;
+        internal double axisCos;
 
         #endregion
 
@@ -52,9 +52,9 @@ namespace CADImport
         {
             // A circle is a closed curve; CADArc clears the flag when it loads.
             this.Closed = true;
-            this.arl = 0;
-            this.arm = 360;
-            this.aro = 1;
+            this.curveStartAngle = 0;
+            this.curveEndAngle = 360;
+            this.axisCos = 1;
         }
 
         #endregion
@@ -68,12 +68,12 @@ namespace CADImport
             if ( circle != null )
             {
                 this.radius = circle.radius;
-                this.arj = circle.arj;
-                this.ark = circle.ark;
-                this.arl = circle.arl;
-                this.arm = circle.arm;
-                this.arn = circle.arn;
-                this.aro = circle.aro;
+                this.majorRadius = circle.majorRadius;
+                this.minorRadius = circle.minorRadius;
+                this.curveStartAngle = circle.curveStartAngle;
+                this.curveEndAngle = circle.curveEndAngle;
+                this.axisSin = circle.axisSin;
+                this.axisCos = circle.axisCos;
             }
         }
 
@@ -98,12 +98,12 @@ namespace CADImport
         /// </summary>
         internal virtual void RefreshGeometry()
         {
-            this.arj = this.radius;
-            this.ark = this.radius;
-            this.arl = 0;
-            this.arm = 360;
-            this.arn = 0;
-            this.aro = 1;
+            this.majorRadius = this.radius;
+            this.minorRadius = this.radius;
+            this.curveStartAngle = 0;
+            this.curveEndAngle = 360;
+            this.axisSin = 0;
+            this.axisCos = 1;
         }
 
         /// <summary>
@@ -112,14 +112,14 @@ namespace CADImport
         /// </summary>
         protected virtual void CorrectArcAngles()
         {
-            while ( this.arm < this.arl )
+            while ( this.curveEndAngle < this.curveStartAngle )
             {
-                this.arm += 360;
+                this.curveEndAngle += 360;
             }
         }
 
         /// <summary>
-        /// Fills the poly points along the curve, from arl to arm, with as many segments as the
+        /// Fills the poly points along the curve, from curveStartAngle to curveEndAngle, with as many segments as the
         /// converter gives for a full circle (fewer for a part of it, at least four). A closed full
         /// curve does not repeat its first point. The points are mapped through the extrusion.
         /// </summary>
@@ -128,7 +128,7 @@ namespace CADImport
             base.ReloadPolyPoints();
             this.RefreshGeometry();
             this.CorrectArcAngles();
-            double sweep = ( this.paramEq ? 360 : this.arm - this.arl );
+            double sweep = ( this.paramEq ? 360 : this.curveEndAngle - this.curveStartAngle );
             int parts = ( this.converter != null ? this.converter.NumberOfPartsInCircle : 47 );
             if ( parts < 4 )
             {
@@ -145,15 +145,15 @@ namespace CADImport
             bool extruded = DPoint.Extruded( this.Extrusion );
             for ( int i = 0; i <= last; i++ )
             {
-                double angle = CADMath.Radian( this.arl + sweep * i / segments );
-                double x = this.arj * Math.Cos( angle );
-                double y = this.ark * Math.Sin( angle );
-                DPoint point = new DPoint( center.X + x * this.aro - y * this.arn, center.Y + x * this.arn + y * this.aro, center.Z );
+                double angle = CADMath.Radian( this.curveStartAngle + sweep * i / segments );
+                double x = this.majorRadius * Math.Cos( angle );
+                double y = this.minorRadius * Math.Sin( angle );
+                DPoint point = new DPoint( center.X + x * this.axisCos - y * this.axisSin, center.Y + x * this.axisSin + y * this.axisCos, center.Z );
                 if ( extruded )
                 {
                     CADExtrusion.DoExtrusion( ref point, this.Extrusion );
                 }
-                this.ara.Add( point );
+                this.polyPoints.Add( point );
             }
         }
 
@@ -163,11 +163,11 @@ namespace CADImport
         /// </summary>
         protected override void CreateDottedList()
         {
-            if ( !this.Lines.IsSolid() && this.ara.Count > 1 )
+            if ( !this.Lines.IsSolid() && this.polyPoints.Count > 1 )
             {
-                this.aqz = new CADCollection<DPoint>();
+                this.dottedPoints = new CADCollection<DPoint>();
                 // Curve appends the first point to a closed list, so it gets a copy.
-                this.Lines.Curve( new CADCollection<DPoint>( this.ara ), this.aqz, this.Closed );
+                this.Lines.Curve( new CADCollection<DPoint>( this.polyPoints ), this.dottedPoints, this.Closed );
             }
             base.CreateDottedList();
         }
@@ -203,7 +203,7 @@ namespace CADImport
         {
             get
             {
-                return this.arl == this.arm;
+                return this.curveStartAngle == this.curveEndAngle;
             }
         }
 

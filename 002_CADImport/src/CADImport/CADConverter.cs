@@ -119,10 +119,10 @@ namespace CADImport
 		// Names the 001 callers (CADLeader, CADPoint, CADXRef, the painters) and GBRImage use for
 		// the members here.
 		internal HeadVarStruct headVars { get { return headerVars; } }
-		internal HeadVarStruct bbi { get { return headerVars; } }
+		internal HeadVarStruct HeaderVars { get { return headerVars; } }
 		internal CADSection blocksSection { get { return blockSection; } }
 		internal bool isLoading { get { return isBusy; } set { isBusy = value; } }
-		internal bool bbf { get { return isBusy; } }
+		internal bool IsStopped { get { return isBusy; } }
 		internal bool IsModelSpace { get { return !PaperSpace; } }
 		internal CADConverter CADSettings { get { return this; } }
 		internal static int DefaultCodePage { get { return currentCodePage; } }

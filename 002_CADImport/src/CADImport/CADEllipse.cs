@@ -142,7 +142,7 @@ namespace CADImport
         {
             get
             {
-                return this.arl == this.arm;
+                return this.curveStartAngle == this.curveEndAngle;
             }
         }
 
@@ -226,27 +226,27 @@ namespace CADImport
             // capped at one full turn.
             if ( this.EndAngleRaw > this.StartAngleRaw && this.EndAngleRaw >= 360 )
             {
-                this.arl = this.StartAngleRaw;
-                this.arm = this.EndAngleRaw;
-                if ( this.arm > this.arl + 360 )
+                this.curveStartAngle = this.StartAngleRaw;
+                this.curveEndAngle = this.EndAngleRaw;
+                if ( this.curveEndAngle > this.curveStartAngle + 360 )
                 {
-                    this.arm = this.arl + 360;
+                    this.curveEndAngle = this.curveStartAngle + 360;
                 }
             }
             // The minor semi-axis is the major one scaled by ratio.
-            this.ark = this.arj * this.ratio;
+            this.minorRadius = this.majorRadius * this.ratio;
             // A degenerate zero-length axis falls back to sin = 1 and cos = 0, which avoids a
             // division by zero.
             if ( System.Math.Abs( this.Radius ) <= 1E-10 )
             {
-                this.arn = 1;
-                this.aro = 0;
+                this.axisSin = 1;
+                this.axisCos = 0;
                 return;
             }
             // These are the sine and cosine of the major-axis direction, taken from the axis
             // vector divided by its length.
-            this.arn = this.radiusPoint.Y / this.Radius;
-            this.aro = this.radiusPoint.X / this.Radius;
+            this.axisSin = this.radiusPoint.Y / this.Radius;
+            this.axisCos = this.radiusPoint.X / this.Radius;
         }
         #endregion
     }

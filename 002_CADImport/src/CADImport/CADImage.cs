@@ -679,34 +679,34 @@ namespace CADImport {
       get { return converter; }
     }
     // Other names the callers (Obj* editors, subclasses, the 001 painters) use for the members here.
-    internal CADConverter alm { get { return converter; } }
-    internal CADConverter adu { get { return converter; } }
-    internal CADConverter eez { get { return converter; } }
+    internal CADConverter ImageConverter { get { return converter; } }
+    internal CADConverter DrawingConverter { get { return converter; } }
+    internal CADConverter OwnConverter { get { return converter; } }
     internal CADConverter mConv { get { return converter; } }
     internal CADConverter DsgraphBuilder { get { return converter; } }
-    internal double aei { get { return mmToPixelRatio; } }
+    internal double MmToPixelRatio { get { return mmToPixelRatio; } }
     internal double m1_10mm_converter { get { return mmToPixelRatio; } }
     internal ref DPoint aIOat { get { return ref viewPortPosition; } }
     internal float aIOar { get { return viewAngle; } }
     internal CADLayout wldSelected { get { return currentLayout; } }
-    internal CADLayout adv { get { return CurrentLayout; } }
-    internal DRect adw { get { return extentsRect; } }
-    internal DPoint adp { get { return drawingCenter; } }
+    internal CADLayout ActiveLayout { get { return CurrentLayout; } }
+    internal DRect ExtentsRect { get { return extentsRect; } }
+    internal DPoint DrawingCenter { get { return drawingCenter; } }
     internal DPoint cameraPoint { get { return drawingCenter; } }
     internal bool ado { get { return isBusy; } }
     internal bool eer { get { return isEnterpriseRequired; } set { isEnterpriseRequired = value; } }
-    internal FileInfo eft { get { return sourceFile; } set { sourceFile = value; } }
+    internal FileInfo SourceFile { get { return sourceFile; } set { sourceFile = value; } }
     internal bool ChangeUpdateRegion { get { return hasPendingUpdate; } set { hasPendingUpdate = value; } }
     internal CADImport.FaceModule.Grid LWGrid { get { return grid; } }
-    internal CADMatrix fso() { return GetLayoutMatrix(); }
-    internal Color fss(string s) { return ParseColor(s); }
-    internal CADMatrix egi() { return GetLayoutMatrix(); }
+    internal CADMatrix LayoutMatrix() { return GetLayoutMatrix(); }
+    internal Color ColorFromText(string s) { return ParseColor(s); }
+    internal CADMatrix LayoutTransform() { return GetLayoutMatrix(); }
     internal double efh { get { return maxX; } }
     internal double efi { get { return minX; } }
     internal double efj { get { return maxY; } }
     internal double efk { get { return minY; } }
     internal void DoZoomExtents(DRect rect, bool transform) { ApplyExtents(rect, transform); }
-    internal void egx(CADConverter conv) { LoadViewPort(conv); }
+    internal void LoadViewPortFrom(CADConverter conv) { LoadViewPort(conv); }
     internal void egf() { ShowLicenseNotice(); }
     // The loaders of the other formats (CGM, HPGL, GBR) under their own names for the steps of
     // LoadFromStream: the Enterprise check and flag, the viewport, the notice, and the
@@ -2020,12 +2020,12 @@ namespace CADImport {
       return 1;
     }
 
-    // The drawing scale the painter applies to line weights (afd in the 001 painter); HPGL
+    // The drawing scale the painter applies to line weights (DrawScale in the 001 painter); HPGL
     // overrides it.
     internal virtual double GetDrawScale() {
       return GetDefaultScale();
     }
-    internal double afd() { return GetDrawScale(); }
+    internal double DrawScale() { return GetDrawScale(); }
 
     /// <summary>
     /// An added xref image inherits this image's text and dimension visibility before it is

@@ -27,7 +27,7 @@ namespace CADImport
 		/// </summary>
 		internal int api = -1;
 		// The base point under the name the grip code uses (the 001 copy's "first").
-		internal DPoint aqb { get { return this.Point; } set { this.Point = value; } }
+		internal DPoint BasePoint { get { return this.Point; } set { this.Point = value; } }
 
 		public byte FlagsEx
 		{
@@ -209,13 +209,13 @@ namespace CADImport
 				{
 					return false;
 				}
-				if (this.aqb != points[0])
+				if (this.BasePoint != points[0])
 				{
-                    this.aqb = points[0];
+                    this.BasePoint = points[0];
 				}
 				else
 				{
-					this.aqb = new DPoint(points[3].X, points[2].Y, points[0].Z);
+					this.BasePoint = new DPoint(points[3].X, points[2].Y, points[0].Z);
 					if (this.Point1 != points[1])
 					{
 						this.Point1 = points[1];
@@ -425,10 +425,10 @@ namespace CADImport
 		public override void ApplyBox()
 		{
 			base.ApplyBox();
-			CADConst.ccv(ref this.ard, this.Point);
-			CADConst.ccv(ref this.ard, this.Point1);
-			CADConst.ccv(ref this.ard, this.Point2);
-			CADConst.ccv(ref this.ard, this.Point3);
+			CADConst.ccv(ref this.pointsBox, this.Point);
+			CADConst.ccv(ref this.pointsBox, this.Point1);
+			CADConst.ccv(ref this.pointsBox, this.Point2);
+			CADConst.ccv(ref this.pointsBox, this.Point3);
 		}
 
 		/// <summary>

@@ -302,20 +302,20 @@ namespace CADImport
 			    bool oldPaperSpace;
 				bool oldViewPortCut;
 				bool oldAutoInsert;
-				oldPaperSpace=((CADImage)imageSource).eez.PaperSpace;
-				DRect temp=((CADImage)imageSource).eez.emptyBox;
-                oldViewPortCut = ((CADImage)imageSource).eez.ViewPortCut;
-                oldAutoInsert = ((CADImage)imageSource).eez.AutoInsert;
-                ((CADImage)imageSource).eez.PaperSpace = false;
-                ((CADImage)imageSource).eez.emptyBox = AConverter.emptyBox;
-                ((CADImage)imageSource).eez.viewPortCutFlag = AConverter.ViewPortCut;
-                ((CADImage)imageSource).eez.AutoInsert = AConverter.AutoInsert;
-                ((CADImage)imageSource).eez.Iterate(convProc,Proc,AConverter.Params);
+				oldPaperSpace=((CADImage)imageSource).OwnConverter.PaperSpace;
+				DRect temp=((CADImage)imageSource).OwnConverter.emptyBox;
+                oldViewPortCut = ((CADImage)imageSource).OwnConverter.ViewPortCut;
+                oldAutoInsert = ((CADImage)imageSource).OwnConverter.AutoInsert;
+                ((CADImage)imageSource).OwnConverter.PaperSpace = false;
+                ((CADImage)imageSource).OwnConverter.emptyBox = AConverter.emptyBox;
+                ((CADImage)imageSource).OwnConverter.viewPortCutFlag = AConverter.ViewPortCut;
+                ((CADImage)imageSource).OwnConverter.AutoInsert = AConverter.AutoInsert;
+                ((CADImage)imageSource).OwnConverter.Iterate(convProc,Proc,AConverter.Params);
 				AConverter.Params = (CADIterate)saveParams.Clone();
-                ((CADImage)imageSource).eez.PaperSpace = oldPaperSpace;
-                ((CADImage)imageSource).eez.emptyBox = temp;
-                ((CADImage)imageSource).eez.viewPortCutFlag = oldViewPortCut;
-                ((CADImage)imageSource).eez.AutoInsert = oldAutoInsert;
+                ((CADImage)imageSource).OwnConverter.PaperSpace = oldPaperSpace;
+                ((CADImage)imageSource).OwnConverter.emptyBox = temp;
+                ((CADImage)imageSource).OwnConverter.viewPortCutFlag = oldViewPortCut;
+                ((CADImage)imageSource).OwnConverter.AutoInsert = oldAutoInsert;
 			}
 		}
 
@@ -868,25 +868,25 @@ namespace CADImport
 				bool oldPaperSpace;
 				bool oldViewPortCut;
 				bool oldAutoInsert;
-				oldPaperSpace=FCADImage.eez.PaperSpace;
-				DRect temp=FCADImage.eez.emptyBox;
-				oldViewPortCut=FCADImage.eez.ViewPortCut;
-				oldAutoInsert=FCADImage.eez.AutoInsert;
-				FCADImage.eez.PaperSpace=false;
-				FCADImage.eez.emptyBox=Convertor.emptyBox;
-				FCADImage.eez.viewPortCutFlag=Convertor.ViewPortCut;
-				FCADImage.eez.AutoInsert=Convertor.AutoInsert;
+				oldPaperSpace=FCADImage.OwnConverter.PaperSpace;
+				DRect temp=FCADImage.OwnConverter.emptyBox;
+				oldViewPortCut=FCADImage.OwnConverter.ViewPortCut;
+				oldAutoInsert=FCADImage.OwnConverter.AutoInsert;
+				FCADImage.OwnConverter.PaperSpace=false;
+				FCADImage.OwnConverter.emptyBox=Convertor.emptyBox;
+				FCADImage.OwnConverter.viewPortCutFlag=Convertor.ViewPortCut;
+				FCADImage.OwnConverter.AutoInsert=Convertor.AutoInsert;
 
-				FCADImage.eez.ModelLayout.PaperSpaceBlock.Iterate(Convertor,
+				FCADImage.OwnConverter.ModelLayout.PaperSpaceBlock.Iterate(Convertor,
 					Proc, exProc);
 
 				// Saved parameters and image state are restored even after the child's iteration
 				// has changed them.
 				CADConst.ccv( Convertor, saveParams );
-				FCADImage.eez.PaperSpace=oldPaperSpace;
-				FCADImage.eez.emptyBox=temp;
-				FCADImage.eez.viewPortCutFlag=oldViewPortCut;
-				FCADImage.eez.AutoInsert=oldAutoInsert;
+				FCADImage.OwnConverter.PaperSpace=oldPaperSpace;
+				FCADImage.OwnConverter.emptyBox=temp;
+				FCADImage.OwnConverter.viewPortCutFlag=oldViewPortCut;
+				FCADImage.OwnConverter.AutoInsert=oldAutoInsert;
                 if (exProc != null) exProc(this);
 			}
 		}

@@ -47,7 +47,7 @@ namespace CADImport
                 // When an index exists it is updated before the entity is added to the list.
                 if (this.EntityIndex != null)
                 {
-                    EntityIndex.cdu(E);
+                    EntityIndex.IndexEntity(E);
                 }
                 EntityList.Add(E);
             }

@@ -341,21 +341,21 @@ namespace CADImport
 			bool flag = base.GetType() == typeof(CADTolerance);
 			if (flag)
 			{
-				parser.fpb = 1;
-				parser.fom = new ArrayList();
+				parser.toleranceMode = 1;
+				parser.outputList = new ArrayList();
 				bool flag2 = aList != null;
 				if (flag2)
 				{
-					parser.fom = aList;
+					parser.outputList = aList;
 				}
 			}
 			else
 			{
-				parser.fom = aList;
+				parser.outputList = aList;
 			}
-			parser.fon = aColor;
-			bool result = parser.fpf(this, this.BlockDefinition);
-			aList = parser.fom;
+			parser.defaultColor = aColor;
+			bool result = parser.ParseMText(this, this.BlockDefinition);
+			aList = parser.outputList;
 			return result;
 		}
 

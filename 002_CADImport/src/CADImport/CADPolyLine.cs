@@ -415,7 +415,7 @@ namespace CADImport
 
         private void AddPolyPoint( DPoint p )
         {
-            this.ara.Add( p );
+            this.polyPoints.Add( p );
         }
 
         private void AddPolyFaceIndexes( int i )
@@ -624,13 +624,13 @@ namespace CADImport
             {
                 num1 = 47;
             }
-            if ( this.aqz == null )
+            if ( this.dottedPoints == null )
             {
-                this.aqz = new CADCollection<DPoint>();
+                this.dottedPoints = new CADCollection<DPoint>();
             }
             else
             {
-                CADConst.ccx( this.aqz );
+                CADConst.ccx( this.dottedPoints );
             }
             CADCollection<DPoint> dPoints = new CADCollection<DPoint>();
             CADCollection<DPoint> dPoints1 = new CADCollection<DPoint>();
@@ -680,7 +680,7 @@ namespace CADImport
                                     if ( !isPlinegen )
                                     {
                                         this.Lines.DashLine( dPoint, dPoint1, dPoints, a );
-                                        this.AppendPoints( dPoints, this.aqz );
+                                        this.AppendPoints( dPoints, this.dottedPoints );
                                         dPoints.Clear();
                                     }
                                 }
@@ -700,10 +700,10 @@ namespace CADImport
                                 if ( flag2 && !isPlinegen )
                                 {
                                     this.Lines.Curve( dPoints1, dPoints, false );
-                                    this.AppendPoints( dPoints, this.aqz );
+                                    this.AppendPoints( dPoints, this.dottedPoints );
                                     dPoints.Clear();
                                 }
-                                this.AppendPoints( dPoints1, this.ara );
+                                this.AppendPoints( dPoints1, this.polyPoints );
                                 dPoints1.Clear();
                             }
                         }
@@ -728,10 +728,10 @@ namespace CADImport
                 {
                     if ( this.Closed )
                     {
-                        this.ara.Add( this.ara[0] );
+                        this.polyPoints.Add( this.polyPoints[0] );
                     }
-                    this.Lines.DashPolyline( this.ara, this.aqz, a );
-                    this.Lines.TrimPatternEnds( this.ara, this.aqz );
+                    this.Lines.DashPolyline( this.polyPoints, this.dottedPoints, a );
+                    this.Lines.TrimPatternEnds( this.polyPoints, this.dottedPoints );
                 }
             }
             CADConst.ccv( dPoints1 );
@@ -745,7 +745,7 @@ namespace CADImport
             {
                 for ( int i = this.arrows.Count - 1; i >= 0; i-- )
                 {
-                    this.ard.Expand( this.arrows[i] );
+                    this.pointsBox.Expand( this.arrows[i] );
                 }
             }
         }
@@ -1086,13 +1086,13 @@ namespace CADImport
             int k;
             int num;
             int l;
-            dPoints = this.ara;
+            dPoints = this.polyPoints;
             int pointStep = 1;
             // When dash points exist they are used instead of the raw poly points, and stored as
             // pairs, so arc sampling steps by 2.
-            if ( this.aqz != null && this.aqz.Count > 0 )
+            if ( this.dottedPoints != null && this.dottedPoints.Count > 0 )
             {
-                dPoints = this.aqz;
+                dPoints = this.dottedPoints;
                 pointStep = 2;
             }
             k = 0;
@@ -1271,11 +1271,11 @@ namespace CADImport
         {
             get
             {
-                return this.ard;
+                return this.pointsBox;
             }
             set
             {
-                this.ard = value;
+                this.pointsBox = value;
             }
         }
 
@@ -1285,7 +1285,7 @@ namespace CADImport
         /// </summary>
         internal override void RebuildGeometry( DPoint a )
         {
-            this.are = this.Lines.CheckPatternFits( this.ara, a );
+            this.are = this.Lines.CheckPatternFits( this.polyPoints, a );
             this.RebuildEntities( a );
             base.RebuildGeometry( DPoint.Empty );
             this.ApplyBox();

@@ -25,14 +25,14 @@ namespace CADImport
         /// <summary>
         /// Poly points in world coordinates.
         /// </summary>
-        internal CADCollection<DPoint> ara;
+        internal CADCollection<DPoint> polyPoints;
 
         /// <summary>
         /// Points to draw: a copy of the poly points for a solid line type, the dash segments (in
         /// pairs) otherwise, or two rows (base and raised) when the entity has a thickness.
         /// </summary>
         [NonSerialized]
-        internal CADCollection<DPoint> aqz;
+        internal CADCollection<DPoint> dottedPoints;
 
         /// <summary>
         /// Flags (DXF group 70).
@@ -42,7 +42,7 @@ namespace CADImport
         /// <summary>
         /// Bounding box of the points, built by ApplyBox.
         /// </summary>
-        internal DRect ard;
+        internal DRect pointsBox;
 
         /// <summary>
         /// Set by CADPolyLine when the line type pattern is laid along the whole polyline.
@@ -55,9 +55,9 @@ namespace CADImport
 
         public CADPolylineBase()
         {
-            this.ara = new CADCollection<DPoint>();
-            this.aqz = new CADCollection<DPoint>();
-            this.ard = DRect.BadRect;
+            this.polyPoints = new CADCollection<DPoint>();
+            this.dottedPoints = new CADCollection<DPoint>();
+            this.pointsBox = DRect.BadRect;
         }
 
         #endregion
@@ -66,16 +66,16 @@ namespace CADImport
 
         public override void Dispose()
         {
-            if ( this.ara != null )
+            if ( this.polyPoints != null )
             {
-                this.ara.Clear();
+                this.polyPoints.Clear();
             }
-            this.ara = null;
-            if ( this.aqz != null )
+            this.polyPoints = null;
+            if ( this.dottedPoints != null )
             {
-                this.aqz.Clear();
+                this.dottedPoints.Clear();
             }
-            this.aqz = null;
+            this.dottedPoints = null;
             base.Dispose();
         }
 
@@ -91,9 +91,9 @@ namespace CADImport
             {
                 this.arc = poly.arc;
                 this.are = poly.are;
-                this.ard = poly.ard;
-                this.ara = ( poly.ara != null ? new CADCollection<DPoint>( poly.ara ) : new CADCollection<DPoint>() );
-                this.aqz = ( poly.aqz != null ? new CADCollection<DPoint>( poly.aqz ) : null );
+                this.pointsBox = poly.pointsBox;
+                this.polyPoints = ( poly.polyPoints != null ? new CADCollection<DPoint>( poly.polyPoints ) : new CADCollection<DPoint>() );
+                this.dottedPoints = ( poly.dottedPoints != null ? new CADCollection<DPoint>( poly.dottedPoints ) : null );
             }
         }
 
@@ -131,7 +131,7 @@ namespace CADImport
         public virtual void ApplyBox()
         {
             DRect box = DRect.BadRect;
-            CADCollection<DPoint> points = this.ara;
+            CADCollection<DPoint> points = this.polyPoints;
             if ( points != null && points.Count > 0 )
             {
                 box = new DRect( points[0].X, points[0].Y, points[0].Z, points[0].X, points[0].Y, points[0].Z );
@@ -146,7 +146,7 @@ namespace CADImport
                     }
                 }
             }
-            this.ard = box;
+            this.pointsBox = box;
         }
 
         #endregion
@@ -158,11 +158,11 @@ namespace CADImport
         /// </summary>
         protected virtual void ReloadPolyPoints()
         {
-            if ( this.ara == null )
+            if ( this.polyPoints == null )
             {
-                this.ara = new CADCollection<DPoint>();
+                this.polyPoints = new CADCollection<DPoint>();
             }
-            this.ara.Clear();
+            this.polyPoints.Clear();
         }
 
         /// <summary>
@@ -182,49 +182,49 @@ namespace CADImport
         /// </summary>
         protected virtual void CreateDottedList()
         {
-            if ( this.aqz == null )
+            if ( this.dottedPoints == null )
             {
-                this.aqz = new CADCollection<DPoint>();
+                this.dottedPoints = new CADCollection<DPoint>();
             }
             if ( this.IsPolyZThickness )
             {
                 DPoint offset = this.ThicknessOffset();
                 if ( !this.Lines.IsSolid() )
                 {
-                    int dashes = ( this.aqz.Count >> 1 ) << 1;
-                    this.aqz.RemoveRange( dashes, this.aqz.Count - dashes );
+                    int dashes = ( this.dottedPoints.Count >> 1 ) << 1;
+                    this.dottedPoints.RemoveRange( dashes, this.dottedPoints.Count - dashes );
                     for ( int i = 0; i < dashes; i++ )
                     {
-                        this.aqz.Add( this.aqz[i] + offset );
+                        this.dottedPoints.Add( this.dottedPoints[i] + offset );
                     }
                     return;
                 }
-                this.aqz.Clear();
-                int count = this.ara.Count;
+                this.dottedPoints.Clear();
+                int count = this.polyPoints.Count;
                 // A closed entity repeats its first point so that the closing side is drawn too.
                 bool close = this.Closed && count > 1;
                 for ( int i = 0; i < count; i++ )
                 {
-                    this.aqz.Add( this.ara[i] );
+                    this.dottedPoints.Add( this.polyPoints[i] );
                 }
                 if ( close )
                 {
-                    this.aqz.Add( this.ara[0] );
+                    this.dottedPoints.Add( this.polyPoints[0] );
                 }
                 for ( int i = 0; i < count; i++ )
                 {
-                    this.aqz.Add( this.ara[i] + offset );
+                    this.dottedPoints.Add( this.polyPoints[i] + offset );
                 }
                 if ( close )
                 {
-                    this.aqz.Add( this.ara[0] + offset );
+                    this.dottedPoints.Add( this.polyPoints[0] + offset );
                 }
                 return;
             }
             if ( this.Lines.IsSolid() )
             {
-                this.aqz.Clear();
-                this.aqz.AddRange( this.ara );
+                this.dottedPoints.Clear();
+                this.dottedPoints.AddRange( this.polyPoints );
             }
         }
 
@@ -236,13 +236,13 @@ namespace CADImport
         internal virtual void RebuildGeometry( DPoint a )
         {
             // An entity without points has nothing to raise (CADPolyLine reads its first vertex).
-            if ( this.ara.Count > 0 )
+            if ( this.polyPoints.Count > 0 )
             {
-                this.DoElevation( this.ara );
+                this.DoElevation( this.polyPoints );
             }
-            if ( this.ara.Count > 0 && this.aqz != null && this.aqz.Count > 0 && !this.Lines.IsSolid() )
+            if ( this.polyPoints.Count > 0 && this.dottedPoints != null && this.dottedPoints.Count > 0 && !this.Lines.IsSolid() )
             {
-                this.DoElevation( this.aqz );
+                this.DoElevation( this.dottedPoints );
             }
             this.CreateDottedList();
             this.ApplyBox();
@@ -281,11 +281,11 @@ namespace CADImport
         {
             get
             {
-                return this.ard;
+                return this.pointsBox;
             }
             set
             {
-                this.ard = value;
+                this.pointsBox = value;
             }
         }
 
@@ -302,7 +302,7 @@ namespace CADImport
                 {
                     return entities.Count;
                 }
-                return ( this.ara != null ? this.ara.Count : 0 );
+                return ( this.polyPoints != null ? this.polyPoints.Count : 0 );
             }
         }
 
@@ -384,7 +384,7 @@ namespace CADImport
         {
             get
             {
-                return this.ara;
+                return this.polyPoints;
             }
         }
 
@@ -392,11 +392,11 @@ namespace CADImport
         {
             get
             {
-                return this.aqz;
+                return this.dottedPoints;
             }
             set
             {
-                this.aqz = value;
+                this.dottedPoints = value;
             }
         }
 

@@ -28,17 +28,17 @@ namespace CADImport
     /// <summary>
     /// The selected entities.
     /// </summary>
-    internal CADEntityCollection evy;
+    internal CADEntityCollection selectedEntities;
 
     /// <summary>
     /// The vertex markers of the selected entities.
     /// </summary>
-    internal SelectionMarkers evv;
+    internal SelectionMarkers markers;
 
     /// <summary>
     /// Surface that markers are also painted on when the painter draws on a bitmap.
     /// </summary>
-    internal SelectionSurface evx;
+    internal SelectionSurface markerSurface;
 
     private CursorTargets selectionList;
     private CADEntityCollection candidates;
@@ -48,9 +48,9 @@ namespace CADImport
     {
       this.image = image;
       this.selectionMode = SelectionEntityMode.Disabled;
-      this.evy = new CADEntityCollection();
-      this.evv = new SelectionMarkers(this);
-      this.evx = new SelectionSurface();
+      this.selectedEntities = new CADEntityCollection();
+      this.markers = new SelectionMarkers(this);
+      this.markerSurface = new SelectionSurface();
       this.candidates = new CADEntityCollection();
       this.selectionList = new CursorTargets(this.candidates);
       this.editor = new EntityEditor(image, this);
@@ -58,12 +58,12 @@ namespace CADImport
 
     #region Names the other copies use for the same objects
     /// <summary>The marker store (as the 001 painter calls it).</summary>
-    internal SelectionMarkers ecv { get { return evv; } }
+    internal SelectionMarkers MarkerStore { get { return markers; } }
     /// <summary>The marker surface (as the 001 painter calls it).</summary>
-    internal SelectionSurface ecx { get { return evx; } }
-    internal CADEntityCollection m_selectedEntity { get { return evy; } }
-    internal CADEntityCollection SelectedCollection { get { return evy; } }
-    internal SelectionMarkers Markers { get { return evv; } }
+    internal SelectionSurface MarkerSurface { get { return markerSurface; } }
+    internal CADEntityCollection m_selectedEntity { get { return selectedEntities; } }
+    internal CADEntityCollection SelectedCollection { get { return selectedEntities; } }
+    internal SelectionMarkers Markers { get { return markers; } }
     #endregion
 
     public CADImage Image
@@ -84,7 +84,7 @@ namespace CADImport
 
     public CADEntityCollection SelectedEntities
     {
-      get { return evy; }
+      get { return selectedEntities; }
       set
       {
         ClearSelectCollection();
@@ -95,7 +95,7 @@ namespace CADImport
 
     public int SelectEntitiesCount
     {
-      get { return evy.Count; }
+      get { return selectedEntities.Count; }
     }
 
     /// <summary>
@@ -126,12 +126,12 @@ namespace CADImport
     /// </summary>
     public void ClearSelectCollection()
     {
-      for (int i = 0; i < evy.Count; i++)
+      for (int i = 0; i < selectedEntities.Count; i++)
       {
-        if (evy[i] != null)
-          evy[i].Selected = false;
+        if (selectedEntities[i] != null)
+          selectedEntities[i].Selected = false;
       }
-      evy.Clear();
+      selectedEntities.Clear();
     }
 
     /// <summary>
@@ -140,7 +140,7 @@ namespace CADImport
     public void ClearSelection()
     {
       ClearSelectCollection();
-      evv.Clear();
+      markers.Clear();
       candidates.Clear();
       editor.Marker = null;
     }
@@ -161,8 +161,8 @@ namespace CADImport
       if (ent == null)
         return;
       ent.Selected = true;
-      if (!evy.Contains(ent))
-        evy.Add(ent);
+      if (!selectedEntities.Contains(ent))
+        selectedEntities.Add(ent);
     }
 
     public void DoSelectEntity(CADEntity ent)
@@ -170,7 +170,7 @@ namespace CADImport
       if (ent == null)
         return;
       AddEntityToSelectCollection(ent);
-      evv.AddEntity(ent);
+      markers.AddEntity(ent);
     }
 
     public void DoSelectEntities(CADEntityCollection lst)
@@ -179,7 +179,7 @@ namespace CADImport
         return;
       // The list may be the selected collection itself.
       CADEntity[] items = lst.ToArray();
-      evv.Clear();
+      markers.Clear();
       foreach (CADEntity ent in items)
         DoSelectEntity(ent);
     }
@@ -200,7 +200,7 @@ namespace CADImport
     {
       if (selectionMode == SelectionEntityMode.Disabled || image == null)
         return false;
-      Marker marker = evv.HitTest(x, y);
+      Marker marker = markers.HitTest(x, y);
       if (marker != null)
       {
         editor.Marker = marker;
@@ -269,9 +269,9 @@ namespace CADImport
     public Region GetSelectEntityRegion(Rectangle rect)
     {
       Region region = new Region(rect);
-      for (int i = 0; i < evy.Count; i++)
+      for (int i = 0; i < selectedEntities.Count; i++)
       {
-        Rectangle r = ScreenBox(evy[i]);
+        Rectangle r = ScreenBox(selectedEntities[i]);
         if (!r.IsEmpty)
           region.Union(r);
       }
@@ -399,12 +399,12 @@ namespace CADImport
     }
 
     /// <summary>
-    /// Vertex markers of the selected entities. qk holds them all; euu groups them by entity handle.
+    /// Vertex markers of the selected entities. markerList holds them all; euu groups them by entity handle.
     /// </summary>
     internal class SelectionMarkers
     {
       private readonly CADSelector owner;
-      internal CADCollection<Marker> qk = new CADCollection<Marker>();
+      internal CADCollection<Marker> markerList = new CADCollection<Marker>();
 
       internal SelectionMarkers(CADSelector owner)
       {
@@ -416,7 +416,7 @@ namespace CADImport
         get
         {
           Dictionary<ulong, CADCollection<Marker>> result = new Dictionary<ulong, CADCollection<Marker>>();
-          foreach (Marker m in qk)
+          foreach (Marker m in markerList)
           {
             ulong handle = (m.SourceEntity != null) ? m.SourceEntity.Handle : 0;
             CADCollection<Marker> list;
@@ -433,18 +433,18 @@ namespace CADImport
 
       internal int Count
       {
-        get { return qk.Count; }
+        get { return markerList.Count; }
       }
 
       internal void Clear()
       {
-        qk.Clear();
+        markerList.Clear();
       }
 
       /// <summary>
       /// Shows the markers of ent only.
       /// </summary>
-      internal void hdb(CADEntity ent)
+      internal void ShowOnly(CADEntity ent)
       {
         Clear();
         AddEntity(ent);
@@ -458,12 +458,12 @@ namespace CADImport
         if (ent == null)
           return;
         RemoveEntity(ent);
-        ent.AddMarkers(qk);
+        ent.AddMarkers(markerList);
       }
 
       internal void RemoveEntity(CADEntity ent)
       {
-        qk.RemoveAll(delegate (Marker m) { return m.SourceEntity == ent; });
+        markerList.RemoveAll(delegate (Marker m) { return m.SourceEntity == ent; });
       }
 
       /// <summary>
@@ -473,18 +473,18 @@ namespace CADImport
       {
         if (owner.image == null)
           return null;
-        for (int i = qk.Count - 1; i >= 0; i--)
+        for (int i = markerList.Count - 1; i >= 0; i--)
         {
-          Point p = owner.image.GetPoint(qk[i].PointValue);
+          Point p = owner.image.GetPoint(markerList[i].PointValue);
           if (Math.Abs(p.X - x) <= PickSize && Math.Abs(p.Y - y) <= PickSize)
-            return qk[i];
+            return markerList[i];
         }
         return null;
       }
     }
 
     /// <summary>
-    /// Bitmap surface that markers are painted on while the painter draws on a bitmap; ecq makes
+    /// Bitmap surface that markers are painted on while the painter draws on a bitmap; ClearSurface makes
     /// it ready (empty) before each drawing.
     /// </summary>
     internal class SelectionSurface : IDisposable
@@ -517,7 +517,7 @@ namespace CADImport
       /// <summary>
       /// Clears the surface for a new drawing.
       /// </summary>
-      internal void ecq()
+      internal void ClearSurface()
       {
         if (graph != null)
           graph.Clear(Color.Transparent);

@@ -13,21 +13,21 @@ namespace CADImport
 		/// <summary>
 		/// Primary font file name (e.g. "txt.shx" or "arial.ttf"); the PrimaryFont property.
 		/// </summary>
-		internal string bkn;
+		internal string primaryFontFile;
 		/// <summary>
 		/// Big font file name, empty when the style has none; the BigFont property.
 		/// </summary>
-		internal string bkh;
+		internal string bigFontFile;
 		/// <summary>
 		/// Width factor; the WidthFactor property.
 		/// </summary>
-		internal float bkq;
+		internal float widthFactor;
 		/// <summary>
 		/// The style as registered in the converter's SHX font list on load, or null when its
 		/// font is not an SHX font or SHX fonts are not in use.
 		/// </summary>
 		[NonSerialized]
-		internal TextStyle bko;
+		internal TextStyle shxTextStyle;
 		internal string fontName;
 		internal FontStyle fontStyle;
 		internal float obliqueAngle;
@@ -36,15 +36,15 @@ namespace CADImport
 		internal double lastHeightUsed;
 
 		// The names the 007 SHXFontsParameters reads PrimaryFont and BigFont by.
-		internal string aPrimaryFontFileName => this.bkn;
+		internal string aPrimaryFontFileName => this.primaryFontFile;
 
-		internal string bigFontFilename => this.bkh;
+		internal string bigFontFilename => this.bigFontFile;
 
 		public CADStyle()
 		{
-			this.bkn = string.Empty;
-			this.bkh = string.Empty;
-			this.bkq = 1;
+			this.primaryFontFile = string.Empty;
+			this.bigFontFile = string.Empty;
+			this.widthFactor = 1;
 			this.fontName = string.Empty;
 			this.fontStyle = FontStyle.Regular;
 			this.lastHeightUsed = 0.2;
@@ -73,8 +73,8 @@ namespace CADImport
 		/// </summary>
 		public string PrimaryFont
 		{
-			get { return this.bkn; }
-			set { this.bkn = value; }
+			get { return this.primaryFontFile; }
+			set { this.primaryFontFile = value; }
 		}
 
 		/// <summary>
@@ -82,8 +82,8 @@ namespace CADImport
 		/// </summary>
 		public string BigFont
 		{
-			get { return this.bkh; }
-			set { this.bkh = value; }
+			get { return this.bigFontFile; }
+			set { this.bigFontFile = value; }
 		}
 
 		/// <summary>
@@ -97,8 +97,8 @@ namespace CADImport
 
 		public float WidthFactor
 		{
-			get { return this.bkq; }
-			set { this.bkq = value; }
+			get { return this.widthFactor; }
+			set { this.widthFactor = value; }
 		}
 
 		/// <summary>
@@ -159,8 +159,8 @@ namespace CADImport
 		public override void Loaded(CADConverter AConverter)
 		{
 			base.Loaded(AConverter);
-			this.bko = null;
-			if (this.bkn == null || this.bkn.Length == 0 || this.bkn.ToUpper().IndexOf(".TTF") > -1)
+			this.shxTextStyle = null;
+			if (this.primaryFontFile == null || this.primaryFontFile.Length == 0 || this.primaryFontFile.ToUpper().IndexOf(".TTF") > -1)
 			{
 				return;
 			}
@@ -174,8 +174,8 @@ namespace CADImport
 				return;
 			}
 			// Bit 4 of the table flags marks vertical text.
-			this.bko = fonts.AddStyle(this.Name, this.bkn, this.bkh == null ? string.Empty : this.bkh,
-				(this.Flags & 4) != 0, this.UpsideDown, this.Backward, this.obliqueAngle, this.bkq);
+			this.shxTextStyle = fonts.AddStyle(this.Name, this.primaryFontFile, this.bigFontFile == null ? string.Empty : this.bigFontFile,
+				(this.Flags & 4) != 0, this.UpsideDown, this.Backward, this.obliqueAngle, this.widthFactor);
 		}
 
 		public override void AssignEntity(CADEntity source)
@@ -184,10 +184,10 @@ namespace CADImport
 			if (source is CADStyle)
 			{
 				CADStyle aStyle = source as CADStyle;
-				this.bkn = aStyle.bkn;
-				this.bkh = aStyle.bkh;
-				this.bkq = aStyle.bkq;
-				this.bko = aStyle.bko;
+				this.primaryFontFile = aStyle.primaryFontFile;
+				this.bigFontFile = aStyle.bigFontFile;
+				this.widthFactor = aStyle.widthFactor;
+				this.shxTextStyle = aStyle.shxTextStyle;
 				this.fontName = aStyle.fontName;
 				this.fontStyle = aStyle.fontStyle;
 				this.obliqueAngle = aStyle.obliqueAngle;
@@ -199,7 +199,7 @@ namespace CADImport
 
 		public override void Dispose()
 		{
-			this.bko = null;
+			this.shxTextStyle = null;
 			base.Dispose();
 		}
 	}

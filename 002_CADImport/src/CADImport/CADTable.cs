@@ -112,7 +112,7 @@ namespace CADImport
 				bool flag5 = this.EntityIndex != null;
 				if (flag5)
 				{
-					this.EntityIndex.cdu(E);
+					this.EntityIndex.IndexEntity(E);
 				}
 				this.EntityList.Add(E);
 			}

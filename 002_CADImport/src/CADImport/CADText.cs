@@ -101,10 +101,10 @@ namespace CADImport
 		internal CADMatrix Transform { get { return transform; } }
 		internal string ShxTextSource { get { return shxPrimaryText; } }
 		internal string ShxFallbackText { get { return shxSecondaryText; } }
-		internal DPoint ayg { get { return Point; } set { Point = value; } }
-		internal DPoint bah { get { return Point1; } set { Point1 = value; } }
-		internal float azv { get { return Rotation; } set { Rotation = value; } }
-		internal string azp { get { return FontName; } set { FontName = value; } }
+		internal DPoint InsertionPoint { get { return Point; } set { Point = value; } }
+		internal DPoint SecondAlignmentPoint { get { return Point1; } set { Point1 = value; } }
+		internal float TextAngle { get { return Rotation; } set { Rotation = value; } }
+		internal string TextFontName { get { return FontName; } set { FontName = value; } }
 		internal bool isInsertText { get { return insideMTextFlag; } set { insideMTextFlag = value; } }
 		internal string textCharsets { get { return unicodeContent; } }
 		internal string txtStyleName { get { return BaseFontName; } }
@@ -835,9 +835,9 @@ namespace CADImport
 			Town1 = PrepareText(Town1);
 			if (this.converter != null)
 			{
-				if (shxFontName == "" && StyleRef != null && StyleRef.bko != null)
+				if (shxFontName == "" && StyleRef != null && StyleRef.shxTextStyle != null)
 				{
-					SHXFont.BuildTextVertices(this.converter.SHXFonts, StyleRef.bko, Town1, Town2, false, this.Backward, aList, this.TextStyle, ref pa.above, ref pa.below, ref pa.left, ref pa.bottom, ref pa.right, ref pa.top, this.converter.HeadStruct.CodePage);
+					SHXFont.BuildTextVertices(this.converter.SHXFonts, StyleRef.shxTextStyle, Town1, Town2, false, this.Backward, aList, this.TextStyle, ref pa.above, ref pa.below, ref pa.left, ref pa.bottom, ref pa.right, ref pa.top, this.converter.HeadStruct.CodePage);
 				}
 				else if (shxFontName != "")
 				{
@@ -1042,9 +1042,9 @@ namespace CADImport
 			Town1 = PrepareText(Town1);
 			if (this.converter != null)
 			{
-				if (shxFontName == "" && StyleRef != null && StyleRef.bko != null)
+				if (shxFontName == "" && StyleRef != null && StyleRef.shxTextStyle != null)
 				{
-					SHXFont.MeasureStyleText(this.converter.SHXFonts, StyleRef.bko, Town1, Town2, false, this.TextStyle, ref pa.above, ref pa.below, ref pa.width, ref pa.height, ref pa.left, ref pa.bottom, ref pa.right, ref pa.top, ref pa.after, this.converter.HeadStruct.CodePage);
+					SHXFont.MeasureStyleText(this.converter.SHXFonts, StyleRef.shxTextStyle, Town1, Town2, false, this.TextStyle, ref pa.above, ref pa.below, ref pa.width, ref pa.height, ref pa.left, ref pa.bottom, ref pa.right, ref pa.top, ref pa.after, this.converter.HeadStruct.CodePage);
 				}
 				else if (shxFontName != "")
 				{
@@ -1248,7 +1248,7 @@ namespace CADImport
 				}
 				shxPrimaryText = AText2;
 				uniText = "";
-				if (SHXFont.IsUnicodeSHX(AConverter.SHXFonts, aSHXFont1) || StyleRef.bkh.Length > 0)
+				if (SHXFont.IsUnicodeSHX(AConverter.SHXFonts, aSHXFont1) || StyleRef.bigFontFile.Length > 0)
 				{
 					if (AText2 == CADConst.CyrillicCapitalLetters && BaseFontName == CADConst.ArialFamilyName)
 					{
@@ -1258,7 +1258,7 @@ namespace CADImport
 					{
 						uniText = unicodeContent;
 					}
-					if (StyleRef.bkh.Length == 0 && uniText.Length == 0)
+					if (StyleRef.bigFontFile.Length == 0 && uniText.Length == 0)
 					{
 						if (AConverter.CodePage != 0)
 						{
@@ -2036,15 +2036,15 @@ namespace CADImport
 			{
 				// Without a Windows font name, the style's font file decides: a .TTF file marks a
 				// TrueType font.
-				this.WinFontFlag = (StyleRef.bkn.ToUpper().IndexOf(".TTF") > -1);
+				this.WinFontFlag = (StyleRef.primaryFontFile.ToUpper().IndexOf(".TTF") > -1);
 				i = StyleRef.FontName.IndexOf(".");
 				if ((-1 < i) && !(this.WinFontFlag))
 				{
-					this.BaseFontName = StyleRef.bkn.Substring(0, StyleRef.FontName.Length - i + 1);
+					this.BaseFontName = StyleRef.primaryFontFile.Substring(0, StyleRef.FontName.Length - i + 1);
 				}
 				else
 				{
-					this.BaseFontName = StyleRef.bkn;
+					this.BaseFontName = StyleRef.primaryFontFile;
 				}
 			}
 			// inside MText the oblique angle and the width factor are taken from the style when not set
@@ -2058,7 +2058,7 @@ namespace CADImport
 				// 1.
 				if (this.WidthScale == 1)
 				{
-					this.WidthScale = this.StyleRef.bkq;
+					this.WidthScale = this.StyleRef.widthFactor;
 				}
 			}
 		}

@@ -57,7 +57,7 @@ namespace CADImport
 				// Clip points are offset by half a unit and flipped in v against Size.Y, so that v
 				// counts from the top edge. With Size.Y = 100, the clip point (0, 0) maps to u
 				// 0.5, v 99.5.
-				this.ara.Add(this.ToWorldPoint(0.5 + this.ClipPoints[i].X, this.Size.Y - 0.5 - this.ClipPoints[i].Y));
+				this.polyPoints.Add(this.ToWorldPoint(0.5 + this.ClipPoints[i].X, this.Size.Y - 0.5 - this.ClipPoints[i].Y));
 			}
 		}
 

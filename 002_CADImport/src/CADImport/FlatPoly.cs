@@ -69,7 +69,7 @@ namespace CADImport
             LineWeight = p.LineWeight;
             Layer = p.Layer;
             }
-         Bounds.Union(p.ard);
+         Bounds.Union(p.pointsBox);
          int i = p.DottedSingPoints.Count; // count
          for (int FIndex = 0; FIndex < i; FIndex++)
             {

@@ -312,7 +312,7 @@ namespace CADImport
                 }
                 else
                 {
-                    _fontName = text.StyleRef.bkn;
+                    _fontName = text.StyleRef.primaryFontFile;
                 }
                 if (_fontName.Length > 0)
                 {
@@ -370,8 +370,8 @@ namespace CADImport
                 }
             }
             // Runs after all branches above and overrides any name they chose whenever the style's
-            // bkh and the Unicode content are both non-empty.
-            if (text.StyleRef.bkh != string.Empty && text.unicodeContent != string.Empty)
+            // bigFontFile and the Unicode content are both non-empty.
+            if (text.StyleRef.bigFontFile != string.Empty && text.unicodeContent != string.Empty)
             {
                 text.FontName = "Arial Unicode MS";
             }

@@ -122,9 +122,9 @@ namespace CADImport
         public Byte Version;
         internal sgAttributeMode attributeMode;
         // Other names the exporters and the 001 leader use for the fields above.
-        internal ref DimStyleStruct cex { get { return ref dimStyle; } }
+        internal ref DimStyleStruct DimStyleVars { get { return ref dimStyle; } }
         internal ref DimStyleStruct DimProps { get { return ref dimStyle; } }
-        internal sgAttributeMode cey { get { return attributeMode; } }
+        internal sgAttributeMode AttributeMode { get { return attributeMode; } }
         #endregion
         #region ICloneable Members
 

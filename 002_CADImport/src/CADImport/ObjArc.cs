@@ -21,12 +21,12 @@ namespace CADImport
 		{
 			get
 			{
-				return (dvm as CADArc).StartAngle;
+				return (cadEntity as CADArc).StartAngle;
 			}
 			set
 			{
-				(dvm as CADArc).StartAngle = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADArc).StartAngle = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -39,12 +39,12 @@ namespace CADImport
 		{
 			get
 			{
-				return (dvm as CADArc).EndAngle;
+				return (cadEntity as CADArc).EndAngle;
 			}
 			set
 			{
-				(dvm as CADArc).EndAngle = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADArc).EndAngle = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 	}

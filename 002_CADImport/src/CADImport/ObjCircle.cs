@@ -17,15 +17,15 @@ namespace CADImport
 		/// </summary>
 		internal ObjCircle(CADCircle circle)
 		{
-			dvm = circle;
-			centerPoint = new Point3D(((dvm as CADCircle).Point));
+			cadEntity = circle;
+			centerPoint = new Point3D(((cadEntity as CADCircle).Point));
 			centerPoint.ChangeValue += new PointValueChange(this.OnCenterPointChange);
 		}
 
 		private void OnCenterPointChange(Point3D p)
 		{
-			(dvm as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
-			ObjEntity.cadImage.alm.Loads(dvm);
+			(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
+			ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -58,13 +58,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADCircle).Radius;
+				return (cadEntity as CADCircle).Radius;
 			}
 			
 			set 
 			{
-				(dvm as CADCircle).Radius = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADCircle).Radius = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -79,18 +79,18 @@ namespace CADImport
 			// 12.566.
 			get 
 			{
-				CADCircle circle = dvm as CADCircle;
+				CADCircle circle = cadEntity as CADCircle;
 				return System.Math.PI * circle.Radius * circle.Radius;
 			}
 			set 
 			{
-				CADCircle circle = dvm as CADCircle;
+				CADCircle circle = cadEntity as CADCircle;
 				// Negative values are ignored, leaving the radius unchanged. The radius is
 				// sqrt(A/pi), so an area of 12.566 gives r of about 2.
 				if (value >= 0)
 				{
 					circle.Radius = System.Math.Sqrt(value / System.Math.PI); 
-					ObjEntity.cadImage.alm.Loads(dvm);
+					ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 				}
 			}
 		}
@@ -104,18 +104,18 @@ namespace CADImport
 		{
 			get 
 			{
-				CADCircle circle = dvm as CADCircle;
+				CADCircle circle = cadEntity as CADCircle;
 				return 2* System.Math.PI * circle.Radius; 
 			}
 			set 
 			{
-				CADCircle circle = dvm as CADCircle;
+				CADCircle circle = cadEntity as CADCircle;
 				// Negative values are ignored. The radius is C/(2*pi), so a circumference of
 				// 12.566 gives r of about 2.
 				if (value >= 0)
 				{
 					circle.Radius = value / (2 * System.Math.PI);
-					ObjEntity.cadImage.alm.Loads(dvm);
+					ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 				}
 			}
 		}
@@ -130,13 +130,13 @@ namespace CADImport
 			// Left, Top and Z1 are the center's coordinates, not the circle's edge.
 			get 
 			{
-				return (dvm as CADCircle).Point.X;
+				return (cadEntity as CADCircle).Point.X;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADCircle).Point;
-				(dvm as CADCircle).Point = new CADImport.DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADCircle).Point;
+				(cadEntity as CADCircle).Point = new CADImport.DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -149,13 +149,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADCircle).Point.Y;
+				return (cadEntity as CADCircle).Point.Y;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADCircle).Point;
-				(dvm as CADCircle).Point = new CADImport.DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADCircle).Point;
+				(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -168,13 +168,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADCircle).Point.Z;
+				return (cadEntity as CADCircle).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADCircle).Point;
-				(dvm as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADCircle).Point;
+				(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 

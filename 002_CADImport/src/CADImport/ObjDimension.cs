@@ -22,13 +22,13 @@ namespace CADImport
 			// text, the result is an empty string.
 			get 
 			{
-				CADImport.CADDimension dim = dvm as CADImport.CADDimension;
-				if (dim.ayj == null)
+				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
+				if (dim.InsertedBlock == null)
 					return string.Empty;
 				CADImport.CADEntity entity;
-				for (int k = 0; k < dim.ayj.Entities.Count; k++)
+				for (int k = 0; k < dim.InsertedBlock.Entities.Count; k++)
 				{
-					entity = dim.ayj.Entities[k];
+					entity = dim.InsertedBlock.Entities[k];
 					if (entity is CADImport.CADMText)
 						return (entity as CADImport.CADMText).Text;
 				}
@@ -38,19 +38,19 @@ namespace CADImport
 			// width can change. If there is no block or no text, nothing happens.
 			set 
 			{
-				CADImport.CADDimension dim = dvm as CADImport.CADDimension;
-				if (dim.ayj == null)
+				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
+				if (dim.InsertedBlock == null)
 					return;
 				CADImport.CADEntity entity;
 				CADImport.CADMText mtext;
-				for (int k = 0; k < dim.ayj.Entities.Count; k++)
+				for (int k = 0; k < dim.InsertedBlock.Entities.Count; k++)
 				{
-					entity = dim.ayj.Entities[k];
+					entity = dim.InsertedBlock.Entities[k];
 					if (entity is CADImport.CADMText)
 					{
 						mtext = (entity as CADImport.CADMText);
 						mtext.Text = value;
-						ObjEntity.cadImage.alm.Loads(mtext);
+						ObjEntity.cadImage.ImageConverter.Loads(mtext);
 						ObjEntity.cadImage.GetExtents();
 						return;
 					}
@@ -73,36 +73,36 @@ namespace CADImport
 			// reloaded one by one, so it matches.
 			set 
 			{
-				CADImport.CADDimension dim = dvm as CADImport.CADDimension;
+				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
 				dim.Color = value;
-				if (dim.ayj == null)
+				if (dim.InsertedBlock == null)
 					return;
 				CADImport.CADEntity entity;
-				for (int k = 0; k < dim.ayj.Count; k++)
+				for (int k = 0; k < dim.InsertedBlock.Count; k++)
 				{
-					entity = dim.ayj.Entities[k];
+					entity = dim.InsertedBlock.Entities[k];
 					entity.Color = value;
-					ObjEntity.cadImage.alm.Loads(entity);
+					ObjEntity.cadImage.ImageConverter.Loads(entity);
 				}
 			}
 		}
 
 
 		/// <summary>
-		/// controlPoint mirrors ayg. Its change handler moves the dimension and reloads it through
+		/// controlPoint mirrors InsertionPoint. Its change handler moves the dimension and reloads it through
 		/// Converter.
 		/// </summary>
 		internal ObjDimension(CADImport.CADDimension dim)
 		{
-			dvm = dim;
-			controlPoint = new Point3D(dim.ayg);
+			cadEntity = dim;
+			controlPoint = new Point3D(dim.InsertionPoint);
 			controlPoint.ChangeValue += new PointValueChange(this.OnControlPointChange);
 		}
 
 		private void OnControlPointChange(Point3D p)
 		{
-			CADImport.CADDimension dim = dvm as CADImport.CADDimension;
-			dim.ayg = new DPoint(p.X, p.Y, p.Z);
+			CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
+			dim.InsertionPoint = new DPoint(p.X, p.Y, p.Z);
 			ObjEntity.cadImage.Converter.Loads(dim);
 		}
 
@@ -136,18 +136,18 @@ namespace CADImport
 		[Category("Property")]
 		public override double Left
 		{
-			// These bounds cast dvm to CADLine and read Point for Left, Top and Z1, and Point1 for
+			// These bounds cast cadEntity to CADLine and read Point for Left, Top and Z1, and Point1 for
 			// Right, Bottom and Z2.
 			get 
 			{
-				return (dvm as CADLine).Point.X;
+				return (cadEntity as CADLine).Point.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 		/// <summary>
@@ -160,14 +160,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Y;
+				return (cadEntity as CADLine).Point.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -181,13 +181,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Z;
+				return (cadEntity as CADLine).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -201,14 +201,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.X;
+				return (cadEntity as CADLine).Point1.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -222,14 +222,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Y;
+				return (cadEntity as CADLine).Point1.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -243,14 +243,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Z;
+				return (cadEntity as CADLine).Point1.Z;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 	}

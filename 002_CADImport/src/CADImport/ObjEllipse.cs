@@ -16,8 +16,8 @@ namespace CADImport
 		/// </summary>
 		internal ObjEllipse(CADEllipse ellipse)
 		{
-			dvm = ellipse;
-			centerPoint = new Point3D(((dvm as CADEllipse).Point));
+			cadEntity = ellipse;
+			centerPoint = new Point3D(((cadEntity as CADEllipse).Point));
 			centerPoint.ChangeValue += new PointValueChange(this.OnCenterPointChange);
 		}
 
@@ -26,8 +26,8 @@ namespace CADImport
 		/// </summary>
 		private void OnCenterPointChange(Point3D p)
 		{
-			(dvm as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
-			ObjEntity.cadImage.alm.Loads(dvm);
+			(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
+			ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -60,14 +60,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADEllipse).StartAngle;
+				return (cadEntity as CADEllipse).StartAngle;
 			}
 			// The value is passed on as is, with no range check or unit conversion. The reload
 			// recalculates the arc from its new start.
 			set 
 			{
-				(dvm as CADEllipse).StartAngle = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADEllipse).StartAngle = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -80,12 +80,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADEllipse).EndAngle;
+				return (cadEntity as CADEllipse).EndAngle;
 			}
 			set 
 			{
-				(dvm as CADEllipse).EndAngle = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADEllipse).EndAngle = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -98,14 +98,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADEllipse).Ratio;
+				return (cadEntity as CADEllipse).Ratio;
 			}
 			// Ratio is passed on unchecked and then reloaded, so the value kept is whatever
 			// CADEllipse does with it.
 			set 
 			{
-				(dvm as CADEllipse).Ratio = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADEllipse).Ratio = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace CADImport
 			// Read-only: the setter is empty and edits are dropped.
 			get 
 			{
-				return (dvm as CADEllipse).Radius;
+				return (cadEntity as CADEllipse).Radius;
 			}
 
 			set 
@@ -137,13 +137,13 @@ namespace CADImport
 			// Left, Top and Z1 are the center's coordinates, not the ellipse's true extremes.
 			get 
 			{
-				return (dvm as CADEllipse).Point.X;
+				return (cadEntity as CADEllipse).Point.X;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADEllipse).Point;
-				(dvm as CADEllipse).Point = new CADImport.DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
+				(cadEntity as CADEllipse).Point = new CADImport.DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -156,13 +156,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADEllipse).Point.Y;
+				return (cadEntity as CADEllipse).Point.Y;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADEllipse).Point;
-				(dvm as CADEllipse).Point = new CADImport.DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
+				(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -175,13 +175,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADEllipse).Point.Z;
+				return (cadEntity as CADEllipse).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADEllipse).Point;
-				(dvm as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
+				(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 

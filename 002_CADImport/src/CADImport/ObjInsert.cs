@@ -23,7 +23,7 @@ namespace CADImport
 			// it returns one string per attribute, in list order.
 			get
 			{
-				CADImport.CADInsert insert = dvm as CADImport.CADInsert;
+				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
 				if (insert == null)
 					return null;
 				if (insert.Attribs == null)
@@ -41,7 +41,7 @@ namespace CADImport
 			// the end.
 			set
 			{
-				CADImport.CADInsert insert = dvm as CADImport.CADInsert;
+				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
 				// With no attribute list nothing is changed, so new attributes cannot be added to
 				// an insert that lacks one.
 				if (insert == null)
@@ -54,7 +54,7 @@ namespace CADImport
 					{
 						CADImport.CADAttrib value1 = (CADImport.CADAttrib)insert.Attribs[i];
 						value1.Text = value[i];
-						ObjEntity.cadImage.alm.Loads(value1);
+						ObjEntity.cadImage.ImageConverter.Loads(value1);
 					} 
 					else 
 					{
@@ -63,7 +63,7 @@ namespace CADImport
 						CADAttrib attrib = new CADAttrib();
 						attrib.Visible = true;
 						attrib.Text = value[i];
-						ObjEntity.cadImage.alm.Loads(attrib);
+						ObjEntity.cadImage.ImageConverter.Loads(attrib);
 						insert.Attribs.Add(attrib);
 					}
 				}
@@ -72,7 +72,7 @@ namespace CADImport
 				// attributes removes the last two.
 				while (value.Length < this.Attribs.Length)
 					insert.Attribs.RemoveAt(insert.Attribs.Count - 1);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 				// Recomputes the drawing extents, because new or changed attribute text can change
 				// the drawing bounds.
 				ObjEntity.cadImage.GetExtents();
@@ -80,14 +80,14 @@ namespace CADImport
 		}
 
 		/// <summary>
-		/// Copies ayg and ayk into editable points whose change handlers write back to the insert.
+		/// Copies InsertionPoint and InsertScale into editable points whose change handlers write back to the insert.
 		/// </summary>
 		internal ObjInsert(CADImport.CADInsert insert)
 		{
-			dvm = insert;
-			insertPoint = new CADImport.Point3D(insert.ayg);
+			cadEntity = insert;
+			insertPoint = new CADImport.Point3D(insert.InsertionPoint);
 			insertPoint.ChangeValue += new PointValueChange(this.OnInsertPointChange);
-			scalePoint = new CADImport.Point3D(insert.ayk);
+			scalePoint = new CADImport.Point3D(insert.InsertScale);
 			scalePoint.ChangeValue += new PointValueChange(this.OnScaleChange);
 		}
 
@@ -98,11 +98,11 @@ namespace CADImport
 		/// </summary>
 		private void OnInsertPointChange(Point3D p)
 		{
-			CADImport.CADInsert insert = dvm as CADImport.CADInsert;
-			double dx = insert.ayg.X - p.X;
-			double dy = insert.ayg.Y - p.Y;
-			double dz = insert.ayg.Z - p.Z;
-			insert.ayg = new CADImport.DPoint(p.X, p.Y, p.Z);
+			CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
+			double dx = insert.InsertionPoint.X - p.X;
+			double dy = insert.InsertionPoint.Y - p.Y;
+			double dz = insert.InsertionPoint.Z - p.Z;
+			insert.InsertionPoint = new CADImport.DPoint(p.X, p.Y, p.Z);
 			// Both Point and Point1 of every attribute are moved, whether or not it has a second
 			// point.
 			for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
@@ -117,8 +117,8 @@ namespace CADImport
 
 		private void OnScaleChange(Point3D p)
 		{
-			CADImport.CADInsert insert = dvm as CADImport.CADInsert;
-			insert.ayk = new DPoint(p.X, p.Y, p.Z);
+			CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
+			insert.InsertScale = new DPoint(p.X, p.Y, p.Z);
 			ObjEntity.cadImage.Converter.Loads(insert);
 		}
 
@@ -173,33 +173,33 @@ namespace CADImport
 		{
 			get 
 			{
-				CADImport.CADInsert insert = dvm as CADImport.CADInsert;
-				return insert.ayl;
+				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
+				return insert.InsertAngle;
 			}
-			// df is taken before azc changes ayl, so it is the change in angle, not the new angle.
+			// df is taken before SetInsertAngle changes InsertAngle, so it is the change in angle, not the new angle.
 			// Each attribute's rotation grows by df, and its points turn by df about the insert
 			// point.
 			set
 			{
-				CADImport.CADInsert insert = dvm as CADImport.CADInsert;
-				float df = value - insert.ayl;
-				insert.azc(value);
+				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
+				float df = value - insert.InsertAngle;
+				insert.SetInsertAngle(value);
 				ObjEntity.cadImage.Converter.Loads(insert);
 				for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
 				{
 					CADImport.CADAttrib attrib = (CADImport.CADAttrib)insert.Attribs[i];
-					attrib.azv += df;
+					attrib.TextAngle += df;
 					// Shift to the insert point as origin, rotate, then shift back. Leaving out
 					// either shift would rotate about the drawing origin.
-					attrib.ayg = this.ShiftPoint(attrib.ayg, insert.ayg, false);
-					attrib.ayg = this.RotatePoint(attrib.ayg, df);
-					attrib.ayg = this.ShiftPoint(attrib.ayg, insert.ayg, true);
-					// bah is turned only when HasSecond is set.
+					attrib.InsertionPoint = this.ShiftPoint(attrib.InsertionPoint, insert.InsertionPoint, false);
+					attrib.InsertionPoint = this.RotatePoint(attrib.InsertionPoint, df);
+					attrib.InsertionPoint = this.ShiftPoint(attrib.InsertionPoint, insert.InsertionPoint, true);
+					// SecondAlignmentPoint is turned only when HasSecond is set.
 					if (attrib.HasSecond) 
 					{
-						attrib.bah = this.ShiftPoint(attrib.bah, insert.ayg, false);
-						attrib.bah = this.RotatePoint(attrib.bah, df);
-						attrib.bah = this.ShiftPoint(attrib.bah, insert.ayg, true);
+						attrib.SecondAlignmentPoint = this.ShiftPoint(attrib.SecondAlignmentPoint, insert.InsertionPoint, false);
+						attrib.SecondAlignmentPoint = this.RotatePoint(attrib.SecondAlignmentPoint, df);
+						attrib.SecondAlignmentPoint = this.ShiftPoint(attrib.SecondAlignmentPoint, insert.InsertionPoint, true);
 					}
 					ObjEntity.cadImage.Converter.Loads(attrib);
 				}
@@ -236,10 +236,10 @@ namespace CADImport
 		{
 			get 
 			{
-				CADImport.CADInsert insert = dvm as CADImport.CADInsert;
+				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
 				// Returns an empty string when the insert has no block.
-				if (insert.ayj != null)
-					return insert.ayj.Name;
+				if (insert.InsertedBlock != null)
+					return insert.InsertedBlock.Name;
 				else
 					return string.Empty;
 			}
@@ -256,17 +256,17 @@ namespace CADImport
 		[Category("Property")]
 		public override double Left
 		{
-			// Like ObjLine, these bounds read Point and Point1 through a CADLine cast of dvm.
+			// Like ObjLine, these bounds read Point and Point1 through a CADLine cast of cadEntity.
 			get 
 			{
-				return (dvm as CADLine).Point.X;
+				return (cadEntity as CADLine).Point.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p = (dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p = (cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -280,14 +280,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Y;
+				return (cadEntity as CADLine).Point.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -301,13 +301,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Z;
+				return (cadEntity as CADLine).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -321,14 +321,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.X;
+				return (cadEntity as CADLine).Point1.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -342,14 +342,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Y;
+				return (cadEntity as CADLine).Point1.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -363,14 +363,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Z;
+				return (cadEntity as CADLine).Point1.Z;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 	}

@@ -21,10 +21,10 @@ namespace CADImport
 		/// </summary>
 		internal ObjLine(CADLine line)
 		{
-			dvm = (line as CADLine);
-			beginPoint = new Point3D(((dvm as CADLine).Point));
+			cadEntity = (line as CADLine);
+			beginPoint = new Point3D(((cadEntity as CADLine).Point));
 			beginPoint.ChangeValue += new  PointValueChange(this.OnBeginPointChange);
-			endPoint = new Point3D(((dvm as CADLine).Point1));
+			endPoint = new Point3D(((cadEntity as CADLine).Point1));
 			endPoint.ChangeValue += new  PointValueChange(this.OnEndPointChange);
 		}
 
@@ -34,16 +34,16 @@ namespace CADImport
 		/// </summary>
 		private void OnBeginPointChange(Point3D p)
 		{
-			(dvm as CADLine).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
+			(cadEntity as CADLine).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
 			// Without this reload the line keeps its old computed geometry, even though Point has
 			// changed.
-			CADImport.ObjEntity.cadImage.alm.Loads(dvm);
+			CADImport.ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 		}
 
 		private void OnEndPointChange(Point3D p)
 		{
-			(dvm as CADLine).Point1 = new CADImport.DPoint(p.X, p.Y, p.Z);
-			CADImport.ObjEntity.cadImage.alm.Loads(dvm);
+			(cadEntity as CADLine).Point1 = new CADImport.DPoint(p.X, p.Y, p.Z);
+			CADImport.ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace CADImport
 			{
 				// Read-only: the setter is empty, so the grid shows this value but edits are
 				// dropped.
-				return (dvm as CADLine).Lines.IsSolid();
+				return (cadEntity as CADLine).Lines.IsSolid();
 			}
 			set 
 			{
@@ -118,8 +118,8 @@ namespace CADImport
 			{
 				// Returns null for a solid line, so callers must check for null before reading the
 				// pattern elements.
-				if (!(dvm as CADLine).Lines.IsSolid())
-					return (dvm as CADLine).Lines.Elements;
+				if (!(cadEntity as CADLine).Lines.IsSolid())
+					return (cadEntity as CADLine).Lines.Elements;
 				else
 					return null;
 			}
@@ -134,7 +134,7 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).ZThick;
+				return (cadEntity as CADLine).ZThick;
 			}
 
 			set 
@@ -154,15 +154,15 @@ namespace CADImport
 			// Each setter changes one coordinate and keeps the other two.
 			get 
 			{
-				return (dvm as CADLine).Point.X;
+				return (cadEntity as CADLine).Point.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(value, p.Y, p.Z);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
 				beginPoint.X = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -176,15 +176,15 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Y;
+				return (cadEntity as CADLine).Point.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, value, p.Z);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
 				beginPoint.Y = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -199,14 +199,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point.Z;
+				return (cadEntity as CADLine).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point;
-				(dvm as CADLine).Point = new DPoint(p.X, p.Y, value);
+				CADImport.DPoint p =(cadEntity as CADLine).Point;
+				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
 				beginPoint.Z = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -222,15 +222,15 @@ namespace CADImport
 			// running right to left, Right is smaller than Left.
 			get 
 			{
-				return (dvm as CADLine).Point1.X;
+				return (cadEntity as CADLine).Point1.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
 				endPoint.X = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -244,15 +244,15 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Y;
+				return (cadEntity as CADLine).Point1.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, value, p.Z);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
 				endPoint.Y = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -266,15 +266,15 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADLine).Point1.Z;
+				return (cadEntity as CADLine).Point1.Z;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADLine).Point1;
-				(dvm as CADLine).Point1 = new DPoint(p.X, p.Y, value);
+				CADImport.DPoint p =(cadEntity as CADLine).Point1;
+				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
 				endPoint.Z = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -288,7 +288,7 @@ namespace CADImport
 			// Read-only: the setter is empty, so a new linetype name cannot be set here.
 			get
 			{
-				return (dvm as CADLine).LineTypeName;
+				return (cadEntity as CADLine).LineTypeName;
 			}
 			set 
 			{

@@ -14,7 +14,7 @@ namespace CADImport
 		/// </summary>
 		internal ObjText(CADImport.CADText text)
 		{
-			dvm = text;
+			cadEntity = text;
 		}
 
 		/// <summary>
@@ -26,13 +26,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADText).Text;
+				return (cadEntity as CADText).Text;
 			}
 			// The text is reloaded so that its layout and size are recalculated.
 			set 
 			{
-				(dvm as CADText).Text = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADText).Text = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -47,14 +47,14 @@ namespace CADImport
 			// kept when one is changed.
 			get 
 			{
-				return (dvm as CADText).Point.X;
+				return (cadEntity as CADText).Point.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADText).Point;
-				(dvm as CADText).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADText).Point;
+				(cadEntity as CADText).Point = new DPoint(value, p.Y, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -67,14 +67,14 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADText).Point.Y;
+				return (cadEntity as CADText).Point.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(dvm as CADText).Point;
-				(dvm as CADText).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.alm.Loads(dvm);
+				CADImport.DPoint p =(cadEntity as CADText).Point;
+				(cadEntity as CADText).Point = new DPoint(p.X, value, p.Z);
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -121,13 +121,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADText).azv;
+				return (cadEntity as CADText).TextAngle;
 			}
-			// The value is stored as it is in azv, then reloaded to redraw the text.
+			// The value is stored as it is in TextAngle, then reloaded to redraw the text.
 			set 
 			{
-				(dvm as CADText).azv = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADText).TextAngle = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 
@@ -140,13 +140,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (dvm as CADText).azp;
+				return (cadEntity as CADText).TextFontName;
 			}
-			// The font name is stored in azp unchecked, then reloaded.
+			// The font name is stored in TextFontName unchecked, then reloaded.
 			set 
 			{
-				(dvm as CADText).azp = value;
-				ObjEntity.cadImage.alm.Loads(dvm);
+				(cadEntity as CADText).TextFontName = value;
+				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
 			}
 		}
 	}

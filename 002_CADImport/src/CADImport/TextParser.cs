@@ -1,4 +1,4 @@
-// 001 CADMText calls the same parser EntityParser, with efb/efc/efg for fom/fon/fpf.
+// 001 CADMText calls the same parser EntityParser, with OutputList/DefaultColor/ParseText for outputList/defaultColor/ParseMText.
 global using EntityParser = CADImport.TextParser;
 
 using System;
@@ -21,23 +21,23 @@ namespace CADImport
 		/// <summary>
 		/// Output list. When it is not null the entities go here instead of into the block.
 		/// </summary>
-		internal ArrayList fom;
+		internal ArrayList outputList;
 
 		/// <summary>
 		/// 1 when the text is a tolerance: %%v separates the frame cells and ^J breaks the line.
 		/// </summary>
-		internal int fpb;
+		internal int toleranceMode;
 
 		/// <summary>
 		/// Colour given to the entities that set no colour of their own (\C, \c).
 		/// </summary>
-		internal Color fon;
+		internal Color defaultColor;
 
-		internal ArrayList efb { get { return fom; } set { fom = value; } }
+		internal ArrayList OutputList { get { return outputList; } set { outputList = value; } }
 
-		internal Color efc { get { return fon; } set { fon = value; } }
+		internal Color DefaultColor { get { return defaultColor; } set { defaultColor = value; } }
 
-		internal bool efg(CADMText mText, CADBlock block) { return fpf(mText, block); }
+		internal bool ParseText(CADMText mText, CADBlock block) { return ParseMText(mText, block); }
 
 		private readonly CADConverter converter;
 
@@ -80,20 +80,20 @@ namespace CADImport
 		public TextParser(CADConverter aConverter)
 		{
 			this.converter = aConverter;
-			this.fon = CADConst.clByLayer;
+			this.defaultColor = CADConst.clByLayer;
 		}
 
 		/// <summary>
 		/// Parses mText.Text into entities. Returns false when there is nothing to lay out.
 		/// </summary>
-		internal bool fpf(CADMText mText, CADBlock block)
+		internal bool ParseMText(CADMText mText, CADBlock block)
 		{
 			if (mText == null || string.IsNullOrEmpty(mText.Text))
 				return false;
-			if (this.fom == null && block == null)
+			if (this.outputList == null && block == null)
 				return false;
 			string text = mText.Text;
-			if (this.fpb == 1)
+			if (this.toleranceMode == 1)
 			{
 				text = text.Replace("^J", "\\P").Replace("%%v", " | ").Replace("%%V", " | ");
 			}
@@ -110,7 +110,7 @@ namespace CADImport
 			state.Tracking = 1f;
 			// Text that sets no colour of its own takes the MText's: ByBlock resolves to the colour
 			// of the MText that shows the block (and through it to the layer's when it is ByLayer).
-			state.Color = (this.fon == CADConst.clByLayer) ? CADConst.clByBlock : this.fon;
+			state.Color = (this.defaultColor == CADConst.clByLayer) ? CADConst.clByBlock : this.defaultColor;
 			double wrapWidth = mText.RectWidth;
 			double spacing = (mText.LineSpacingFactor > 0) ? mText.LineSpacingFactor : 1.0;
 
@@ -438,8 +438,8 @@ namespace CADImport
 					// The block's Loaded only gathers the children's boxes, so each text is loaded here.
 					if (this.converter != null)
 						this.converter.Loads(ent);
-					if (this.fom != null)
-						this.fom.Add(ent);
+					if (this.outputList != null)
+						this.outputList.Add(ent);
 					else
 						block.AddEntity(ent);
 					any = true;

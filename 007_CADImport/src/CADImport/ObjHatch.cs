@@ -74,7 +74,7 @@ namespace CADImport
 
         internal ObjHatch(CADCurvePolygon entitie)
         {
-            dvm = entitie;
+            cadEntity = entitie;
         }
     }
 }

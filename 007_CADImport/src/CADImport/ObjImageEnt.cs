@@ -14,12 +14,12 @@ namespace CADImport
         public double Width
         {
             // Reads 0 when the wrapped object is not a CADImageEnt.
-            get { if (this.dvm is CADImageEnt) return (this.dvm as CADImageEnt).Width; return 0; }
+            get { if (this.cadEntity is CADImageEnt) return (this.cadEntity as CADImageEnt).Width; return 0; }
             set
             {
                 // Only positive widths are applied; zero or negative values are dropped.
-                if (this.dvm is CADImageEnt && value > 0)
-                    (this.dvm as CADImageEnt).Width = value;
+                if (this.cadEntity is CADImageEnt && value > 0)
+                    (this.cadEntity as CADImageEnt).Width = value;
             }
         }
 
@@ -29,18 +29,18 @@ namespace CADImport
         [System.ComponentModel.Description("Gets a height of the CADImageEnt.")]
         public double Height
         {
-            get { if (this.dvm is CADImageEnt) return (this.dvm as CADImageEnt).Height; return 0; }
+            get { if (this.cadEntity is CADImageEnt) return (this.cadEntity as CADImageEnt).Height; return 0; }
             set
             {
                 // Only positive heights are applied; zero or negative values are dropped.
-                if (this.dvm is CADImageEnt && value > 0)
-                    (this.dvm as CADImageEnt).Height = value;
+                if (this.cadEntity is CADImageEnt && value > 0)
+                    (this.cadEntity as CADImageEnt).Height = value;
             }
         }
 
         internal ObjImageEnt(CADImageEnt entitie)
         {
-            dvm = entitie;
+            cadEntity = entitie;
         }
     }
 }

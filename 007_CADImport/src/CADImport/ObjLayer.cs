@@ -12,7 +12,7 @@ namespace CADImport
         /// </summary>
         internal ObjLayer(CADLayer entitie)
         {
-            dvm = entitie;
+            cadEntity = entitie;
         }
         /// <summary>
         /// Absent.

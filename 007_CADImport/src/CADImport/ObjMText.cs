@@ -9,7 +9,7 @@ namespace CADImport
     {
         internal ObjMText(CADMText entitie)
         {
-            dvm = entitie;
+            cadEntity = entitie;
         }
 
         /// <summary>
@@ -23,13 +23,13 @@ namespace CADImport
             {
                 // The stored color may be a placeholder, so it is resolved to the color actually
                 // drawn.
-                System.Drawing.Color color = this.dvm.Color;
+                System.Drawing.Color color = this.cadEntity.Color;
 
                 // The checks run in this order and each tests the result of the one before, so a
                 // layer color of by-block is resolved further by the next check.
-                if (color == CADConst.clByLayer) color = this.dvm.Layer.Color;
+                if (color == CADConst.clByLayer) color = this.cadEntity.Layer.Color;
                 // By-block resolves to the color of the text's own block collection.
-                if (color == CADConst.clByBlock) color = ((CADMText)(this.dvm)).Block.Color;
+                if (color == CADConst.clByBlock) color = ((CADMText)(this.cadEntity)).Block.Color;
                 // With no color at all, the painter's default color is shown.
                 if (color == CADConst.clNone) color = System.Drawing.Color.FromArgb(cadImage.Painter.Settings.DefaultColor);
 
@@ -51,7 +51,7 @@ namespace CADImport
         {
             get
             {
-                CADMText mtext = (CADMText)(this.dvm);
+                CADMText mtext = (CADMText)(this.cadEntity);
                 // A new list is built on every read, so changing it does not change the text.
                 System.Collections.ArrayList res = new System.Collections.ArrayList();
                 for (int i = 0; i < mtext.Block.Entities.Count; i++)
@@ -72,13 +72,13 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets the X coordinate of the left-most point of the multiline text.")]
         public override double Left
         {
-            get { return ((CADMText)(this.dvm)).Point.X; }
+            get { return ((CADMText)(this.cadEntity)).Point.X; }
             set
             {
                 // Only X of the insertion point is replaced; Y and Z are kept.
-                DPoint tmpPoint = ((CADMText)(this.dvm)).Point;
-                ((CADMText)(this.dvm)).Point = new DPoint(value, tmpPoint.Y, tmpPoint.Z);
-                cadImage.DsgraphBuilder.Loads(dvm);
+                DPoint tmpPoint = ((CADMText)(this.cadEntity)).Point;
+                ((CADMText)(this.cadEntity)).Point = new DPoint(value, tmpPoint.Y, tmpPoint.Z);
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
 
@@ -89,13 +89,13 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets the Y coordinate of the highest point of the multiline text.")]
         public override double Top
         {
-            get { return ((CADMText)(this.dvm)).Point.Y; }
+            get { return ((CADMText)(this.cadEntity)).Point.Y; }
             set
             {
                 // Only Y of the insertion point is replaced; X and Z are kept.
-                DPoint tmpPoint = ((CADMText)(this.dvm)).Point;
-                ((CADMText)(this.dvm)).Point = new DPoint(tmpPoint.X, value, tmpPoint.Z);
-                cadImage.DsgraphBuilder.Loads(dvm);
+                DPoint tmpPoint = ((CADMText)(this.cadEntity)).Point;
+                ((CADMText)(this.cadEntity)).Point = new DPoint(tmpPoint.X, value, tmpPoint.Z);
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
         /// <summary>
@@ -138,11 +138,11 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets a rotation angle of the multiline text.")]
         public Single Rotation
         {
-            get { return ((CADMText)(this.dvm)).Angle; }
+            get { return ((CADMText)(this.cadEntity)).Angle; }
             set
             {
-                ((CADMText)(this.dvm)).Angle = value;
-                cadImage.DsgraphBuilder.Loads(dvm);
+                ((CADMText)(this.cadEntity)).Angle = value;
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
 
@@ -157,7 +157,7 @@ namespace CADImport
             get
             {
                 // The stored byte runs from 1 to 9 for the nine positions, and 0 means none.
-                Byte al = ((CADMText)(this.dvm)).Align;
+                Byte al = ((CADMText)(this.cadEntity)).Align;
                 // 0 maps to the tenth entry, "None".
                 if (al == 0) return (String)AlignConverter.AlignsConst[9];
                 // Byte 1 maps to index 0 ("Top left") and 9 to index 8 ("Bottom right").
@@ -169,8 +169,8 @@ namespace CADImport
                 // string not in the list gives IndexOf -1 and so stores 0, which reads back as
                 // "None"; "None" itself stores 10.
                 Byte al = (Byte)(AlignConverter.AlignsConst.IndexOf(value) + 1);
-                ((CADMText)(this.dvm)).Align = al;
-                cadImage.DsgraphBuilder.Loads(dvm);
+                ((CADMText)(this.cadEntity)).Align = al;
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
     }

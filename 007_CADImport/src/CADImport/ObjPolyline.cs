@@ -83,11 +83,11 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets a value indicating if a polyline is closed")]
         public Boolean Closed
         {
-            get { return ((CADPolyLine)(this.dvm)).Closed; }
+            get { return ((CADPolyLine)(this.cadEntity)).Closed; }
             set
             {
-                ((CADPolyLine)(this.dvm)).Closed = value;
-                cadImage.DsgraphBuilder.Loads(dvm);
+                ((CADPolyLine)(this.cadEntity)).Closed = value;
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
 
@@ -97,8 +97,8 @@ namespace CADImport
         /// </summary>
         internal ObjPolyline(CADPolyLine entitie)
         {
-            dvm = entitie;
-            CADPolyLine tmp = this.dvm as CADPolyLine;
+            cadEntity = entitie;
+            CADPolyLine tmp = this.cadEntity as CADPolyLine;
             // Without a polyline the vertex array stays null.
             if (tmp == null) return;
 
@@ -123,14 +123,14 @@ namespace CADImport
         /// <param name="Pt"></param>
         private void ChangePoint(Point3D Pt)
         {
-            CADPolyLine tmp = this.dvm as CADPolyLine;
+            CADPolyLine tmp = this.cadEntity as CADPolyLine;
             // The index set in the constructor selects the CAD vertex; the vertex list must not
             // change order or shrink after construction.
             CADVertex vertex = (CADVertex)tmp.Vertexes[Pt.IndexInCADObject];
             vertex.Point = new DPoint(Pt.X, Pt.Y, Pt.Z);
             // The point passed in must be a Point3DExt, or this cast throws.
             this.vertexes[Pt.IndexInCADObject].Point = (Point3DExt)Pt;
-            cadImage.DsgraphBuilder.Loads(dvm);
+            cadImage.DsgraphBuilder.Loads(cadEntity);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace CADImport
         /// <param name="Vtx"></param>
         private void Change(Vertex3D Vtx)
         {
-            CADPolyLine tmp = this.dvm as CADPolyLine;
+            CADPolyLine tmp = this.cadEntity as CADPolyLine;
             CADVertex vertex = (CADVertex)tmp.Vertexes[Vtx.IndexInCADObject];
             // Point, bulge and both widths are all copied, so a vertex edit replaces every
             // editable field at once.
@@ -147,7 +147,7 @@ namespace CADImport
             vertex.bulge = Vtx.Bulge;
             vertex.startWidth = Vtx.StartWidth;
             vertex.endWidth = Vtx.EndWidth;
-            cadImage.DsgraphBuilder.Loads(dvm);
+            cadImage.DsgraphBuilder.Loads(cadEntity);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets a name of the linetype containing this entity.")]
         public virtual String LineType
         {
-            get { return ((CADPolyLine)(this.dvm)).LineTypeName; }
+            get { return ((CADPolyLine)(this.cadEntity)).LineTypeName; }
             // Setting is ignored; the line type can only be read here.
             set { }
         }

@@ -9,7 +9,7 @@ namespace CADImport
     {
         internal ObjSolid(CADSolid entitie)
         {
-            dvm = entitie;
+            cadEntity = entitie;
         }
 
         /// <summary>
@@ -19,13 +19,13 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets the X coordinate of the entity's position.")]
         public override double Left
         {
-            get { return ((CADSolid)(this.dvm)).Point.X; }
+            get { return ((CADSolid)(this.cadEntity)).Point.X; }
             set
             {
                 // Only X of the solid's point is replaced; Y and Z are kept.
-                DPoint tmpPoint = ((CADSolid)(this.dvm)).Point;
-                ((CADSolid)(this.dvm)).Point = new DPoint(value, tmpPoint.Y, tmpPoint.Z);
-                cadImage.DsgraphBuilder.Loads(dvm);
+                DPoint tmpPoint = ((CADSolid)(this.cadEntity)).Point;
+                ((CADSolid)(this.cadEntity)).Point = new DPoint(value, tmpPoint.Y, tmpPoint.Z);
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
 
@@ -36,13 +36,13 @@ namespace CADImport
         [System.ComponentModel.Description("Gets or sets the Y coordinate of the entity's position.")]
         public override double Top
         {
-            get { return ((CADSolid)(this.dvm)).Point.Y; }
+            get { return ((CADSolid)(this.cadEntity)).Point.Y; }
             set
             {
                 // Only Y of the solid's point is replaced; X and Z are kept.
-                DPoint tmpPoint = ((CADSolid)(this.dvm)).Point;
-                ((CADSolid)(this.dvm)).Point = new DPoint(tmpPoint.X, value, tmpPoint.Z);
-                cadImage.DsgraphBuilder.Loads(dvm);
+                DPoint tmpPoint = ((CADSolid)(this.cadEntity)).Point;
+                ((CADSolid)(this.cadEntity)).Point = new DPoint(tmpPoint.X, value, tmpPoint.Z);
+                cadImage.DsgraphBuilder.Loads(cadEntity);
             }
         }
 

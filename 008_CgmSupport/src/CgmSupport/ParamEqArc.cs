@@ -6,8 +6,8 @@ namespace CgmSupport
     {
         protected override bool paramEq
         {
-            // Parameters count as equal when arl and arm match.
-            get { return arl == arm; }
+            // Parameters count as equal when curveStartAngle and curveEndAngle match.
+            get { return curveStartAngle == curveEndAngle; }
         }
     }
 }

@@ -61,7 +61,7 @@ namespace App.Dxf
         /// Text to number: the leading number of the value (numberRegex), in invariant format. An
         /// empty or unreadable value gives 0.
         /// </summary>
-        internal double cvn(string value)
+        internal double ParseNumber(string value)
         {
             if (value == null)
                 return 0;
@@ -121,7 +121,7 @@ namespace App.Dxf
         /// Lets go of what the reader holds. The stream is not closed: CADImage reads the same
         /// stream again after the header pass.
         /// </summary>
-        internal void cvx()
+        internal void ReleaseReadState()
         {
             IsReading = false;
             if (Entities != null)

@@ -46,7 +46,7 @@ namespace App.Dxf
             get
             {
                 // The cast drops any fractional part instead of rounding, so 2.7 gives 2.
-                return (int)cvn(currentValue);
+                return (int)ParseNumber(currentValue);
             }
         }
 
@@ -54,7 +54,7 @@ namespace App.Dxf
         {
             get
             {
-                return (float)cvn(currentValue);
+                return (float)ParseNumber(currentValue);
             }
         }
 
@@ -62,7 +62,7 @@ namespace App.Dxf
         {
             get
             {
-                return cvn(currentValue);
+                return ParseNumber(currentValue);
             }
         }
 
@@ -212,7 +212,7 @@ namespace App.Dxf
 
         public virtual void Dispose()
         {
-            cvx();
+            ReleaseReadState();
         }
     }
 

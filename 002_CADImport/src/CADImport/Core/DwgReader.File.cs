@@ -12,7 +12,7 @@ namespace CadImport.Core
     /// The file side of the reader: the version, the file header and section locators (R13-R2000)
     /// or the paged sections (R2004 and later), the header variables, the classes, the object map
     /// and then every object through ObjectTypeRegistry. R12 and older files go to DwgObjectReader.
-    /// A damaged file (bad sentinel, bad CRC, unknown version) makes fvy throw; DWGImage catches it.
+    /// A damaged file (bad sentinel, bad CRC, unknown version) makes ReadDrawing throw; DWGImage catches it.
     /// </summary>
     internal partial class DwgReader
     {
@@ -49,13 +49,13 @@ namespace CadImport.Core
 
         #endregion
 
-        #region fvy
+        #region ReadDrawing
 
         /// <summary>
         /// Reads the DWG drawing in <paramref name="str"/> (from its current position) into the
         /// converter.
         /// </summary>
-        internal void fvy(Stream str)
+        internal void ReadDrawing(Stream str)
         {
             if (str == null)
                 throw new ArgumentNullException("str");

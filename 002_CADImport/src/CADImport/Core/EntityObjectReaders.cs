@@ -1019,8 +1019,8 @@ namespace CadImport.Core
         /// </summary>
         internal override void ReadEntProxyData(DwgReader r_r)
         {
-            r_r.hgu(ref r_r.BitPosition);
-            ObjectTypeRegistry.ggx((CADProxy)Entity, r_r.ProxyStream, ref r_r.BitPosition, r_r.Converter);
+            r_r.ReadRawUInt(ref r_r.BitPosition);
+            ObjectTypeRegistry.ParseProxyGraphics((CADProxy)Entity, r_r.ProxyStream, ref r_r.BitPosition, r_r.Converter);
         }
 
         protected override void ReadData()

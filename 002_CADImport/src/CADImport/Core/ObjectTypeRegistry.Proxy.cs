@@ -101,7 +101,7 @@ namespace CadImport.Core
         /// arcs, polylines, polygons and texts become entities of the proxy in the colour the
         /// colour records set; the other records are passed over. pos ends after the graphics.
         /// </summary>
-        internal static void ggx(CADProxy proxy, MemoryStream stream, ref long pos, CADConverter conv)
+        internal static void ParseProxyGraphics(CADProxy proxy, MemoryStream stream, ref long pos, CADConverter conv)
         {
             ByteCursor c = new ByteCursor(stream, pos);
             long start = pos;

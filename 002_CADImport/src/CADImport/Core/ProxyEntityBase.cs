@@ -29,7 +29,7 @@ namespace CadImport.Core
             {
                 // The stored size is in bytes. Shifting left by 3 turns it into bits, so 12 bytes
                 // of proxy graphics skip 96 bits.
-                graphProxySize = (long)r_r.hgu(ref r_r.BitPosition) << 3;
+                graphProxySize = (long)r_r.ReadRawUInt(ref r_r.BitPosition) << 3;
             }
             else
             {

@@ -16,7 +16,7 @@ namespace CadImport.Core
         {
             if (r_r.Version > DWGVersion.AC1009)
             {
-                r_r.hgu(ref r_r.BitPosition);
+                r_r.ReadRawUInt(ref r_r.BitPosition);
             }
             else
             {
@@ -24,7 +24,7 @@ namespace CadImport.Core
             }
 
           // Entity must be a CADProxy at this point, or the cast throws.
-          ObjectTypeRegistry.ggx((CADProxy)this.Entity, r_r.ProxyStream, ref r_r.BitPosition, r_r.Converter);
+          ObjectTypeRegistry.ParseProxyGraphics((CADProxy)this.Entity, r_r.ProxyStream, ref r_r.BitPosition, r_r.Converter);
         }
     }
 }

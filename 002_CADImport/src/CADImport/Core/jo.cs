@@ -19,11 +19,11 @@ namespace CadImport.Core
                 r_r.fvu(ref r_r.BitPosition);
             }
 
-            LayerIndex = r_r.hhm(ref r_r.BitPosition);
+            LayerIndex = r_r.ReadBitLong(ref r_r.BitPosition);
 
             // A value of 1 marks the object invisible. Any other value leaves it visible.
             if ((int)Version >= 7)
-                IsVisible = r_r.hhe(ref r_r.BitPosition) == 1 ? false : true; 
+                IsVisible = r_r.ReadBitAsByte(ref r_r.BitPosition) == 1 ? false : true; 
             // From version value 10 on, one bit is skipped without being read.
             if ((int)Version >= 10)
                 r_r.BitPosition = r_r.BitPosition + 1;

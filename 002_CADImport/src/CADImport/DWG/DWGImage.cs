@@ -50,7 +50,7 @@ namespace CADImport.DWG
                 // runs.
                 converter.readCompleted = true;
                 Reader.Entities.Clear();
-                Reader.fvy(str);
+                Reader.ReadDrawing(str);
                 // Sorting runs after parsing and before viewports and extents are worked out, so
                 // both see the final entity order.
                 Reader.Converter.SortEntities();

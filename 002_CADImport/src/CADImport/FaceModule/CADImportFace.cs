@@ -301,8 +301,8 @@ namespace CADImport.FaceModule
 		{
 			var handle = 0ul;
 			string[] handleArr = null;
-			if (img.Selector.evv != null && img.Selector.evv.qk != null)
-				img.Selector.evv.qk.Clear();
+			if (img.Selector.markers != null && img.Selector.markers.markerList != null)
+				img.Selector.markers.markerList.Clear();
 			if (node.Tag is string[])
 			{
 				handleArr = (string[])node.Tag;
@@ -343,23 +343,23 @@ namespace CADImport.FaceModule
 			SelectObject(ent);
 			if (img.Selector.SelectionMode == SelectionEntityMode.Enabled)
 			{
-				if (img.Selector.evy != null)
+				if (img.Selector.selectedEntities != null)
 				{
-					for (var i = 0; i < img.Selector.evy.Count; i++)
+					for (var i = 0; i < img.Selector.selectedEntities.Count; i++)
 					{
-						img.Selector.evy[i].Selected = false;
+						img.Selector.selectedEntities[i].Selected = false;
 					}
 					// The node's entity replaces the selection.
-					img.Selector.evy.Clear();
+					img.Selector.selectedEntities.Clear();
 				}
-				img.Selector.evv.hdb(ent);
+				img.Selector.markers.ShowOnly(ent);
 				img.Selector.InvalidateSelectEntity(cl1, scale);
 				if (ent != null)
 				{
 					ent.Selected = true;
-					if (img.Selector.evy[ent.Handle] == null)
+					if (img.Selector.selectedEntities[ent.Handle] == null)
 					{
-						img.Selector.evy.Add(ent);
+						img.Selector.selectedEntities.Add(ent);
 						img.Selector.InvalidateSelectEntity(cl1, scale);
 					}
 				}
@@ -374,7 +374,7 @@ namespace CADImport.FaceModule
 			var handle = 0ul;
 			string[] handleArr = null;
 
-			img.Selector.evv.qk.Clear();
+			img.Selector.markers.markerList.Clear();
 			if (node.Tag is string[])
 			{
 				handleArr = (string[])node.Tag;
@@ -413,21 +413,21 @@ namespace CADImport.FaceModule
 
 			if (img.Selector.SelectionMode == SelectionEntityMode.Enabled)
 			{
-				if (img.Selector.evy != null)
+				if (img.Selector.selectedEntities != null)
 				{
-					for (var i = 0; i < img.Selector.evy.Count; i++)
+					for (var i = 0; i < img.Selector.selectedEntities.Count; i++)
 					{
-						img.Selector.evy[i].Selected = false;
+						img.Selector.selectedEntities[i].Selected = false;
 					}
 				}
-				img.Selector.evv.hdb(ent);
+				img.Selector.markers.ShowOnly(ent);
 				img.Selector.InvalidateSelectEntity(cl1, scale);
 				if (ent != null)
 				{
 					ent.Selected = true;
-					if (img.Selector.evy[ent.Handle] == null)
+					if (img.Selector.selectedEntities[ent.Handle] == null)
 					{
-						img.Selector.evy.Add(ent);
+						img.Selector.selectedEntities.Add(ent);
 						img.Selector.InvalidateSelectEntity(cl1, scale);
 					}
 				}

@@ -205,8 +205,8 @@ namespace CADImport.HPGL2
         {  
             // Scaling parameters must be recomputed before yScale is read, or the returned scale
             // could be stale.
-            CADConst.DoScale2D(ref Painter.aeo);/*рассчитывает параметры масштабирования изображения в окне вывода*/
-            return Painter.aeo.yScale * m1_10mm_converter;
+            CADConst.DoScale2D(ref Painter.IterationStateRef);/*рассчитывает параметры масштабирования изображения в окне вывода*/
+            return Painter.IterationStateRef.yScale * m1_10mm_converter;
         }
         #endregion
     }

@@ -77,7 +77,7 @@ namespace CADImport.Professional
         #region Markers
         internal void NewMarker(CADEntity ent)
         {
-            selector.evv.AddEntity(ent);
+            selector.markers.AddEntity(ent);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace CADImport.Professional
         internal void RemoveAll()
         {
             Marker = null;
-            selector.evv.Clear();
+            selector.markers.Clear();
         }
 
         internal bool ChooseDrawOrtho(Control control)
@@ -113,7 +113,7 @@ namespace CADImport.Professional
             Point p = image.GetPoint(marker.PointValue);
             p.Offset(dx, dy);
             bool drawn = false;
-            foreach (Marker m in selector.evv.qk)
+            foreach (Marker m in selector.markers.markerList)
             {
                 if (m == marker || m.SourceEntity != marker.SourceEntity || Math.Abs(m.IndexNumber - marker.IndexNumber) != 1)
                     continue;
@@ -165,7 +165,7 @@ namespace CADImport.Professional
             if (det)
                 AddToUndoList(sel, Operation.Change);
             Move(sel, dx, dy, dz);
-            selector.evv.AddEntity(sel);
+            selector.markers.AddEntity(sel);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace CADImport.Professional
             if (lst == null)
                 return;
             foreach (CADEntity ent in lst.ToArray())
-                selector.evv.AddEntity(ent);
+                selector.markers.AddEntity(ent);
         }
 
         /// <summary>
@@ -206,9 +206,9 @@ namespace CADImport.Professional
             DPoint pt = new DPoint(marker.PointValue.X + dx, marker.PointValue.Y + dy, marker.PointValue.Z + dz);
             if (!MovePoint(ent, index, pt))
                 Move(ent, dx, dy, dz);
-            selector.evv.AddEntity(ent);
+            selector.markers.AddEntity(ent);
             Marker found = null;
-            foreach (Marker m in selector.evv.qk)
+            foreach (Marker m in selector.markers.markerList)
             {
                 if (m.SourceEntity == ent && m.IndexNumber == index)
                 {
@@ -335,11 +335,11 @@ namespace CADImport.Professional
                     from.Add(c);
                 }
             }
-            selector.evv.RemoveEntity(ent);
+            selector.markers.RemoveEntity(ent);
             if (marker != null && marker.SourceEntity == ent)
                 Marker = null;
             ent.Selected = false;
-            selector.evy.Remove(ent);
+            selector.selectedEntities.Remove(ent);
             if (from.Count == 0)
                 return false;
             removedFrom[ent] = from;
@@ -442,8 +442,8 @@ namespace CADImport.Professional
                         items[i].AssignEntity(saved[i]);
                         if (Converter != null)
                             Converter.Loads(items[i]);
-                        if (selector.evy.Contains(items[i]))
-                            selector.evv.AddEntity(items[i]);
+                        if (selector.selectedEntities.Contains(items[i]))
+                            selector.markers.AddEntity(items[i]);
                     }
                     break;
             }

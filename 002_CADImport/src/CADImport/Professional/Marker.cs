@@ -92,7 +92,7 @@ namespace CADImport.Professional
             // When drawing to a bitmap, the painter is passed this marker both before and after
             // the square is drawn.
             if (img.Painter.IsDrawOnBitMap)
-                img.Painter.afb(this);
+                img.Painter.ReportCursorTarget(this);
 
             var pt = img.GDIPainter.GetPoint(PointValue);
             var rect = new Rectangle(pt.X - 4, pt.Y - 4, 8, 8);
@@ -108,10 +108,10 @@ namespace CADImport.Professional
             {
                 // Also fills the same rectangle on the selector's surface, so the marker can be
                 // hit there.
-                img.Selector.evx.Graph.FillRectangle(img.Selector.evx.Brush, rect);
+                img.Selector.markerSurface.Graph.FillRectangle(img.Selector.markerSurface.Brush, rect);
             }
 
-            img.Painter.afb(this);
+            img.Painter.ReportCursorTarget(this);
         }
     }
 }

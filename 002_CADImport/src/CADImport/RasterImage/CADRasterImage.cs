@@ -99,7 +99,7 @@ namespace CADImport.RasterImage
 		/// </summary>
 		public override void LoadFromFile(string path)
 		{
-            eft = new FileInfo(path);
+            SourceFile = new FileInfo(path);
             LoadFromStream(File.OpenRead(path), Path.GetExtension(path));
 		}
 
@@ -229,7 +229,7 @@ namespace CADImport.RasterImage
                         lay.Name = string.Format( "Tiff{0}", layers);
                         layers++;
 
-                        eez.AddLayout(lay);
+                        OwnConverter.AddLayout(lay);
 
                         //Create Raster Image Ent//
                         
@@ -245,12 +245,12 @@ namespace CADImport.RasterImage
                         ent.Size = new DPoint(img.Width, img.Height, 0);
 
                         //Add Raster Image Ent to Layout//
-                        eez.Loads(ent);
+                        OwnConverter.Loads(ent);
                         lay.AddEntity(ent);
 
                         /*Update layouts*/
-                        eez.Loads(lay);;
-                        eez.DoExtents();
+                        OwnConverter.Loads(lay);;
+                        OwnConverter.DoExtents();
                     }
                 }
             }
@@ -275,9 +275,9 @@ namespace CADImport.RasterImage
                 this.Converter.Loads(re);
 
                 CurrentLayout.Entities.Add(re);
-                eez.OnCreate(re);
+                OwnConverter.OnCreate(re);
 
-                eez.DoExtents();
+                OwnConverter.DoExtents();
                 // Only the GIF extension turns on animation, even if other formats carry several
                 // frames.
                 if (extUp == ".GIF")
@@ -310,9 +310,9 @@ namespace CADImport.RasterImage
 			this.Converter.Loads(re);
 
 			CurrentLayout.Entities.Add(re);
-			eez.OnCreate(re);
+			OwnConverter.OnCreate(re);
 
-			eez.DoExtents();
+			OwnConverter.DoExtents();
 		}
 	}
 }

@@ -430,7 +430,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			DRect bounds;
 			mViewPort = new CADViewPort();
 			bounds = agz.Layouts[0].Box;
-			bounds.TransRectCorners(agz.egi());
+			bounds.TransRectCorners(agz.LayoutTransform());
 			mViewPort.PSpaceCenter = new DPoint(0.5 * (bounds.right + bounds.left), 0.5 * (bounds.top + bounds.bottom), 0);
 			mViewPort.PSpaceWidth = (bounds.right - bounds.left);
 			mViewPort.PSpaceHeight = (bounds.top - bounds.bottom);
@@ -877,94 +877,94 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteString(1, GetAcadVersion());
 
 			WriteString(9, "$CECOLOR");
-			WriteInt(62, ColorToDxf(agz.Converter.bbi.color));
+			WriteInt(62, ColorToDxf(agz.Converter.HeaderVars.color));
 
 			WriteString(9, "$CLAYER");
-			WriteString(8, agz.Converter.bbi.layer);
+			WriteString(8, agz.Converter.HeaderVars.layer);
 
 			WriteString(9, "$CELTYPE");
-			WriteString(6, agz.Converter.bbi.ELType);
+			WriteString(6, agz.Converter.HeaderVars.ELType);
 
 			WriteString(9, "$CELTSCALE");
-			WriteDouble(40, agz.Converter.bbi.ELTScale);
+			WriteDouble(40, agz.Converter.HeaderVars.ELTScale);
 
 			WriteString(9, "$CELWEIGHT");
-			WriteInt(370, (int)Math.Floor(NormalizeLineWeight(agz.Converter.bbi.ELWeight)));
+			WriteInt(370, (int)Math.Floor(NormalizeLineWeight(agz.Converter.HeaderVars.ELWeight)));
 
 			WriteString(9, @"$DIMSTYLE");
 			WriteString(2, agz.Converter.HeadStruct.DimStyle);
 
 			WriteString(9, @"$DIMALT");
-			WriteInt(70, Convert.ToInt32(agz.Converter.bbi.cex.Alt));
+			WriteInt(70, Convert.ToInt32(agz.Converter.HeaderVars.DimStyleVars.Alt));
 			WriteString(9, @"$DIMALTF");
-			WriteDouble(40, agz.Converter.bbi.cex.AltF);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.AltF);
 			WriteString(9, @"$DIMAPOST");
-			WriteString(1, agz.Converter.bbi.cex.APost);
+			WriteString(1, agz.Converter.HeaderVars.DimStyleVars.APost);
 			WriteString(9, @"$DIMASZ");
-			WriteDouble(40, agz.Converter.bbi.cex.Asz);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.Asz);
 
 			WriteString(9, @"$DIMCLRD");
-			WriteInt(70, ColorToDxf(agz.Converter.bbi.cex.ClrD));
+			WriteInt(70, ColorToDxf(agz.Converter.HeaderVars.DimStyleVars.ClrD));
 
 			WriteString(9, @"$DIMCLRE");
-			WriteInt(70, ColorToDxf(agz.Converter.bbi.cex.ClrE));
+			WriteInt(70, ColorToDxf(agz.Converter.HeaderVars.DimStyleVars.ClrE));
 
 			WriteString(9, @"$DIMCLRT");
-			WriteInt(70, ColorToDxf(agz.Converter.bbi.cex.ClrT));
+			WriteInt(70, ColorToDxf(agz.Converter.HeaderVars.DimStyleVars.ClrT));
 
 			WriteString(9, @"$DIMEXE");
-			WriteDouble(40, agz.Converter.bbi.cex.Exe);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.Exe);
 
 			WriteString(9, @"$DIMEXO");
-			WriteDouble(40, agz.Converter.bbi.cex.Exo);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.Exo);
 
 			WriteString(9, @"$DIMGAP");
-			WriteDouble(40, agz.Converter.bbi.cex.Gap);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.Gap);
 
 			WriteString(9, @"$DIMLFAC");
-			WriteDouble(40, agz.Converter.bbi.cex.LFac);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.LFac);
 
 			WriteString(9, @"$DIMDEC");
-			WriteInt(70, agz.Converter.bbi.cex.Dec);
+			WriteInt(70, agz.Converter.HeaderVars.DimStyleVars.Dec);
 
 			WriteString(9, @"$DIMTAD");
-			WriteInt(70, agz.Converter.bbi.cex.Tad);
+			WriteInt(70, agz.Converter.HeaderVars.DimStyleVars.Tad);
 
 			WriteString(9, @"$DIMTIH");
-			WriteInt(70, Convert.ToInt32(agz.Converter.bbi.cex.Tih));
+			WriteInt(70, Convert.ToInt32(agz.Converter.HeaderVars.DimStyleVars.Tih));
 
 			WriteString(9, @"$DIMTIX");
-			WriteInt(70,agz.Converter.bbi.cex.Tix);
+			WriteInt(70,agz.Converter.HeaderVars.DimStyleVars.Tix);
 
 			WriteString(9, @"$DIMTOH");
-			WriteInt(70, Convert.ToInt32(agz.Converter.bbi.cex.Toh));
+			WriteInt(70, Convert.ToInt32(agz.Converter.HeaderVars.DimStyleVars.Toh));
 
 			WriteString(9, @"$DIMPOST");
-			WriteString(1, agz.Converter.bbi.cex.Post);
+			WriteString(1, agz.Converter.HeaderVars.DimStyleVars.Post);
 
 			WriteString(9, @"$DIMBLK");
-			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk, CADConst.ArrowBlockNames[0]));
+			WriteString(1, GetArrowBlockName(agz.Converter.HeaderVars.DimStyleVars.Blk, CADConst.ArrowBlockNames[0]));
 
 			WriteString(9, @"$DIMBLK1");
-			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk1, ""));
+			WriteString(1, GetArrowBlockName(agz.Converter.HeaderVars.DimStyleVars.Blk1, ""));
 
 			WriteString(9, @"$DIMBLK2");
-			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.Blk2, ""));
+			WriteString(1, GetArrowBlockName(agz.Converter.HeaderVars.DimStyleVars.Blk2, ""));
 
 			WriteString(9, @"$DIMLDRBLK");
-			WriteString(1, GetArrowBlockName(agz.Converter.bbi.cex.LrBlk, ""));
+			WriteString(1, GetArrowBlockName(agz.Converter.HeaderVars.DimStyleVars.LrBlk, ""));
 
 			WriteString(9, @"$DIMTXT");
-			WriteDouble(40, agz.Converter.bbi.cex.Txt);
+			WriteDouble(40, agz.Converter.HeaderVars.DimStyleVars.Txt);
 
 			WriteString(9, @"$DIMTXSTY");
-			WriteString(7, EncodeString(agz.Converter.bbi.DimTextStyle));
+			WriteString(7, EncodeString(agz.Converter.HeaderVars.DimTextStyle));
 
 			WriteString(9, @"$TEXTSIZE");
-			WriteDouble(40, agz.Converter.bbi.TextSize);
+			WriteDouble(40, agz.Converter.HeaderVars.TextSize);
 
 			WriteString(9, @"$TEXTSTYLE");
-			WriteString(7, EncodeString(agz.Converter.bbi.TextStyle));
+			WriteString(7, EncodeString(agz.Converter.HeaderVars.TextStyle));
 
 			if ((int)Version > 3)
 			{
@@ -1000,7 +1000,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteInt(70, Convert.ToInt32(agz.Converter.HeadStruct.Measurement));
 
 			WriteString(9, @"$ATTMODE");
-			WriteInt(70, (int)agz.Converter.HeadStruct.cey);
+			WriteInt(70, (int)agz.Converter.HeadStruct.AttributeMode);
 
 			WriteString(9, @"$PDMODE");
 			WriteInt(70, agz.Converter.HeadStruct.PointDisplayMode);
@@ -1022,14 +1022,14 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteInt(70, Convert.ToInt32(agz.CurrentLayout.IsModel));
 
 			WriteString(9, @"$PSLTSCALE");
-			WriteInt(70, Convert.ToInt32(agz.eez.HeadStruct.PSLTScale));
+			WriteInt(70, Convert.ToInt32(agz.OwnConverter.HeadStruct.PSLTScale));
 
 			WriteString(9, @"$UCSORG");
-			WritePoint(10, agz.Converter.bbi.UCSORG);
+			WritePoint(10, agz.Converter.HeaderVars.UCSORG);
 			WriteString(9, @"$UCSXDIR");
-			WritePoint(10, agz.Converter.bbi.UCSXDir);
+			WritePoint(10, agz.Converter.HeaderVars.UCSXDir);
 			WriteString(9, @"$UCSYDIR");
-			WritePoint(10, agz.Converter.bbi.UCSYDir);
+			WritePoint(10, agz.Converter.HeaderVars.UCSYDir);
 			EndSection();
 			return handseedpos;
 		}
@@ -1085,9 +1085,9 @@ namespace CADImport.Export.DirectCADtoDXF
 			string name;
 			int n;
 
-			for (n = 0; n < agz.eez.GetCounts(ConvSection.Blocks); n++)
+			for (n = 0; n < agz.OwnConverter.GetCounts(ConvSection.Blocks); n++)
 			{
-				blk = (CADBlock)agz.eez.Blocks[n];
+				blk = (CADBlock)agz.OwnConverter.Blocks[n];
 				if (!blk.SpecPaperSpace)
 				{
 					name = NormalizeBlockName(blk.Name).ToUpper();
