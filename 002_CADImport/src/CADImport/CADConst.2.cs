@@ -7,9 +7,10 @@ using System.IO;
 namespace CADImport
 {
 	/// <summary>
-	/// The members of CADConst that the callers use under short scrambled names. The 002 files
-	/// use the StandardStyleName..ccx / TruncateAtNull group, the 001 files the sDimArrowFilledBlockName..abl / bvf, bvg / DefaultPresenterSettings..sByLayerLineTypeName group; both
-	/// groups stand for the same constants and helpers.
+	/// The members of CADConst that the 002 and the 001 files call by names of their own: a name
+	/// and the same name with an s before it (StandardStyleName, sStandardStyleName) stand for the
+	/// same constant or helper. The short names left (ccv, abk, ...) each cover overloads with
+	/// different jobs.
 	/// </summary>
 	public static partial class CADConst
 	{

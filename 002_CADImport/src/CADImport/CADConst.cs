@@ -11,8 +11,8 @@ namespace CADImport
 	/// <summary>
 	/// Shared constants and helpers of the library: the colour markers, the table, block and style
 	/// names, the licence type texts, file-extension lists and small geometry, colour, web and
-	/// resource helpers. The members with short scrambled names are in CADConst.2.cs; where a
-	/// member here is another name for one of those, it forwards to it.
+	/// resource helpers. The members that the 002 and 001 files call by names of their own are in
+	/// CADConst.Helpers.cs; where a member here is another name for one of those, it forwards to it.
 	/// </summary>
 	public static partial class CADConst
 	{
