@@ -1148,7 +1148,7 @@ namespace CADImport
                 case PixelFormat.Format8bppIndexed:         
                     // Indexed formats go through the palette converter; every other format is
                     // returned as a clone, so the input can be disposed.
-                    return am.BitmapConverter.Convert(bmp, pixelFormat);
+                    return BitmapConversion.BitmapConverter.Convert(bmp, pixelFormat);
                 default:
                     return bmp.Clone() as Bitmap;
             }

@@ -1677,7 +1677,7 @@ namespace CADImport {
         case PixelFormat.Format1bppIndexed:
         case PixelFormat.Format4bppIndexed:
         case PixelFormat.Format8bppIndexed:
-          return am.BitmapConverter.Convert(bmp, PixelFmt);
+          return BitmapConversion.BitmapConverter.Convert(bmp, PixelFmt);
         default:
           return bmp;
       }

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
-namespace CADImport.am
+namespace CADImport.BitmapConversion
 {
 	/// <summary>
 	/// Converts a bitmap to an indexed pixel format (1, 4 or 8 bits per pixel). Drawing into an
