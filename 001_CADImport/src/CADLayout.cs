@@ -153,20 +153,20 @@ namespace CADImport {
 				bool PaperSpace, ViewPortCut;
 				DRect bounds;
 				bool AutoInsert;
-				PaperSpace = ((CADImage)this.imageSource).DrawingConverter.PaperSpace;
-				bounds = ((CADImage)this.imageSource).DrawingConverter.boundsRect;
-				ViewPortCut = ((CADImage)this.imageSource).DrawingConverter.ViewPortCut;
-				AutoInsert = ((CADImage)this.imageSource).DrawingConverter.AutoInsert;
-				((CADImage)this.imageSource).DrawingConverter.PaperSpace = false;
-				((CADImage)this.imageSource).DrawingConverter.boundsRect = AConverter.boundsRect;
-				((CADImage)this.imageSource).DrawingConverter.viewPortCut = AConverter.ViewPortCut;
-				((CADImage)this.imageSource).DrawingConverter.AutoInsert = AConverter.AutoInsert;
-				((CADImage)this.imageSource).DrawingConverter.Iterate(convProc, Proc, AConverter.Params);
+				PaperSpace = ((CADImage)this.imageSource).Converter.PaperSpace;
+				bounds = ((CADImage)this.imageSource).Converter.boundsRect;
+				ViewPortCut = ((CADImage)this.imageSource).Converter.ViewPortCut;
+				AutoInsert = ((CADImage)this.imageSource).Converter.AutoInsert;
+				((CADImage)this.imageSource).Converter.PaperSpace = false;
+				((CADImage)this.imageSource).Converter.boundsRect = AConverter.boundsRect;
+				((CADImage)this.imageSource).Converter.viewPortCut = AConverter.ViewPortCut;
+				((CADImage)this.imageSource).Converter.AutoInsert = AConverter.AutoInsert;
+				((CADImage)this.imageSource).Converter.Iterate(convProc, Proc, AConverter.Params);
 				AConverter.Params = (CADIterate)savedParams.Clone();
-				((CADImage)this.imageSource).DrawingConverter.PaperSpace = PaperSpace;
-				((CADImage)this.imageSource).DrawingConverter.boundsRect = bounds;
-				((CADImage)this.imageSource).DrawingConverter.viewPortCut = ViewPortCut;
-				((CADImage)this.imageSource).DrawingConverter.AutoInsert = AutoInsert;
+				((CADImage)this.imageSource).Converter.PaperSpace = PaperSpace;
+				((CADImage)this.imageSource).Converter.boundsRect = bounds;
+				((CADImage)this.imageSource).Converter.viewPortCut = ViewPortCut;
+				((CADImage)this.imageSource).Converter.AutoInsert = AutoInsert;
 			}
 		}
 

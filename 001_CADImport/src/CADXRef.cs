@@ -188,21 +188,21 @@ namespace CADImport {
                 cadIterator = (CADIterate)converter.Params.Clone();
                 // The saved values go back to the same fields they came from, so the restore is
                 // correct despite the variable names.
-                saveViewPortCut = xrefImage.DrawingConverter.PaperSpace;
-                DRect al = xrefImage.DrawingConverter.boundsRect;
-                saveAutoInsert = xrefImage.DrawingConverter.ViewPortCut;
-                ViewPortCut = xrefImage.DrawingConverter.AutoInsert;
-                xrefImage.DrawingConverter.PaperSpace = false;
-                xrefImage.DrawingConverter.boundsRect = converter.boundsRect;
-                xrefImage.DrawingConverter.viewPortCut = converter.ViewPortCut;
-                xrefImage.DrawingConverter.AutoInsert = converter.AutoInsert;
-                xrefImage.DrawingConverter.ModelLayout.PaperSpaceBlock.Iterate(converter, convProc, proc);
+                saveViewPortCut = xrefImage.Converter.PaperSpace;
+                DRect al = xrefImage.Converter.boundsRect;
+                saveAutoInsert = xrefImage.Converter.ViewPortCut;
+                ViewPortCut = xrefImage.Converter.AutoInsert;
+                xrefImage.Converter.PaperSpace = false;
+                xrefImage.Converter.boundsRect = converter.boundsRect;
+                xrefImage.Converter.viewPortCut = converter.ViewPortCut;
+                xrefImage.Converter.AutoInsert = converter.AutoInsert;
+                xrefImage.Converter.ModelLayout.PaperSpaceBlock.Iterate(converter, convProc, proc);
                 // Restores the host's iteration state from the copy taken before the nested walk.
                 CADConst.abk(converter, cadIterator);
-                xrefImage.DrawingConverter.PaperSpace = saveViewPortCut;
-                xrefImage.DrawingConverter.boundsRect = al;
-                xrefImage.DrawingConverter.viewPortCut = saveAutoInsert;
-                xrefImage.DrawingConverter.AutoInsert = ViewPortCut;
+                xrefImage.Converter.PaperSpace = saveViewPortCut;
+                xrefImage.Converter.boundsRect = al;
+                xrefImage.Converter.viewPortCut = saveAutoInsert;
+                xrefImage.Converter.AutoInsert = ViewPortCut;
                 if (proc != null) {
                     proc.Invoke(this);
                 }

@@ -51,7 +51,7 @@ namespace CADImport
                     {
                         mText = entity as CADMText;
                         mText.Text = value;
-                        cadImage.DrawingConverter.Loads(mText);
+                        cadImage.Converter.Loads(mText);
                         // Recomputes extents because new text can change the dimension's size.
                         cadImage.GetExtents();
                         return;
@@ -79,7 +79,7 @@ namespace CADImport
                 {
                     entity = dim.blockRef[i];
                     entity.Color = value;
-                    cadImage.DrawingConverter.Loads(entity);
+                    cadImage.Converter.Loads(entity);
                 }
             }
         }
@@ -126,7 +126,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(value, p.Y, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's highest point.")]
@@ -142,7 +142,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, value, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Z coordinate of the entity's start point.")]
@@ -158,7 +158,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, p.Y, value);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the X coordinate of the entity's right-most point.")]
@@ -174,7 +174,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(value, p.Y, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's lowest point.")]
@@ -190,7 +190,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, value, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Z coordinate of the entity's end point.")]
@@ -206,7 +206,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, value);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace CADImport
         private void OnPointPoopertyValueChange(Point3D p)
         {
             ((CADEllipse)dev).Point = new DPoint(p.X, p.Y, p.Z);
-            cadImage.DrawingConverter.Loads(dev);
+            cadImage.Converter.Loads(dev);
         }
         [CategoryAttribute("Property")]
         [DescriptionAttribute("Gets or sets the central point of the ellipse.")]
@@ -56,7 +56,7 @@ namespace CADImport
             set
             {
                 ((CADEllipse)dev).StartAngle = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [CategoryAttribute("Property")]
@@ -71,7 +71,7 @@ namespace CADImport
             set
             {
                 ((CADEllipse)dev).EndAngle = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [CategoryAttribute("Property")]
@@ -86,7 +86,7 @@ namespace CADImport
             set
             {
                 ((CADEllipse)dev).Ratio = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [CategoryAttribute("ReadOnly property")]
@@ -115,7 +115,7 @@ namespace CADImport
             {
                 DPoint p = ((CADEllipse)dev).Point;
                 ((CADEllipse)dev).Point = new DPoint(value, p.Y, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [BrowsableAttribute(false)]
@@ -130,7 +130,7 @@ namespace CADImport
             {
                 DPoint p = ((CADEllipse)dev).Point;
                 ((CADEllipse)dev).Point = new DPoint(p.X, value, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [BrowsableAttribute(false)]
@@ -145,7 +145,7 @@ namespace CADImport
             {
                 DPoint p = ((CADEllipse)dev).Point;
                 ((CADEllipse)dev).Point = new DPoint(p.X, p.Y, value);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         /// <summary>

@@ -55,14 +55,14 @@ namespace CADImport
                     {
                         att = it.Attribs[i] as CADAttrib;
                         att.Text = value[i];
-                        cadImage.DrawingConverter.Loads(att);
+                        cadImage.Converter.Loads(att);
                     }
                     else
                     {
                         att = new CADAttrib();
                         att.Visible = true;
                         att.Text = value[i];
-                        cadImage.DrawingConverter.Loads(att);
+                        cadImage.Converter.Loads(att);
                         it.Attribs.Add(att);
                     }
                 }
@@ -71,7 +71,7 @@ namespace CADImport
                 // string removes two.
                 while (value.Length < (Attribs.Length))
                     it.Attribs.RemoveAt(it.Attribs.Count - 1);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
                 // Recomputes the drawing extents, since changed texts can change the size of the
                 // insert.
                 cadImage.GetExtents();
@@ -237,7 +237,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(value, p.Y, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's highest point.")]
@@ -253,7 +253,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, value, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's start point.")]
@@ -269,7 +269,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, p.Y, value);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the X coordinate of the entity's right-most point.")]
@@ -285,7 +285,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(value, p.Y, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's lowest point.")]
@@ -301,7 +301,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, value, p.Z);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's end point.")]
@@ -317,7 +317,7 @@ namespace CADImport
             {
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, value);
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
     }

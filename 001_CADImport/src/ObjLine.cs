@@ -29,12 +29,12 @@ namespace CADImport
         private void OnBeginPointPoopertyValueChange(Point3D p)
         {
             ((CADLine)dev).Point = new DPoint(p.X, p.Y, p.Z);
-            ObjEntity.cadImage.DrawingConverter.Loads(dev);
+            ObjEntity.cadImage.Converter.Loads(dev);
         }
         private void OnEndPointPoopertyValueChange(Point3D p)
         {
             ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, p.Z);
-            ObjEntity.cadImage.DrawingConverter.Loads(dev);
+            ObjEntity.cadImage.Converter.Loads(dev);
         }
         /// <summary>
         /// Gets a value indicating whether the line is solid.
@@ -120,7 +120,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(value, p.Y, p.Z);
                 BeginPointValue.X = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Y coordinate of the entity's highest point.")]
@@ -137,7 +137,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, value, p.Z);
                 BeginPointValue.Y = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's start point.")]
@@ -154,7 +154,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point;
                 ((CADLine)dev).Point = new DPoint(p.X, p.Y, value);
                 BeginPointValue.Z = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         /// <summary>
@@ -175,7 +175,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(value, p.Y, p.Z);
                 EndPointValue.X = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Y coordinate of the entity's lowest point.")]
@@ -192,7 +192,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, value, p.Z);
                 EndPointValue.Y = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's end point.")]
@@ -209,7 +209,7 @@ namespace CADImport
                 DPoint p = ((CADLine)dev).Point1;
                 ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, value);
                 EndPointValue.Z = value;
-                cadImage.DrawingConverter.Loads(dev);
+                cadImage.Converter.Loads(dev);
             }
         }
         [DescriptionAttribute("Gets a name of the linetype containing this entity.")]

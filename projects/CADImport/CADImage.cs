@@ -679,9 +679,6 @@ namespace CADImport {
       get { return converter; }
     }
     // Other names the callers (Obj* editors, subclasses, the 001 painters) use for the members here.
-    internal CADConverter ImageConverter { get { return converter; } }
-    internal CADConverter DrawingConverter { get { return converter; } }
-    internal CADConverter OwnConverter { get { return converter; } }
     internal CADConverter mConv { get { return converter; } }
     internal CADConverter DsgraphBuilder { get { return converter; } }
     internal double MmToPixelRatio { get { return mmToPixelRatio; } }
@@ -698,9 +695,7 @@ namespace CADImport {
     internal FileInfo SourceFile { get { return sourceFile; } set { sourceFile = value; } }
     internal bool ChangeUpdateRegion { get { return hasPendingUpdate; } set { hasPendingUpdate = value; } }
     internal CADImport.FaceModule.Grid LWGrid { get { return grid; } }
-    internal CADMatrix LayoutMatrix() { return GetLayoutMatrix(); }
     internal Color ColorFromText(string s) { return ParseColor(s); }
-    internal CADMatrix LayoutTransform() { return GetLayoutMatrix(); }
     internal double efh { get { return maxX; } }
     internal double efi { get { return minX; } }
     internal double efj { get { return maxY; } }

@@ -302,20 +302,20 @@ namespace CADImport
 			    bool oldPaperSpace;
 				bool oldViewPortCut;
 				bool oldAutoInsert;
-				oldPaperSpace=((CADImage)imageSource).OwnConverter.PaperSpace;
-				DRect temp=((CADImage)imageSource).OwnConverter.emptyBox;
-                oldViewPortCut = ((CADImage)imageSource).OwnConverter.ViewPortCut;
-                oldAutoInsert = ((CADImage)imageSource).OwnConverter.AutoInsert;
-                ((CADImage)imageSource).OwnConverter.PaperSpace = false;
-                ((CADImage)imageSource).OwnConverter.emptyBox = AConverter.emptyBox;
-                ((CADImage)imageSource).OwnConverter.viewPortCutFlag = AConverter.ViewPortCut;
-                ((CADImage)imageSource).OwnConverter.AutoInsert = AConverter.AutoInsert;
-                ((CADImage)imageSource).OwnConverter.Iterate(convProc,Proc,AConverter.Params);
+				oldPaperSpace=((CADImage)imageSource).Converter.PaperSpace;
+				DRect temp=((CADImage)imageSource).Converter.emptyBox;
+                oldViewPortCut = ((CADImage)imageSource).Converter.ViewPortCut;
+                oldAutoInsert = ((CADImage)imageSource).Converter.AutoInsert;
+                ((CADImage)imageSource).Converter.PaperSpace = false;
+                ((CADImage)imageSource).Converter.emptyBox = AConverter.emptyBox;
+                ((CADImage)imageSource).Converter.viewPortCutFlag = AConverter.ViewPortCut;
+                ((CADImage)imageSource).Converter.AutoInsert = AConverter.AutoInsert;
+                ((CADImage)imageSource).Converter.Iterate(convProc,Proc,AConverter.Params);
 				AConverter.Params = (CADIterate)saveParams.Clone();
-                ((CADImage)imageSource).OwnConverter.PaperSpace = oldPaperSpace;
-                ((CADImage)imageSource).OwnConverter.emptyBox = temp;
-                ((CADImage)imageSource).OwnConverter.viewPortCutFlag = oldViewPortCut;
-                ((CADImage)imageSource).OwnConverter.AutoInsert = oldAutoInsert;
+                ((CADImage)imageSource).Converter.PaperSpace = oldPaperSpace;
+                ((CADImage)imageSource).Converter.emptyBox = temp;
+                ((CADImage)imageSource).Converter.viewPortCutFlag = oldViewPortCut;
+                ((CADImage)imageSource).Converter.AutoInsert = oldAutoInsert;
 			}
 		}
 
@@ -868,25 +868,25 @@ namespace CADImport
 				bool oldPaperSpace;
 				bool oldViewPortCut;
 				bool oldAutoInsert;
-				oldPaperSpace=FCADImage.OwnConverter.PaperSpace;
-				DRect temp=FCADImage.OwnConverter.emptyBox;
-				oldViewPortCut=FCADImage.OwnConverter.ViewPortCut;
-				oldAutoInsert=FCADImage.OwnConverter.AutoInsert;
-				FCADImage.OwnConverter.PaperSpace=false;
-				FCADImage.OwnConverter.emptyBox=Convertor.emptyBox;
-				FCADImage.OwnConverter.viewPortCutFlag=Convertor.ViewPortCut;
-				FCADImage.OwnConverter.AutoInsert=Convertor.AutoInsert;
+				oldPaperSpace=FCADImage.Converter.PaperSpace;
+				DRect temp=FCADImage.Converter.emptyBox;
+				oldViewPortCut=FCADImage.Converter.ViewPortCut;
+				oldAutoInsert=FCADImage.Converter.AutoInsert;
+				FCADImage.Converter.PaperSpace=false;
+				FCADImage.Converter.emptyBox=Convertor.emptyBox;
+				FCADImage.Converter.viewPortCutFlag=Convertor.ViewPortCut;
+				FCADImage.Converter.AutoInsert=Convertor.AutoInsert;
 
-				FCADImage.OwnConverter.ModelLayout.PaperSpaceBlock.Iterate(Convertor,
+				FCADImage.Converter.ModelLayout.PaperSpaceBlock.Iterate(Convertor,
 					Proc, exProc);
 
 				// Saved parameters and image state are restored even after the child's iteration
 				// has changed them.
 				CADConst.ccv( Convertor, saveParams );
-				FCADImage.OwnConverter.PaperSpace=oldPaperSpace;
-				FCADImage.OwnConverter.emptyBox=temp;
-				FCADImage.OwnConverter.viewPortCutFlag=oldViewPortCut;
-				FCADImage.OwnConverter.AutoInsert=oldAutoInsert;
+				FCADImage.Converter.PaperSpace=oldPaperSpace;
+				FCADImage.Converter.emptyBox=temp;
+				FCADImage.Converter.viewPortCutFlag=oldViewPortCut;
+				FCADImage.Converter.AutoInsert=oldAutoInsert;
                 if (exProc != null) exProc(this);
 			}
 		}

@@ -1607,7 +1607,7 @@ namespace CADImport
 			Scale.Y = ys;
 			Scale.Z = xs;
 			if (Math.Abs(xs) > Math.Abs(ys)) Scale.Z = ys;
-			iterationState.matrix = currentImage.LayoutMatrix().Clone() as CADMatrix;
+			iterationState.matrix = currentImage.GetLayoutMatrix().Clone() as CADMatrix;
 
 			DPoint tmpDP = new DPoint(DirectionalAxis.X * Scale.X, DirectionalAxis.Y * Scale.Y, DirectionalAxis.Z * Scale.Z);
 			iterationState.matrix = CADMatrix.MatXMat(iterationState.matrix, CADMatrix.StdMat(tmpDP, DPoint.Empty));

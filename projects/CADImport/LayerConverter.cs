@@ -55,9 +55,9 @@ namespace CADImport
 			if (ObjEntity.LayerNames != null && ObjEntity.LayerNames.Length > 0)
 				return ObjEntity.LayerNames;
 			List<string> names = new List<string>();
-			if (ObjEntity.cadImage != null && ObjEntity.cadImage.DrawingConverter != null && ObjEntity.cadImage.DrawingConverter.Layers != null)
+			if (ObjEntity.cadImage != null && ObjEntity.cadImage.Converter != null && ObjEntity.cadImage.Converter.Layers != null)
 			{
-				foreach (CADEntity entity in ObjEntity.cadImage.DrawingConverter.Layers)
+				foreach (CADEntity entity in ObjEntity.cadImage.Converter.Layers)
 				{
 					CADLayer layer = entity as CADLayer;
 					if (layer != null && layer.Name != null && !names.Contains(layer.Name))

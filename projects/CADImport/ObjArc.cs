@@ -26,7 +26,7 @@ namespace CADImport
 			set
 			{
 				(cadEntity as CADArc).StartAngle = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace CADImport
 			set
 			{
 				(cadEntity as CADArc).EndAngle = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 	}

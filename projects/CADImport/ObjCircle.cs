@@ -25,7 +25,7 @@ namespace CADImport
 		private void OnCenterPointChange(Point3D p)
 		{
 			(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
-			ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+			ObjEntity.cadImage.Converter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -64,7 +64,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADCircle).Radius = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace CADImport
 				if (value >= 0)
 				{
 					circle.Radius = System.Math.Sqrt(value / System.Math.PI); 
-					ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+					ObjEntity.cadImage.Converter.Loads(cadEntity);
 				}
 			}
 		}
@@ -115,7 +115,7 @@ namespace CADImport
 				if (value >= 0)
 				{
 					circle.Radius = value / (2 * System.Math.PI);
-					ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+					ObjEntity.cadImage.Converter.Loads(cadEntity);
 				}
 			}
 		}
@@ -136,7 +136,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADCircle).Point;
 				(cadEntity as CADCircle).Point = new CADImport.DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADCircle).Point;
 				(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -174,7 +174,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADCircle).Point;
 				(cadEntity as CADCircle).Point = new CADImport.DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 

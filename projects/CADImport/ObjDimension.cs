@@ -50,7 +50,7 @@ namespace CADImport
 					{
 						mtext = (entity as CADImport.CADMText);
 						mtext.Text = value;
-						ObjEntity.cadImage.ImageConverter.Loads(mtext);
+						ObjEntity.cadImage.Converter.Loads(mtext);
 						ObjEntity.cadImage.GetExtents();
 						return;
 					}
@@ -82,7 +82,7 @@ namespace CADImport
 				{
 					entity = dim.InsertedBlock.Entities[k];
 					entity.Color = value;
-					ObjEntity.cadImage.ImageConverter.Loads(entity);
+					ObjEntity.cadImage.Converter.Loads(entity);
 				}
 			}
 		}
@@ -147,7 +147,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 		/// <summary>
@@ -167,7 +167,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -208,7 +208,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -229,7 +229,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 	}

@@ -27,7 +27,7 @@ namespace CADImport
 		private void OnCenterPointChange(Point3D p)
 		{
 			(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
-			ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+			ObjEntity.cadImage.Converter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADEllipse).StartAngle = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADEllipse).EndAngle = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADEllipse).Ratio = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
 				(cadEntity as CADEllipse).Point = new CADImport.DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -162,7 +162,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
 				(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -181,7 +181,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADEllipse).Point;
 				(cadEntity as CADEllipse).Point = new CADImport.DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 

@@ -75,7 +75,7 @@ namespace CADImport
                 cadEntity.Color = value;
                 // Every write to the entity is followed by Loads so the drawing recomputes and
                 // redraws it; skipping it leaves the old picture on screen.
-                cadImage.DrawingConverter.Loads(cadEntity);
+                cadImage.Converter.Loads(cadEntity);
             }
         }
         [CategoryAttribute("Property")]
@@ -107,7 +107,7 @@ namespace CADImport
                 // entity that was by layer keeps the layer's current colour as a fixed value.
                 if (value == ColorTypeNames[0])
                     cadEntity.Color = Color;
-                cadImage.DrawingConverter.Loads(cadEntity);
+                cadImage.Converter.Loads(cadEntity);
                 // Refreshes the grid because changing the type also changes what Color displays.
                 if (propGrid != null)
                     propGrid.Refresh();
@@ -183,12 +183,12 @@ namespace CADImport
             }
             set
             {
-                CADLayer lay = cadImage.DrawingConverter.LayerByName(value);
+                CADLayer lay = cadImage.Converter.LayerByName(value);
                 // Unknown layer names are ignored and the entity is left unchanged.
                 if (lay == null)
                     return;
                 cadEntity.Layer = lay;
-                cadImage.DrawingConverter.Loads(cadEntity);
+                cadImage.Converter.Loads(cadEntity);
                 if (propGrid != null)
                     propGrid.Refresh();
             }
@@ -269,7 +269,7 @@ namespace CADImport
                 {
                 }
                 cadEntity.LineWeight = t;
-                cadImage.DrawingConverter.Loads(cadEntity);
+                cadImage.Converter.Loads(cadEntity);
             }
         }
         #endregion

@@ -54,7 +54,7 @@ namespace CADImport
 					{
 						CADImport.CADAttrib value1 = (CADImport.CADAttrib)insert.Attribs[i];
 						value1.Text = value[i];
-						ObjEntity.cadImage.ImageConverter.Loads(value1);
+						ObjEntity.cadImage.Converter.Loads(value1);
 					} 
 					else 
 					{
@@ -63,7 +63,7 @@ namespace CADImport
 						CADAttrib attrib = new CADAttrib();
 						attrib.Visible = true;
 						attrib.Text = value[i];
-						ObjEntity.cadImage.ImageConverter.Loads(attrib);
+						ObjEntity.cadImage.Converter.Loads(attrib);
 						insert.Attribs.Add(attrib);
 					}
 				}
@@ -72,7 +72,7 @@ namespace CADImport
 				// attributes removes the last two.
 				while (value.Length < this.Attribs.Length)
 					insert.Attribs.RemoveAt(insert.Attribs.Count - 1);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 				// Recomputes the drawing extents, because new or changed attribute text can change
 				// the drawing bounds.
 				ObjEntity.cadImage.GetExtents();
@@ -266,7 +266,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p = (cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -287,7 +287,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -307,7 +307,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -349,7 +349,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -370,7 +370,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 	}

@@ -37,13 +37,13 @@ namespace CADImport
 			(cadEntity as CADLine).Point = new CADImport.DPoint(p.X, p.Y, p.Z);
 			// Without this reload the line keeps its old computed geometry, even though Point has
 			// changed.
-			CADImport.ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+			CADImport.ObjEntity.cadImage.Converter.Loads(cadEntity);
 		}
 
 		private void OnEndPointChange(Point3D p)
 		{
 			(cadEntity as CADLine).Point1 = new CADImport.DPoint(p.X, p.Y, p.Z);
-			CADImport.ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+			CADImport.ObjEntity.cadImage.Converter.Loads(cadEntity);
 		}
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
 				beginPoint.X = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -184,7 +184,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
 				beginPoint.Y = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point;
 				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
 				beginPoint.Z = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -230,7 +230,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
 				endPoint.X = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -252,7 +252,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
 				endPoint.Y = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -274,7 +274,7 @@ namespace CADImport
 				CADImport.DPoint p =(cadEntity as CADLine).Point1;
 				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
 				endPoint.Z = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 

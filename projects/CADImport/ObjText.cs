@@ -32,7 +32,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADText).Text = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADText).Point;
 				(cadEntity as CADText).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace CADImport
 			{
 				CADImport.DPoint p =(cadEntity as CADText).Point;
 				(cadEntity as CADText).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADText).TextAngle = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace CADImport
 			set 
 			{
 				(cadEntity as CADText).TextFontName = value;
-				ObjEntity.cadImage.ImageConverter.Loads(cadEntity);
+				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
 	}

@@ -57,7 +57,7 @@ namespace CADImport.HPGL2
 			Internal.Hpgl.HpglReader aClass = null;
 			try
 			{
-				aClass = new Internal.Hpgl.HpglReader(this.DrawingConverter);
+				aClass = new Internal.Hpgl.HpglReader(this.Converter);
 				// A null path skips reading, but extents and paper size are still recalculated.
 				if ( path != null )
 					aClass.cmv(path);
@@ -80,7 +80,7 @@ namespace CADImport.HPGL2
 			Internal.Hpgl.HpglReader aClass = null;
 			try
 			{
-				aClass = new Internal.Hpgl.HpglReader(this.DrawingConverter);
+				aClass = new Internal.Hpgl.HpglReader(this.Converter);
 				// A null stream skips reading, but extents and paper size are still recalculated.
 				if ( str != null )
 					aClass.cmt(str);

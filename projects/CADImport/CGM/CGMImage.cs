@@ -302,7 +302,7 @@ namespace CADImport.CGM
 			scaleModeSet = false;
 			AddLineTypes();
 			currentText = null;
-			for (byte separator = ReadToken(); separator > 0 && !OwnConverter.IsStopped; separator = ReadToken())
+			for (byte separator = ReadToken(); separator > 0 && !Converter.IsStopped; separator = ReadToken())
 			{
 				// A truncated file: the element without its closing ';' is not read.
 				if (separator == 1 && Array.IndexOf(data, (byte)59, position, (int)dataLength - position) < 0)
@@ -1776,7 +1776,7 @@ namespace CADImport.CGM
 			layer.Visible = true;
 			layer.Flags = 8;
 			layer.Color = backgroundColor;
-			OwnConverter.Loads(layer);
+			Converter.Loads(layer);
 			Converter.GetSection(ConvSection.Layers).AddEntity(layer);
 			Converter.Loads(layer);
 		}
@@ -2361,7 +2361,7 @@ namespace CADImport.CGM
 		}
 		private void ParseBinary()
 		{
-			for (; (long)position < dataLength - 1 && !OwnConverter.IsStopped; position = nextCommandPosition)
+			for (; (long)position < dataLength - 1 && !Converter.IsStopped; position = nextCommandPosition)
 			{
 				UpdateProgress();
 				commandIndex = ReadCommandHeader();

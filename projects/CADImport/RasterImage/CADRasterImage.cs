@@ -229,7 +229,7 @@ namespace CADImport.RasterImage
                         lay.Name = string.Format( "Tiff{0}", layers);
                         layers++;
 
-                        OwnConverter.AddLayout(lay);
+                        Converter.AddLayout(lay);
 
                         //Create Raster Image Ent//
                         
@@ -245,12 +245,12 @@ namespace CADImport.RasterImage
                         ent.Size = new DPoint(img.Width, img.Height, 0);
 
                         //Add Raster Image Ent to Layout//
-                        OwnConverter.Loads(ent);
+                        Converter.Loads(ent);
                         lay.AddEntity(ent);
 
                         /*Update layouts*/
-                        OwnConverter.Loads(lay);;
-                        OwnConverter.DoExtents();
+                        Converter.Loads(lay);;
+                        Converter.DoExtents();
                     }
                 }
             }
@@ -275,9 +275,9 @@ namespace CADImport.RasterImage
                 this.Converter.Loads(re);
 
                 CurrentLayout.Entities.Add(re);
-                OwnConverter.OnCreate(re);
+                Converter.OnCreate(re);
 
-                OwnConverter.DoExtents();
+                Converter.DoExtents();
                 // Only the GIF extension turns on animation, even if other formats carry several
                 // frames.
                 if (extUp == ".GIF")
@@ -310,9 +310,9 @@ namespace CADImport.RasterImage
 			this.Converter.Loads(re);
 
 			CurrentLayout.Entities.Add(re);
-			OwnConverter.OnCreate(re);
+			Converter.OnCreate(re);
 
-			OwnConverter.DoExtents();
+			Converter.DoExtents();
 		}
 	}
 }

@@ -431,9 +431,9 @@ namespace CADImport.Export.DirectCADtoDXF
         {
             CADViewPort view = new CADViewPort();
             DRect box = base.bzj.Layouts[0].Box;
-            // The model layout box is transformed by the matrix from bzj.LayoutMatrix() before it is used
+            // The model layout box is transformed by the matrix from bzj.GetLayoutMatrix() before it is used
             // as the active view size. Only the copy in the local variable is changed.
-            box.TransRectCorners(base.bzj.LayoutMatrix());
+            box.TransRectCorners(base.bzj.GetLayoutMatrix());
             view.PSpaceCenter = new DPoint(0.5 * (box.right + box.left), 0.5 * (box.top + box.bottom), 0.0);
             view.PSpaceWidth = box.right - box.left;
             view.PSpaceHeight = box.top - box.bottom;
@@ -1143,9 +1143,9 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void ForEachBlock(BlockVisitor blockWriter)
         {
-            for (int blockId = 0; blockId < base.bzj.DrawingConverter.GetCounts(ConvSection.Blocks); blockId++)
+            for (int blockId = 0; blockId < base.bzj.Converter.GetCounts(ConvSection.Blocks); blockId++)
             {
-                CADBlock element = (CADBlock) base.bzj.DrawingConverter.Blocks[blockId];
+                CADBlock element = (CADBlock) base.bzj.Converter.Blocks[blockId];
                 // Blocks flagged SpecPaperSpace are skipped, and so are the model and paper space
                 // names in either '$' or '*' form. Both are written under reserved names
                 // elsewhere.

@@ -430,7 +430,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			DRect bounds;
 			mViewPort = new CADViewPort();
 			bounds = agz.Layouts[0].Box;
-			bounds.TransRectCorners(agz.LayoutTransform());
+			bounds.TransRectCorners(agz.GetLayoutMatrix());
 			mViewPort.PSpaceCenter = new DPoint(0.5 * (bounds.right + bounds.left), 0.5 * (bounds.top + bounds.bottom), 0);
 			mViewPort.PSpaceWidth = (bounds.right - bounds.left);
 			mViewPort.PSpaceHeight = (bounds.top - bounds.bottom);
@@ -1022,7 +1022,7 @@ namespace CADImport.Export.DirectCADtoDXF
 			WriteInt(70, Convert.ToInt32(agz.CurrentLayout.IsModel));
 
 			WriteString(9, @"$PSLTSCALE");
-			WriteInt(70, Convert.ToInt32(agz.OwnConverter.HeadStruct.PSLTScale));
+			WriteInt(70, Convert.ToInt32(agz.Converter.HeadStruct.PSLTScale));
 
 			WriteString(9, @"$UCSORG");
 			WritePoint(10, agz.Converter.HeaderVars.UCSORG);
@@ -1085,9 +1085,9 @@ namespace CADImport.Export.DirectCADtoDXF
 			string name;
 			int n;
 
-			for (n = 0; n < agz.OwnConverter.GetCounts(ConvSection.Blocks); n++)
+			for (n = 0; n < agz.Converter.GetCounts(ConvSection.Blocks); n++)
 			{
-				blk = (CADBlock)agz.OwnConverter.Blocks[n];
+				blk = (CADBlock)agz.Converter.Blocks[n];
 				if (!blk.SpecPaperSpace)
 				{
 					name = NormalizeBlockName(blk.Name).ToUpper();
