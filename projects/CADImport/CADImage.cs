@@ -686,7 +686,6 @@ namespace CADImport {
     internal ref DPoint aIOat { get { return ref viewPortPosition; } }
     internal float aIOar { get { return viewAngle; } }
     internal CADLayout wldSelected { get { return currentLayout; } }
-    internal CADLayout ActiveLayout { get { return CurrentLayout; } }
     internal DRect ExtentsRect { get { return extentsRect; } }
     internal DPoint DrawingCenter { get { return drawingCenter; } }
     internal DPoint cameraPoint { get { return drawingCenter; } }

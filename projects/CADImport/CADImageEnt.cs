@@ -26,8 +26,6 @@ namespace CADImport
 		/// Index of the corner grip being dragged (see LoadFromPoints); -1 when none.
 		/// </summary>
 		internal int api = -1;
-		// The base point under the name the grip code uses (the 001 copy's "first").
-		internal DPoint BasePoint { get { return this.Point; } set { this.Point = value; } }
 
 		public byte FlagsEx
 		{
@@ -209,13 +207,13 @@ namespace CADImport
 				{
 					return false;
 				}
-				if (this.BasePoint != points[0])
+				if (this.Point != points[0])
 				{
-                    this.BasePoint = points[0];
+                    this.Point = points[0];
 				}
 				else
 				{
-					this.BasePoint = new DPoint(points[3].X, points[2].Y, points[0].Z);
+					this.Point = new DPoint(points[3].X, points[2].Y, points[0].Z);
 					if (this.Point1 != points[1])
 					{
 						this.Point1 = points[1];

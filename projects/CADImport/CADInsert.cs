@@ -57,13 +57,9 @@ namespace CADImport
 
         // Names the 001 callers (CADLeader) and the Obj* editors use for the members here.
         internal CADBlock blockRef { get { return this.BlockDefinition; } set { this.BlockDefinition = value; } }
-        internal CADBlock InsertedBlock { get { return this.Block; } set { this.Block = value; } }
         internal ref DPoint scaleFactor { get { return ref this.ScaleFactor2; } }
-        internal DPoint InsertScale { get { return this.Scale; } set { this.Scale = value; } }
         internal float rotationAngle { get { return this.RotationAngle; } set { this.RotationAngle = value; } }
-        internal float InsertAngle { get { return this.Angle; } }
         internal void SetInsertAngle(float angle) { this.SetAngle(angle); }
-        internal DPoint InsertionPoint { get { return this.Point; } set { this.Point = value; } }
         internal DRect bounds { get { return this.ExtentRect; } set { this.ExtentRect = value; } }
         internal void ProcessEntity2(CADConverter conv, CADEntityProc convProc, CADEntityProc finishProc) { this.Traverse(conv, convProc, finishProc); }
 

@@ -772,7 +772,7 @@ namespace CADImport
 			this.currentImage.Converter.Params = this.iterationState;
 
 			try
-			{ this.currentImage.ActiveLayout.Iterate(this.currentImage.Converter, DrawEntity, this.DoFinish); }
+			{ this.currentImage.CurrentLayout.Iterate(this.currentImage.Converter, DrawEntity, this.DoFinish); }
 			finally
 			{
 				this.currentImage.Converter.OnInsertEvent -= insertEvHandler;

@@ -101,10 +101,6 @@ namespace CADImport
 		internal CADMatrix Transform { get { return transform; } }
 		internal string ShxTextSource { get { return shxPrimaryText; } }
 		internal string ShxFallbackText { get { return shxSecondaryText; } }
-		internal DPoint InsertionPoint { get { return Point; } set { Point = value; } }
-		internal DPoint SecondAlignmentPoint { get { return Point1; } set { Point1 = value; } }
-		internal float TextAngle { get { return Rotation; } set { Rotation = value; } }
-		internal string TextFontName { get { return FontName; } set { FontName = value; } }
 		internal bool isInsertText { get { return insideMTextFlag; } set { insideMTextFlag = value; } }
 		internal string textCharsets { get { return unicodeContent; } }
 		internal string txtStyleName { get { return BaseFontName; } }

@@ -23,12 +23,12 @@ namespace CADImport
 			get 
 			{
 				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
-				if (dim.InsertedBlock == null)
+				if (dim.Block == null)
 					return string.Empty;
 				CADImport.CADEntity entity;
-				for (int k = 0; k < dim.InsertedBlock.Entities.Count; k++)
+				for (int k = 0; k < dim.Block.Entities.Count; k++)
 				{
-					entity = dim.InsertedBlock.Entities[k];
+					entity = dim.Block.Entities[k];
 					if (entity is CADImport.CADMText)
 						return (entity as CADImport.CADMText).Text;
 				}
@@ -39,13 +39,13 @@ namespace CADImport
 			set 
 			{
 				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
-				if (dim.InsertedBlock == null)
+				if (dim.Block == null)
 					return;
 				CADImport.CADEntity entity;
 				CADImport.CADMText mtext;
-				for (int k = 0; k < dim.InsertedBlock.Entities.Count; k++)
+				for (int k = 0; k < dim.Block.Entities.Count; k++)
 				{
-					entity = dim.InsertedBlock.Entities[k];
+					entity = dim.Block.Entities[k];
 					if (entity is CADImport.CADMText)
 					{
 						mtext = (entity as CADImport.CADMText);
@@ -75,12 +75,12 @@ namespace CADImport
 			{
 				CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
 				dim.Color = value;
-				if (dim.InsertedBlock == null)
+				if (dim.Block == null)
 					return;
 				CADImport.CADEntity entity;
-				for (int k = 0; k < dim.InsertedBlock.Count; k++)
+				for (int k = 0; k < dim.Block.Count; k++)
 				{
-					entity = dim.InsertedBlock.Entities[k];
+					entity = dim.Block.Entities[k];
 					entity.Color = value;
 					ObjEntity.cadImage.Converter.Loads(entity);
 				}
@@ -89,20 +89,20 @@ namespace CADImport
 
 
 		/// <summary>
-		/// controlPoint mirrors InsertionPoint. Its change handler moves the dimension and reloads it through
+		/// controlPoint mirrors Point. Its change handler moves the dimension and reloads it through
 		/// Converter.
 		/// </summary>
 		internal ObjDimension(CADImport.CADDimension dim)
 		{
 			cadEntity = dim;
-			controlPoint = new Point3D(dim.InsertionPoint);
+			controlPoint = new Point3D(dim.Point);
 			controlPoint.ChangeValue += new PointValueChange(this.OnControlPointChange);
 		}
 
 		private void OnControlPointChange(Point3D p)
 		{
 			CADImport.CADDimension dim = cadEntity as CADImport.CADDimension;
-			dim.InsertionPoint = new DPoint(p.X, p.Y, p.Z);
+			dim.Point = new DPoint(p.X, p.Y, p.Z);
 			ObjEntity.cadImage.Converter.Loads(dim);
 		}
 

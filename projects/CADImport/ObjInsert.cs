@@ -80,14 +80,14 @@ namespace CADImport
 		}
 
 		/// <summary>
-		/// Copies InsertionPoint and InsertScale into editable points whose change handlers write back to the insert.
+		/// Copies Point and Scale into editable points whose change handlers write back to the insert.
 		/// </summary>
 		internal ObjInsert(CADImport.CADInsert insert)
 		{
 			cadEntity = insert;
-			insertPoint = new CADImport.Point3D(insert.InsertionPoint);
+			insertPoint = new CADImport.Point3D(insert.Point);
 			insertPoint.ChangeValue += new PointValueChange(this.OnInsertPointChange);
-			scalePoint = new CADImport.Point3D(insert.InsertScale);
+			scalePoint = new CADImport.Point3D(insert.Scale);
 			scalePoint.ChangeValue += new PointValueChange(this.OnScaleChange);
 		}
 
@@ -99,10 +99,10 @@ namespace CADImport
 		private void OnInsertPointChange(Point3D p)
 		{
 			CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
-			double dx = insert.InsertionPoint.X - p.X;
-			double dy = insert.InsertionPoint.Y - p.Y;
-			double dz = insert.InsertionPoint.Z - p.Z;
-			insert.InsertionPoint = new CADImport.DPoint(p.X, p.Y, p.Z);
+			double dx = insert.Point.X - p.X;
+			double dy = insert.Point.Y - p.Y;
+			double dz = insert.Point.Z - p.Z;
+			insert.Point = new CADImport.DPoint(p.X, p.Y, p.Z);
 			// Both Point and Point1 of every attribute are moved, whether or not it has a second
 			// point.
 			for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
@@ -118,7 +118,7 @@ namespace CADImport
 		private void OnScaleChange(Point3D p)
 		{
 			CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
-			insert.InsertScale = new DPoint(p.X, p.Y, p.Z);
+			insert.Scale = new DPoint(p.X, p.Y, p.Z);
 			ObjEntity.cadImage.Converter.Loads(insert);
 		}
 
@@ -174,32 +174,32 @@ namespace CADImport
 			get 
 			{
 				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
-				return insert.InsertAngle;
+				return insert.Angle;
 			}
-			// df is taken before SetInsertAngle changes InsertAngle, so it is the change in angle, not the new angle.
+			// df is taken before SetInsertAngle changes Angle, so it is the change in angle, not the new angle.
 			// Each attribute's rotation grows by df, and its points turn by df about the insert
 			// point.
 			set
 			{
 				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
-				float df = value - insert.InsertAngle;
+				float df = value - insert.Angle;
 				insert.SetInsertAngle(value);
 				ObjEntity.cadImage.Converter.Loads(insert);
 				for (int i = 0; insert.Attribs != null && i < insert.Attribs.Count; i++)
 				{
 					CADImport.CADAttrib attrib = (CADImport.CADAttrib)insert.Attribs[i];
-					attrib.TextAngle += df;
+					attrib.Rotation += df;
 					// Shift to the insert point as origin, rotate, then shift back. Leaving out
 					// either shift would rotate about the drawing origin.
-					attrib.InsertionPoint = this.ShiftPoint(attrib.InsertionPoint, insert.InsertionPoint, false);
-					attrib.InsertionPoint = this.RotatePoint(attrib.InsertionPoint, df);
-					attrib.InsertionPoint = this.ShiftPoint(attrib.InsertionPoint, insert.InsertionPoint, true);
-					// SecondAlignmentPoint is turned only when HasSecond is set.
+					attrib.Point = this.ShiftPoint(attrib.Point, insert.Point, false);
+					attrib.Point = this.RotatePoint(attrib.Point, df);
+					attrib.Point = this.ShiftPoint(attrib.Point, insert.Point, true);
+					// Point1 is turned only when HasSecond is set.
 					if (attrib.HasSecond) 
 					{
-						attrib.SecondAlignmentPoint = this.ShiftPoint(attrib.SecondAlignmentPoint, insert.InsertionPoint, false);
-						attrib.SecondAlignmentPoint = this.RotatePoint(attrib.SecondAlignmentPoint, df);
-						attrib.SecondAlignmentPoint = this.ShiftPoint(attrib.SecondAlignmentPoint, insert.InsertionPoint, true);
+						attrib.Point1 = this.ShiftPoint(attrib.Point1, insert.Point, false);
+						attrib.Point1 = this.RotatePoint(attrib.Point1, df);
+						attrib.Point1 = this.ShiftPoint(attrib.Point1, insert.Point, true);
 					}
 					ObjEntity.cadImage.Converter.Loads(attrib);
 				}
@@ -238,8 +238,8 @@ namespace CADImport
 			{
 				CADImport.CADInsert insert = cadEntity as CADImport.CADInsert;
 				// Returns an empty string when the insert has no block.
-				if (insert.InsertedBlock != null)
-					return insert.InsertedBlock.Name;
+				if (insert.Block != null)
+					return insert.Block.Name;
 				else
 					return string.Empty;
 			}

@@ -121,12 +121,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADText).TextAngle;
+				return (cadEntity as CADText).Rotation;
 			}
-			// The value is stored as it is in TextAngle, then reloaded to redraw the text.
+			// The value is stored as it is in Rotation, then reloaded to redraw the text.
 			set 
 			{
-				(cadEntity as CADText).TextAngle = value;
+				(cadEntity as CADText).Rotation = value;
 				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
@@ -140,12 +140,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADText).TextFontName;
+				return (cadEntity as CADText).FontName;
 			}
-			// The font name is stored in TextFontName unchecked, then reloaded.
+			// The font name is stored in FontName unchecked, then reloaded.
 			set 
 			{
-				(cadEntity as CADText).TextFontName = value;
+				(cadEntity as CADText).FontName = value;
 				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}

@@ -19,7 +19,7 @@ namespace CadImport.Core
                 r_r.fvu(ref r_r.BitPosition);
             }
 
-            LayerIndex = r_r.ReadBitLong(ref r_r.BitPosition);
+            LayerIndex = r_r.ReadBL(ref r_r.BitPosition);
 
             // A value of 1 marks the object invisible. Any other value leaves it visible.
             if ((int)Version >= 7)

@@ -30,11 +30,11 @@ namespace CadImport.Core
         protected virtual bool ReadBoundaryData()
         {
             bool ret = false;
-            boundaryCount = Reader.ReadBitLong(ref Reader.BitPosition);
+            boundaryCount = Reader.ReadBL(ref Reader.BitPosition);
             boundaryIndex = 0;
             while (boundaryIndex < boundaryCount)
             {
-                pathFlags = Reader.ReadBitLong(ref Reader.BitPosition);
+                pathFlags = Reader.ReadBL(ref Reader.BitPosition);
                 CurvePolygon.BoundaryData.Add(new CAD2DBoundaryList());
                 // The flags are stored cut down to a byte.
                 CurvePolygon.BoundaryData[CurvePolygon.BoundaryData.Count - 1].boundaryFlags = (byte)pathFlags;
@@ -43,11 +43,11 @@ namespace CadImport.Core
                 // it.
                 if ((pathFlags & 2) == 0)
                 {
-                    edgeCount = Reader.ReadBitLong(ref Reader.BitPosition);
+                    edgeCount = Reader.ReadBL(ref Reader.BitPosition);
                     edgeIndex = 0;
                     while (edgeIndex < edgeCount)
                     {
-                        edgeType = Reader.ReadRawByte(ref Reader.BitPosition);
+                        edgeType = Reader.ReadRC(ref Reader.BitPosition);
                         switch (edgeType)
                         {
                             case 1:
@@ -75,14 +75,14 @@ namespace CadImport.Core
                 }
 
                 // Read after every path to move past it. The value is not kept.
-                Reader.ReadBitLong(ref Reader.BitPosition);
+                Reader.ReadBL(ref Reader.BitPosition);
                 boundaryIndex++;
             }
 
             // Two trailing values are read and dropped so that BitPosition ends after the boundary
             // data.
-            Reader.ReadBitShort(ref Reader.BitPosition);
-            Reader.ReadBitShort(ref Reader.BitPosition);
+            Reader.ReadBS(ref Reader.BitPosition);
+            Reader.ReadBS(ref Reader.BitPosition);
 
             return ret;
         }
