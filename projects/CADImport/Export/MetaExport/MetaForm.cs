@@ -331,11 +331,9 @@ namespace CADImport.Export.MetaExport
 					break;
 				case EmfPlusRecordType.EmfSetWorldTransform:
 					// The record holds six floats in the same order as worldTransform.Elements.
-					float[] xform=new float[6];
-					for(int k=0;k<6;k++)
-						xform[k]=BitConverter.ToSingle(data,k*4);
 					worldTransform=new AffineTransform();
-					worldTransform.Elements=xform;
+					for(int k=0;k<6;k++)
+						worldTransform.Elements[k]=MetafileConstants.ReadSingle(data,MetafileConstants.TransformOffset+k*4);
 					break;
 				case EmfPlusRecordType.EmfModifyWorldTransform:
 					worldTransform=BrushStyleHolder.ReadWorldTransform(data,EmfTypeRecords.Emf);
