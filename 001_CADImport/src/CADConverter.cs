@@ -553,7 +553,7 @@ namespace CADImport
 			headVars = new HeadVarStruct();
 			headVars.color = CADConst.clByLayer;
 			headVars.layer = "0";
-			headVars.ELType = CADConst.sByLayerLineTypeName;
+			headVars.ELType = CADConst.ByLayerLineTypeName;
 			headVars.ELTScale = 1;
 			headVars.ELWeight = -1;
 			headVars.CodePage = 0;
@@ -861,8 +861,8 @@ namespace CADImport
 				Name = Name.ToUpper();
 				if (str[0] != '_')
 					Name = "_" + Name;
-				for (int i = 0; i < CADConst.sArrowBlockNames.Length; i++) {
-					if (Name == CADConst.sArrowBlockNames[i]) {
+				for (int i = 0; i < CADConst.ArrowBlockNames.Length; i++) {
+					if (Name == CADConst.ArrowBlockNames[i]) {
 						Result = (byte)i;
 						break;
 					}
@@ -979,16 +979,16 @@ namespace CADImport
 			if (GetSection(ConvSection.LTypes) == null)
 				lineTypesTable = new CADTable();
 
-			if (LTypeByName(CADConst.sByLayerLineTypeName) == null) {
+			if (LTypeByName(CADConst.ByLayerLineTypeName) == null) {
 				CADLineType Line = new CADLineType();
-				Line.Name = CADConst.sByLayerLineTypeName;
+				Line.Name = CADConst.ByLayerLineTypeName;
 				Loads(Line);
 				((CADTable)GetSection(ConvSection.LTypes)).AddEntity(Line);
 			}
 
-			if (LTypeByName(CADConst.sContinuousLineTypeName) == null) {
+			if (LTypeByName(CADConst.ContinuousLineTypeName) == null) {
 				CADLineType Line = new CADLineType();
-				Line.Name = CADConst.sContinuousLineTypeName;
+				Line.Name = CADConst.ContinuousLineTypeName;
 				Loads(Line);
 				((CADTable)GetSection(ConvSection.LTypes)).AddEntity(Line);
 			}
@@ -1002,11 +1002,11 @@ namespace CADImport
 
 			// Called only for its side effect: this creates the default text style when it is
 			// absent.
-			StyleByName(CADConst.sStandardStyleName);
+			StyleByName(CADConst.StandardStyleName);
 
 			// Called only for its side effect: this creates the default dimension style when it is
 			// absent.
-			DimensionStyleByName(CADConst.sStandardStyleName);
+			DimensionStyleByName(CADConst.StandardStyleName);
 
 			// Walks every section from Tables to VPorts except Entities and reloads it, so tables
 			// filled during reading pick up their final state. Sections that are still null are
@@ -1218,7 +1218,7 @@ namespace CADImport
 		{
 			// An empty name falls back to the default style name.
 			if (aName == String.Empty)
-				aName = CADConst.sStandardStyleName;
+				aName = CADConst.StandardStyleName;
 
 			if (stylesTable == null)
 				stylesTable = new CADTable();
@@ -1415,11 +1415,11 @@ namespace CADImport
 			layout.Converter = this;
 			// The model space block goes to slot 0. Paper space blocks with entities are appended.
 			// Anything else replaces slot 1, which keeps the slot 0 and slot 1 roles fixed.
-			if (layout.PaperSpaceBlock.Name.ToUpper() == CADConst.sModelSpaceBlockName)
+			if (layout.PaperSpaceBlock.Name.ToUpper() == CADConst.ModelSpaceBlockName)
 				SetLayoutAt(0, layout);
 			else {
 				layout.Space = CADSpace.Undefined;
-				if (layout.PaperSpaceBlock.Name.ToUpper().IndexOf(CADConst.sPaperSpaceBlockName) != -1 && layout.PaperSpaceBlock.Count > 0)
+				if (layout.PaperSpaceBlock.Name.ToUpper().IndexOf(CADConst.PaperSpaceBlockName) != -1 && layout.PaperSpaceBlock.Count > 0)
 					AddLayout(layout);
 				else
 					SetLayoutAt(1, layout);
@@ -1458,11 +1458,11 @@ namespace CADImport
 						Block = null;
 						// The model and paper space records map to layouts 0 and 1 instead of
 						// being looked up by name in the blocks section.
-						if (S == CADConst.sModelSpaceBlockName) {
+						if (S == CADConst.ModelSpaceBlockName) {
 							if (layoutList != null && layoutList.Count > 0)
 								Block = layoutList[0].PaperSpaceBlock;
 						}
-						else if (S == CADConst.sPaperSpaceBlockName) {
+						else if (S == CADConst.PaperSpaceBlockName) {
 							if (layoutList != null && layoutList.Count > 1)
 								Block = layoutList[1].PaperSpaceBlock;
 						}

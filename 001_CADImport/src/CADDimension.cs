@@ -769,7 +769,7 @@ namespace CADImport
 				if(blockRef == null)
 					return true;
 				else
-					return blockRef.Name.IndexOf(CADConst.sDimensionBlockPrefix) != -1;
+					return blockRef.Name.IndexOf(CADConst.DimensionBlockPrefix) != -1;
 			}
 		}
 
@@ -783,7 +783,7 @@ namespace CADImport
 			// The default style is looked up by name only when none was assigned, and must be set
 			// before ConvertInternal reads sharedStyle.DIMLFAC.
 			if(sharedStyle == null)
-				this.sharedStyle = Converter.DimensionStyleByName(CADConst.sStandardStyleName);
+				this.sharedStyle = Converter.DimensionStyleByName(CADConst.StandardStyleName);
 			// Geometry is rebuilt only after reading is finished and only for internal dimensions,
 			// before the base class loads the block.
 			if(AConverter.afterReadDone && IsInternalDimension)
@@ -2238,7 +2238,7 @@ namespace CADImport
 			if (blockName == string.Empty || blockName == null)
 			{
 				// Unnamed dimensions get a unique internal name from the converter counter.
-				NameOfBlock = CADConst.sDimensionBlockPrefix + Converter.readStage.ToString();
+				NameOfBlock = CADConst.DimensionBlockPrefix + Converter.readStage.ToString();
 				Converter.readStage++;
 			}
 			else

@@ -25,7 +25,7 @@ namespace CADImport {
 		public CADLayout() {
 			boundingBox = DRect.BadRect;
 			clipBox = DRect.BadRect;
-			name = CADConst.sModelLayoutName;
+			name = CADConst.ModelLayoutName;
 			plotSettings = new FormatData();
 			plotSettings.Index = 688;
 			plotSettings.Count = 0;

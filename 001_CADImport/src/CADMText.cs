@@ -179,7 +179,7 @@ namespace CADImport
 		{
 			ChangeHandle(AConverter);
 			if (this.textStyle == null)
-				this.textStyle = AConverter.StyleByName(CADConst.sStandardStyleName);
+				this.textStyle = AConverter.StyleByName(CADConst.StandardStyleName);
 			this.blockRef.atg.Clear();
 			this.blockRef.isLoaded = false;
 			ArrayList CloneEntList = null;

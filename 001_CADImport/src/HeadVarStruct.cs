@@ -113,7 +113,7 @@ namespace CADImport
       this.color = CADConst.clByLayer;
       this.layer = "0";
 
-      this.ELType = CADConst.sByLayerLineTypeName;
+      this.ELType = CADConst.ByLayerLineTypeName;
       this.ELTScale = 1;
       this.ELWeight = -1;
       this.CodePage = 0;

@@ -7,52 +7,37 @@ using System.IO;
 namespace CADImport
 {
 	/// <summary>
-	/// The members of CADConst that the 002 and the 001 files call by names of their own: a name
-	/// and the same name with an s before it (StandardStyleName, sStandardStyleName) stand for the
-	/// same constant or helper. The short names left (ccv, abk, ...) each cover overloads with
-	/// different jobs.
+	/// The constants and helpers of CADConst that the 002 and the 001 files share. The short
+	/// names left (ccv, abk, ...) each cover overloads with different jobs.
 	/// </summary>
 	public static partial class CADConst
 	{
 		#region Names of tables, blocks, layouts, styles and line types
 
-		/// <summary>Name of the standard text and dimension style (002; 001 calls it sStandardStyleName).</summary>
+		/// <summary>Name of the standard text and dimension style.</summary>
 		public const string StandardStyleName = "STANDARD";
-		/// <summary>Name prefix of the anonymous dimension blocks (002; 001 calls it sDimensionBlockPrefix).</summary>
+		/// <summary>Name prefix of the anonymous dimension blocks.</summary>
 		public const string DimensionBlockPrefix = "*D";
-		/// <summary>Name of the model space block, upper case (002; 001 calls it sModelSpaceBlockName).</summary>
+		/// <summary>Name of the model space block, upper case.</summary>
 		public const string ModelSpaceBlockName = "*MODEL_SPACE";
-		/// <summary>Default layout name, kept by the model layout (002; 001 calls it sModelLayoutName).</summary>
+		/// <summary>Default layout name, kept by the model layout.</summary>
 		public const string ModelLayoutName = "Model";
-		/// <summary>Name of the paper space block, upper case; further paper blocks add an index (002; 001 calls it sPaperSpaceBlockName).</summary>
+		/// <summary>Name of the paper space block, upper case; further paper blocks add an index.</summary>
 		public const string PaperSpaceBlockName = "*PAPER_SPACE";
-		/// <summary>DXF table names (002; 001 calls them sLayerTableName, sLineTypeTableName, sStyleTableName, sVPortTableName, sViewTableName, sUcsTableName).</summary>
+		/// <summary>DXF table names.</summary>
 		public const string LayerTableName = "LAYER";
 		public const string LineTypeTableName = "LTYPE";
 		public const string StyleTableName = "STYLE";
 		public const string VPortTableName = "VPORT";
 		public const string ViewTableName = "VIEW";
 		public const string UcsTableName = "UCS";
-		/// <summary>Line type names (002 ContinuousLineTypeName, ByLayerLineTypeName; 001 sContinuousLineTypeName, sByLayerLineTypeName, sByBlockLineTypeName).</summary>
+		/// <summary>Line type names (the 001 files also use sByBlockLineTypeName).</summary>
 		public const string ContinuousLineTypeName = "Continuous";
 		public const string ByLayerLineTypeName = "ByLayer";
 
-		public const string sStandardStyleName = StandardStyleName;
-		public const string sDimensionBlockPrefix = DimensionBlockPrefix;
 		public const string sByBlockLineTypeName = "ByBlock";
-		public const string sModelSpaceBlockName = ModelSpaceBlockName;
-		public const string sModelLayoutName = ModelLayoutName;
-		public const string sPaperSpaceBlockName = PaperSpaceBlockName;
 		/// <summary>Name given to the paper space layout created at start-up.</summary>
 		public const string sDefaultPaperLayoutName = "Layout1";
-		public const string sLayerTableName = LayerTableName;
-		public const string sLineTypeTableName = LineTypeTableName;
-		public const string sStyleTableName = StyleTableName;
-		public const string sVPortTableName = VPortTableName;
-		public const string sViewTableName = ViewTableName;
-		public const string sUcsTableName = UcsTableName;
-		public const string sContinuousLineTypeName = ContinuousLineTypeName;
-		public const string sByLayerLineTypeName = ByLayerLineTypeName;
 
 		/// <summary>Names of the arrow blocks the dimensions build for themselves (001).</summary>
 		public const string sDimArrowFilledBlockName = "_DIMARROWFILLED";
@@ -68,7 +53,6 @@ namespace CADImport
 			"", "_CLOSEDBLANK", "_CLOSED", "_DOT", "_ARCHTICK", "_OBLIQUE", "_OPEN", "_ORIGIN",
 			"_ORIGIN2", "_OPEN90", "_OPEN30", "_DOTSMALL", "_DOTBLANK", "_SMALL", "_BOXBLANK",
 			"_BOXFILLED", "_DATUMBLANK", "_DATUMFILLED", "_INTEGRAL", "_NONE" };
-		public static readonly string[] sArrowBlockNames = ArrowBlockNames;
 
 		/// <summary>
 		/// The DXF line weights in hundredths of a millimetre below the 211 cap, ascending.

@@ -140,14 +140,14 @@ namespace CADImport.FaceModule
 
 				// Listing stops at this block name, so later blocks are not shown.
 				// CheckBlockEntity stops at the same name, which keeps indices aligned.
-				if (aEnt.Name=="["+CADConst.sModelLayoutName+"]") 
+				if (aEnt.Name=="["+CADConst.ModelLayoutName+"]") 
 					return;
 				s = aEnt.Name;
 				aTreeNodeCollection.Add(s);
 				// Block nodes store the Handle value itself, not its string, unlike entity nodes.
 				aTreeNodeCollection[i].Tag = aEntityCollection[i].Handle;
 				s = s.ToUpper();
-				if (s ==CADConst.sModelSpaceBlockName || s == CADConst.sPaperSpaceBlockName)
+				if (s ==CADConst.ModelSpaceBlockName || s == CADConst.PaperSpaceBlockName)
 					aTreeNodeCollection[i].ForeColor = System.Drawing.Color.Red;
 				aTreeNodeCollection[i].Checked = true;
 		
@@ -283,7 +283,7 @@ namespace CADImport.FaceModule
 			for(i=0;i<aEntityCollection.Count;i++)
 			{
 				aEnt = (CADBlock)aEntityCollection[i];
-				if (aEnt.Name=="["+CADConst.sModelLayoutName+"]") 
+				if (aEnt.Name=="["+CADConst.ModelLayoutName+"]") 
 					return;
 				if (ind<0) 
 				{

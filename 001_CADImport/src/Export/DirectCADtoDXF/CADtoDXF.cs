@@ -227,10 +227,10 @@ namespace CADImport.Export.DirectCADtoDXF
             this.WriteInt(0x47, 2);
             this.WriteDouble(0x31, 0.5);
             this.WriteInt(0x3e, 0x100);
-            this.WriteString(6, CADConst.sByLayerLineTypeName);
+            this.WriteString(6, CADConst.ByLayerLineTypeName);
             this.WriteDouble(0x31, -0.5);
             this.WriteInt(0x3e, 0x100);
-            this.WriteString(6, CADConst.sByLayerLineTypeName);
+            this.WriteString(6, CADConst.ByLayerLineTypeName);
             if ((((int) this.version) > 5) && (layoutsCount > 1))
             {
                 this.WriteString(0, "DICTIONARY");
@@ -377,8 +377,8 @@ namespace CADImport.Export.DirectCADtoDXF
             this.BeginSection("BLOCKS");
             // The model and paper space blocks are written empty first, under their reserved
             // names. ForEachBlock skips those names so they are not written twice.
-            this.WriteBlock(null, CADConst.sModelSpaceBlockName);
-            this.WriteBlock(null, CADConst.sPaperSpaceBlockName);
+            this.WriteBlock(null, CADConst.ModelSpaceBlockName);
+            this.WriteBlock(null, CADConst.PaperSpaceBlockName);
             // ForEachBlock must visit blocks in the same order used by WriteBlockRecordTable.
             // GetHandle relies on that order to map each block to its record handle.
             this.ForEachBlock(new BlockVisitor(this.WriteBlock));
@@ -410,20 +410,20 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void WriteUcsTable()
         {
-            this.BeginTable(null, CADConst.sUcsTableName);
+            this.BeginTable(null, CADConst.UcsTableName);
             this.EndTable();
         }
 
         private void WriteVPortTable()
         {
-            this.BeginTable(null, CADConst.sVPortTableName);
+            this.BeginTable(null, CADConst.VPortTableName);
             this.WriteActiveVPort(null);
             this.EndTable();
         }
 
         private void WriteViewTable()
         {
-            this.BeginTable(null, CADConst.sViewTableName);
+            this.BeginTable(null, CADConst.ViewTableName);
             this.EndTable();
         }
 
@@ -455,7 +455,7 @@ namespace CADImport.Export.DirectCADtoDXF
                 view.ViewDirection = new DPoint(0.0, 0.0, -1.0);
                 view.ViewTwistAngle = 180f;
             }
-            this.WriteTableRecord(vport, CADConst.sVPortTableName, "Viewport", "*ACTIVE", 5, 0);
+            this.WriteTableRecord(vport, CADConst.VPortTableName, "Viewport", "*ACTIVE", 5, 0);
             this.WritePoint2D(10, CAD2DPoint.Empty);
             this.WritePoint2D(11, new CAD2DPoint(1.0, 1.0));
             // At version value 3 and below the view center is written as a 2D point. Above that it
@@ -551,8 +551,8 @@ namespace CADImport.Export.DirectCADtoDXF
             this.WriteString(1, base.bzj.Converter.ark.DimProps.Post);
             this.WriteString(9, "$DIMBLK");
             // $DIMBLK falls back to the first arrow name. The other arrow variables fall back to
-            // an empty string when the stored index is outside CADConst.sArrowBlockNames.
-            this.WriteString(1, this.GetArrowBlockName(base.bzj.Converter.ark.DimProps.Blk, CADConst.sArrowBlockNames[0]));
+            // an empty string when the stored index is outside CADConst.ArrowBlockNames.
+            this.WriteString(1, this.GetArrowBlockName(base.bzj.Converter.ark.DimProps.Blk, CADConst.ArrowBlockNames[0]));
             this.WriteString(9, "$DIMBLK1");
             this.WriteString(1, this.GetArrowBlockName(base.bzj.Converter.ark.DimProps.Blk1, ""));
             this.WriteString(9, "$DIMBLK2");
@@ -659,16 +659,16 @@ namespace CADImport.Export.DirectCADtoDXF
         }
 
         /// <summary>
-        /// The byte is an index into CADConst.sArrowBlockNames. Values at or beyond its length give defValue
+        /// The byte is an index into CADConst.ArrowBlockNames. Values at or beyond its length give defValue
         /// instead of throwing.
         /// </summary>
         private string GetArrowBlockName(byte nLineWeight, string defValue)
         {
-            if (nLineWeight >= CADConst.sArrowBlockNames.Length)
+            if (nLineWeight >= CADConst.ArrowBlockNames.Length)
             {
                 return defValue;
             }
-            return CADConst.sArrowBlockNames[nLineWeight];
+            return CADConst.ArrowBlockNames[nLineWeight];
         }
 
         /// <summary>
@@ -696,7 +696,7 @@ namespace CADImport.Export.DirectCADtoDXF
             {
                 changeEncodingName = string.Empty;
             }
-            this.WriteTableRecord(style, CADConst.sStyleTableName, "TextStyle", changeEncodingName, 5, (int) style.Flags);
+            this.WriteTableRecord(style, CADConst.StyleTableName, "TextStyle", changeEncodingName, 5, (int) style.Flags);
             this.WriteDouble(40, style.FixedHeight);
             this.WriteDouble(0x29, style.WidthFactor);
             this.WriteDouble(50, style.ObliqueAngle);
@@ -717,12 +717,12 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void WriteStyleTable()
         {
-            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.Styles), CADConst.sStyleTableName);
-            // A default style record under the CADConst.sStandardStyleName name is written first when the style
+            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.Styles), CADConst.StyleTableName);
+            // A default style record under the CADConst.StandardStyleName name is written first when the style
             // section is missing or lacks that name. The stored styles follow.
-            if ((base.bzj.Converter.GetSection(ConvSection.Styles) == null) || (((CADTable) base.bzj.Converter.GetSection(ConvSection.Styles)).atm[CADConst.sStandardStyleName] == null))
+            if ((base.bzj.Converter.GetSection(ConvSection.Styles) == null) || (((CADTable) base.bzj.Converter.GetSection(ConvSection.Styles)).atm[CADConst.StandardStyleName] == null))
             {
-                this.WriteTableRecord(null, CADConst.sStyleTableName, "TextStyle", CADConst.sStandardStyleName, 5, 0);
+                this.WriteTableRecord(null, CADConst.StyleTableName, "TextStyle", CADConst.StandardStyleName, 5, 0);
                 this.WriteDouble(40, 0.0);
                 this.WriteDouble(0x29, 1.0);
                 this.WriteDouble(50, 0.0);
@@ -741,7 +741,7 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void WriteLineTypeTable()
         {
-            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.LTypes), CADConst.sLineTypeTableName);
+            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.LTypes), CADConst.LineTypeTableName);
             bool bContinuousFound = false;
             bool bByLayerFound = false;
             int countByConvSection = base.bzj.Converter.GetCounts(ConvSection.LTypes);
@@ -757,12 +757,12 @@ namespace CADImport.Export.DirectCADtoDXF
             // the drawing or from here.
             if (!bContinuousFound)
             {
-                element.Name = CADConst.sContinuousLineTypeName;
+                element.Name = CADConst.ContinuousLineTypeName;
                 this.WriteLineType(element, ref bContinuousFound, ref bByLayerFound);
             }
             if (!bByLayerFound)
             {
-                element.Name = CADConst.sByLayerLineTypeName;
+                element.Name = CADConst.ByLayerLineTypeName;
                 this.WriteLineType(element, ref bContinuousFound, ref bByLayerFound);
             }
             this.EndTable();
@@ -770,16 +770,16 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void WriteLineType(CADLineType lt, ref bool bContinuousFound, ref bool bByLayerFound)
         {
-            this.WriteTableRecord(lt, CADConst.sLineTypeTableName, "Linetype", this.EncodeName(lt.Name), 5, (int) lt.Flags);
+            this.WriteTableRecord(lt, CADConst.LineTypeTableName, "Linetype", this.EncodeName(lt.Name), 5, (int) lt.Flags);
             if (!bContinuousFound)
             {
                 // Names are compared case-insensitively, so any casing of the name in the drawing
                 // counts as found.
-                bContinuousFound = lt.Name.ToUpper() == CADConst.sContinuousLineTypeName.ToUpper();
+                bContinuousFound = lt.Name.ToUpper() == CADConst.ContinuousLineTypeName.ToUpper();
             }
             if (!bByLayerFound)
             {
-                bByLayerFound = lt.Name.ToUpper() == CADConst.sByLayerLineTypeName.ToUpper();
+                bByLayerFound = lt.Name.ToUpper() == CADConst.ByLayerLineTypeName.ToUpper();
             }
             int count = lt.Lines.Elements.Count;
             double num2 = 0.0;
@@ -861,12 +861,12 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private void WriteLayerTable()
         {
-            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.Layers), CADConst.sLayerTableName);
+            this.BeginTable(base.bzj.Converter.GetSection(ConvSection.Layers), CADConst.LayerTableName);
             // Layer "0" is written first when the layer table lacks it. The DXF format requires
             // that layer. The cast assumes the layer section exists.
             if (((CADTable) base.bzj.Converter.GetSection(ConvSection.Layers)).atm["0"] == null)
             {
-                this.WriteTableRecord(null, CADConst.sLayerTableName, "Layer", "0", 5, 0);
+                this.WriteTableRecord(null, CADConst.LayerTableName, "Layer", "0", 5, 0);
                 this.WriteInt(0x3e, 7);
                 this.WriteString(6, "Continuous");
                 if (((int) this.version) > 5)
@@ -887,7 +887,7 @@ namespace CADImport.Export.DirectCADtoDXF
         {
             // The mask -113 is the complement of 0x70. It clears flag bits 0x10, 0x20 and 0x40 and
             // keeps every other bit.
-            this.WriteTableRecord(layer, CADConst.sLayerTableName, "Layer", this.EncodeLayerName(layer.Name), 5, layer.Flags & -113);
+            this.WriteTableRecord(layer, CADConst.LayerTableName, "Layer", this.EncodeLayerName(layer.Name), 5, layer.Flags & -113);
             // A ByLayer color is written as 7. Hidden layers get the negated color number, which
             // DXF reads as "layer off".
             if (layer.Color == CADConst.clByLayer)
@@ -1009,10 +1009,10 @@ namespace CADImport.Export.DirectCADtoDXF
             this.WriteInt(174, dimStyle.DIMTIX);
             this.WriteInt(271, dimStyle.DIMDEC);
             this.WriteXDataHandle(340, dimStyle.TextStyle);
-            // The arrow type is used as an index into CADConst.sArrowBlockNames to find the arrow block by
+            // The arrow type is used as an index into CADConst.ArrowBlockNames to find the arrow block by
             // name.
-            this.WriteXDataHandle(343, base.bzj.Converter.asb(CADConst.sArrowBlockNames[(int) dimStyle.ArrowType1]));
-            this.WriteXDataHandle(344, base.bzj.Converter.asb(CADConst.sArrowBlockNames[(int) dimStyle.ArrowType2]));
+            this.WriteXDataHandle(343, base.bzj.Converter.asb(CADConst.ArrowBlockNames[(int) dimStyle.ArrowType1]));
+            this.WriteXDataHandle(344, base.bzj.Converter.asb(CADConst.ArrowBlockNames[(int) dimStyle.ArrowType2]));
             return true;
         }
 
@@ -1027,11 +1027,11 @@ namespace CADImport.Export.DirectCADtoDXF
                 this.WriteSubclass("DimStyleTable");
                 this.WriteInt(0x47, 0);
             }
-            // A default dimension style under the CADConst.sStandardStyleName name is written when the section is
+            // A default dimension style under the CADConst.StandardStyleName name is written when the section is
             // missing or lacks it.
-            if ((base.bzj.Converter.GetSection(ConvSection.DimStyles) == null) || (((CADTable) base.bzj.Converter.GetSection(ConvSection.DimStyles)).atm[CADConst.sStandardStyleName] == null))
+            if ((base.bzj.Converter.GetSection(ConvSection.DimStyles) == null) || (((CADTable) base.bzj.Converter.GetSection(ConvSection.DimStyles)).atm[CADConst.StandardStyleName] == null))
             {
-                this.WriteTableRecord(null, DimStyleName, "DimStyle", CADConst.sStandardStyleName, 105, 0);
+                this.WriteTableRecord(null, DimStyleName, "DimStyle", CADConst.StandardStyleName, 105, 0);
                 this.WriteString(340, "0");
             }
             if (base.bzj.Converter.GetSection(ConvSection.DimStyles) != null)
@@ -1054,7 +1054,7 @@ namespace CADImport.Export.DirectCADtoDXF
             // The model space record comes first, at index 0, and the paper space record second.
             // The paper space block may be null when there is no paper layout, and it still takes
             // an index.
-            this.WriteBlockRecord(base.bzj.Layouts[0].PaperSpaceBlock, CADConst.sModelSpaceBlockName);
+            this.WriteBlockRecord(base.bzj.Layouts[0].PaperSpaceBlock, CADConst.ModelSpaceBlockName);
             CADBlock paperBlock;
             CADLayout paperLayout = this.GetPaperLayout();
             if (paperLayout != null)
@@ -1065,7 +1065,7 @@ namespace CADImport.Export.DirectCADtoDXF
             {
                 paperBlock = null;
             }
-            this.WriteBlockRecord(paperBlock, CADConst.sPaperSpaceBlockName);
+            this.WriteBlockRecord(paperBlock, CADConst.PaperSpaceBlockName);
             // Every other block follows in ForEachBlock order, the same order WriteBlocks uses.
             this.ForEachBlock(new BlockVisitor(this.WriteBlockRecord));
             this.EndTable();
@@ -1171,13 +1171,13 @@ namespace CADImport.Export.DirectCADtoDXF
             {
                 blockWriter(this.watermarkBlock, this.EncodeName(this.watermarkBlock.Name));
             }
-            // Paper layouts other than the one written to ENTITIES become blocks named CADConst.sPaperSpaceBlockName
-            // plus the layout index. Example: layout 2 gives CADConst.sPaperSpaceBlockName + "2".
+            // Paper layouts other than the one written to ENTITIES become blocks named CADConst.PaperSpaceBlockName
+            // plus the layout index. Example: layout 2 gives CADConst.PaperSpaceBlockName + "2".
             for (int index = 1; index < base.bzj.Converter.LayoutsCount; index++)
             {
                 if (base.bzj.Layouts[index] != this.GetPaperLayout())
                 {
-                    blockWriter(base.bzj.Layouts[index].PaperSpaceBlock, CADConst.sPaperSpaceBlockName + index.ToString());
+                    blockWriter(base.bzj.Layouts[index].PaperSpaceBlock, CADConst.PaperSpaceBlockName + index.ToString());
                 }
             }
         }
@@ -1968,7 +1968,7 @@ namespace CADImport.Export.DirectCADtoDXF
         private bool WriteLeader(CADLeader la)
         {
             this.WriteEntityCommon(la);
-            this.WriteString(3, CADConst.sStandardStyleName);
+            this.WriteString(3, CADConst.StandardStyleName);
             this.WriteInt(0x47, Convert.ToInt32(la.Arrowhead));
             this.WriteInt(0x48, Convert.ToInt32(la.IsSpline));
             this.WriteInt(0x49, 0);
@@ -2555,16 +2555,16 @@ namespace CADImport.Export.DirectCADtoDXF
 
         private string NormalizeBlockName(string name)
         {
-            // When the name contains CADConst.sDimensionBlockPrefix with text after it, the result is the marker,
+            // When the name contains CADConst.DimensionBlockPrefix with text after it, the result is the marker,
             // "0", then the remainder. Anything before the marker is dropped. Example, with marker
             // M: "xMabc" becomes "M0abc".
-            int index = name.IndexOf(CADConst.sDimensionBlockPrefix);
+            int index = name.IndexOf(CADConst.DimensionBlockPrefix);
             if (index >= 0)
             {
-                int num2 = index + CADConst.sDimensionBlockPrefix.Length;
+                int num2 = index + CADConst.DimensionBlockPrefix.Length;
                 if (name.Length > num2)
                 {
-                    return CADConst.sDimensionBlockPrefix + "0" + name.Substring(num2, (name.Length - num2));
+                    return CADConst.DimensionBlockPrefix + "0" + name.Substring(num2, (name.Length - num2));
                 }
             }
             return name;
