@@ -487,7 +487,7 @@ namespace CADImport
 			// The shared number format is forced to use "." as its decimal separator, so numbers
 			// parse the same way under any culture. Because it is static, this affects every
 			// converter instance.
-			CADConst.DecimalPointFormat.NumberDecimalSeparator = ".";
+			CADConst.InvariantNumberFormat.NumberDecimalSeparator = ".";
 			iterateParams = new CADIterate();
 
 			// With SHX path searching on, DoExtents skips its Y-flip matrix.

@@ -1907,7 +1907,7 @@ namespace CADImport
 					ArrowText.Point = this.middlePoint;
 					// The measured value uses sharedStyle directly, so a style must have been set in
 					// Loaded; "G6" gives at most six significant digits.
-					LoadTextStr(ArrowText, (DistancePoint(this.defPoint, this.linDefPoint2) * this.sharedStyle.DIMLFAC).ToString("G6", CADConst.DecimalPointFormat));
+					LoadTextStr(ArrowText, (DistancePoint(this.defPoint, this.linDefPoint2) * this.sharedStyle.DIMLFAC).ToString("G6", CADConst.InvariantNumberFormat));
 					Converter.Loads(ArrowText);
 					ArrowText.aus.X -= ArrowText.Box.Width * 0.5;
 					ArrowText.aus.Y -= ArrowText.Box.Height * 0.5;

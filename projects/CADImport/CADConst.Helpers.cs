@@ -84,7 +84,6 @@ namespace CADImport
 		/// machine's culture. It is a writable copy, as CADConverter sets the separator again.
 		/// </summary>
 		public static readonly System.Globalization.NumberFormatInfo InvariantNumberFormat = (System.Globalization.NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
-		public static readonly System.Globalization.NumberFormatInfo DecimalPointFormat = InvariantNumberFormat;
 
 		private static Hashtable ccsTable;
 

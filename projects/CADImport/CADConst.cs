@@ -249,7 +249,7 @@ namespace CADImport
 
 		#region Number format, counters and settings
 
-		/// <summary>The number format with '.' as the decimal separator (CADConst.2.cs: InvariantNumberFormat).</summary>
+		/// <summary>The number format with '.' as the decimal separator (CADConst.Helpers.cs: InvariantNumberFormat).</summary>
 		public static NumberFormatInfo numFormInfo { get { return InvariantNumberFormat; } }
 		public static NumberFormatInfo NumberFormat { get { return InvariantNumberFormat; } }
 		public static NumberFormatInfo NumberFormatInfo { get { return InvariantNumberFormat; } }
@@ -263,7 +263,7 @@ namespace CADImport
 		/// <summary>Folder the forms load their language (.lng) files from.</summary>
 		public static string lngPathDefault = AppDomain.CurrentDomain.BaseDirectory;
 
-		/// <summary>The installed font families by their upper-case names (CADConst.2.cs: ccs).</summary>
+		/// <summary>The installed font families by their upper-case names (CADConst.Helpers.cs: ccs).</summary>
 		public static Hashtable MultyFonts { get { return ccs; } }
 
 		private static FontsParameters defaultSHXParameters;
@@ -352,25 +352,25 @@ namespace CADImport
 			obj = null;
 		}
 
-		/// <summary>Decimal integer in the string, or defValue (CADConst.2.cs: ccv(string, int)).</summary>
+		/// <summary>Decimal integer in the string, or defValue (CADConst.Helpers.cs: ccv(string, int)).</summary>
 		public static int HexToInt(string value, int defValue)
 		{
 			return ccv(value, defValue);
 		}
 
-		/// <summary>Text as stored by CADText (CADConst.2.cs: TruncateAtNull).</summary>
+		/// <summary>Text as stored by CADText (CADConst.Helpers.cs: TruncateAtNull).</summary>
 		public static string GetCorrectStr(string value)
 		{
 			return TruncateAtNull(value);
 		}
 
-		/// <summary>Font family name as stored in CADText.FontName (CADConst.2.cs: ccx).</summary>
+		/// <summary>Font family name as stored in CADText.FontName (CADConst.Helpers.cs: ccx).</summary>
 		public static string validString(string value)
 		{
 			return ccx(value);
 		}
 
-		/// <summary>Replaces a toggling text code by the MText on and off codes (CADConst.2.cs: ccv).</summary>
+		/// <summary>Replaces a toggling text code by the MText on and off codes (CADConst.Helpers.cs: ccv).</summary>
 		public static string FastReplace(string text, string code, string onCode, string offCode)
 		{
 			return ccv(text, code, onCode, offCode);
@@ -597,7 +597,7 @@ namespace CADImport
 			ccv(ref point, extrusion);
 		}
 
-		/// <summary>The 001 names of the point and state helpers of CADConst.2.cs (ccv).</summary>
+		/// <summary>The 001 names of the point and state helpers of CADConst.Helpers.cs (ccv).</summary>
 		public static bool Valid(DPoint p1, DPoint p2)
 		{
 			return ccv(p1, p2);

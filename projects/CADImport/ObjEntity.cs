@@ -245,7 +245,7 @@ namespace CADImport
                 if (t == -3)
                     return LineWeightNames[2];
 
-                // Uses the current culture, while the setter parses with CADConst.DecimalPointFormat, so the
+                // Uses the current culture, while the setter parses with CADConst.InvariantNumberFormat, so the
                 // round trip depends on both formats agreeing.
                 return t.ToString();
             }
@@ -263,7 +263,7 @@ namespace CADImport
                     else if (value == LineWeightNames[2])
                         t = -3;
                     else
-                        t = Convert.ToSingle(value, CADConst.DecimalPointFormat);
+                        t = Convert.ToSingle(value, CADConst.InvariantNumberFormat);
                 }
                 catch
                 {

@@ -1272,7 +1272,7 @@ namespace CADImport.Export.DirectCADtoDXF
         private void WriteDouble(int DXF, double db)
         {
             this.WriteGroupCode(DXF);
-            string str = db.ToString(CADConst.DecimalPointFormat);
+            string str = db.ToString(CADConst.InvariantNumberFormat);
             this.writer.WriteLine(str);
         }
 
@@ -1339,7 +1339,7 @@ namespace CADImport.Export.DirectCADtoDXF
             this.WriteGroupCode(DXF);
             // Handles are written as uppercase hex without leading zeros, with 0 kept as "0".
             // Example: 0x2A gives "2A".
-            string str = ui64.ToString("X10", CADConst.DecimalPointFormat).TrimStart(new char[] { '0' });
+            string str = ui64.ToString("X10", CADConst.InvariantNumberFormat).TrimStart(new char[] { '0' });
             if (str == string.Empty)
             {
                 str = "0";
