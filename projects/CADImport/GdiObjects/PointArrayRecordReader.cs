@@ -956,27 +956,6 @@ namespace GdiObjects
     internal abstract partial class RecordFactory
     {
         /// <summary>
-        /// A 4-byte float (coordinates, widths, angles).
-        /// </summary>
-        internal static float ReadSingle(byte[] data, int offset)
-        {
-            return MetafileConstants.ReadSingle(data, offset);
-        }
-        /// <summary>
-        /// A 32-bit integer (counts, flags, types).
-        /// </summary>
-        internal static int ReadInt32(byte[] data, int offset)
-        {
-            return MetafileConstants.ReadInt32(data, offset);
-        }
-        /// <summary>
-        /// A 16-bit value (compressed coordinates, UTF-16 characters).
-        /// </summary>
-        internal static short ReadInt16(byte[] data, int offset)
-        {
-            return MetafileConstants.ReadInt16(data, offset);
-        }
-        /// <summary>
         /// The object type of an Object record: the 7 bits at shift in the flags. EMF+ numbers
         /// them from 1 (brush) in the order of TypeObject, which starts at 0.
         /// </summary>
@@ -1008,15 +987,15 @@ namespace GdiObjects
                     offset += 4;
             }
             if ((penFlags & 0x100) != 0)
-                offset += 4 + 4 * ReadInt32(data, offset);
+                offset += 4 + 4 * MetafileConstants.ReadInt32(data, offset);
             if ((penFlags & 0x200) != 0)
                 offset += 4;
             if ((penFlags & 0x400) != 0)
-                offset += 4 + 4 * ReadInt32(data, offset);
+                offset += 4 + 4 * MetafileConstants.ReadInt32(data, offset);
             if ((penFlags & 0x800) != 0)
-                offset += 4 + ReadInt32(data, offset);
+                offset += 4 + MetafileConstants.ReadInt32(data, offset);
             if ((penFlags & 0x1000) != 0)
-                offset += 4 + ReadInt32(data, offset);
+                offset += 4 + MetafileConstants.ReadInt32(data, offset);
             return offset;
         }
         /// <summary>
@@ -1025,7 +1004,7 @@ namespace GdiObjects
         /// </summary>
         internal static int ReadBrushColor(byte[] data, int offset)
         {
-            int brushType = ReadInt32(data, offset + 4);
+            int brushType = MetafileConstants.ReadInt32(data, offset + 4);
             return RecordBase.aas(data, EmfTypeRecords.EmfPlus, brushType == 1 ? offset + 12 : offset + 8);
         }
     }

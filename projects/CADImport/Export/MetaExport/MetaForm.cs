@@ -381,7 +381,7 @@ namespace CADImport.Export.MetaExport
 						case TypeObject.Brush:
 							// Brush type 0 is read as a solid fill with a hatch colour only; type
 							// 1 also takes a pattern style, which doubles as the colour index.
-							brushType=RecordFactory.ReadInt32(data,4);
+							brushType=MetafileConstants.ReadInt32(data,4);
 							switch(brushType)
 							{
 								case 0:
@@ -389,17 +389,17 @@ namespace CADImport.Export.MetaExport
 									brushState.ColorIndex=-1;
 									break;
 								case 1:
-									brushState.PatternStyle=RecordFactory.ReadInt32(data,8);
+									brushState.PatternStyle=MetafileConstants.ReadInt32(data,8);
 									brushState.ColorIndex=brushState.PatternStyle;
 									brushState.HatchIndex=RecordBase.aas(data,EmfTypeRecords.EmfPlus,12);
 									break;
 							}
 							break;
 						case TypeObject.Pen:
-							lineThickness=RecordFactory.ReadSingle(data,16);
+							lineThickness=MetafileConstants.ReadSingle(data,16);
 							// The style offset depends on a value read at byte 8, so the pen
 							// layout is variable and the style is read from the computed position.
-							styleOffset=RecordFactory.PenBrushOffset(data,RecordFactory.ReadInt32(data,8));
+							styleOffset=RecordFactory.PenBrushOffset(data,MetafileConstants.ReadInt32(data,8));
 							penState.LineStyle=RecordFactory.ReadBrushColor(data,styleOffset);
 							break;
 						case TypeObject.Path:
@@ -756,15 +756,15 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		private void read16BitDiagonalRecord(byte[] record)
 		{
-			clipLeft=RecordFactory.ReadSingle(record,0);
-			clipTop=RecordFactory.ReadSingle(record,4);
-			clipRight=RecordFactory.ReadSingle(record,8);
-			clipBottom=RecordFactory.ReadSingle(record,12);
-			boundsLeft=RecordFactory.ReadSingle(record,16);
-			boundsTop=RecordFactory.ReadSingle(record,20);
-			boundsRight=RecordFactory.ReadSingle(record,24);
-			boundsBottom=RecordFactory.ReadSingle(record,28);
-			polyFillMode=RecordFactory.ReadInt32(record,32);
+			clipLeft=MetafileConstants.ReadSingle(record,0);
+			clipTop=MetafileConstants.ReadSingle(record,4);
+			clipRight=MetafileConstants.ReadSingle(record,8);
+			clipBottom=MetafileConstants.ReadSingle(record,12);
+			boundsLeft=MetafileConstants.ReadSingle(record,16);
+			boundsTop=MetafileConstants.ReadSingle(record,20);
+			boundsRight=MetafileConstants.ReadSingle(record,24);
+			boundsBottom=MetafileConstants.ReadSingle(record,28);
+			polyFillMode=MetafileConstants.ReadInt32(record,32);
 		}
 		private void readDrawRectRecord(byte[] record)
 		{
@@ -773,8 +773,8 @@ namespace CADImport.Export.MetaExport
 		private void readTranslate(byte[] record)
 		{
 			penOrWorldTransform=true;
-			originOffset.X=RecordFactory.ReadSingle(record,0);
-			originOffset.Y=RecordFactory.ReadSingle(record,4);
+			originOffset.X=MetafileConstants.ReadSingle(record,0);
+			originOffset.Y=MetafileConstants.ReadSingle(record,4);
 		}
 		/// <summary>
 		/// Layout: point count at byte 4, flags at byte 8, points from byte 12, then one type byte
@@ -784,8 +784,8 @@ namespace CADImport.Export.MetaExport
 		private void readPath(byte[] record)
 		{
 			int i;
-			int length=RecordFactory.ReadInt32(record,4);
-			int flags=RecordFactory.ReadInt32(record,8);
+			int length=MetafileConstants.ReadInt32(record,4);
+			int flags=MetafileConstants.ReadInt32(record,8);
 			int pType=RecordFactory.FlagNibble(flags,12);
 			bool _is16Bit=false;
 		
@@ -813,8 +813,8 @@ namespace CADImport.Export.MetaExport
 				{
 					if((i+2)>=record.Length)
 						break;
-					float x=RecordFactory.ReadInt16(record,i);
-					float y=RecordFactory.ReadInt16(record,i+2);
+					float x=MetafileConstants.ReadInt16(record,i);
+					float y=MetafileConstants.ReadInt16(record,i+2);
 					PolyPoints.Points.Add(new PointF(x,y));
 				}
 			}
@@ -824,8 +824,8 @@ namespace CADImport.Export.MetaExport
 				{
 					if((i+4)>=record.Length)
 						break;
-					float x=RecordFactory.ReadSingle(record,i);
-					float y=RecordFactory.ReadSingle(record,i+4);
+					float x=MetafileConstants.ReadSingle(record,i);
+					float y=MetafileConstants.ReadSingle(record,i+4);
 					PolyPoints.Points.Add(new PointF(x,y));
 				}
 			}
@@ -1281,17 +1281,17 @@ namespace CADImport.Export.MetaExport
 			float x1,y1,x2,y2;
 			if(LRR)
 			{
-				x1=RecordFactory.ReadInt16(record,offsetInBytes);
-				y1=RecordFactory.ReadInt16(record,offsetInBytes+2);
-				x2=RecordFactory.ReadInt16(record,offsetInBytes+4);
-				y2=RecordFactory.ReadInt16(record,offsetInBytes+6);
+				x1=MetafileConstants.ReadInt16(record,offsetInBytes);
+				y1=MetafileConstants.ReadInt16(record,offsetInBytes+2);
+				x2=MetafileConstants.ReadInt16(record,offsetInBytes+4);
+				y2=MetafileConstants.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x1=RecordFactory.ReadSingle(record,offsetInBytes);
-				y1=RecordFactory.ReadSingle(record,offsetInBytes+4);
-				x2=RecordFactory.ReadSingle(record,offsetInBytes+8);
-				y2=RecordFactory.ReadSingle(record,offsetInBytes+12);
+				x1=MetafileConstants.ReadSingle(record,offsetInBytes);
+				y1=MetafileConstants.ReadSingle(record,offsetInBytes+4);
+				x2=MetafileConstants.ReadSingle(record,offsetInBytes+8);
+				y2=MetafileConstants.ReadSingle(record,offsetInBytes+12);
 			}
 
 			if(penOrWorldTransform)
@@ -1314,7 +1314,7 @@ namespace CADImport.Export.MetaExport
 
 		private void drawRect(byte[] record, bool isFilled,int recordFlags)
 		{
-			int rectCount=RecordFactory.ReadInt32(record,0); 
+			int rectCount=MetafileConstants.ReadInt32(record,0); 
 			float x1,y1,x2,y2;
 			int sl=4;
 			if(isFilled)
@@ -1330,10 +1330,10 @@ namespace CADImport.Export.MetaExport
 			{
 				for(int j=sl;j<record.Length;j+=8)
 				{
-					x1=RecordFactory.ReadInt16(record,j);
-					y1=RecordFactory.ReadInt16(record,j+2);
-					x2=RecordFactory.ReadInt16(record,j+4);
-					y2=RecordFactory.ReadInt16(record,j+6);
+					x1=MetafileConstants.ReadInt16(record,j);
+					y1=MetafileConstants.ReadInt16(record,j+2);
+					x2=MetafileConstants.ReadInt16(record,j+4);
+					y2=MetafileConstants.ReadInt16(record,j+6);
 					// Only the corner gets the translate offset; width and height are sizes and
 					// stay as they are.
 					if(penOrWorldTransform)
@@ -1348,10 +1348,10 @@ namespace CADImport.Export.MetaExport
 			{
 				for(int j=sl;j<record.Length;j+=16)
 				{
-					x1=RecordFactory.ReadSingle(record,j);
-					y1=RecordFactory.ReadSingle(record,j+4);
-					x2=RecordFactory.ReadSingle(record,j+8);
-					y2=RecordFactory.ReadSingle(record,j+12);
+					x1=MetafileConstants.ReadSingle(record,j);
+					y1=MetafileConstants.ReadSingle(record,j+4);
+					x2=MetafileConstants.ReadSingle(record,j+8);
+					y2=MetafileConstants.ReadSingle(record,j+12);
 					if(penOrWorldTransform)
 					{
 						x1+=originOffset.X;
@@ -1415,14 +1415,14 @@ namespace CADImport.Export.MetaExport
 			float x,y;
 			string str="";
 			penState.LineStyle=RecordBase.aas(record,EmfTypeRecords.EmfPlus,0);				
-			x=RecordFactory.ReadSingle(record,12);
-			y=RecordFactory.ReadSingle(record,16);
+			x=MetafileConstants.ReadSingle(record,12);
+			y=MetafileConstants.ReadSingle(record,16);
 			
 			// The character count is the single byte at offset 8, so strings longer than 255
 			// characters are cut short. The text starts at byte 28 as 2-byte characters.
 			for (int i=0;i<record[8]*2;i+=2)
 			{
-				char chr=System.Convert.ToChar(RecordFactory.ReadInt16(record,28 + i));
+				char chr=System.Convert.ToChar(MetafileConstants.ReadInt16(record,28 + i));
 				// This character is written as the DXF diameter-symbol code so CAD programs show
 				// the sign instead of the raw character.
 				if(chr=='Æ')
@@ -1533,21 +1533,21 @@ namespace CADImport.Export.MetaExport
 		private void readDrawArc(byte[] record)
 		{
 			float x,y,width,height;
-			float x3 = RecordFactory.ReadSingle(record,0);
-			float y3 = RecordFactory.ReadSingle(record,4);
+			float x3 = MetafileConstants.ReadSingle(record,0);
+			float y3 = MetafileConstants.ReadSingle(record,4);
 			if(LRR)
 			{
-				x=RecordFactory.ReadInt16(record,8);
-				y=RecordFactory.ReadInt16(record,10);
-				width=RecordFactory.ReadInt16(record,12);
-				height=RecordFactory.ReadInt16(record,14);
+				x=MetafileConstants.ReadInt16(record,8);
+				y=MetafileConstants.ReadInt16(record,10);
+				width=MetafileConstants.ReadInt16(record,12);
+				height=MetafileConstants.ReadInt16(record,14);
 			}
 			else
 			{
-				x=RecordFactory.ReadSingle(record,8);
-				y=RecordFactory.ReadSingle(record,12);
-				width=RecordFactory.ReadSingle(record,16);
-				height=RecordFactory.ReadSingle(record,20);
+				x=MetafileConstants.ReadSingle(record,8);
+				y=MetafileConstants.ReadSingle(record,12);
+				width=MetafileConstants.ReadSingle(record,16);
+				height=MetafileConstants.ReadSingle(record,20);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1623,17 +1623,17 @@ namespace CADImport.Export.MetaExport
 			float x,y,width,height;
 			if(LRR)
 			{
-				x=RecordFactory.ReadInt16(record,offsetInBytes);
-				y=RecordFactory.ReadInt16(record,offsetInBytes+2);
-				width=RecordFactory.ReadInt16(record,offsetInBytes+4);
-				height=RecordFactory.ReadInt16(record,offsetInBytes+6);
+				x=MetafileConstants.ReadInt16(record,offsetInBytes);
+				y=MetafileConstants.ReadInt16(record,offsetInBytes+2);
+				width=MetafileConstants.ReadInt16(record,offsetInBytes+4);
+				height=MetafileConstants.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x=RecordFactory.ReadSingle(record,offsetInBytes);
-				y=RecordFactory.ReadSingle(record,offsetInBytes+4);
-				width=RecordFactory.ReadSingle(record,offsetInBytes+8);
-				height=RecordFactory.ReadSingle(record,offsetInBytes+12);
+				x=MetafileConstants.ReadSingle(record,offsetInBytes);
+				y=MetafileConstants.ReadSingle(record,offsetInBytes+4);
+				width=MetafileConstants.ReadSingle(record,offsetInBytes+8);
+				height=MetafileConstants.ReadSingle(record,offsetInBytes+12);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1680,17 +1680,17 @@ namespace CADImport.Export.MetaExport
 			}			
 			if(LRR)
 			{
-				x=RecordFactory.ReadInt16(record,offsetInBytes);
-				y=RecordFactory.ReadInt16(record,offsetInBytes+2);
-				width=RecordFactory.ReadInt16(record,offsetInBytes+4);
-				height=RecordFactory.ReadInt16(record,offsetInBytes+6);
+				x=MetafileConstants.ReadInt16(record,offsetInBytes);
+				y=MetafileConstants.ReadInt16(record,offsetInBytes+2);
+				width=MetafileConstants.ReadInt16(record,offsetInBytes+4);
+				height=MetafileConstants.ReadInt16(record,offsetInBytes+6);
 			}
 			else
 			{
-				x=RecordFactory.ReadSingle(record,offsetInBytes);
-				y=RecordFactory.ReadSingle(record,offsetInBytes+4);
-				width=RecordFactory.ReadSingle(record,offsetInBytes+8);
-				height=RecordFactory.ReadSingle(record,offsetInBytes+12);
+				x=MetafileConstants.ReadSingle(record,offsetInBytes);
+				y=MetafileConstants.ReadSingle(record,offsetInBytes+4);
+				width=MetafileConstants.ReadSingle(record,offsetInBytes+8);
+				height=MetafileConstants.ReadSingle(record,offsetInBytes+12);
 			}
 			if(penOrWorldTransform)
 			{
@@ -1801,7 +1801,7 @@ namespace CADImport.Export.MetaExport
 
 		private void readDrawLines(byte[] record)
 		{
-			byte j=(byte)RecordFactory.ReadInt32(record,0);
+			byte j=(byte)MetafileConstants.ReadInt32(record,0);
 			int size;
 			if(LRR)
 				size=2;
@@ -1813,12 +1813,12 @@ namespace CADImport.Export.MetaExport
 			{
 				// The first point is read before the loop and the loop starts at the same offset,
 				// so the first segment joins the first point to itself.
-				x2=RecordFactory.ReadInt16(record,4);
-				y2=RecordFactory.ReadInt16(record,4+size);
+				x2=MetafileConstants.ReadInt16(record,4);
+				y2=MetafileConstants.ReadInt16(record,4+size);
 				for (int i=4;i<record.Length;i+=4)
 				{
-					x=RecordFactory.ReadInt16(record,i);
-					y=RecordFactory.ReadInt16(record,i+2);
+					x=MetafileConstants.ReadInt16(record,i);
+					y=MetafileConstants.ReadInt16(record,i+2);
 					Draw0Pen(x,y,x2,y2);
 					x2=x;
 					y2=y;
@@ -1826,12 +1826,12 @@ namespace CADImport.Export.MetaExport
 			}
 			else
 			{
-				x2=RecordFactory.ReadSingle(record,4);
-				y2=RecordFactory.ReadSingle(record,4+size);
+				x2=MetafileConstants.ReadSingle(record,4);
+				y2=MetafileConstants.ReadSingle(record,4+size);
 				for (int i=4;i<record.Length;i+=8)
 				{
-					x=RecordFactory.ReadSingle(record,i);
-					y=RecordFactory.ReadSingle(record,i+4);
+					x=MetafileConstants.ReadSingle(record,i);
+					y=MetafileConstants.ReadSingle(record,i+4);
 					Draw0Pen(x,y,x2,y2);
 					x2=x;
 					y2=y;
@@ -1845,7 +1845,7 @@ namespace CADImport.Export.MetaExport
 		/// </summary>
 		private void readDrawPolyBezier(byte[] record,bool fillType)
 		{
-			int j=RecordFactory.ReadInt32(record,0);
+			int j=MetafileConstants.ReadInt32(record,0);
 			dxfData.Clear();
 			dxfData.color=penState.LineStyle;
 			textLineType(iBrush);
@@ -1857,8 +1857,8 @@ namespace CADImport.Export.MetaExport
 			{
 				for (int i=4;i<record.Length;i+=4)
 				{
-					x=RecordFactory.ReadInt16(record,i);
-					y=-RecordFactory.ReadInt16(record,i+2)+canvasHeight;
+					x=MetafileConstants.ReadInt16(record,i);
+					y=-MetafileConstants.ReadInt16(record,i+2)+canvasHeight;
 					if(penOrWorldTransform)
 					{
 						x+=originOffset.X;
@@ -1871,8 +1871,8 @@ namespace CADImport.Export.MetaExport
 			{
 				for (int i=4;i<record.Length;i+=8)
 				{
-					x=RecordFactory.ReadSingle(record,i);
-					y=-RecordFactory.ReadSingle(record,i+4)+canvasHeight;
+					x=MetafileConstants.ReadSingle(record,i);
+					y=-MetafileConstants.ReadSingle(record,i+4)+canvasHeight;
 					if(penOrWorldTransform)
 					{
 						x+=originOffset.X;
@@ -1900,7 +1900,7 @@ namespace CADImport.Export.MetaExport
 			int i=recordFlags >> 12;
 			if ((i==8) || (i==12) || (i==10))
 				penState.LineStyle=RecordBase.aas(record,EmfTypeRecords.EmfPlus,0);
-			int j=RecordFactory.ReadInt32(record,4);
+			int j=MetafileConstants.ReadInt32(record,4);
 			dxfData.Clear();
 
 			dxfData.color=penState.LineStyle;
@@ -1915,8 +1915,8 @@ namespace CADImport.Export.MetaExport
 				{
 					for (i=8;i<record.Length;i+=4)
 					{
-						x=RecordFactory.ReadInt16(record,i);
-						y=-RecordFactory.ReadInt16(record,i+2)+canvasHeight;
+						x=MetafileConstants.ReadInt16(record,i);
+						y=-MetafileConstants.ReadInt16(record,i+2)+canvasHeight;
 						if(penOrWorldTransform)
 						{
 							x+=originOffset.X;
@@ -1929,8 +1929,8 @@ namespace CADImport.Export.MetaExport
 				{
 					for (i=8;i<record.Length;i+=8)
 					{
-						x=RecordFactory.ReadSingle(record,i);
-						y=-RecordFactory.ReadSingle(record,i+4)+canvasHeight;
+						x=MetafileConstants.ReadSingle(record,i);
+						y=-MetafileConstants.ReadSingle(record,i+4)+canvasHeight;
 						if(penOrWorldTransform)
 						{
 							x+=originOffset.X;
