@@ -171,11 +171,11 @@ namespace CADImport {
 			get {
 				if (converter == null)
 					return true;
-				return converter.SHXSettings.UseTTFFonts;
+				return converter.SHXSettings.UseSHXFonts;
 			}
 			set {
 				if (converter != null) {
-					this.converter.SHXSettings.UseMultyTTFFonts = value;
+					this.converter.SHXSettings.UseSHXFonts = value;
 				}
 			}
 		}

@@ -7,6 +7,9 @@ namespace CADImport {
 	public class CADSolid : CADLine {
 		internal DPoint point2Data = new DPoint();
 		internal DPoint point3Data = new DPoint();
+		// Set once the corners are mapped from the extrusion frame, so a reload (after a move, a
+		// copy or an edit) does not map them again.
+		internal bool extrusionApplied;
 
 		public override void AssignEntity(CADEntity source) {
 			base.AssignEntity(source);
@@ -14,6 +17,7 @@ namespace CADImport {
 				CADSolid ne = source as CADSolid;
 				point2Data = ne.point2Data;
 				point3Data = ne.point3Data;
+				extrusionApplied = ne.extrusionApplied;
 			}
 		}
 
@@ -62,15 +66,17 @@ namespace CADImport {
 		}
 
 		public override void Loaded(CADConverter AConverter) {
-			base.Loaded(AConverter);
-			// Corners are mapped from the extrusion frame only when the normal is not the default,
-			// and only after the base has loaded.
-			if (DPoint.Extruded(Extrusion)) {
+			// Corners are mapped from the extrusion frame only when the normal is not the default
+			// and they are not mapped yet, before the base loads, so what it derives from them is in
+			// world space.
+			if (DPoint.Extruded(Extrusion) && !extrusionApplied) {
+				extrusionApplied = true;
 				CADConst.abk(ref atp, Extrusion);
 				CADConst.abk(ref aui, Extrusion);
 				CADConst.abk(ref point2Data, Extrusion);
 				CADConst.abk(ref point3Data, Extrusion);
 			}
+			base.Loaded(AConverter);
 		}
 		
 		/// <summary>

@@ -161,9 +161,9 @@ namespace CADImport
         if (ReplaceHandles(ents, EntHlp, HsHlp))
         {
           ents.SortByHandle();
-          for (int i = 0; i < EntHlp.Count; i++)
-            EntHlp[i].sortHandle = HsHlp[i];
         }
+        for (int i = 0; i < EntHlp.Count; i++)
+          EntHlp[i].sortHandle = HsHlp[i];
       }
       finally
       {

@@ -227,16 +227,16 @@ namespace CADImport
         [CategoryAttribute("Property")]
         public override double Left
         {
-            // Casts dev to CADLine; this getter only works if the wrapped insert object is also a
-            // CADLine.
+            // Left, Top and Z1 read and write the insertion point; the other bounds are the base
+            // ones.
             get
             {
-                return ((CADLine)dev).Point.X;
+                return ((CADInsert)dev).Point.X;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point;
-                ((CADLine)dev).Point = new DPoint(value, p.Y, p.Z);
+                DPoint p = ((CADInsert)dev).Point;
+                ((CADInsert)dev).Point = new DPoint(value, p.Y, p.Z);
                 cadImage.Converter.Loads(dev);
             }
         }
@@ -247,12 +247,12 @@ namespace CADImport
         {
             get
             {
-                return ((CADLine)dev).Point.Y;
+                return ((CADInsert)dev).Point.Y;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point;
-                ((CADLine)dev).Point = new DPoint(p.X, value, p.Z);
+                DPoint p = ((CADInsert)dev).Point;
+                ((CADInsert)dev).Point = new DPoint(p.X, value, p.Z);
                 cadImage.Converter.Loads(dev);
             }
         }
@@ -263,12 +263,12 @@ namespace CADImport
         {
             get
             {
-                return ((CADLine)dev).Point.Z;
+                return ((CADInsert)dev).Point.Z;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point;
-                ((CADLine)dev).Point = new DPoint(p.X, p.Y, value);
+                DPoint p = ((CADInsert)dev).Point;
+                ((CADInsert)dev).Point = new DPoint(p.X, p.Y, value);
                 cadImage.Converter.Loads(dev);
             }
         }
@@ -279,13 +279,11 @@ namespace CADImport
         {
             get
             {
-                return ((CADLine)dev).Point1.X;
+                return base.Right;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point1;
-                ((CADLine)dev).Point1 = new DPoint(value, p.Y, p.Z);
-                cadImage.Converter.Loads(dev);
+                base.Right = value;
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's lowest point.")]
@@ -295,13 +293,11 @@ namespace CADImport
         {
             get
             {
-                return ((CADLine)dev).Point1.Y;
+                return base.Bottom;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point1;
-                ((CADLine)dev).Point1 = new DPoint(p.X, value, p.Z);
-                cadImage.Converter.Loads(dev);
+                base.Bottom = value;
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's end point.")]
@@ -311,13 +307,11 @@ namespace CADImport
         {
             get
             {
-                return ((CADLine)dev).Point1.Z;
+                return base.Z2;
             }
             set
             {
-                DPoint p = ((CADLine)dev).Point1;
-                ((CADLine)dev).Point1 = new DPoint(p.X, p.Y, value);
-                cadImage.Converter.Loads(dev);
+                base.Z2 = value;
             }
         }
     }

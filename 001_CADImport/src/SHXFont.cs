@@ -2736,6 +2736,7 @@ namespace CADImport
 				record1.shapeBytes = record1.shapeBytes + ((char) buffer1[i]);
 			}
 			record1.defBytes+=(ushort)(shapeName.Length + 1);
+			this.shapes.Add(record1);
 		}
 		internal static string EncodeTextSegments(SHXFont font, SHXFont bigFont, string text, string unicodeText, ref bool hasBigChars)
 		{

@@ -343,8 +343,9 @@ namespace CADImport
                 // Graphics object cannot be used while the handle is out.
                 IntPtr hDC = drawGraphics.GetHdc();
 
-                // The pixels per millimetre come from the ratio of the two device capabilities
-                // read from this device context.
+                // The millimetres per pixel come from the ratio of the two device capabilities
+                // read from this device context (HORZSIZE in mm over HORZRES in pixels), as
+                // CADImage computes it; line weights in mm are divided by it.
                 currentImage.MMToPixelX = (float)GDIApi.GetDeviceCaps(hDC, 4) / (float)GDIApi.GetDeviceCaps(hDC, 8);
 
                 drawGraphics.ReleaseHdc(hDC);

@@ -161,18 +161,16 @@ namespace CADImport
 				for (index2 = 0; index2 < array.Length; index2++) {
 					System.Runtime.InteropServices.Marshal.WriteByte(num1, index2, array[index2]);
 				}
-				// Passing true lets the lock bytes own and free the HGlobal once created; each
-				// failure path frees it explicitly.
+				// Passing true lets the lock bytes own and free the HGlobal once created, so the
+				// failures after that leave it to them.
 				if (!Interop.OleNative.Succeeded(Interop.OleNative.CreateILockBytesOnHGlobal(num1, true, out lockBytes))) {
 					System.Runtime.InteropServices.Marshal.FreeHGlobal(num1);
 					return;
 				}
 				if (!Interop.OleNative.Succeeded(Interop.OleNative.StgOpenStorageOnILockBytes(lockBytes, null, Interop.OleNative.STGM_READWRITE | Interop.OleNative.STGM_SHARE_EXCLUSIVE, IntPtr.Zero, 0, out storage))) {
-					System.Runtime.InteropServices.Marshal.FreeHGlobal(num1);
 					return;
 				}
 				if (!Interop.OleNative.Succeeded(Interop.OleNative.OleLoad(storage, ref index, site, out OleObject))) {
-					System.Runtime.InteropServices.Marshal.FreeHGlobal(num1);
 					return;
 				}
 			} catch (Exception) {

@@ -973,8 +973,9 @@ namespace CADImport
 				((CADInsert)a).Enters = hasBlock;
 
 				// The clip box is closed as a 5-point ring with point 4 equal to point 0. The
-				// pushed clip is popped in EnterInsert.
-				if (a is ClippedInsert)
+				// pushed clip is popped in EnterInsert, which runs only for an insert that is
+				// entered, so the clip is pushed only when the block exists.
+				if (a is ClippedInsert && hasBlock)
 				{
 					DynamicArray<T> points = new DynamicArray<T>(5);
 					DRect d = ((ClippedInsert)a).ClipBox;
@@ -1910,8 +1911,8 @@ namespace CADImport
 				}
 
 				// The thick pass walks the first half of the groups and links each point to the
-				// next one.
-				if (Math.Abs(ACADPoint.ZThick) > 0.000001)
+				// next one; a point without groups drew its thickness above.
+				if (ACADPoint.Points != null && Math.Abs(ACADPoint.ZThick) > 0.000001)
 				{
 					ClearVertexArray();
 					int n = (ACADPoint.Points.Count - 2) >> 1;
@@ -2119,11 +2120,12 @@ namespace CADImport
 									&& ACColor == Color.Black)
 								|| (ACColor == CADConst.clNone
 									&& this.CurrentDrawingColor == Color.FromArgb(currentImage.Painter.Settings.DefaultColor)))
+							{
 								Result = (Single)(Convert.ToSingle(((String)currentImage.ColorToLineWeight[i]).Substring(j + 1).Trim()) / currentImage.MMToPixelX);
+								Result *= (Single)(currentImage.LineWeightScale);
+							}
 						}
 						catch { return Result; }
-
-						Result *= (Single)(currentImage.LineWeightScale);
 					}
 				}
 			}

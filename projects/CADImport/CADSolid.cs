@@ -10,6 +10,9 @@ namespace CADImport
 	{
 		internal DPoint  point2Value = new DPoint();
 		internal DPoint  point3Value = new DPoint();
+		// Set once the corners are mapped from the extrusion frame, so a reload (after a move, a
+		// copy or an edit) does not map them again.
+		internal bool extrusionApplied;
 
         /// <summary>
         /// Assign entity from source
@@ -23,6 +26,7 @@ namespace CADImport
                 CADSolid solid = source as CADSolid;
                 point2Value = solid.point2Value;
                 point3Value = solid.point3Value;
+                extrusionApplied = solid.extrusionApplied;
             }
         }
 
@@ -91,16 +95,18 @@ namespace CADImport
 		}
 		public override void Loaded(CADConverter AConverter)
 		{
-			base.Loaded(AConverter);
-            // The corners are converted only when the extrusion is not the default one, and after
-            // base.Loaded so that the base points have already been handled.
-            if (DPoint.Extruded(this.Extrusion))
+            // The corners are converted only when the extrusion is not the default one and they are
+            // not converted yet, and before base.Loaded so that the data it derives from the points
+            // is in world space.
+            if (DPoint.Extruded(this.Extrusion) && !extrusionApplied)
 			{
+                extrusionApplied = true;
                 CADConst.ccv(ref this.StartPoint, Extrusion);
                 CADConst.ccv(ref this.EndPoint, Extrusion);
                 CADConst.ccv(ref this.point2Value, Extrusion);
                 CADConst.ccv(ref this.point3Value, Extrusion);
             }
+			base.Loaded(AConverter);
         }
 
         /// <summary>

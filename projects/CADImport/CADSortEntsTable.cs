@@ -176,7 +176,7 @@ namespace CADImport
         /// <summary>
         /// Reorders entities into sort-table order: swap in the sort handles, sort by handle, then
         /// restore the real handles so only the order changes. If ReplaceHandles fails nothing is
-        /// sorted or restored, but any handles already swapped stay swapped.
+        /// sorted, and any handles already swapped are restored.
         /// </summary>
         internal void ApplyNewHandles(CADEntityCollection entities)
         {
@@ -189,12 +189,12 @@ namespace CADImport
                 if (this.ReplaceHandles(entities, changedEntities, previousHandles))
                 {
                     entities.SortByHandle();
-                    for (int i = 0; i < changedEntities.Count; i++)
-                    {
-                        // Lists are filled in step, so index i pairs each entity with its own
-                        // saved handle.
-                        changedEntities[i].HandleValue = previousHandles[i];
-                    }
+                }
+                for (int i = 0; i < changedEntities.Count; i++)
+                {
+                    // Lists are filled in step, so index i pairs each entity with its own
+                    // saved handle.
+                    changedEntities[i].HandleValue = previousHandles[i];
                 }
             }
             finally

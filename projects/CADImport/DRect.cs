@@ -5,7 +5,7 @@ namespace CADImport
 {
 	/// <summary>
 	/// Y is stored with top above bottom (top &gt;= bottom) for a valid rect; IsBadRect and the
-	/// DPoint Expand overloads follow that order.
+	/// Expand overloads follow that order.
 	/// </summary>
 	[Serializable]
 	public struct DRect
@@ -162,9 +162,9 @@ namespace CADImport
 		public void Expand(System.Drawing.Point P)
 		{
 			if (left > P.X) left = P.X;
-			if (top > P.Y) top = P.Y;
+			if (top < P.Y) top = P.Y;
 			if (right < P.X) right = P.X;
-			if (bottom < P.Y) bottom = P.Y;
+			if (bottom > P.Y) bottom = P.Y;
 		}
 
 		/// <summary>

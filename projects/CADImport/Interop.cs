@@ -53,8 +53,8 @@ namespace CADImport
             /// Wraps the memory block holding a compound file. The bytes the file occupies (worked
             /// out from its header and allocation table) are copied, so the block is no longer read
             /// afterwards. With fDeleteOnRelease the block is owned from here on and freed once
-            /// OleLoad has loaded an object from it; when a step fails before that, the caller
-            /// still frees it. A block that does not start with a compound file header gives empty
+            /// OleLoad has loaded an object from it, or else when the lock bytes are released
+            /// (collected). A block that does not start with a compound file header gives empty
             /// bytes, which StgOpenStorageOnILockBytes refuses.
             /// </summary>
             internal static int CreateILockBytesOnHGlobal(IntPtr hGlobal, bool fDeleteOnRelease, out ILockBytes ppLkbyt)
@@ -445,6 +445,11 @@ namespace CADImport
                 int n = (int)Math.Min(count, data.Length - offset);
                 Buffer.BlockCopy(data, (int)offset, buffer, index, n);
                 return n;
+            }
+
+            ~HGlobalLockBytes()
+            {
+                FreeOwnedMemory();
             }
 
             internal void FreeOwnedMemory()

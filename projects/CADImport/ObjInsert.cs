@@ -256,16 +256,16 @@ namespace CADImport
 		[Category("Property")]
 		public override double Left
 		{
-			// Like ObjLine, these bounds read Point and Point1 through a CADLine cast of cadEntity.
+			// Left, Top and Z1 read and write the insertion point; the other bounds are the base ones.
 			get 
 			{
-				return (cadEntity as CADLine).Point.X;
+				return (cadEntity as CADInsert).Point.X;
 			}
 
 			set 
 			{
-				CADImport.DPoint p = (cadEntity as CADLine).Point;
-				(cadEntity as CADLine).Point = new DPoint(value, p.Y, p.Z);
+				CADImport.DPoint p = (cadEntity as CADInsert).Point;
+				(cadEntity as CADInsert).Point = new DPoint(value, p.Y, p.Z);
 				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
@@ -280,13 +280,13 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADLine).Point.Y;
+				return (cadEntity as CADInsert).Point.Y;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADLine).Point;
-				(cadEntity as CADLine).Point = new DPoint(p.X, value, p.Z);
+				CADImport.DPoint p =(cadEntity as CADInsert).Point;
+				(cadEntity as CADInsert).Point = new DPoint(p.X, value, p.Z);
 				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
@@ -301,12 +301,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADLine).Point.Z;
+				return (cadEntity as CADInsert).Point.Z;
 			}
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADLine).Point;
-				(cadEntity as CADLine).Point = new DPoint(p.X, p.Y, value);
+				CADImport.DPoint p =(cadEntity as CADInsert).Point;
+				(cadEntity as CADInsert).Point = new DPoint(p.X, p.Y, value);
 				ObjEntity.cadImage.Converter.Loads(cadEntity);
 			}
 		}
@@ -321,14 +321,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADLine).Point1.X;
+				return base.Right;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADLine).Point1;
-				(cadEntity as CADLine).Point1 = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				base.Right = value;
 			}
 		}
 
@@ -342,14 +340,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADLine).Point1.Y;
+				return base.Bottom;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADLine).Point1;
-				(cadEntity as CADLine).Point1 = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				base.Bottom = value;
 			}
 		}
 
@@ -363,14 +359,12 @@ namespace CADImport
 		{
 			get 
 			{
-				return (cadEntity as CADLine).Point1.Z;
+				return base.Z2;
 			}
 
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADLine).Point1;
-				(cadEntity as CADLine).Point1 = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				base.Z2 = value;
 			}
 		}
 	}

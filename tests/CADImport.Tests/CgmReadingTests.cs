@@ -64,7 +64,7 @@ namespace CADImport.Tests
         }
 
         const string ClearText =
-            "BEGMF 'T';\nMFVERSION 1;\nBEGPIC 'P';\nVDCEXT 0 0 100 100;\nBEGPICBODY;\n" +
+            "BEGMF 'T';\nMFVERSION 1;\nFONTLIST \"Arial\", \"Courier\";\nBEGPIC 'P';\nVDCEXT 0 0 100 100;\nBEGPICBODY;\n" +
             "LINECOLR 255 0 0;\nLINE 10,10 50,10 50,40;\n" +
             "INTSTYLE SOLID;\nFILLCOLR 0 0 255;\nPOLYGON 60,60 90,60 75,90;\n" +
             "CIRCLE 30,70 10;\nARCCTR 70,20 10,0 0,10 15;\n" +
@@ -120,6 +120,8 @@ namespace CADImport.Tests
             Assert.Equal("Hi", text.Text);
             Assert.Equal(new[] { 5.0, 95.0, 5.0 }, new[] { text.Point.X, text.Point.Y, text.Height });
             Assert.Equal(Color.FromArgb(0, 128, 0).ToArgb(), text.Color.ToArgb());
+            if (!binary)
+                Assert.Equal(new[] { "Arial", "Courier" }, img.Converter.Styles.Cast<CADStyle>().Skip(1).Select(s => s.Name));
 
             using (Bitmap bmp = CoreTests.Render(img, 200, 200))
             {

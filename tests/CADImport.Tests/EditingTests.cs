@@ -264,6 +264,44 @@ namespace CADImport.Tests
             Assert.Equal(2, img.CurrentLayout.Entities.OfType<CADLine>().Count());
             img.Undo();
             Assert.Single(img.CurrentLayout.Entities.OfType<CADLine>());
+
+            // A solid upright in the XZ plane (normal -Y) has its corners mapped from its own frame
+            // once: its copy and a move keep their height.
+            CADSolid solid = new CADSolid();
+            solid.Extrusion = new DPoint(0, -1, 0);
+            solid.Point = new DPoint(80, 0, 0);
+            solid.Point1 = new DPoint(90, 0, 0);
+            solid.Point2 = new DPoint(80, 5, 0);
+            solid.Point3 = new DPoint(90, 5, 0);
+            CoreTests.Add(img, solid);
+            Assert.Equal(5, solid.Point3.Z, 6);
+            img.MultipleSelect(new DRect(75, 5, 95, -5), true, true);
+            Assert.Equal(1, img.CopyEntities());
+            Assert.Equal(1, img.PasteEntities());
+            CADSolid pasted = Last<CADSolid>();
+            Assert.NotSame(solid, pasted);
+            Assert.Equal(5, pasted.Point3.Z, 6);
+            using (Graphics g = box.CreateGraphics())
+                img.ChangePositionSelectedEntities(-5, 20, 0, g, true);
+            Near(85, 20, pasted.Point3);
+            Assert.Equal(5, pasted.Point3.Z, 6);
+
+            // A pasted point with a thickness draws, and so does what follows it.
+            CADPoint point = new CADPoint();
+            point.Point = new DPoint(20, 80, 0);
+            point.ZThick = 5;
+            CoreTests.Add(img, point);
+            img.MultipleSelect(new DRect(15, 85, 25, 75), true, true);
+            Assert.Equal(1, img.CopyEntities());
+            Assert.Equal(1, img.PasteEntities());
+            Assert.Equal(2, img.CurrentLayout.Entities.OfType<CADPoint>().Count());
+            CADCircle circle = new CADCircle();
+            circle.Point = new DPoint(50, 60, 0);
+            circle.Radius = 10;
+            circle.Color = Color.Blue;
+            CoreTests.Add(img, circle);
+            using (Bitmap bmp = Paint())
+                Assert.True(CoreTests.Count(bmp, CoreTests.Blue) > 50);
         }
 
         [Fact]

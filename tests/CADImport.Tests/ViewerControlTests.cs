@@ -174,6 +174,24 @@ namespace CADImport.Tests
                 ObjCircle props = Assert.IsType<ObjCircle>(v.EntityPropertyGrid.SelectedObject);
                 props.Radius *= 2;
                 Assert.True(CoreTests.Count(Picture(v), CoreTests.Blue) > blue + 200);
+
+                // An insert's nodes hold its attributes first, then its block's entities.
+                TreeNode door = null;
+                CADInsert ins = null;
+                foreach (TreeNode n in v.EntityTree.Nodes[1].Nodes)
+                    if (v.Image.Converter.Entities[Convert.ToUInt64(n.Tag)] is CADInsert i && i.Attribs.Count > 0)
+                    {
+                        door = n;
+                        ins = i;
+                    }
+                TreeNode doorLine = door.Nodes[ins.Attribs.Count];
+                doorLine.Checked = false;
+                Assert.False(ins.Block.Entities[0].Visibility);
+                Assert.True(ins.Attribs[0].Visibility);
+                doorLine.Checked = true;
+                Assert.True(ins.Block.Entities[0].Visibility);
+                v.EntityTree.SelectedNode = door;
+                Assert.Equal(ins.Point.X, Assert.IsType<ObjInsert>(v.EntityPropertyGrid.SelectedObject).Left);
             });
         }
 

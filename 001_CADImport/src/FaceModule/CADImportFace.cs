@@ -189,13 +189,15 @@ namespace CADImport.FaceModule
 		/// [2,3,1]. The call starts at ind 1 and matches i==3, then recurses with ind 0 and sets
 		/// only entity 2.
 		/// </summary>
-		private static void CheckEntity(CADEntityCollection aEntityCollection,TreeNodeCollection aTreeNodeCollection, System.Collections.ArrayList ChildIndexes, bool IsChecked, int ind)
+		private static void CheckEntity(CADEntityCollection aEntityCollection,TreeNodeCollection aTreeNodeCollection, System.Collections.ArrayList ChildIndexes, bool IsChecked, int ind, int start = 0)
 		{
 			int i=0;
 			CADEntity aEnt;
-			for(i=0;i<aEntityCollection.Count;i++)
+			// start is the node index of the first entity: an insert's block entities follow its
+			// attribute nodes.
+			for(i=start;i<start+aEntityCollection.Count;i++)
 			{
-				aEnt = aEntityCollection[i];
+				aEnt = aEntityCollection[i-start];
 				if (aTreeNodeCollection.Count == 0)
 					break;
 				// The tree can hold fewer nodes than entities, when a list was capped or cut
@@ -228,7 +230,7 @@ namespace CADImport.FaceModule
 						CheckEntity(ins.Attribs,aTreeNodeCollection[i].Nodes,ChildIndexes, IsChecked, ind -1);
 						if (ins.Block != null)
 						{
-							CheckEntity(ins.Block.Entities,aTreeNodeCollection[i].Nodes, ChildIndexes, IsChecked, ind -1);
+							CheckEntity(ins.Block.Entities,aTreeNodeCollection[i].Nodes, ChildIndexes, IsChecked, ind -1, ins.Attribs.Count);
 						}
 					}
 					else
@@ -238,7 +240,7 @@ namespace CADImport.FaceModule
 							CheckEntity(ins.Attribs,aTreeNodeCollection[i].Nodes,ChildIndexes, IsChecked, ind -1);
 							if (ins.Block != null)
 							{
-								CheckEntity(ins.Block.Entities,aTreeNodeCollection[i].Nodes, ChildIndexes, IsChecked, ind -1);
+								CheckEntity(ins.Block.Entities,aTreeNodeCollection[i].Nodes, ChildIndexes, IsChecked, ind -1, ins.Attribs.Count);
 							}
 						}
 					}

@@ -843,12 +843,13 @@ namespace CADImport.CGM
 			text += token;
 			try
 			{
-				int i = 0;
+				// i is the index of the last closing quote; the first search starts at 0.
+				int i = -1;
 				int length = text.Length;
 				while (i < length)
 				{
 					int open = IndexOfChar('"', text, i + 1);
-					if (open < 1)
+					if (open < 0)
 					{
 						break;
 					}
@@ -1569,7 +1570,7 @@ namespace CADImport.CGM
 		}
 		private int IndexOfChar(char value, string text, int startIndex)
 		{
-			int index = text.IndexOf(value);
+			int index = text.IndexOf(value, startIndex);
 			if (index == -1)
 			{
 				return -1;

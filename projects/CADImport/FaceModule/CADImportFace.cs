@@ -166,11 +166,12 @@ namespace CADImport.FaceModule
 
 
 		//************************* Отметки дерева ******************************
-		private static void LoadTreeToBindingSubSource(CADEntityCollection a, TreeNodeCollection b, ArrayList e, bool i, int j)
+		private static void LoadTreeToBindingSubSource(CADEntityCollection a, TreeNodeCollection b, ArrayList e, bool i, int j, int start = 0)
 		{
-			for (var m = 0; m < a.Count; m++)
+			// start is the node index of a[0]: an insert's block entities follow its attributes.
+			for (var m = start; m < start + a.Count; m++)
 			{
-				var ent = a[m];
+				var ent = a[m - start];
 				// Stops when the tree holds fewer nodes than entities, which happens when tree
 				// building was cut short.
 				if (b.Count == 0) break;
@@ -196,14 +197,14 @@ namespace CADImport.FaceModule
 					{
 						LoadTreeToBindingSubSource(insert.Attribs, b[m].Nodes, e, i, j - 1);
                         if (insert.Block != null)
-                            LoadTreeToBindingSubSource(insert.Block.Entities, b[m].Nodes, e, i, j - 1);
+                            LoadTreeToBindingSubSource(insert.Block.Entities, b[m].Nodes, e, i, j - 1, insert.Attribs.Count);
 					}
 					else
 						if (m == (int)e[j])
 						{
 							LoadTreeToBindingSubSource(insert.Attribs, b[m].Nodes, e, i, j - 1);
                             if (insert.Block != null)
-                                LoadTreeToBindingSubSource(insert.Block.Entities, b[m].Nodes, e, i, j - 1);
+                                LoadTreeToBindingSubSource(insert.Block.Entities, b[m].Nodes, e, i, j - 1, insert.Attribs.Count);
 						}
 				}
 				if ((ent is CADACISEntity))

@@ -109,9 +109,9 @@ namespace CADImport.Professional
                 // Also fills the same rectangle on the selector's surface, so the marker can be
                 // hit there.
                 img.Selector.markerSurface.Graph.FillRectangle(img.Selector.markerSurface.Brush, rect);
-            }
 
-            img.Painter.ReportCursorTarget(this);
+                img.Painter.ReportCursorTarget(this);
+            }
         }
     }
 }

@@ -1574,8 +1574,8 @@ namespace CADImport.Export.DirectCADtoDXF
         }
 
         /// <summary>
-        /// Counts holds groups of the form [ring count, ring 1 length, ring 2 length, ...], one
-        /// after another. Each group becomes one solid HATCH entity. A ring count of 0 ends the
+        /// Counts holds groups of the form [ring count, ring 1 length, ring 2 length, ..., total
+        /// point count] (FlatHatch.Add), one after another. Each group becomes one solid HATCH entity. A ring count of 0 ends the
         /// whole list.
         /// </summary>
         private bool WriteFlatHatch(FlatHatch fl)
@@ -1585,9 +1585,8 @@ namespace CADImport.Export.DirectCADtoDXF
             for (; num2 < fl.Counts.Count; num2++)
             {
                 int num3 = fl.Counts[num2];
-                // The ring count entry is consumed here, and the outer loop's increment moves past
-                // one more entry. Together with the per-ring increments below, this walks the
-                // group layout described above.
+                // The ring count entry is consumed here, the per-ring increments below consume the
+                // ring lengths, and the outer loop's increment skips the group's total.
                 num2++;
                 if (num3 == 0)
                 {
@@ -1608,7 +1607,7 @@ namespace CADImport.Export.DirectCADtoDXF
                     this.WriteInt(0x5d, num4);
                     // One line edge is written from each point to the next within the ring, and
                     // then a closing edge. Example: a ring of 4 points at index 0 gives edges 0-1,
-                    // 1-2, 2-3 and then 3-1.
+                    // 1-2, 2-3 and then 3-0.
                     for (int num5 = index + 1; num5 < (index + num4); num5++)
                     {
                         this.WriteInt(0x48, 1);

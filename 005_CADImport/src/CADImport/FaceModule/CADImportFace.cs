@@ -183,11 +183,13 @@ namespace CADImport.FaceModule
         /// Otherwise only the entity at path[level] is followed. Each entity's state is set, and
         /// its children are visited, whenever it lies on the path.
         /// </summary>
-        private static void SetEntitiesVisibility(CADEntityCollection entities, TreeNodeCollection nodes, ArrayList path, bool visible, int level)
+        private static void SetEntitiesVisibility(CADEntityCollection entities, TreeNodeCollection nodes, ArrayList path, bool visible, int level, int start = 0)
         {
-            for (int i = 0; i < entities.Count; i++)
+            // start is the node index of entities[0]: an insert's block entities follow its
+            // attribute nodes.
+            for (int i = start; i < start + entities.Count; i++)
             {
-                CADEntity entity = entities[i];
+                CADEntity entity = entities[i - start];
                 if (nodes.Count == 0)
                 {
                     break;
@@ -221,7 +223,7 @@ namespace CADImport.FaceModule
                     SetEntitiesVisibility(insert.Attribs, nodes[i].Nodes, path, visible, level - 1);
                     if (insert.Block != null)
                     {
-                        SetEntitiesVisibility(insert.Block.Entities, nodes[i].Nodes, path, visible, level - 1);
+                        SetEntitiesVisibility(insert.Block.Entities, nodes[i].Nodes, path, visible, level - 1, insert.Attribs.Count);
                     }
                 }
                 else if (entity is CADACISEntity)
