@@ -227,17 +227,16 @@ namespace CADImport
         [CategoryAttribute("Property")]
         public override double Left
         {
-            // Left, Top and Z1 read and write the insertion point; the other bounds are the base
-            // ones.
+            // Left, Top and Z1 read the insertion point and set it through Point, which moves the
+            // attributes with it; the other bounds are the base ones.
             get
             {
-                return ((CADInsert)dev).Point.X;
+                return ((CADInsert)dev).InsertPoint.X;
             }
             set
             {
-                DPoint p = ((CADInsert)dev).Point;
-                ((CADInsert)dev).Point = new DPoint(value, p.Y, p.Z);
-                cadImage.Converter.Loads(dev);
+                DPoint p = ((CADInsert)dev).InsertPoint;
+                Point = new Point3D(value, p.Y, p.Z);
             }
         }
         [DescriptionAttribute("Gets the Y coordinate of the entity's highest point.")]
@@ -247,13 +246,12 @@ namespace CADImport
         {
             get
             {
-                return ((CADInsert)dev).Point.Y;
+                return ((CADInsert)dev).InsertPoint.Y;
             }
             set
             {
-                DPoint p = ((CADInsert)dev).Point;
-                ((CADInsert)dev).Point = new DPoint(p.X, value, p.Z);
-                cadImage.Converter.Loads(dev);
+                DPoint p = ((CADInsert)dev).InsertPoint;
+                Point = new Point3D(p.X, value, p.Z);
             }
         }
         [DescriptionAttribute("Gets or sets the Z coordinate of the entity's start point.")]
@@ -263,13 +261,12 @@ namespace CADImport
         {
             get
             {
-                return ((CADInsert)dev).Point.Z;
+                return ((CADInsert)dev).InsertPoint.Z;
             }
             set
             {
-                DPoint p = ((CADInsert)dev).Point;
-                ((CADInsert)dev).Point = new DPoint(p.X, p.Y, value);
-                cadImage.Converter.Loads(dev);
+                DPoint p = ((CADInsert)dev).InsertPoint;
+                Point = new Point3D(p.X, p.Y, value);
             }
         }
         [DescriptionAttribute("Gets or sets the X coordinate of the entity's right-most point.")]

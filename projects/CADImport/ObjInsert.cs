@@ -256,7 +256,8 @@ namespace CADImport
 		[Category("Property")]
 		public override double Left
 		{
-			// Left, Top and Z1 read and write the insertion point; the other bounds are the base ones.
+			// Left, Top and Z1 read the insertion point and set it through Point, which moves the
+			// attributes with it; the other bounds are the base ones.
 			get 
 			{
 				return (cadEntity as CADInsert).Point.X;
@@ -265,8 +266,7 @@ namespace CADImport
 			set 
 			{
 				CADImport.DPoint p = (cadEntity as CADInsert).Point;
-				(cadEntity as CADInsert).Point = new DPoint(value, p.Y, p.Z);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				Point = new Point3D(value, p.Y, p.Z);
 			}
 		}
 
@@ -285,9 +285,8 @@ namespace CADImport
 
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADInsert).Point;
-				(cadEntity as CADInsert).Point = new DPoint(p.X, value, p.Z);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				CADImport.DPoint p = (cadEntity as CADInsert).Point;
+				Point = new Point3D(p.X, value, p.Z);
 			}
 		}
 
@@ -305,9 +304,8 @@ namespace CADImport
 			}
 			set 
 			{
-				CADImport.DPoint p =(cadEntity as CADInsert).Point;
-				(cadEntity as CADInsert).Point = new DPoint(p.X, p.Y, value);
-				ObjEntity.cadImage.Converter.Loads(cadEntity);
+				CADImport.DPoint p = (cadEntity as CADInsert).Point;
+				Point = new Point3D(p.X, p.Y, value);
 			}
 		}
 
