@@ -1575,8 +1575,8 @@ namespace CADImport.Export.DirectCADtoDXF
 
         /// <summary>
         /// Counts holds groups of the form [ring count, ring 1 length, ring 2 length, ..., total
-        /// point count] (FlatHatch.Add), one after another. Each group becomes one solid HATCH entity. A ring count of 0 ends the
-        /// whole list.
+        /// point count] (FlatHatch.Add), one after another. Each group becomes one solid HATCH
+        /// entity. A ring count of 0 ends the whole list.
         /// </summary>
         private bool WriteFlatHatch(FlatHatch fl)
         {
