@@ -1191,7 +1191,7 @@ namespace CADImport
 							break;
 						case 7:
 							code = this.NextByte(ref position, record);
-							if (this.kind == SHXKinds.UnicodeSHX)
+							if ((this.kind == SHXKinds.UnicodeSHX) || (this.kind == SHXKinds.BigSHX))
 							{
 								subShape = (ushort) (256 * code);
 								code = this.NextByte(ref position, record);

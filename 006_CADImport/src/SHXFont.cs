@@ -1314,7 +1314,7 @@ namespace CADImport
 							{
 								code = ReadShapeByte(ref pos, source);
 								ushort subShape;
-								if (kind == SHXKinds.UnicodeSHX)
+								if (kind == SHXKinds.UnicodeSHX || kind == SHXKinds.BigSHX)
 								{
 									subShape = (ushort)(256 * code);
 									code = ReadShapeByte(ref pos, source);

@@ -10,8 +10,9 @@ using Xunit;
 
 namespace CADImport.Tests
 {
-    // CGM reading: one picture (red polyline, blue-filled polygon, circle, circular arc, green
-    // text) as a binary metafile written element by element here (ISO 8632-3: a 16-bit header of
+    // CGM reading: one picture (red polyline, blue-filled polygon, circle, circular arc, two-segment
+    // poly-Bezier, rotated green text; in clear text also a three-point arc, a marker and a cell
+    // array) as a binary metafile written element by element here (ISO 8632-3: a 16-bit header of
     // class, id and parameter length, then the parameters padded to an even length) and in clear
     // text (ISO 8632-4), loaded the way the viewer opens a file.
     public class CgmReadingTests
@@ -55,9 +56,12 @@ namespace CADImport.Tests
             El(4, 7, W(60, 60, 90, 60, 75, 90));                  // POLYGON
             El(4, 12, W(30, 70, 10));                             // CIRCLE (at byte 72)
             El(4, 15, W(70, 20, 10, 0, 0, 10, 15));               // CIRCULAR ARC CENTRE
+            El(4, 26, W(2, 10, 80, 10, 90, 20, 90, 20, 80, 30, 70, 30, 60, 20, 60)); // POLYBEZIER continuous
             El(5, 14, 0, 128, 0);                                 // TEXT COLOUR green
             El(5, 15, W(5));                                      // CHARACTER HEIGHT
-            El(4, 4, W(5, 95, 1).Concat(Str("Hi")).ToArray());    // TEXT, final
+            El(5, 16, W(-1, 0, 0, 1));                            // CHARACTER ORIENTATION up (-1,0)
+            El(4, 4, W(5, 95, 0).Concat(Str("H")).ToArray());     // TEXT, not final
+            El(4, 6, W(1).Concat(Str("i")).ToArray());            // APPEND TEXT, final
             El(0, 5);                                             // END PICTURE
             El(0, 2);                                             // END METAFILE
             return bin.ToArray();
@@ -67,8 +71,10 @@ namespace CADImport.Tests
             "BEGMF 'T';\nMFVERSION 1;\nFONTLIST \"Arial\", \"Courier\";\nBEGPIC 'P';\nVDCEXT 0 0 100 100;\nBEGPICBODY;\n" +
             "LINECOLR 255 0 0;\nLINE 10,10 50,10 50,40;\n" +
             "INTSTYLE SOLID;\nFILLCOLR 0 0 255;\nPOLYGON 60,60 90,60 75,90;\n" +
-            "CIRCLE 30,70 10;\nARCCTR 70,20 10,0 0,10 15;\n" +
-            "TEXTCOLR 0 128 0;\nCHARHEIGHT 5;\nTEXT 5,95 FINAL 'Hi';\nENDPIC;\nENDMF;\n";
+            "CIRCLE 30,70 10.5;\nARCCTR 70,20 10,0 0,10 15;\nPOLYBEZIER 2 10,80 10,90 20,90 20,80 30,70 30,60 20,60;\n" +
+            "ARC3PT 60,40 80,40 70,20;\nMARKERTYPE 2;\nMARKERSIZE 3;\nMARKER 80,40;\n" +
+            "CELLARRAY 60.5,5.5 70.5,15.5 70.5,5.5 1 1 8 0 0 255;\n" +
+            "TEXTCOLR 0 128 0;\nCHARHEIGHT 5;\nCHARORI -1.0 0.0 0.0 1.0;\nTEXT 5,95 FINAL 'Hi';\nENDPIC;\nENDMF;\n";
 
         static byte[] Picture(bool binary)
         {
@@ -110,16 +116,33 @@ namespace CADImport.Tests
             Assert.Equal(new double[] { 60, 60, 90, 60, 75, 90 }, Xy(polygon));
             Assert.Contains(ents.OfType<CADCurvePolygon>(), f => f.Color.ToArgb() == Color.Blue.ToArgb());
 
-            CADCircle circle = ents.OfType<CADCircle>().Single(c => c.Radius == 10);
+            CADCircle circle = ents.OfType<CADCircle>().Single(c => c.Radius == (binary ? 10 : 10.5));
             Assert.Equal(new[] { 30.0, 70.0 }, new[] { circle.Point.X, circle.Point.Y });
             CADArc arc = ents.OfType<CADArc>().Single(a => a.Radius == 15);
             Assert.Equal(new[] { 70.0, 20.0, 0, 90 }, new[] { arc.Point.X, arc.Point.Y, arc.StartAngle, arc.EndAngle });
             Assert.Equal(Color.Red.ToArgb(), arc.Color.ToArgb());
+            // Each segment's four controls once (the joint repeated), the knots clamped per segment.
+            CADSpline bezier = ents.OfType<CADSpline>().Single();
+            Assert.Equal(new double[] { 10, 80, 10, 90, 20, 90, 20, 80, 20, 80, 30, 70, 30, 60, 20, 60 },
+                bezier.Controls.Cast<DPoint>().SelectMany(p => new[] { p.X, p.Y }));
+            Assert.Equal(new float[] { 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2 }, bezier.Knots.Cast<float>());
+            if (!binary)
+            {
+                // Through (60,40), (80,40) and (70,20), clockwise: drawn counterclockwise from its end.
+                CADArc arc3 = ents.OfType<CADArc>().Single(a => a != arc);
+                Assert.Equal(new[] { 70, 32.5, 12.5, 270, 143.13 }, new[] { arc3.Point.X, arc3.Point.Y, arc3.Radius, arc3.StartAngle,
+                    arc3.EndAngle }.Select(v => Math.Round(v, 2)));
+                CADSolid marker = ents.OfType<CADSolid>().Single();
+                Assert.Equal(new[] { 77.0, 37, 83, 43 }, new[] { marker.Point.X, marker.Point.Y, marker.Point3.X, marker.Point3.Y });
+                CADImageEnt cells = ents.OfType<CADImageEnt>().Single();
+                Assert.Equal(new[] { 60.5, 5.5, 70.5, 15.5 }, new[] { cells.Point.X, cells.Point.Y, cells.Point1.X, cells.Point2.Y });
+            }
 
             CADText text = ents.OfType<CADText>().Single();
             Assert.Equal("Hi", text.Text);
             Assert.Equal(new[] { 5.0, 95.0, 5.0 }, new[] { text.Point.X, text.Point.Y, text.Height });
             Assert.Equal(Color.FromArgb(0, 128, 0).ToArgb(), text.Color.ToArgb());
+            Assert.Equal(90, text.Rotation, 3);
             if (!binary)
                 Assert.Equal(new[] { "Arial", "Courier" }, img.Converter.Styles.Cast<CADStyle>().Skip(1).Select(s => s.Name));
 

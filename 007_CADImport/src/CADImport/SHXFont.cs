@@ -1268,7 +1268,7 @@ namespace CADImport
 							break;
 						case 7: //subshape
 							shxCode = ShXReadFileChar(ref JmpCount, CShape);
-							if (FSHXKind == SHXKinds.UnicodeSHX)
+							if (FSHXKind == SHXKinds.UnicodeSHX || FSHXKind == SHXKinds.BigSHX)
 							{
 								DoubleByte = (ushort)(256 * shxCode);
 								shxCode = ShXReadFileChar(ref JmpCount, CShape);

@@ -701,7 +701,7 @@ namespace CADImport.CGM
 		private void ReadMarkerSize()
 		{
 			ReadToken();
-			lineProperty.Width = Math.Round(IntBitsToFloat(CADConst.ccv(token, 0)));
+			lineProperty.Width = Math.Round(ParseDouble(token));
 		}
 		private void ReadMarkerType()
 		{
@@ -1062,9 +1062,9 @@ namespace CADImport.CGM
 			for (int i = 0; i < 4; i++)
 			{
 				ReadToken();
-				corners[i].X = CADConst.ccv(token, 0);
+				corners[i].X = ParseDouble(token);
 				ReadToken();
-				corners[i].Y = CADConst.ccv(token, 0);
+				corners[i].Y = ParseDouble(token);
 			}
 			cell[2] = 0;
 			if (!IsCellCountValid(corners[3].X, corners[3].Y))
@@ -1142,7 +1142,7 @@ namespace CADImport.CGM
 			DPoint center = default(DPoint);
 			ReadPoint(ref center);
 			ReadToken();
-			double radius = CADConst.ccv(token, 0);
+			double radius = ParseDouble(token);
 			CADCircle circle = new CADCircle();
 			circle.Point = center;
 			circle.Radius = radius;
@@ -1151,13 +1151,13 @@ namespace CADImport.CGM
 		private void ReadCharacterOrientation()
 		{
 			ReadToken();
-			charOrientation.top = CADConst.ccv(token, 0);
+			charOrientation.top = ParseDouble(token);
 			ReadToken();
-			charOrientation.left = CADConst.ccv(token, 0);
+			charOrientation.left = ParseDouble(token);
 			ReadToken();
-			charOrientation.right = CADConst.ccv(token, 0);
+			charOrientation.right = ParseDouble(token);
 			ReadToken();
-			charOrientation.bottom = CADConst.ccv(token, 0);
+			charOrientation.bottom = ParseDouble(token);
 			charOrientation.ZMin = 0d;
 			charOrientation.ZMax = 0d;
 		}
@@ -1264,8 +1264,10 @@ namespace CADImport.CGM
 			arc.Radius = CircumRadius(points[0], points[1], points[2]);
 			points[3] = ArcCenter(arc.Radius, points[0], points[1], points[2]);
 			arc.Point = points[3];
-			arc.StartAngle = AngleBetween(points[3], points[0]);
-			arc.EndAngle = AngleBetween(points[3], points[2]);
+			// A clockwise arc is drawn counterclockwise from its end to its start.
+			int clockwise = Convert.ToInt32(Turn(points[0], points[1], points[2]) < 0.0) << 1;
+			arc.StartAngle = AngleBetween(points[3], points[clockwise]);
+			arc.EndAngle = AngleBetween(points[3], points[2 - clockwise]);
 			entities.Add(MakeArcOutline(arc, closeType.IndexOf(pieKeyword) == -1));
 			AddEntities(entities);
 			entities.Clear();
@@ -1281,18 +1283,23 @@ namespace CADImport.CGM
 			arc.Radius = CircumRadius(points[0], points[1], points[2]);
 			points[3] = ArcCenter(arc.Radius, points[0], points[1], points[2]);
 			arc.Point = points[3];
-			arc.StartAngle = AngleBetween(points[3], points[0]);
-			arc.EndAngle = AngleBetween(points[3], points[2]);
+			// A clockwise arc is drawn counterclockwise from its end to its start.
+			int clockwise = Convert.ToInt32(Turn(points[0], points[1], points[2]) < 0.0) << 1;
+			arc.StartAngle = AngleBetween(points[3], points[clockwise]);
+			arc.EndAngle = AngleBetween(points[3], points[2 - clockwise]);
 			fillEnabled = false;
 			AddEntity(arc);
 		}
+		private double Turn(DPoint first, DPoint second, DPoint third)
+		{
+			return (second.X - first.X) * (third.Y - first.Y) - (second.Y - first.Y) * (third.X - first.X);
+		}
+		// The centre is right of the chord first-second when the third point is left of it and
+		// sees the chord at an obtuse angle, or right of it at an acute angle.
 		private bool IsLowerSide(DPoint first, DPoint second, DPoint third)
 		{
-			if (first.X - second.X >= first.X - third.X)
-			{
-				return first.Y - second.Y >= first.Y - third.Y;
-			}
-			return false;
+			double dot = (first.X - third.X) * (second.X - third.X) + (first.Y - third.Y) * (second.Y - third.Y);
+			return (Turn(first, second, third) > 0.0) != (dot > 0.0);
 		}
 		private DPoint ArcCenter(double radius, DPoint first, DPoint second, DPoint third)
 		{
@@ -1302,8 +1309,8 @@ namespace CADImport.CGM
 			double distance = Math.Sqrt(radius * radius - chordSquared * 0.25);
 			double deltaX = first.X - second.X;
 			double deltaY = first.Y - second.Y;
-			double offsetX = distance / Math.Sqrt(1.0 + CADMath.Sqr(deltaX / deltaY));
-			double offsetY = (0.0 - offsetX) * deltaX / deltaY;
+			double offsetX = distance * deltaY / Math.Sqrt(chordSquared);
+			double offsetY = (0.0 - distance) * deltaX / Math.Sqrt(chordSquared);
 			DPoint result;
 			if (IsLowerSide(first, second, third))
 			{
@@ -3426,13 +3433,13 @@ namespace CADImport.CGM
 				int pass = 0;
 				do
 				{
-					for (int j = 0; j < 4; j++)
+					for (int j = 0; j < 4 * Convert.ToInt32(i == 0); j++)
 					{
 						AddKnot(0f, spline);
 					}
 					for (int k = 0; k < 4; k++)
 					{
-						AddKnot(1f, spline);
+						AddKnot(i + 1, spline);
 					}
 					AddControl(i * 4, spline, vertices);
 					AddControl(i * 4 + 1, spline, vertices);
@@ -3440,7 +3447,7 @@ namespace CADImport.CGM
 					AddControl(i * 4 + 3, spline, vertices);
 					pass++;
 				}
-				while (pass != 2);
+				while (pass != 1);
 			}
 		}
 		private void ReadArcCenterCloseBinary()
@@ -3625,7 +3632,7 @@ namespace CADImport.CGM
 			byte length = GetByte(position);
 			bool even = length == (length >> 1 << 1);
 			string text = string.Empty;
-			for (int i = 1; i < length; i++)
+			for (int i = 0; i < length; i++)
 			{
 				position++;
 				if (position >= dataLength)

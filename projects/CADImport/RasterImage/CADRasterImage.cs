@@ -21,6 +21,10 @@ namespace CADImport.RasterImage
 		/// constructors.
 		/// </summary>
 		private Timer timer;
+		/// <summary>
+		/// Source of the loaded picture; GDI+ reads its frames from it, so it is closed on Dispose.
+		/// </summary>
+		private Stream imageStream;
 
 		public Control Control
 		{
@@ -70,6 +74,10 @@ namespace CADImport.RasterImage
 			hostControl = null;
 			timer.Dispose();
 			timer = null;
+			if (imageStream != null)
+			{
+				imageStream.Close();
+			}
 			base.Dispose();
 		}
 
@@ -126,8 +134,8 @@ namespace CADImport.RasterImage
 
 		/// <summary>
 		/// The extension test ignores case. Decoder failures for EMF, WMF, CUR and TIFF are
-		/// swallowed and leave img null, which then fails at the RawFormat check. The stream is
-		/// closed at the end.
+		/// swallowed and leave img null, which then fails at the RawFormat check. The stream stays
+		/// open for the picture's frames until Dispose.
 		/// </summary>
 		public virtual void LoadFromStream(Stream str, string ext)
 		{
@@ -286,7 +294,7 @@ namespace CADImport.RasterImage
                     ImageAnimator.Animate(re.image, OnFrameChanged);
                 }
             }
-            str.Close();
+            imageStream = str;
 		}
 
 		public void LoadMetafile(Metafile meta)

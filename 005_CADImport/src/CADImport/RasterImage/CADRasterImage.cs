@@ -19,6 +19,10 @@ namespace CADImport.RasterImage
         /// fires every 100 ms.
         /// </summary>
         private Timer animationTimer;
+        /// <summary>
+        /// Source of the loaded picture; GDI+ reads its frames from it, so it is closed on Dispose.
+        /// </summary>
+        private Stream imageStream;
 
         /// <summary>
         /// The host control is repainted each time a frame changes.
@@ -77,13 +81,17 @@ namespace CADImport.RasterImage
             HostControl = null;
             animationTimer.Dispose();
             animationTimer = null;
+            if (imageStream != null)
+            {
+                imageStream.Close();
+            }
             base.Dispose();
         }
 
         public override void LoadFromFile(string path)
         {
             fileInfo = new FileInfo(path);
-            // The file stream opened here is closed at the end of LoadFromStream.
+            // The file stream opened here is closed on Dispose.
             LoadFromStream(File.OpenRead(path), Path.GetExtension(path));
         }
 
@@ -218,8 +226,8 @@ namespace CADImport.RasterImage
                 isAnimating = true;
                 ImageAnimator.Animate(imageEntity.Picture, new EventHandler(OnFrameChanged));
             }
-            // Closes the caller's stream even when it was passed in by the caller.
-            str.Close();
+            // Keeps the stream, even one passed in by the caller, until Dispose.
+            imageStream = str;
         }
 
         public void LoadMetafile(Metafile meta)
