@@ -3054,7 +3054,9 @@ namespace CADImport {
 					((CADRasterImage) this).LoadFromStream(stream, Path.GetExtension(path));
 				}
 				else this.LoadFromStream(stream);
-				stream.Close();
+				// A raster image reads its frames from the stream and keeps it.
+				if (!(this is CADRasterImage))
+					stream.Close();
 				return true;
 			}
 			catch {

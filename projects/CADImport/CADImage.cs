@@ -2608,7 +2608,9 @@ namespace CADImport {
           (this as CADImport.RasterImage.CADRasterImage).LoadFromStream(str, Path.GetExtension(path));
         else
           LoadFromStream(str);
-        str.Close();
+        // A raster image reads its frames from the stream and keeps it until Dispose.
+        if (!(this is CADImport.RasterImage.CADRasterImage))
+          str.Close();
         return true;
       } catch {
         if (str != null)
