@@ -3053,10 +3053,11 @@ namespace CADImport {
 				if (this is CADRasterImage) {
 					((CADRasterImage) this).LoadFromStream(stream, Path.GetExtension(path));
 				}
-				else this.LoadFromStream(stream);
-				// A raster image reads its frames from the stream and keeps it.
-				if (!(this is CADRasterImage))
+				else {
+					this.LoadFromStream(stream);
+					// Read through here; a raster image keeps its stream.
 					stream.Close();
+				}
 				return true;
 			}
 			catch {

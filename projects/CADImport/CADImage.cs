@@ -2606,11 +2606,11 @@ namespace CADImport {
         str = new System.IO.MemoryStream(b);
         if (this is CADImport.RasterImage.CADRasterImage)
           (this as CADImport.RasterImage.CADRasterImage).LoadFromStream(str, Path.GetExtension(path));
-        else
+        else {
           LoadFromStream(str);
-        // A raster image reads its frames from the stream and keeps it until Dispose.
-        if (!(this is CADImport.RasterImage.CADRasterImage))
+          // Read through here; a raster image keeps its stream until Dispose.
           str.Close();
+        }
         return true;
       } catch {
         if (str != null)

@@ -1309,8 +1309,9 @@ namespace CADImport.CGM
 			double distance = Math.Sqrt(radius * radius - chordSquared * 0.25);
 			double deltaX = first.X - second.X;
 			double deltaY = first.Y - second.Y;
-			double offsetX = distance * deltaY / Math.Sqrt(chordSquared);
-			double offsetY = (0.0 - distance) * deltaX / Math.Sqrt(chordSquared);
+			double chord = Math.Sqrt(chordSquared);
+			double offsetX = distance * deltaY / chord;
+			double offsetY = (0.0 - distance) * deltaX / chord;
 			DPoint result;
 			if (IsLowerSide(first, second, third))
 			{
@@ -3430,24 +3431,18 @@ namespace CADImport.CGM
 			int segmentCount = Convert.ToInt32(Math.Floor((double)vertices.Count / 4.0));
 			for (int i = 0; i < segmentCount; i++)
 			{
-				int pass = 0;
-				do
+				for (int j = 0; j < 4 * Convert.ToInt32(i == 0); j++)
 				{
-					for (int j = 0; j < 4 * Convert.ToInt32(i == 0); j++)
-					{
-						AddKnot(0f, spline);
-					}
-					for (int k = 0; k < 4; k++)
-					{
-						AddKnot(i + 1, spline);
-					}
-					AddControl(i * 4, spline, vertices);
-					AddControl(i * 4 + 1, spline, vertices);
-					AddControl(i * 4 + 2, spline, vertices);
-					AddControl(i * 4 + 3, spline, vertices);
-					pass++;
+					AddKnot(0f, spline);
 				}
-				while (pass != 1);
+				for (int k = 0; k < 4; k++)
+				{
+					AddKnot(i + 1, spline);
+				}
+				AddControl(i * 4, spline, vertices);
+				AddControl(i * 4 + 1, spline, vertices);
+				AddControl(i * 4 + 2, spline, vertices);
+				AddControl(i * 4 + 3, spline, vertices);
 			}
 		}
 		private void ReadArcCenterCloseBinary()
